@@ -1,0 +1,7 @@
+namespace Parsing
+{
+	/// <summary>
+	/// Target first, then the value to apply.
+	/// </summary>
+	internal delegate void ObjectAction(object target, object value);
+}

@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using App.Invocation;
+
+using Torbetix.ComponentModel;
+
+namespace Torbetix
+{
+    /// <summary>
+    /// Steps through statements one at a time. Nested statement lists are pushed onto a stack, and
+    /// the suspended pointer resumes when the inner list ends.
+    /// </summary>
+    public class ScriptRunner
+    {
+        private ScriptEngine engine;
+        private Stack<StatementPointer> pointerStack = [];
+        private StatementPointer currentPointer;
+        private Ast.IStatement savedStatement;
+
+        private DebuggerHostService debugService;
+
+        public ScriptRunner(ScriptEngine engine)
+        {
+            this.engine = engine;
+            this.debugService = engine.GetSerivce<DebuggerHostService>();
+        }
+
+        internal void Start(ScopeBase scope, Ast.StatementCollection statements)
+        {
+            this.Push(new StatementPointer(scope, statements));
+        }
+
+        /// <summary>
+        /// The running pointer is saved before the new one replaces it. Popping later continues the
+        /// outer list exactly where it stopped.
+        /// </summary>
+        public void Push(StatementPointer pointer)
+        {
+            if (this.currentPointer is not null)
+            {
+                this.pointerStack.Push(this.currentPointer);
+            }
+            this.currentPointer = pointer;
+        }
+
+        internal bool AdvancePointer()
+        {
+            // Finished pointers are unwound. Each ending scope runner gets its Step call before
+            // the outer pointer resumes. An empty stack means the script is done, and the engine
+            // is notified.
+            while (this.currentPointer == null || this.currentPointer.IsEnd)
+            {
+                if (this.currentPointer is not null && this.currentPointer.Frame is IScopeRunner)
+                {
+                    (this.currentPointer.Frame as IScopeRunner).Step();
+                }
+                if (this.pointerStack.Count == 0)
+                {
+                    this.Terminate();
+                    return false;
+                }
+                this.currentPointer = this.pointerStack.Pop();
+            }
+            return true;
+        }
+
+        public bool HasNext => this.currentPointer is not null && !this.currentPointer.IsEnd || this.pointerStack.Count > 0;
+
+        internal void SetRunning()
+        {
+            var currentScope = this.currentPointer.Frame;
+            if (this.engine.engineState != EngineState.Stop)
+            {
+                this.engine.engineState = EngineState.Running;
+            }
+        }
+
+        internal bool ExecuteNext()
+        {
+            bool flag = false;
+            if (this.currentPointer == null || this.currentPointer.IsEnd)
+            {
+                if (!this.AdvancePointer())
+                {
+                    return false;
+                }
+            }
+            var scope = this.currentPointer.Frame;
+            this.savedStatement = scope.currentStatement;
+            Ast.IStatement n = null;
+            // Whitespace or newline statements are skipped. The loop stops at the last statement
+            // even if it is blank, so n is always assigned.
+            do
+            {
+                n = this.currentPointer.Statement;
+            } while (this.currentPointer.MoveNext() && Ast.PPhrase.IsWhiteSpaceNewLine(n));
+
+            scope.ExecuteStatement(n, this);
+
+            switch (this.engine.EngineStatus)
+            {
+                case EngineState.Running:
+                    // Returns false, meaning stop stepping, when the scope reports a nondefault
+                    // execution state such as an exit or return in progress.
+                    if (scope.ExecutionState() != default)
+                    {
+                        flag = true;
+                    }
+                    break;
+                case EngineState.Pause:
+                    if (this.debugService is not null)
+                    {
+                        // Reports the statement the pointer now sits on, that is the next one to
+                        // run, to the debugger.
+                        this.debugService.OnStatement(scope, this.currentPointer.Statement);
+                    }
+
+                    break;
+                case EngineState.ErrorOneSkip:
+                    // The error was skipped once; execution continues normally from the next
+                    // statement.
+                    this.engine.engineState = EngineState.Running;
+                    break;
+                default:
+                    flag = true;
+                    break;
+            }
+
+            if (flag)
+            {
+                return false;
+            }
+            if (this.currentPointer.IsEnd)
+            {
+                if (scope is IScopeRunner)
+                {
+                    (scope as IScopeRunner).Step();
+                }
+                // On reaching the end of the list, the scope's previous statement is restored so
+                // an enclosing frame sees its own position again.
+                scope.currentStatement = this.savedStatement;
+                return false;
+            }
+            return true;
+        }
+
+        internal void Terminate()
+        {
+            this.engine.NotifyStopped();
+        }
+    }
+
+    /// <summary>
+    /// Cursor over one statement list. position runs from 0 to Count; Count means finished, and
+    /// Statement must not be read then.
+    /// </summary>
+    public class StatementPointer
+    {
+        internal ScopeBase Frame;
+        internal Ast.StatementCollection Statements;
+        private int position;
+
+        internal StatementPointer(ScopeBase scope, Ast.StatementCollection statements)
+        {
+            this.Frame = scope;
+            this.Statements = statements;
+        }
+
+        public Ast.IStatement Statement => this.Statements[this.position];
+
+        public bool IsEnd => this.position == this.Statements.Count;
+
+        internal bool MoveNext()
+        {
+            this.position++;
+            return this.position < this.Statements.Count;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace Torbetix;
+
+/// <summary>
+/// 長い文字列を含む文字列を表すインスペクトデータです。
+/// </summary>
+public class StringInspectData : IInspectData
+{
+	public string Data;
+
+	internal StringInspectData(string data)
+	{
+		this.Data = data;
+	}
+
+	public string Title
+	{
+		get
+		{
+			// Titles longer than 50 characters are cut to 50 and followed by "...", so a
+			// 60-character string shows as 53 characters.
+			if (Data.Length > 50)
+			{
+				return Data.Substring(0, 50) + "...";
+			}
+			return Data;
+		}
+	}
+}

@@ -1,0 +1,623 @@
+using App.Cli;
+using Commons;
+using Irelia;
+using Irelia.Elements;
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
+using Torbetix.Ast;
+using Torbetix.TypeModel;
+
+namespace Torbetix.Compiler;
+
+public sealed partial class ScriptFullCompiler
+{
+	private DelegateList<StatementEmitter> procedureSteps;
+
+	private ModuleBuilder moduleBuilder;
+
+	private TypeBuilder mainClassBuilder;
+
+	private TypeBuilder globalClassBuilder;
+
+	private ILGenerator initIlGenerator;
+
+	private ILGenerator initIl;
+
+	private FieldBuilder HostField;
+
+	private MethodBuilder mainMethod;
+
+	private TypeBuilder currentTypeBuilder;
+
+	private ProduireFile outputFile;
+
+	private int errorCount;
+
+	private CompileErrorHandler compileErrorHandler;
+
+	private int nestedTypeCounter;
+
+	private static MethodInfo delegateCombineMethod;
+
+	private static MethodInfo delegateRemoveMethod;
+
+	private DelegateList<PhraseEmitter> expressionSteps = new DelegateList<PhraseEmitter>();
+
+	private Dictionary<Torbetix.Ast.Procedure, MethodBuilder> procedureMethods = new Dictionary<Torbetix.Ast.Procedure, MethodBuilder>();
+
+	private Dictionary<Torbetix.Ast.Construct, TypeContext> constructBuilders = new Dictionary<Torbetix.Ast.Construct, TypeContext>();
+
+	private Dictionary<System.Type, Torbetix.TypeModel.PType> pluginTypeMap = new Dictionary<System.Type, Torbetix.TypeModel.PType>();
+
+	private Dictionary<Torbetix.Ast.FixedProcedure, ConstructorBuilder> ProcedureConstructors = new Dictionary<Torbetix.Ast.FixedProcedure, ConstructorBuilder>();
+
+	private Dictionary<Torbetix.Ast.Construct, ConstructorBuilder> ConstructConstructors = new Dictionary<Torbetix.Ast.Construct, ConstructorBuilder>();
+
+	private Dictionary<Torbetix.TypeModel.PType, FieldBuilder> typeFields = new Dictionary<Torbetix.TypeModel.PType, FieldBuilder>();
+
+	private List<TypeContext> pendingConstructs = new List<TypeContext>();
+
+	private Dictionary<string, System.Type> attributeTypes = new Dictionary<string, System.Type>();
+
+	private Dictionary<string, FieldBuilder> namedFields = new Dictionary<string, FieldBuilder>();
+
+	private Dictionary<FieldBuilder, string[]> fieldNames = new Dictionary<FieldBuilder, string[]>();
+
+	private Dictionary<Torbetix.Ast.ConstructEvent, FieldBuilder> eventFields = new Dictionary<Torbetix.Ast.ConstructEvent, FieldBuilder>();
+
+	public CompileOptions Options = new CompileOptions();
+
+	public ScriptFullCompiler()
+	{
+		InitProcedureSteps();
+		InitExpressionSteps();
+		// Each key maps a particle to the attribute type marking parameters with it; two keys may
+		// share one type, but Dictionary.Add throws if two keys are equal.
+		attributeTypes.Add(BuildStrings.aaf(), typeof(をAttribute));
+		attributeTypes.Add(BuildStrings.aag(), typeof(へAttribute));
+		attributeTypes.Add(BuildStrings.aah(), typeof(へAttribute));
+		attributeTypes.Add(BuildStrings.aai(), typeof(というAttribute));
+		attributeTypes.Add(BuildStrings.aaj(), typeof(としてAttribute));
+		attributeTypes.Add(BuildStrings.aak(), typeof(からAttribute));
+		attributeTypes.Add(BuildStrings.aal(), typeof(までAttribute));
+		attributeTypes.Add(BuildStrings.aam(), typeof(だけAttribute));
+		attributeTypes.Add(BuildStrings.aan(), typeof(でAttribute));
+		attributeTypes.Add(BuildStrings.aao(), typeof(がAttribute));
+		attributeTypes.Add(BuildStrings.aap(), typeof(とAttribute));
+		attributeTypes.Add(BuildStrings.aaq(), typeof(文字Attribute));
+	}
+
+	/// <summary>
+	/// Builds the table from each phrase kind to the routine that emits its IL; several kinds share
+	/// one emitter when they compile the same way.
+	/// </summary>
+	private void InitExpressionSteps()
+	{
+		expressionSteps = new DelegateList<PhraseEmitter>();
+		expressionSteps.Add(PhraseTypes.Parenthesized, new PhraseEmitter(EmitEnclosedPhrase));
+		expressionSteps.Add(PhraseTypes.Bracketed, new PhraseEmitter(EmitEnclosedPhrase));
+		expressionSteps.Add(PhraseTypes.Text, new PhraseEmitter(EmitTextLiteral));
+		expressionSteps.Add(PhraseTypes.TextPhrase, new PhraseEmitter(EmitTextLiteral));
+		expressionSteps.Add(PhraseTypes.IntegerLiteral, new PhraseEmitter(EmitIntLiteral));
+		expressionSteps.Add(PhraseTypes.LongLiteral, new PhraseEmitter(EmitLongLiteral));
+		expressionSteps.Add(PhraseTypes.FloatLiteral, new PhraseEmitter(EmitFloatLiteral));
+		expressionSteps.Add(PhraseTypes.DoubleLiteral, new PhraseEmitter(EmitDoubleLiteral));
+		expressionSteps.Add(PhraseTypes.DecimalLiteral, new PhraseEmitter(EmitDecimalLiteral));
+		expressionSteps.Add(PhraseTypes.BinaryOperation, new PhraseEmitter(EmitBinaryOperation));
+		expressionSteps.Add(PhraseTypes.SignedExpression, new PhraseEmitter(EmitSignedExpression));
+		expressionSteps.Add(PhraseTypes.Block, new PhraseEmitter(EmitBlockPhrase));
+		expressionSteps.Add(PhraseTypes.ParameteredBlock, new PhraseEmitter(EmitParameteredBlockPhrase));
+		expressionSteps.Add(PhraseTypes.ConditionHead, new PhraseEmitter(EmitConditionHeadPhrase));
+		expressionSteps.Add(PhraseTypes.NegatedCondition, new PhraseEmitter(EmitNegatedCondition));
+		expressionSteps.Add(PhraseTypes.JapaneseCondition, new PhraseEmitter(EmitJapaneseCondition));
+		expressionSteps.Add(PhraseTypes.JapaneseConditionPhrase, new PhraseEmitter(EmitJapaneseCondition));
+		expressionSteps.Add(PhraseTypes.ComparisonCondition, new PhraseEmitter(EmitComparisonCondition));
+		expressionSteps.Add(PhraseTypes.TypeOfCheck, new PhraseEmitter(EmitTypeOfCheck));
+		expressionSteps.Add(PhraseTypes.CompoundCondition, new PhraseEmitter(EmitCompoundCondition));
+		expressionSteps.Add(PhraseTypes.Cast, new PhraseEmitter(EmitCast));
+		expressionSteps.Add(PhraseTypes.Self, new PhraseEmitter(EmitThisLoad));
+		expressionSteps.Add(PhraseTypes.Myself, new PhraseEmitter(EmitThisLoad));
+		expressionSteps.Add(PhraseTypes.ThisInstance, new PhraseEmitter(EmitThisLoad));
+		expressionSteps.Add(PhraseTypes.This, new PhraseEmitter(EmitThisLoad));
+		expressionSteps.Add(PhraseTypes.DynamicPhrase, new PhraseEmitter(EmitDynamicPhrase));
+		expressionSteps.Add(PhraseTypes.DynamicMember, new PhraseEmitter(EmitDynamicPhrase));
+		expressionSteps.Add(PhraseTypes.Null, new PhraseEmitter(EmitNullLiteral));
+		expressionSteps.Add(PhraseTypes.True, new PhraseEmitter(EmitTrueLiteral));
+		expressionSteps.Add(PhraseTypes.False, new PhraseEmitter(EmitFalseLiteral));
+		expressionSteps.Add(PhraseTypes.No, new PhraseEmitter(EmitFalseLiteral));
+		expressionSteps.Add(PhraseTypes.VerbatimText, new PhraseEmitter(EmitVerbatimText));
+		expressionSteps.Add(PhraseTypes.LiteralText, new PhraseEmitter(EmitLiteralText));
+		expressionSteps.Add(PhraseTypes.LinkedPhrase, new PhraseEmitter(EmitLinkedPhrase));
+		expressionSteps.Add(PhraseTypes.VariableDeclaration, new PhraseEmitter(EmitVariableDeclaration));
+		expressionSteps.Add(PhraseTypes.VariableReference, new PhraseEmitter(EmitVariableReference));
+		expressionSteps.Add(PhraseTypes.SpecialVariable, new PhraseEmitter(EmitSpecialVariable));
+		expressionSteps.Add(PhraseTypes.TokenValue, new PhraseEmitter(LoadTokenValue));
+		expressionSteps.Add(PhraseTypes.FunctionStyle, new PhraseEmitter(LoadFunctionStyle));
+		expressionSteps.Add(PhraseTypes.AttributedTypeName, new PhraseEmitter(LoadAttributedTypeName));
+		expressionSteps.Add(PhraseTypes.DotNetType, new PhraseEmitter(LoadDotNetType));
+		expressionSteps.Add(PhraseTypes.MathFunction, new PhraseEmitter(LoadMathFunction));
+		expressionSteps.Add(PhraseTypes.FieldAccess, new PhraseEmitter(LoadFieldAccess));
+		expressionSteps.Add(PhraseTypes.PropertyAccess, new PhraseEmitter(LoadPropertyAccess));
+		expressionSteps.Add(PhraseTypes.FieldName, new PhraseEmitter(LoadFieldName));
+		expressionSteps.Add(PhraseTypes.MemberName, new PhraseEmitter(LoadMemberName));
+		expressionSteps.Add(PhraseTypes.TypicalFunction, new PhraseEmitter(LoadTypicalFunction));
+		expressionSteps.Add(PhraseTypes.ReceiverFunction, new PhraseEmitter(LoadReceiverFunction));
+		expressionSteps.Add(PhraseTypes.DotNetClassicStyle, new PhraseEmitter(LoadDotNetClassicStyle));
+		expressionSteps.Add(PhraseTypes.UnknownWord, new PhraseEmitter(LoadUnknownWord));
+		expressionSteps.Add(PhraseTypes.UnknownWordPhrase, new PhraseEmitter(LoadUnknownWord));
+		expressionSteps.Add(PhraseTypes.EnclosedPhrase, new PhraseEmitter(LoadEnclosedPhrase));
+		expressionSteps.Add(PhraseTypes.ForEachPhrase, new PhraseEmitter(EmitForEachLoop));
+		expressionSteps.Add(PhraseTypes.DelegatedPhrase, new PhraseEmitter(EmitDelegatedPhrase));
+		expressionSteps.Add(PhraseTypes.StaticVariable, new PhraseEmitter(EmitStaticVariable));
+		expressionSteps.Add(PhraseTypes.Range, new PhraseEmitter(EmitRangeCreation));
+		expressionSteps.Add(PhraseTypes.Array, new PhraseEmitter(LoadArrayPhrase));
+		expressionSteps.Add(PhraseTypes.Dictionary, new PhraseEmitter(EmitDictionaryLiteral));
+		expressionSteps.Add(PhraseTypes.CreateObject, new PhraseEmitter(EmitCreateObject));
+		expressionSteps.Add(PhraseTypes.MemberRead, new PhraseEmitter(EmitMemberRead));
+		expressionSteps.Add(PhraseTypes.OverloadedCall, new PhraseEmitter(EmitOverloadedCall));
+		expressionSteps.Add(PhraseTypes.PropertyRead, new PhraseEmitter(EmitPropertyRead));
+		expressionSteps.Add(PhraseTypes.MathIndexer, new PhraseEmitter(EmitMathIndexer));
+		expressionSteps.Add(PhraseTypes.IndexerAccess, new PhraseEmitter(EmitIndexerAccess));
+		expressionSteps.Add(PhraseTypes.ZeroIndexerAccess, new PhraseEmitter(EmitZeroIndexerAccess));
+		expressionSteps.Add(PhraseTypes.PostfixAccess, new PhraseEmitter(EmitPostfixAccess));
+		expressionSteps.Add(PhraseTypes.ParticlePhrase, new PhraseEmitter(EmitParticlePhrase));
+		expressionSteps.Add(PhraseTypes.OrdinalVerbPhrase, new PhraseEmitter(EmitOrdinalVerbPhrase));
+		expressionSteps.Add(PhraseTypes.OrdinalPhrase, new PhraseEmitter(EmitOrdinalPhrase));
+		expressionSteps.Add(PhraseTypes.ComplementBase, new PhraseEmitter(EmitComplementBasePhrase));
+		expressionSteps.Add(PhraseTypes.DefaultPhrase, new PhraseEmitter(EmitDefaultPhrase));
+		expressionSteps.Add(PhraseTypes.CompoundPhrase, new PhraseEmitter(EmitCompoundPhrase));
+		expressionSteps.Add(PhraseTypes.SequencePhrase, new PhraseEmitter(EmitSequencePhrase));
+		expressionSteps.Add(PhraseTypes.SelectionPhrase, new PhraseEmitter(EmitSelectionPhrase));
+		expressionSteps.Add(PhraseTypes.FormattedText, new PhraseEmitter(EmitFormattedText));
+		expressionSteps.Add(PhraseTypes.InterpolatedText, new PhraseEmitter(EmitFormattedText));
+		expressionSteps.Add(PhraseTypes.InvalidPhrase, new PhraseEmitter(EmitInvalidPhrase));
+		expressionSteps.Add(PhraseTypes.ErrorPhrase, new PhraseEmitter(EmitInvalidPhrase));
+		expressionSteps.Add(PhraseTypes.InvalidExpression, new PhraseEmitter(EmitInvalidPhrase));
+		expressionSteps.Add(PhraseTypes.UnsupportedPhrase, new PhraseEmitter(EmitUnsupportedPhrase));
+		expressionSteps.Add(PhraseTypes.FormerThenValue, new PhraseEmitter(EmitFormerThenValue));
+		expressionSteps.Add(PhraseTypes.MultipleParticleArray, new PhraseEmitter(EmitMultipleParticleArray));
+	}
+
+	/// <summary>
+	/// Builds the table from each statement kind to its emitter; comments, blank lines, document
+	/// comments and annotations emit nothing.
+	/// </summary>
+	private void InitProcedureSteps()
+	{
+		procedureSteps = new DelegateList<StatementEmitter>();
+		procedureSteps.Add(PhraseTypes.ExpressionStatement, new StatementEmitter(EmitExpressionStatement));
+		procedureSteps.Add(PhraseTypes.ProcedureCallStatement, new StatementEmitter(EmitProcedureCallStatement));
+		procedureSteps.Add(PhraseTypes.IfStatement, new StatementEmitter(EmitIfStatement));
+		procedureSteps.Add(PhraseTypes.WhileStatement, new StatementEmitter(EmitWhileStatement));
+		procedureSteps.Add(PhraseTypes.RepeatStatement, new StatementEmitter(EmitRepeatStatement));
+		procedureSteps.Add(PhraseTypes.LoopStatement, new StatementEmitter(EmitLoopStatement));
+		procedureSteps.Add(PhraseTypes.TryStatement, new StatementEmitter(EmitTryStatement));
+		procedureSteps.Add(PhraseTypes.SelectStatement, new StatementEmitter(EmitSelectStatement));
+		procedureSteps.Add(PhraseTypes.VariableDeclaration, new StatementEmitter(EmitVariableDeclarationStatement));
+		procedureSteps.Add(PhraseTypes.Block, new StatementEmitter(EmitBlockStatement));
+		procedureSteps.Add(PhraseTypes.RestrictedStatement, new StatementEmitter(EmitRestrictedStatement));
+		procedureSteps.Add(PhraseTypes.ReturnStatement, new StatementEmitter(EmitReturnStatement));
+		procedureSteps.Add(PhraseTypes.BreakStatement, new StatementEmitter(EmitBreakStatement));
+		procedureSteps.Add(PhraseTypes.ContinueStatement, new StatementEmitter(EmitContinueStatement));
+		procedureSteps.Add(PhraseTypes.ChangeStatement, new StatementEmitter(EmitChangeStatement));
+		procedureSteps.Add(PhraseTypes.UseStatement, new StatementEmitter(EmitUseStatement));
+		procedureSteps.Add(PhraseTypes.RaiseEventStatement, new StatementEmitter(EmitRaiseEventStatement));
+		procedureSteps.Add(PhraseTypes.ReferStatement, new StatementEmitter(EmitReferStatement));
+		procedureSteps.Add(PhraseTypes.Comment, new StatementEmitter(EmitNoOpStatement));
+		procedureSteps.Add(PhraseTypes.BlankStatement, new StatementEmitter(EmitNoOpStatement));
+		procedureSteps.Add(PhraseTypes.DocumentComment, new StatementEmitter(EmitNoOpStatement));
+		procedureSteps.Add(PhraseTypes.Annotation, new StatementEmitter(EmitNoOpStatement));
+		procedureSteps.Add(PhraseTypes.IncompleteStatement, new StatementEmitter(EmitIncompleteStatement));
+	}
+
+	public event CompileErrorHandler CompileError
+	{
+		add
+		{
+			// Same retry pattern as the emitted event accessors: combine against a snapshot and
+			// publish only if the field still holds that snapshot, so concurrent subscribers are
+			// never lost.
+			CompileErrorHandler current = compileErrorHandler;
+			CompileErrorHandler previous;
+			do
+			{
+				previous = current;
+				CompileErrorHandler combined = (CompileErrorHandler)System.Delegate.Combine(previous, value);
+				current = System.Threading.Interlocked.CompareExchange(ref compileErrorHandler, combined, previous);
+			}
+			while (current != previous);
+		}
+		remove
+		{
+			// Remove mirrors add; if another thread changed the handler list meanwhile, the
+			// removal is redone against the new value.
+			CompileErrorHandler current = compileErrorHandler;
+			CompileErrorHandler previous;
+			do
+			{
+				previous = current;
+				CompileErrorHandler removed = (CompileErrorHandler)System.Delegate.Remove(previous, value);
+				current = System.Threading.Interlocked.CompareExchange(ref compileErrorHandler, removed, previous);
+			}
+			while (current != previous);
+		}
+	}
+
+	/// <summary>
+	/// <paramref name="construct"/> に対してイベント情報を処理します。
+	/// </summary>
+	/// <param name="construct">対象の構造型</param>
+	private void DefineConstruct(Torbetix.Ast.Construct construct)
+	{
+		// Constructs without a registered TypeContext are not built by this compiler, so nothing
+		// is defined for them.
+		if (!constructBuilders.TryGetValue(construct, out var value))
+		{
+			return;
+		}
+		// IsEmitted guards against defining events and constructors twice, since the same
+		// construct is reached again through base types and interfaces.
+		if (value.IsEmitted)
+		{
+			return;
+		}
+		// The base construct is defined first so its members and constructors exist before this
+		// type refers to them.
+		Torbetix.TypeModel.PType inheritType = construct.InheritType;
+		if (inheritType is Torbetix.Ast.Construct construct2)
+		{
+			DefineConstruct(construct2);
+		}
+		// Implemented interfaces that are themselves script constructs are defined before this
+		// type for the same reason.
+		if (construct.Implements is not null)
+		{
+			foreach (Torbetix.TypeModel.PType item in construct.Implements)
+			{
+				if (item is Torbetix.Ast.Construct construct3)
+				{
+					DefineConstruct(construct3);
+				}
+			}
+		}
+		// Interfaces carry no events, backing fields or constructors here; returning before the
+		// end leaves IsEmitted unset for them, so a later call checks their bases again.
+		if (construct.IsInterface)
+		{
+			return;
+		}
+		TypeBuilder s = value.Builder;
+		if (construct.Events is not null)
+		{
+			foreach (Torbetix.TypeModel.IPEvent item2 in construct.Events)
+			{
+				// Every event is typed as ProduireEventHandler regardless of the script
+				// declaration, and its backing field shares the event's name.
+				Torbetix.Ast.ConstructEvent eventInfo = (Torbetix.Ast.ConstructEvent)item2;
+				System.Type returnType = typeof(ProduireEventHandler);
+				EventBuilder eventBuilder = s.DefineEvent(eventInfo.Name, System.Reflection.EventAttributes.None, returnType);
+				FieldBuilder backingFieldBuilder = s.DefineField(eventInfo.Name, returnType, FieldAttributes.Private);
+				MethodBuilder addBuilder = DefineEventAdder(s, eventInfo, backingFieldBuilder, returnType);
+				eventBuilder.SetAddOnMethod(addBuilder);
+				MethodBuilder removeBuilder = DefineEventRemover(s, eventInfo, backingFieldBuilder, returnType);
+				eventBuilder.SetRemoveOnMethod(removeBuilder);
+				// eventFields lets event-raising code find the backing delegate field;
+				// Dictionary.Add throws if the same event is defined twice.
+				eventFields.Add(eventInfo, backingFieldBuilder);
+			}
+		}
+		bool flag = false;
+		foreach (Torbetix.Ast.ICodeElement item3 in construct.CodeList)
+		{
+			// Only procedures marked as constructors become CLR constructors; all other code
+			// elements are skipped here.
+			if (!(item3 is Torbetix.Ast.FixedProcedure fp) || fp.Kind != Torbetix.Ast.Procedure.ProcedureKinds.Constructor)
+			{
+				continue;
+			}
+			MethodAttributes methodAttributes = MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig;
+			if (((Torbetix.TypeModel.手順定義)fp).Modifier == Torbetix.Ast.AccessModifiers.Protected)
+			{
+				methodAttributes = MethodAttributes.Family;
+			}
+			// Only single parameters contribute to the constructor signature; other parameter
+			// kinds add no CLR parameter.
+			List<System.Type> list = new List<System.Type>();
+			foreach (Torbetix.Ast.IUserParameter parameter in fp.Parameters)
+			{
+				if (parameter is Torbetix.Ast.UserSingleParameter usp)
+				{
+					list.Add(ToClrType(((Torbetix.Ast.PVariable)usp.Variable).ValueType));
+				}
+			}
+			ConstructorBuilder constructorBuilder = s.DefineConstructor(methodAttributes, CallingConventions.Standard, list.ToArray());
+			constructorBuilder.InitLocals = true;
+			ProcedureConstructors.Add(fp, constructorBuilder);
+			// A constructor without parameters is also recorded as the construct's default
+			// constructor, used when the type is created with no arguments.
+			if (list.Count == 0)
+			{
+				ConstructConstructors.Add(construct, constructorBuilder);
+			}
+			flag = true;
+		}
+		// When the script declares no constructor, a public parameterless one is supplied so the
+		// type can always be instantiated.
+		if (!flag)
+		{
+			ConstructorBuilder constructorBuilder2 = s.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, System.Type.EmptyTypes);
+			constructorBuilder2.InitLocals = true;
+			ConstructConstructors.Add(construct, constructorBuilder2);
+		}
+		value.IsEmitted = true;
+	}
+
+	/// <summary>
+	/// Defines the add accessor for a script event; the handler type is both the parameter type and
+	/// the type of the three working locals.
+	/// </summary>
+	private MethodBuilder DefineEventAdder(TypeBuilder typeBuilder, Torbetix.Ast.ConstructEvent constructEvent, FieldBuilder field, System.Type handlerType)
+	{
+		MethodBuilder methodBuilder = typeBuilder.DefineMethod("add_" + constructEvent.Name, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName);
+		methodBuilder.SetParameters(handlerType);
+		ILGenerator iLGenerator = methodBuilder.GetILGenerator();
+		LocalBuilder local = iLGenerator.DeclareLocal(handlerType);
+		LocalBuilder local2 = iLGenerator.DeclareLocal(handlerType);
+		LocalBuilder local3 = iLGenerator.DeclareLocal(handlerType);
+		LocalBuilder local4 = iLGenerator.DeclareLocal(typeof(bool));
+		// The emitted body is a lock-free add: read the field, combine, and publish with
+		// CompareExchange, retrying until no other thread replaced the field between the read and
+		// the exchange.
+		iLGenerator.Emit(OpCodes.Ldarg_0);
+		iLGenerator.Emit(OpCodes.Ldfld, field);
+		iLGenerator.Emit(OpCodes.Stloc, local);
+		Label label = iLGenerator.DefineLabel();
+		iLGenerator.MarkLabel(label);
+		iLGenerator.Emit(OpCodes.Ldloc, local);
+		iLGenerator.Emit(OpCodes.Stloc, local2);
+		iLGenerator.Emit(OpCodes.Ldloc, local2);
+		iLGenerator.Emit(OpCodes.Ldarg_1);
+		iLGenerator.Emit(OpCodes.Call, typeof(System.Delegate).GetMethod("Combine", new System.Type[2]
+		{
+			typeof(System.Delegate),
+			typeof(System.Delegate)
+		}));
+		iLGenerator.Emit(OpCodes.Castclass, handlerType);
+		iLGenerator.Emit(OpCodes.Stloc, local3);
+		iLGenerator.Emit(OpCodes.Ldarg_0);
+		iLGenerator.Emit(OpCodes.Ldflda, field);
+		iLGenerator.Emit(OpCodes.Ldloc, local3);
+		iLGenerator.Emit(OpCodes.Ldloc, local2);
+		MethodInfo method = typeof(System.Threading.Interlocked).GetMethod("CompareExchange", new System.Type[3]
+		{
+			handlerType.MakeByRefType(),
+			handlerType,
+			handlerType
+		});
+		// The loop replaces the non-generic lookup above with the generic CompareExchange<T>
+		// closed over the handler type, so the exchange is typed to the event delegate rather than
+		// falling back to a non-generic overload; the first generic overload found is taken.
+		System.Reflection.MethodInfo[] methods = typeof(System.Threading.Interlocked).GetMethods();
+		foreach (System.Reflection.MethodInfo methodInfo in methods)
+		{
+			if (methodInfo.Name == "CompareExchange" && methodInfo.IsGenericMethod)
+			{
+				method = methodInfo.MakeGenericMethod(handlerType);
+				break;
+			}
+		}
+		iLGenerator.Emit(OpCodes.Call, method);
+		iLGenerator.Emit(OpCodes.Stloc, local);
+		iLGenerator.Emit(OpCodes.Ldloc, local);
+		iLGenerator.Emit(OpCodes.Ldloc, local2);
+		// The two Ceq steps compute "exchange result != snapshot"; a true value means another
+		// thread wrote the field first, so control loops back to the label and recombines from the
+		// newer value.
+		iLGenerator.Emit(OpCodes.Ceq);
+		iLGenerator.Emit(OpCodes.Ldc_I4_0);
+		iLGenerator.Emit(OpCodes.Ceq);
+		iLGenerator.Emit(OpCodes.Stloc, local4);
+		iLGenerator.Emit(OpCodes.Ldloc, local4);
+		iLGenerator.Emit(OpCodes.Brtrue_S, label);
+		iLGenerator.Emit(OpCodes.Ret);
+		return methodBuilder;
+	}
+
+	/// <summary>
+	/// Defines the remove accessor; its parameter type comes from the event declaration, while the
+	/// locals and exchange use the handler type.
+	/// </summary>
+	private MethodBuilder DefineEventRemover(TypeBuilder typeBuilder, Torbetix.Ast.ConstructEvent constructEvent, FieldBuilder field, System.Type handlerType)
+	{
+		MethodBuilder methodBuilder = typeBuilder.DefineMethod("remove_" + constructEvent.Name, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName);
+		methodBuilder.SetParameters(constructEvent.EventHandlerType);
+		ILGenerator iLGenerator = methodBuilder.GetILGenerator();
+		LocalBuilder local = iLGenerator.DeclareLocal(handlerType);
+		LocalBuilder local2 = iLGenerator.DeclareLocal(handlerType);
+		LocalBuilder local3 = iLGenerator.DeclareLocal(handlerType);
+		LocalBuilder local4 = iLGenerator.DeclareLocal(typeof(bool));
+		// Mirror of the adder body with Delegate.Remove in place of Combine; removing a handler
+		// that was never added leaves the field unchanged, and the retry loop still ends after one
+		// pass.
+		iLGenerator.Emit(OpCodes.Ldarg_0);
+		iLGenerator.Emit(OpCodes.Ldfld, field);
+		iLGenerator.Emit(OpCodes.Stloc, local);
+		Label label = iLGenerator.DefineLabel();
+		iLGenerator.MarkLabel(label);
+		iLGenerator.Emit(OpCodes.Ldloc, local);
+		iLGenerator.Emit(OpCodes.Stloc, local2);
+		iLGenerator.Emit(OpCodes.Ldloc, local2);
+		iLGenerator.Emit(OpCodes.Ldarg_1);
+		iLGenerator.Emit(OpCodes.Call, typeof(System.Delegate).GetMethod("Remove", new System.Type[2]
+		{
+			typeof(System.Delegate),
+			typeof(System.Delegate)
+		}));
+		iLGenerator.Emit(OpCodes.Castclass, handlerType);
+		iLGenerator.Emit(OpCodes.Stloc, local3);
+		iLGenerator.Emit(OpCodes.Ldarg_0);
+		iLGenerator.Emit(OpCodes.Ldflda, field);
+		iLGenerator.Emit(OpCodes.Ldloc, local3);
+		iLGenerator.Emit(OpCodes.Ldloc, local2);
+		MethodInfo method = typeof(System.Threading.Interlocked).GetMethod("CompareExchange", new System.Type[3]
+		{
+			handlerType.MakeByRefType(),
+			handlerType,
+			handlerType
+		});
+		// As in the adder, the generic CompareExchange<T> closed over the handler type replaces
+		// the non-generic lookup.
+		System.Reflection.MethodInfo[] methods = typeof(System.Threading.Interlocked).GetMethods();
+		foreach (System.Reflection.MethodInfo methodInfo in methods)
+		{
+			if (methodInfo.Name == "CompareExchange" && methodInfo.IsGenericMethod)
+			{
+				method = methodInfo.MakeGenericMethod(handlerType);
+				break;
+			}
+		}
+		iLGenerator.Emit(OpCodes.Call, method);
+		iLGenerator.Emit(OpCodes.Stloc, local);
+		iLGenerator.Emit(OpCodes.Ldloc, local);
+		// Ldloc_1 is the same slot as local2, the snapshot, because the four locals were declared
+		// in order and take indices 0 through 3.
+		iLGenerator.Emit(OpCodes.Ldloc_1);
+		iLGenerator.Emit(OpCodes.Ceq);
+		iLGenerator.Emit(OpCodes.Ldc_I4_0);
+		iLGenerator.Emit(OpCodes.Ceq);
+		iLGenerator.Emit(OpCodes.Stloc, local4);
+		iLGenerator.Emit(OpCodes.Ldloc, local4);
+		iLGenerator.Emit(OpCodes.Brtrue_S, label);
+		iLGenerator.Emit(OpCodes.Ret);
+		return methodBuilder;
+	}
+
+	/// <summary>
+	/// Defines getter, setter and property metadata for each script property and registers the
+	/// accessors so their bodies can be emitted later.
+	/// </summary>
+	internal void DefineProperties(List<Torbetix.Ast.PropertyProcedure> properties, TypeContext definedType)
+	{
+		TypeBuilder t = definedType.Builder;
+		List<ProcedureContext> propList = definedType.GetProcedures();
+		foreach (Torbetix.Ast.PropertyProcedure item in properties)
+		{
+			// Script access modifiers map to CLR visibility; any other modifier stays Public.
+			MethodAttributes methodAttributes = MethodAttributes.Public;
+			switch (item.Modifier)
+			{
+			case Torbetix.Ast.AccessModifiers.Private:
+				methodAttributes = MethodAttributes.Private;
+				break;
+			case Torbetix.Ast.AccessModifiers.Internal:
+				methodAttributes = MethodAttributes.Assembly;
+				break;
+			case Torbetix.Ast.AccessModifiers.Protected:
+				methodAttributes = MethodAttributes.Family;
+				break;
+			}
+			MethodAttributes attributes = methodAttributes;
+			// Non-private members outside the global class are virtual so derived script classes
+			// can override them; interface members are also abstract.
+			if (item.Modifier != Torbetix.Ast.AccessModifiers.Private && !((Torbetix.TypeModel.PType)item.Construct).IsGlobalClass)
+			{
+				if (((Torbetix.TypeModel.PType)item.Construct).IsInterface)
+				{
+					attributes |= MethodAttributes.Abstract;
+				}
+				attributes |= MethodAttributes.Virtual;
+			}
+			System.Type returnType = ToClrType(item.ValueType);
+			List<System.Type> parameterTypes = new List<System.Type>();
+			if (item.Getter is not null)
+			{
+				Torbetix.Ast.Procedure getter = item.Getter;
+				// A getter with no declared return type returns object.
+				if (((Torbetix.TypeModel.手順定義)getter).ReturnValueType is null)
+				{
+					returnType = WKTypes.Object;
+				}
+				ProcedureContext item2 = new ProcedureContext(getter, definedType);
+				propList.Add(item2);
+				attributes |= MethodAttributes.SpecialName;
+				// NewSlot is added when the base type has no property of the same name, so the
+				// accessor starts a new virtual slot instead of overriding.
+				if (((Torbetix.TypeModel.PType)getter.Construct).InheritType is not null)
+				{
+					if (((Torbetix.TypeModel.PType)getter.Construct).InheritType.TryGetPropertyInfo(getter.VerbName, out IPPropertyInfo ipPropertyInfo))
+					{
+						if (ipPropertyInfo.ValueType is null)
+						{
+							returnType = ToClrType(ipPropertyInfo.ValueType);
+						}
+						else if (((Torbetix.TypeModel.手順定義)getter).ReturnValueType is not null && !ipPropertyInfo.ValueType.IsAssignable(ipPropertyInfo.ValueType))
+						{
+							ReportCompileError(BuildStrings.abn(), BuildStrings.aba() + ((Torbetix.TypeModel.IPMemberInfo)ipPropertyInfo).Name + BuildStrings.abo(), definedType, getter.Range);
+							attributes |= MethodAttributes.NewSlot;
+						}
+					}
+					else
+					{
+						attributes |= MethodAttributes.NewSlot;
+					}
+				}
+				else
+				{
+					attributes |= MethodAttributes.NewSlot;
+				}
+				// The accessor name uses the getter's UniqueName with the get_ prefix, and it
+				// takes no parameters.
+				MethodBuilder methodBuilder = t.DefineMethod("get_" + ((Torbetix.TypeModel.手順定義)getter).UniqueName, attributes, returnType, parameterTypes.ToArray());
+				methodBuilder.InitLocals = true;
+				procedureMethods.Add(getter, methodBuilder);
+			}
+			if (item.Setter is not null)
+			{
+				// The setter shares the attribute set built so far, including any flags the getter
+				// added.
+				Torbetix.Ast.Procedure setter = item.Setter;
+				attributes |= MethodAttributes.SpecialName;
+				ProcedureContext item3 = new ProcedureContext(setter, definedType);
+				propList.Add(item3);
+				if (((Torbetix.TypeModel.PType)setter.Construct).InheritType is not null)
+				{
+					if (!((Torbetix.TypeModel.PType)setter.Construct).InheritType.TryGetPropertyInfo(setter.VerbName, out var _))
+					{
+						attributes |= MethodAttributes.NewSlot;
+					}
+				}
+				else
+				{
+					attributes |= MethodAttributes.NewSlot;
+				}
+				// The setter's single parameter has the property's value type, and the special
+				// variable 値 is bound to argument index 1, since index 0 is the instance.
+				parameterTypes.Add(ToClrType(((Torbetix.TypeModel.手順定義)setter).ReturnValueType));
+				Torbetix.Ast.PArgVariable specialVariable = setter.GetSpecialVariable("値", true);
+				item3.ArgumentIndices.Add(specialVariable, 1);
+				MethodBuilder methodBuilder2 = t.DefineMethod("set_" + ((Torbetix.TypeModel.手順定義)setter).UniqueName, attributes, typeof(void), parameterTypes.ToArray());
+				methodBuilder2.InitLocals = true;
+				procedureMethods.Add(setter, methodBuilder2);
+			}
+			// The property's own type may be adjusted from the base type's matching property
+			// before the PropertyBuilder is created.
+			if (((Torbetix.TypeModel.PType)item.Construct).InheritType is not null && ((Torbetix.TypeModel.PType)item.Construct).InheritType.TryGetPropertyInfo(item.Name, out IPPropertyInfo info) && info.ValueType is null)
+			{
+				returnType = ToClrType(info.ValueType);
+			}
+			// Properties are defined without index parameters, so every script property is a plain
+			// non-indexed property.
+			PropertyBuilder propertyBuilder = t.DefineProperty(item.Name, PropertyAttributes.None, returnType, System.Type.EmptyTypes);
+			if (item.Getter is not null)
+			{
+				propertyBuilder.SetGetMethod(GetProcedureMethod(item.Getter));
+			}
+			if (item.Setter is not null)
+			{
+				propertyBuilder.SetSetMethod(GetProcedureMethod(item.Setter));
+			}
+		}
+	}
+}
