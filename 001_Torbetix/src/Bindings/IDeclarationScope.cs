@@ -16,6 +16,6 @@ namespace Bindings
 		/// </summary>
 		PArgVariable FindArgument(string name);
 
-		Procedure CurrentProcedure { get; }
+		Procedure CurrentProcedure();
 	}
 }

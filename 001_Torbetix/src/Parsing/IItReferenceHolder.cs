@@ -4,11 +4,13 @@ namespace Parsing
 
 	internal interface IItReferenceHolder
 	{
-		IItReferedPhrase ItReferedPhrase { get; set; }
+		IItReferedPhrase ItReferedPhrase();
+
+		void ItReferedPhrase(IItReferedPhrase value);
 
 		/// <summary>
 		/// Lets callers test for a referred phrase without reading it.
 		/// </summary>
-		bool HasItReferedPhrase { get; }
+		bool HasItReferedPhrase();
 	}
 }

@@ -15,6 +15,6 @@ namespace Parsing
 
 		bool TryResolveProcedure(string name, out Procedure procedure);
 
-		Construct Construct { get; }
+		Construct Construct();
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 
-using Torbetix.ComponentModel.Design;
 
 namespace Torbetix
 {

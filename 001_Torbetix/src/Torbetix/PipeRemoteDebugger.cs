@@ -51,7 +51,7 @@ namespace Torbetix
             return observer.Break(codeRange);
         }
 
-        public void SetScope(IInspectorScope scope)
+        public void SetScope(InspectorScope scope)
         {
             // パイプに流せるのは文字列とXMLシリアライザブルなクラス他のみなのでスルー。
             observer.SetScope(scope);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Torbetix.Ast;
 using System;
-using Torbetix.Compilation;
 
 namespace Torbetix
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using App.Invocation;
 
-using Torbetix.ComponentModel;
 
 namespace Torbetix
 {

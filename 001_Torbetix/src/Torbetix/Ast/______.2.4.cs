@@ -19,7 +19,7 @@ namespace Torbetix.Ast
 			// referent are not seen.
 			if( context is IItReferenceHolder )
 			{
-				IItReferedPhrase match = (context as IItReferenceHolder).ItReferedPhrase;
+				IItReferedPhrase match = (context as IItReferenceHolder).ItReferedPhrase();
 				if( match != null )
 				{
 					// _Type stays null when the context has no referent, and GetPType then returns

@@ -32,7 +32,7 @@ namespace Torbetix.Ast
         internal override void BindContext(IVariableTable context)
         {
             if (context is IItReferenceHolder)
-                _ItReferedPhrase = (context as IItReferenceHolder).ItReferedPhrase;
+                _ItReferedPhrase = (context as IItReferenceHolder).ItReferedPhrase();
             else _ItReferedPhrase = null;
 
             // This marks the referent as used so its owner can tell that it was referred to by
