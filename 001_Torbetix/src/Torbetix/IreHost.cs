@@ -6,7 +6,7 @@ namespace Torbetix
     /// スクリプトを実行するホスト（ScriptEngine、QualetroCallSite）の基本クラスです。
     /// 登録されたサービスを型で取り出せます。
     /// </summary>
-    public abstract class IreHost : IIreServiceContainer
+    public abstract class IreHost
     {
         /// <summary>
         /// 登録されたサービス（登録順）
