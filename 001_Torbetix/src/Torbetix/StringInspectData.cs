@@ -1,3 +1,5 @@
+using Torbetix.TypeModel;
+
 namespace Torbetix;
 
 /// <summary>
@@ -10,6 +12,17 @@ public class StringInspectData : IInspectData
 	internal StringInspectData(string data)
 	{
 		this.Data = data;
+	}
+
+	/// <summary>
+	/// 値の型
+	/// </summary>
+	public readonly PType ProduireType;
+
+	internal StringInspectData(string data, PType type)
+		: this(data)
+	{
+		this.ProduireType = type;
 	}
 
 	public string Title
