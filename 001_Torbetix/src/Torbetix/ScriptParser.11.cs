@@ -743,6 +743,13 @@ namespace Torbetix
 			}
 		}
 
+		/// <summary>
+		/// 解析の終わりまで解決を待つ項目の目印です。
+		/// </summary>
+		internal interface IDeferredItem
+		{
+		}
+
 		internal struct DeferredUnknownItem : IDeferredItem
 		{
 			internal IUnknownToken Token;

@@ -145,9 +145,9 @@ namespace Torbetix.Ast
             get { return this.Condition.TextLength;  }
         }
 
-        public Torbetix.Ast.PhraseTypes PhraseType
+        public PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.CaseIf; }
+            get { return PhraseTypes.CaseIf; }
         }
     }
 

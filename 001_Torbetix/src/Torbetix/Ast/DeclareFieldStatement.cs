@@ -34,7 +34,7 @@ namespace Torbetix.Ast
             get { return this._IsStatic; }
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
             get
             {

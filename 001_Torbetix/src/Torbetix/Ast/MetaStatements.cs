@@ -20,7 +20,7 @@ namespace Torbetix.Ast
             get { return this.sentence; }
         }
 
-        public abstract Torbetix.Ast.PhraseTypes PhraseType
+        public abstract PhraseTypes PhraseType
         {
             get;
         }
@@ -70,7 +70,7 @@ namespace Torbetix.Ast
 
         public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.ImportResourceStatement; }
+            get { return PhraseTypes.ImportResourceStatement; }
         }
     }
 
@@ -87,7 +87,7 @@ namespace Torbetix.Ast
         }
         public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.ImportAssemblyStatement; }
+            get { return PhraseTypes.ImportAssemblyStatement; }
         }
     }
 
@@ -108,7 +108,7 @@ namespace Torbetix.Ast
 
         public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.ImportStatement; }
+            get { return PhraseTypes.ImportStatement; }
         }
 
         public string GetHintUrl()
@@ -133,7 +133,7 @@ namespace Torbetix.Ast
         {
             // Reports the same kind as ImportStatement, so code switching on PhraseType cannot
             // tell the two apart.
-            get { return Torbetix.Ast.PhraseTypes.ImportStatement; }
+            get { return PhraseTypes.ImportStatement; }
         }
     }
 
@@ -155,7 +155,7 @@ namespace Torbetix.Ast
         }
         public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.参照する文; }
+            get { return PhraseTypes.参照する文; }
         }
     }
 

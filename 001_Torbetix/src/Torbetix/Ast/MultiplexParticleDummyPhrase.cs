@@ -27,9 +27,9 @@ namespace Torbetix.Ast
                 return this.PhrasesArray;
             }
         }
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.MultipleParticleDummy; }
+            get { return PhraseTypes.MultipleParticleDummy; }
         }
 
         public readonly List<Torbetix.Ast.IPhrase> Elements = new List<Torbetix.Ast.IPhrase>();

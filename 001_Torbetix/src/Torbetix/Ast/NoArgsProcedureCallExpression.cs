@@ -88,11 +88,11 @@ namespace Torbetix.Ast
             return this.rt.ReturnValueType;
         }
 
-        public Torbetix.Ast.PhraseTypes PhraseType
+        public PhraseTypes PhraseType
         {
             get
             {
-                return Torbetix.Ast.PhraseTypes.NoArgsProcedureCallExpression;
+                return PhraseTypes.NoArgsProcedureCallExpression;
             }
         }
     }

@@ -59,11 +59,11 @@ namespace Torbetix.Ast
             }
         }
 
-        public Torbetix.Ast.PhraseTypes PhraseType
+        public PhraseTypes PhraseType
         {
             get
             {
-                return Torbetix.Ast.PhraseTypes.ParseErrorStatements;
+                return PhraseTypes.ParseErrorStatements;
             }
         }
 

@@ -91,12 +91,12 @@ namespace Torbetix.Ast
         }
 
         /// <summary>
-        /// 文の種類を取得します。(常に「Torbetix.Ast.PhraseTypes.複文句」)
+        /// 文の種類を取得します。(常に「PhraseTypes.複文句」)
         /// </summary>
-        ///<returns>「Torbetix.Ast.PhraseTypes.複文句」</returns>
+        ///<returns>「PhraseTypes.複文句」</returns>
 		public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.複文句; }
+            get { return PhraseTypes.複文句; }
         }
 
         /// <summary>

@@ -52,9 +52,9 @@ namespace Torbetix.Ast
             get { return this.Expression; }
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.ProcessAndAssignStatement; }
+            get { return PhraseTypes.ProcessAndAssignStatement; }
         }
 
         public override String ToString()

@@ -72,9 +72,9 @@ namespace Torbetix.Ast
             get { return 末尾.CompareType; }
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.SwitchConditionPhrase; }
+            get { return PhraseTypes.SwitchConditionPhrase; }
         }
 
         public override string ToString()

@@ -57,7 +57,7 @@ namespace Torbetix.Ast
 
         public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.TypeOfCondition; }
+            get { return PhraseTypes.TypeOfCondition; }
         }
 
         public override PType GetPType()

@@ -51,9 +51,9 @@ namespace Torbetix.Ast
             }
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.否定条件句; }
+            get { return PhraseTypes.否定条件句; }
         }
 
         public override IPhrase[] Phrases

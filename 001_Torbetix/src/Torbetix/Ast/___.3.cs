@@ -129,9 +129,9 @@ namespace Torbetix.Ast
             }
         }
 
-        public Torbetix.Ast.PhraseTypes PhraseType
+        public PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.もし文; }
+            get { return PhraseTypes.もし文; }
         }
 
         public override String ToString()

@@ -49,9 +49,9 @@ namespace Torbetix.Ast
             get { return this.BasePhrase.Text; }
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.定型句; }
+            get { return PhraseTypes.定型句; }
         }
 
         /// <summary>

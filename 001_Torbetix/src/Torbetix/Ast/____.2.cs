@@ -29,7 +29,7 @@ namespace Torbetix.Ast
         {
             get 
             {
-                return Torbetix.Ast.PhraseTypes.変える文; 
+                return PhraseTypes.変える文; 
             }
         }
     }

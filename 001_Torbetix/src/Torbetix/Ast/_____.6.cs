@@ -40,7 +40,7 @@ namespace Torbetix.Ast
 
         public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.複文条件句; }
+            get { return PhraseTypes.複文条件句; }
         }
 
         internal 複文条件句(Torbetix.Ast.複文句 phrase, IPhrase rightPhrase, OperatorTypes type, IPhrase[] phrases)

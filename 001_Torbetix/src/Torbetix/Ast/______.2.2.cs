@@ -37,12 +37,12 @@ namespace Torbetix.Ast
         }
 
         /// <summary>
-        /// 文句の種類を表現する「n:Torbetix.Ast.PhraseTypes」列挙体の値の1つです。
+        /// 文句の種類を表現する「n:PhraseTypes」列挙体の値の1つです。
         /// </summary>
         ///<returns>常に | ネット型名句 |</returns>
 		public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.ネット型名句; }
+            get { return PhraseTypes.ネット型名句; }
         }
 
         /// <summary>

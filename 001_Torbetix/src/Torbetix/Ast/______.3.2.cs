@@ -76,7 +76,7 @@ namespace Torbetix.Ast
             return null;
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType { get { return Torbetix.Ast.PhraseTypes.列挙体定義文; } }
+        public override PhraseTypes PhraseType { get { return PhraseTypes.列挙体定義文; } }
 
         public override IPhrase[] Phrases
         {

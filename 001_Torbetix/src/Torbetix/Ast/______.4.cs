@@ -20,9 +20,9 @@ namespace Torbetix.Ast
             get { return this._Text; }
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.スニペット文; }
+            get { return PhraseTypes.スニペット文; }
         }
     }
 }

@@ -79,7 +79,7 @@ namespace Torbetix.Ast
 
         public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.日本語条件句; }
+            get { return PhraseTypes.日本語条件句; }
         }
 
         public override PType GetPType()

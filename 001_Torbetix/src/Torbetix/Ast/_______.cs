@@ -19,11 +19,11 @@ namespace Torbetix.Ast
             this._空白 = 空白;
         }
 
-        public Torbetix.Ast.PhraseTypes PhraseType
+        public PhraseTypes PhraseType
         {
             get
             {
-                return Torbetix.Ast.PhraseTypes.インデント空白;
+                return PhraseTypes.インデント空白;
             }
         }
 

@@ -109,11 +109,11 @@ namespace Torbetix.Ast
             }
         }
 
-        public Torbetix.Ast.PhraseTypes PhraseType
+        public PhraseTypes PhraseType
         {
             get
             {
-                return Torbetix.Ast.PhraseTypes.アノテーション文;
+                return PhraseTypes.アノテーション文;
             }
         }
 

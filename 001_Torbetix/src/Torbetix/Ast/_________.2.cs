@@ -28,12 +28,12 @@ namespace Torbetix.Ast
         }
 
         /// <summary>
-        /// 文句の種類を取得します。常に「|Torbetix.Ast.PhraseTypes.ジェネリック型名句|」を結果として返します。 
+        /// 文句の種類を取得します。常に「|PhraseTypes.ジェネリック型名句|」を結果として返します。 
         /// </summary>
-        ///<returns>常に | Torbetix.Ast.PhraseTypes.ジェネリック型名句 |</returns>
+        ///<returns>常に | PhraseTypes.ジェネリック型名句 |</returns>
 		public override PhraseTypes PhraseType
         {
-            get { return Torbetix.Ast.PhraseTypes.ジェネリック型名句; }
+            get { return PhraseTypes.ジェネリック型名句; }
         }
 
         public ジェネリック型名句(IPhrase typeName ,IPhrase[] phrases)

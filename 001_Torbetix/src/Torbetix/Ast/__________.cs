@@ -31,10 +31,10 @@ namespace Torbetix.Ast
             get { return this._末尾; }
         }
 
-        public override Torbetix.Ast.PhraseTypes PhraseType
+        public override PhraseTypes PhraseType
         {
             // Overrides the base kind so callers can tell the tailed form apart.
-            get { return Torbetix.Ast.PhraseTypes.末尾付き日本語条件句; }
+            get { return PhraseTypes.末尾付き日本語条件句; }
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace Torbetix.Ast
+{
+    /// <summary>
+    /// 代入先になれる句のインターフェースです。
+    /// </summary>
+    public interface IAssignablePhrase : IPhrase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torbetix.Ast
+{
+    /// <summary>
+    /// 定数を表す句のインターフェースです。
+    /// </summary>
+    public interface IConstantPhrase : IPhrase
+    {
+    }
+}
