@@ -1,4 +1,3 @@
-using Torbetix.記録;
 using System.Resources;
 
 namespace Torbetix;

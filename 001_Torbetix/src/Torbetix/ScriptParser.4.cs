@@ -5,8 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using Torbetix.Ast;
-using Torbetix.Interpriter;
-using Torbetix.I18N;
 using Torbetix.TypeModel;
 using System.IO.Pipes;
 using Parsing;

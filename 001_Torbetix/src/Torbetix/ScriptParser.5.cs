@@ -7,8 +7,6 @@ using Fragments;
 using Bindings;
 using App.Invocation;
 using Torbetix.Ast;
-using Torbetix.Ast.Expressions;
-using Torbetix.ParseModel;
 using Torbetix.TypeModel;
 using static Torbetix.Ast.Construct;
 

@@ -2,16 +2,12 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Torbetix.Ast;
-using 形態素;
 using Torbetix.TypeModel;
 using Parsing;
 using Bindings;
 using App.Invocation;
-using 区;
 using System.Diagnostics.CodeAnalysis;
 using Torbetix.CoreLibrary;
-using Torbetix.ExpressionTransition;
-using Torbetix.ExceptionPass;
 using Fragments;
 
 namespace Torbetix {

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using aldara.reflecto;
 
 namespace Torbetix.Ast
 {

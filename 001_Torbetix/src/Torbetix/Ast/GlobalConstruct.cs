@@ -1,7 +1,4 @@
 using Renvanor;
-using Torbetix.Model;
-using Torbetix.Model.Debug;
-using Torbetix.Model.Native;
 using Torbetix.TypeModel;
 
 namespace Torbetix.Ast

@@ -44,6 +44,6 @@ namespace Torbetix.Ast
         /// <summary>
         /// Subclasses compute the final type from the element type token.
         /// </summary>
-        internal abstract void ResolveType(a.p context);
+        internal abstract void ResolveType(App.Invocation.IVariableTable context);
     }
 }

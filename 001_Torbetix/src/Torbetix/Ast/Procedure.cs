@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System;
 using System.Text;
-using Torbetix.Model;
-using Torbetix.Model.Debug;
-using Torbetix.Model.Native;
 using Torbetix.TypeModel;
 
 using System.Diagnostics;

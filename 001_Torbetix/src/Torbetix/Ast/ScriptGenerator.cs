@@ -1,9 +1,6 @@
 using System;
 
-using Torbetix.ExMine;
 using Torbetix.TypeModel;
-using Torbetix.Targets;
-using Torbetix.Targets.Builtin;
 using Bindings;
 
 namespace Torbetix.Ast

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Torbetix.TypeModel;
-using Renvanor.Utilities;
 
 namespace Torbetix.Ast
 {

@@ -1,5 +1,4 @@
 using System;
-using Torbetix.ComponentModel;
 using Torbetix.TypeModel;
 
 #nullable enable
@@ -56,6 +55,18 @@ namespace Torbetix.Ast
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// 手順名のうち最初の区切りより前を古い名前とみなして名称変更します。
+        /// </summary>
+        public bool Rename(INamedElement namedElement)
+        {
+            string verbName = _procedure.VerbName;
+            int first = verbName.IndexOf(qo.rw.BJ());
+            int second = verbName.IndexOf(qo.rw.aW());
+            int index = first < 0 || (second >= 0 && second < first) ? second : first;
+            return index > 0 && Rename(verbName.Substring(0, index), namedElement);
         }
 
         /// <summary>

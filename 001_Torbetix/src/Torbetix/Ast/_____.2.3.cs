@@ -1,6 +1,5 @@
 using System;
 using Torbetix.TypeModel;
-using Renvanor.Utilities;
 
 namespace Torbetix.Ast
 {

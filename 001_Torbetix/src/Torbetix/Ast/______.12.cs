@@ -18,7 +18,7 @@ namespace Torbetix.Ast
             m_kind = kind;
         }
 
-        internal override void ResolveType(a.p context)
+        internal override void ResolveType(App.Invocation.IVariableTable context)
         {
             PType produireType = produireTypeToken!.ProduireType;
             // Requires the element token to be resolved already, since its type is read here.
@@ -39,11 +39,11 @@ namespace Torbetix.Ast
         /// Creates a generic type from the element type and registers its verbs in the context. It
         /// does not set produireType.
         /// </summary>
-        internal override void ResolveType(a.p context)
+        internal override void ResolveType(App.Invocation.IVariableTable context)
         {
             PType produireType = produireTypeToken!.ProduireType;
             PTypeGenerics pTypeGenerics = ((PNamespacePlugin)配列形.anc.Namespace!).CreateGenericType(produireType, this.汎用種類);
-            context.C().References.AddVerbs(pTypeGenerics);
+            context.CurrentFile().References.AddVerbs(pTypeGenerics);
         }
     }
 }

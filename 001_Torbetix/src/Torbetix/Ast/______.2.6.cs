@@ -1,4 +1,3 @@
-using aldara.reflecto;
 using static Torbetix.Ast.括弧字句;
 
 namespace Torbetix.Ast
