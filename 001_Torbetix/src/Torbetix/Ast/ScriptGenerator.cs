@@ -1540,7 +1540,7 @@ namespace Torbetix.Ast
 			// Operators inside a binary expression are split by type into condition operator,
 			// operator or if-structure categories. This differs from how the same tokens are
 			// coloured when written on their own.
-			foreach (IPhrase ph in (statement as 二項演算式).yk)
+			foreach (IPhrase ph in (statement as 二項演算式).Phrases)
 			{
 				switch (ph.PhraseType)
 				{
