@@ -179,7 +179,7 @@ namespace Renvanor
             return result;
         }
 
-        public bool CanOutputFrom(Type type)
+        public bool CanConvert(Type type, Type toType)
         {
             return type == WKTypes.String
                 || type == WKTypes.Int
@@ -194,7 +194,7 @@ namespace Renvanor
         /// <summary>
         /// Tries the array or string conversion first, then falls back to the value's string form.
         /// </summary>
-        public bool TryCast(IProduireValue pValue, PType ptype, out IProduireValue result)
+        public bool Cast(IProduireValue pValue, PType ptype, out IProduireValue result)
         {
             if (ptype == 色情報.pType)
             {

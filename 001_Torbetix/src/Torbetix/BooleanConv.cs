@@ -24,7 +24,7 @@ namespace Torbetix
             }
         }
 
-        public bool CanOutputFrom(Type type)
+        public bool CanConvert(Type type, Type toType)
         {
             return typeof(数値).IsAssignableFrom(type) || typeof(文字列).IsAssignableFrom(type);
         }
@@ -34,7 +34,7 @@ namespace Torbetix
             return false;
         }
 
-        public bool TryCast(IProduireValue pValue, Torbetix.TypeModel.PType ptype, out IProduireValue result)
+        public bool Cast(IProduireValue pValue, Torbetix.TypeModel.PType ptype, out IProduireValue result)
         {
             result = null;
             return false;

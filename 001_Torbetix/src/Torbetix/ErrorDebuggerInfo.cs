@@ -1,3 +1,4 @@
+using System;
 using Torbetix.Ast;
 
 namespace Torbetix;

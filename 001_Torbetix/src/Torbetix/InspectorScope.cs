@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Torbetix.Ast;
 using App.Invocation;
 

@@ -1,5 +1,4 @@
 using Torbetix.CoreLibrary;
-using Torbetix.IL;
 using Torbetix.TypeModel;
 using System;
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Collections;
 using Torbetix.TypeModel;
 
@@ -110,7 +112,7 @@ public class 多次元配列<T> : 配列形
 	public override int 個数 => RawArray.Length;
 
 	public override object Clone() => RawArray.Clone();
-	internal override IList AsList() => RawArray;
+	internal override IList AsRawList() => RawArray;
 
 	[自分を]
 	[動詞("埋める")]
@@ -242,9 +244,9 @@ public class 多次元配列<T> : 配列形
 
 	/// <summary>
 	/// Flattens into a one-dimensional array in row-major order; the companion
-	/// A&lt;TItem&gt;(TItem[]) writes back in the same order, so the two round-trip.
+	/// SetFromTypedArray&lt;TItem&gt;(TItem[]) writes back in the same order, so the two round-trip.
 	/// </summary>
-	internal override TItem[] A<TItem>()
+	internal override TItem[] ToTypedArray<TItem>()
 	{
 		int count = RawArray.Length;
 		TItem[] arr = new TItem[count];
@@ -300,13 +302,13 @@ public class 多次元配列<T> : 配列形
 			}
 			num++;
 		}
-		return ((配列<IProduireValue>)levels[0]).A<IProduireValue>();
+		return ((配列<IProduireValue>)levels[0]).ToTypedArray<IProduireValue>();
 	}
 
 	/// <summary>
 	/// Reads a in row-major order, so a must hold at least 個数 elements or the indexing throws.
 	/// </summary>
-	internal override void A<TItem>(TItem[] a)
+	internal override void SetFromTypedArray<TItem>(TItem[] a)
 	{
 		int numdimensions = RawArray.Rank;
 		int[] index = new int[numdimensions];
@@ -326,7 +328,7 @@ public class 多次元配列<T> : 配列形
 	/// a is read at the same indices as RawArray, so it must have the same rank and at least the
 	/// same length in each dimension.
 	/// </summary>
-	internal override void A(Array a)
+	internal override void SetFromArray(Array a)
 	{
 		int numdimensions = RawArray.Rank;
 		int[] index = new int[numdimensions];
@@ -365,10 +367,10 @@ public class 多次元配列<T> : 配列形
 	/// <summary>
 	/// Sorts by flattening, sorting the flat copy and writing it back in the same row-major order.
 	/// </summary>
-	internal override void A<TItem>(IComparer<TItem> a)
+	internal override void SortWith<TItem>(IComparer<TItem> a)
 	{
-		TItem[] array = this.A<TItem>();
+		TItem[] array = this.ToTypedArray<TItem>();
 		Array.Sort(array, a);
-		this.A<TItem>(array);
+		this.SetFromTypedArray<TItem>(array);
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using Parsing;
 using Torbetix.CoreLibrary;
-using Torbetix.CoreLibrary.VM;
 using Torbetix.TypeModel;
 
 namespace Torbetix.CoreLibrary;
