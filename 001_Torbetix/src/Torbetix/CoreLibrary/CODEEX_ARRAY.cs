@@ -1,7 +1,5 @@
 using Parsing;
 using App.Invocation;
-using Torbetix.PhraseMatch.KeywordGroups;
-using Torbetix.PlatForms;
 using Torbetix.TypeModel;
 using Torbetix.TypeModel.ArraryType.Collection;
 using Torbetix.TypeModel.ArraryType.Collection.Interface;

@@ -1,6 +1,4 @@
 using Parsing;
-using Torbetix.PhraseMatch.KeywordGroups;
-using Torbetix.PlatForms;
 using Torbetix.TypeModel;
 using Torbetix.TypeModel.ArraryType.Collection;
 using Torbetix.TypeModel.ArraryType.Collection.Interface;
