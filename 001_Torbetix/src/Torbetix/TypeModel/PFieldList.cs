@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Torbetix.TypeModel
+{
+    /// <summary>
+    /// フィールドの一覧
+    /// </summary>
+    public class PFieldList : List<IPField>, IPFieldList
+    {
+    }
+}

@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+
+namespace Torbetix.TypeModel
+{
+    /// <summary>
+    /// 完全な名称から名前空間を引ける名前空間の一覧
+    /// </summary>
+    public class PNamespaceCollection : Dictionary<string, IPNamespace>
+    {
+        /// <summary>
+        /// 名前空間を追加します。
+        /// </summary>
+        public void Add(IPNamespace pNamespace)
+        {
+            Add(pNamespace.FullName, pNamespace);
+        }
+
+        /// <summary>
+        /// 名前空間の一覧を返します。
+        /// </summary>
+        public IPNamespace[] GetList()
+        {
+            var list = new IPNamespace[Count];
+            Values.CopyTo(list, 0);
+            return list;
+        }
+
+        /// <summary>
+        /// プラグインの名前空間から、マネージ型に対応する型を探します。見つからなければnullを返します。
+        /// </summary>
+        public PType GetProduireType(System.Type type)
+        {
+            PType result;
+            TryGetType(type, out result);
+            return result;
+        }
+
+        /// <summary>
+        /// 読み込み済みのプラグインの名前空間から、マネージ型に対応する型を探します。
+        /// </summary>
+        public bool TryGetType(System.Type type, out PType pType)
+        {
+            foreach (var ns in Values)
+            {
+                var plugin = ns as PNamespacePlugin;
+                if (plugin != null)
+                {
+                    pType = plugin.GetProduireType(type);
+                    if (pType != null) return true;
+                }
+            }
+            pType = null;
+            return false;
+        }
+
+        /// <summary>
+        /// 基底型に対応する型を探します。基底型がなければfalseを返します。
+        /// </summary>
+        internal bool A(System.Type baseType, out PType pType)
+        {
+            if (baseType == null)
+            {
+                pType = null;
+                return false;
+            }
+            return TryGetType(baseType, out pType);
+        }
+
+        /// <summary>
+        /// 出力型への変換器を探します。
+        /// </summary>
+        public bool TryGetConverter(System.Type outputType, out IPConverter converter)
+        {
+            foreach (var ns in Values)
+            {
+                var plugin = ns as PNamespacePlugin;
+                if (plugin != null && plugin.TryGetConverter(outputType, out converter))
+                {
+                    return true;
+                }
+            }
+            converter = null;
+            return false;
+        }
+    }
+}
