@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 
 using App.Invocation;
 using Torbetix.Ast;
-using WKTypes = ScriptEngine.ReflectionCommons.WKTypes;
 
 namespace Torbetix.TypeModel
 {
