@@ -1,8 +1,6 @@
 using App.Invocation;
 using Torbetix.Ast;
 using Torbetix.CoreLibrary;
-using Torbetix.IO;
-using Torbetix.Refrection;
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
