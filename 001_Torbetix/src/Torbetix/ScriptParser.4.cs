@@ -129,7 +129,7 @@ namespace Torbetix
                         }
                     }
                 }
-                else if (blocks.Match<変数字句>())
+                else if (blocks.TryToken<変数字句>())
                 {
                     // 再宣言 「〜変数」
                     var x = blocks.GetToken() as 変数字句;
@@ -146,7 +146,7 @@ namespace Torbetix
 
                 if (variable != null)
                 {
-                    bool is_noun_array = blocks.Match<ExclamationToken>();
+                    bool is_noun_array = blocks.TryToken<ExclamationToken>();
                     {
                         if (is_noun_array)
                         {
@@ -373,21 +373,21 @@ namespace Torbetix
         /// <returns></returns>
         bool TryReadAccessModifier(TokenCursor blocks, out AccessModifiers modifier)
         {
-            if (!blocks.Match<AccessMarker>()) {
+            if (!blocks.TryToken<AccessMarker>()) {
                 modifier = AccessModifiers.None;
                 return false;
             }
 
-            if (blocks.Match<Ast.加算演算子>()) {
+            if (blocks.TryToken<Ast.加算演算子>()) {
                 modifier = AccessModifiers.Public;
             }
-            else if (blocks.Match<Ast.減算演算子>()) {
+            else if (blocks.TryToken<Ast.減算演算子>()) {
                 modifier = AccessModifiers.Private;
             }
-            else if (blocks.Match<TildeToken>()) {
+            else if (blocks.TryToken<TildeToken>()) {
                 modifier = AccessModifiers.Internal;
             }
-            else if (blocks.Match<SharpToken>()) {
+            else if (blocks.TryToken<SharpToken>()) {
                 modifier = AccessModifiers.Protected;
             }
             else {
@@ -467,7 +467,7 @@ namespace Torbetix
                 {
                     blocks.MoveNext();
                 }
-                else if (blocks.Match<Ast.コメント字句>())
+                else if (blocks.TryToken<Ast.コメント字句>())
                 {
                     blocks.MoveNext();
                 }
@@ -580,7 +580,7 @@ namespace Torbetix
                         this.ParseNamespaceBlock(scope.CurrentFile(), blocks, scope, code);
                         blocks.MoveNext();
                     }
-                    else if (blocks.Match<助詞字句>())
+                    else if (blocks.TryToken<助詞字句>())
                     {
                         code.Add(new 実補語句(phrase, blocks.GetToken() as 助詞字句));
                         blocks.MoveNext();
@@ -945,7 +945,7 @@ namespace Torbetix
                     break;
                 }
 
-                if (blocks_.Match<Ast.コメント字句>())
+                if (blocks_.TryToken<Ast.コメント字句>())
                 {
                     blocks_.MoveNext();
                     continue;
@@ -966,7 +966,7 @@ namespace Torbetix
                     scope.SetChanged(false);
                     continue;
                 }
-                else if (blocks_.Match<種類字句>())
+                else if (blocks_.TryToken<種類字句>())
                 {
                     // 参照リストに登録
                     var t = blocks_.GetToken() as Ast.種類字句;

@@ -5,7 +5,7 @@ namespace Torbetix.Ast
     /// <summary>
     /// 末尾字句を伴う、日本語で表現された条件句を表します。
     /// </summary>
-    public class 末尾付き日本語条件句 : Torbetix.Ast.日本語条件句, Torbetix.Ast.IProduireClass
+    public class 末尾付き日本語条件句 : Torbetix.Ast.日本語条件句, IProduireClass
     {
         /// <summary>
         /// 是非などの末尾字句への参照を格納します。
