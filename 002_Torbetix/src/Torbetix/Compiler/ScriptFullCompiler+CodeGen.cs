@@ -2,10 +2,7 @@ using a;
 
 using App.Cli;
 
-using Torbetix.ApplicationServices;
 using Torbetix.Ast;
-using Torbetix.Diagnostics;
-using Torbetix.Runtime;
 using Torbetix.TypeModel;
 
 using System;

@@ -1,14 +1,6 @@
 using App.Cli;
-using CSUtil.Components;
-using CSUtil.CsPerformance;
-using MethodBodyReader;
 using Torbetix;
 using Torbetix.Ast;
-using Torbetix.Ast.HighLevelInternal;
-using Torbetix.Ast.HighLevelInternal.Iterate;
-using Torbetix.Compiler.Compatible;
-using Torbetix.Internal;
-using Torbetix.Interop;
 using Torbetix.TypeModel;
 using System;
 using System.Collections.Immutable;

@@ -1,7 +1,4 @@
 using App.Cli;
-using Commons;
-using Irelia;
-using Irelia.Elements;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
