@@ -706,7 +706,7 @@ namespace Torbetix.Compiler {
 			handleMethodBody.Emit(System.Reflection.Emit.OpCodes.Castclass, typeof(System.Exception));
 			handleMethodBody.Emit(System.Reflection.Emit.OpCodes.Stloc_0);
 			handleMethodBody.Emit(System.Reflection.Emit.OpCodes.Ldloc_0);
-			App.Cli.ArgumentEmitter.gl(handleMethodBody, typeof(Torbetix.Compiler.RuntimeHelper), a.BuildStrings.zu(), new System.Type[] { typeof(System.Exception) });
+			App.Cli.ArgumentEmitter.gl(handleMethodBody, typeof(Torbetix.RuntimeHelper), a.BuildStrings.zu(), new System.Type[] { typeof(System.Exception) });
 			handleMethodBody.Emit(System.Reflection.Emit.OpCodes.Ret);
 		}
 
