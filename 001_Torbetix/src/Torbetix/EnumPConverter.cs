@@ -1,7 +1,6 @@
 using Torbetix;
 using Torbetix.Ast;
 using Torbetix.CoreLibrary;
-using Torbetix.CoreLibrary.Singletons;
 using Torbetix.TypeModel;
 using System;
 

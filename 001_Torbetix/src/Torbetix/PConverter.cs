@@ -1008,7 +1008,7 @@ namespace Torbetix
                 pclass = PluginManager.GetProduireType(GetEnumType(managedType));
             }
 
-            if (pclass is PTypeEnumLib pType)
+            if (pclass is PTypeEnum pType)
             {
                 return _EnumFromString(pType, value);
             }

@@ -1,10 +1,7 @@
 using System;
 using Torbetix.CoreLibrary;
-using Torbetix.References;
-using Torbetix.Compilation;
 using Torbetix.Ast;
 using Torbetix.TypeModel;
-using Torbetix.Builtin;
 
 namespace Torbetix
 {

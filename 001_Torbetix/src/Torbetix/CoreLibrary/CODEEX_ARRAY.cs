@@ -1,9 +1,6 @@
 using Parsing;
 using App.Invocation;
 using Torbetix.TypeModel;
-using Torbetix.TypeModel.ArraryType.Collection;
-using Torbetix.TypeModel.ArraryType.Collection.Interface;
-using Torbetix.TypeModel.Attributes;
 
 namespace Torbetix.CoreLibrary
 {

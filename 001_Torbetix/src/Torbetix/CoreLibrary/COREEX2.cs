@@ -1,8 +1,5 @@
 using Parsing;
 using Torbetix.TypeModel;
-using Torbetix.TypeModel.ArraryType.Collection;
-using Torbetix.TypeModel.ArraryType.Collection.Interface;
-using Torbetix.TypeModel.Attributes;
 
 namespace Torbetix.CoreLibrary
 {

@@ -28,11 +28,11 @@ namespace Torbetix.CoreLibrary
         {
             type = pType;
 
-            // Only PTypeEnumLib exposes a managed enum type. For other PTypes the value is stored
+            // Only PTypeEnum exposes a managed enum type. For other PTypes the value is stored
             // as is and _enumType stays null.
-            if (pType is PTypeEnumLib)
+            if (pType is PTypeEnum)
             {
-                PTypeEnumLib t = (PTypeEnumLib)pType;
+                PTypeEnum t = (PTypeEnum)pType;
                 _value = Enum.ToObject(t.CorrespondType, enumValue);
                 _enumType = t.CorrespondType;
             }

@@ -137,6 +137,10 @@ namespace Torbetix.TypeModel
                     {
                         AddType(type);
                     }
+                    else if (type.IsPublic && type.IsEnum && type.IsDefined(typeof(列挙体Attribute), false) && !typeTable.ContainsKey(type))
+                    {
+                        AddEnumType(type);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -183,6 +187,18 @@ namespace Torbetix.TypeModel
         public PType AddType(Type type)
         {
             var pType = new PTypePlugin(type, this, false);
+            pType.GetTypeConverter();
+            typeTable[type] = pType;
+            types.Register(pType);
+            return pType;
+        }
+
+        /// <summary>
+        /// 列挙体をこの名前空間の型として登録します。
+        /// </summary>
+        public PType AddEnumType(Type type)
+        {
+            var pType = new PTypeEnum(type, this);
             pType.GetTypeConverter();
             typeTable[type] = pType;
             types.Register(pType);

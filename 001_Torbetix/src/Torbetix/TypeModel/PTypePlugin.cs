@@ -494,9 +494,9 @@ namespace Torbetix.TypeModel
 			}
 
 			var pop = bp as PObjectPlugin;
-			if (pop != null && pop.b() != null)
+			if (pop != null && pop.GetChildPlugins() != null)
 			{
-				foreach (PObjectPlugin sr in pop.b())
+				foreach (PObjectPlugin sr in pop.GetChildPlugins())
 				{
 					if (sr != null)
 					{
@@ -542,7 +542,7 @@ namespace Torbetix.TypeModel
 			var pop = bp as PObjectPlugin;
 			if (pop != null)
 			{
-				PObjectPlugin[] po = pop.b();
+				PObjectPlugin[] po = pop.GetChildPlugins();
 				if (po != null)
 				{
 					foreach (PObjectPlugin ptp in po)
@@ -1197,7 +1197,7 @@ namespace Torbetix.TypeModel
 				(ue as PEventInfoPlugin).AddEventHandler(pop.ManagedObject, wq);
 				return true;
 			}
-			PObjectPlugin[] array = pop.b();
+			PObjectPlugin[] array = pop.GetChildPlugins();
 			if (array != null)
 			{
 				foreach (PObjectPlugin ptp in array)
@@ -1246,7 +1246,7 @@ namespace Torbetix.TypeModel
 					// A perfect match ends the search; otherwise the matching indexer with the
 					// highest accuracy score wins, and a tie keeps the first. The base is asked
 					// only when nothing matched.
-					MatchState match = PTypeManaged.A(pipi.Parameters, parameters, out i);
+					MatchState match = PTypeManaged.MatchParameters(pipi.Parameters, parameters, out i);
 					if (match == MatchState.PerfectMatch)
 					{
 						selected = pipi;

@@ -460,7 +460,7 @@ namespace Torbetix.TypeModel
         {
             Assembly assembly = type.Assembly;
             // Host types not implementing the script class interface never map through plugins.
-            if (!WKTypes.IProduireClass.IsAssignableFrom(type)) return null;
+            if (!WKTypes.IProduireClass.IsAssignableFrom(type) && !type.IsEnum) return null;
             IPNamespace ns;
             if (!Plugins.TryGetValue(assembly.FullName, out ns))
             {

@@ -47,7 +47,7 @@ namespace Torbetix.TypeModel
             return true;
         }
 
-        internal override bool IsReservedVerbType(ReservedVerbs sMethodType)
+        internal override bool IsReservedVerb(ReservedVerbs sMethodType)
         {
             return this.VerbType == sMethodType;
         }
