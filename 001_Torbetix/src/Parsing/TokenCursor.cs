@@ -54,16 +54,16 @@ internal class TokenCursor
     /// <returns>解析できた場合はtrue、解析できなかった場合はfalse。</returns>
     public bool ReadNext()
     {
-        // Clearing the token first stops ReadToken from moving past it, so the text at the current
+        // Clearing the token first stops MoveNext from moving past it, so the text at the current
         // position is read again.
         token = null;
-        return this.ReadToken();
+        return this.MoveNext();
     }
 
     /// <summary>
     /// 現在位置から次の位置を解析します、もし終端に達していたらfalseを返します。
     /// </summary>
-    public bool ReadToken()
+    public bool MoveNext()
     {
         // The current token is consumed first; only then is its end the new start position.
         if (token != null)
@@ -315,7 +315,7 @@ internal class TokenCursor
             lookahead = this.Clone();
             do
             {
-                lookahead.ReadToken();
+                lookahead.MoveNext();
             } while (lookahead.IsWhiteSpaceToken());
 
             if (!lookahead.HasToken<TFirst>()) return false;
@@ -327,8 +327,8 @@ internal class TokenCursor
         }
 
         // Whitespace between the two tokens is skipped; the end of the text counts as no match.
-        if (!_node.ReadToken()) return false;
-        while (_node.IsWhiteSpaceToken() && _node.ReadToken())
+        if (!_node.MoveNext()) return false;
+        while (_node.IsWhiteSpaceToken() && _node.MoveNext())
         {
         }
 
@@ -481,7 +481,7 @@ internal class TokenCursor
         {
             var _d = lastRule as PhraseLexicon;
             var type = typeof(T);
-            return _d!.MatchWithLimit(this, type, ruleIndex) && _d.a(this, type, ruleIndex);
+            return _d!.MatchWithLimit(this, type, ruleIndex) && _d.IsCompatible(this, type, ruleIndex);
         }
 
         return this.HasToken<T>();
@@ -583,7 +583,7 @@ internal class TokenCursor
             lookahead = this.Clone();
             do
             {
-                lookahead.ReadToken();
+                lookahead.MoveNext();
             } while (lookahead.IsWhiteSpaceToken());
 
         }
@@ -782,7 +782,7 @@ internal class TokenCursor
         while (sb.Length < s.Length)
         {
             sb.Append(node.GetToken()!.Text);
-            if (!node.ReadToken())
+            if (!node.MoveNext())
             {
                 break;
             }

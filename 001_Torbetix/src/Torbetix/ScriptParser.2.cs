@@ -22,10 +22,10 @@ public sealed partial class ScriptParser
         var text = new StringBuilder();
         Ast.Token head = cursor.GetToken();
         text.Append(head.Text);
-        cursor.a();
+        cursor.MoveNext();
         string name = cursor.ReadWord();
         text.Append(name);
-        cursor.a();
+        cursor.MoveNext();
         string content;
         Ast.CodeRange range;
         // 内容は無しです。
@@ -39,7 +39,7 @@ public sealed partial class ScriptParser
         else
         {
             text.Append(cursor.GetToken().Text);
-            cursor.a();
+            cursor.MoveNext();
             // コメント型なら
             if (cursor.IsPhrase(PhraseTypes.コメント字句))
             {
@@ -49,13 +49,13 @@ public sealed partial class ScriptParser
                 // For comment content, the range is the comment token's own range, not one
                 // starting at the head.
                 range = comment.Range;
-                cursor.a();
+                cursor.MoveNext();
             }
             else
             {
                 content = cursor.ReadWhiteSpace();
                 text.Append(content);
-                cursor.a();
+                cursor.MoveNext();
                 var next = cursor.GetToken();
                 Ast.CodePosition end;
                 if (next == null)
@@ -90,11 +90,11 @@ public sealed partial class ScriptParser
             if (cursor.IsNewLineToken())
             {
                 text.Append(cursor.GetToken().Text);
-                cursor.a();
+                cursor.MoveNext();
                 break;
             }
             text.Append(cursor.GetToken().Text);
-            cursor.a();
+            cursor.MoveNext();
         }
         // With a null collection the line is still consumed but discarded.
         if (statements != null)
@@ -108,7 +108,7 @@ public sealed partial class ScriptParser
     private void ParseNamespaceBody(Ast.NamespacePart part, ParseScope scope, TokenCursor cursor)
     {
         // 「名前空間」等の見出しは解析しない。
-        while (cursor.a())
+        while (cursor.MoveNext())
         {
             if (IsStatementEnd(cursor) || cursor.IsPhrase(PhraseTypes.空白字句))
             {
@@ -138,7 +138,7 @@ public sealed partial class ScriptParser
             if (cursor.IsPhrase(PhraseTypes.句点字句))
             {
                 codeList.Add(cursor.GetToken());
-                cursor.a();
+                cursor.MoveNext();
                 continue;
             }
             // エラー
@@ -164,14 +164,14 @@ public sealed partial class ScriptParser
             // else keeps the scan going.
             if (cursor.IsKeyword(Keywords.とは))
             {
-                cursor.a();
+                cursor.MoveNext();
                 if (!IsStatementEnd(cursor.GetLookahead()))
                 {
                     continue;
                 }
                 break;
             }
-            cursor.a();
+            cursor.MoveNext();
         }
         // Members are registered before the body is read so that sentences in the body can resolve
         // the type's own and inherited members.
@@ -238,7 +238,7 @@ public sealed partial class ScriptParser
                 {
                     codeList.Add(cursor.GetToken());
                 }
-                cursor.a();
+                cursor.MoveNext();
                 continue;
             }
             TryParseDeclaration(construct, scope, cursor);
@@ -301,7 +301,7 @@ public sealed partial class ScriptParser
         // This branch handles a verb with nothing after it. The token is recorded, but the
         // position is copied back only when consume is true, so a peek-only call leaves the
         // position where it was.
-        if (!verbCursor.a())
+        if (!verbCursor.MoveNext())
         {
             cursor.SetToken(verbToken);
             if (consume)
@@ -323,7 +323,7 @@ public sealed partial class ScriptParser
                     break;
                 }
                 phrases.Add(verbCursor.GetToken());
-            } while (verbCursor.a());
+            } while (verbCursor.MoveNext());
             // The merged token keeps the original verb but takes its text and range from the verb
             // plus every continuation phrase, so error ranges cover the whole run.
             verbToken = new Ast.動詞字句(phrases.ToString(), verbToken.Verb, phrases.GetRange());
@@ -355,7 +355,7 @@ public sealed partial class ScriptParser
         if (cursor.IsKeyword(Keywords.そして))
         {
             var head = cursor.GetToken();
-            cursor.a();
+            cursor.MoveNext();
             Ast.PhraseCollection phrases = null;
             // Commas and whitespace after そして are folded into one phrase with the head. Without
             // any, the head alone marks the end.
@@ -366,7 +366,7 @@ public sealed partial class ScriptParser
                     phrases = new Ast.PhraseCollection(new Ast.IPhrase[] { head });
                 }
                 phrases.Add(cursor.GetToken());
-                cursor.a();
+                cursor.MoveNext();
             }
             if (phrases == null)
             {
@@ -570,7 +570,7 @@ public sealed partial class ScriptParser
         }
 
         // 「手順」等の見出しは解析しない。
-        while (cursor.a())
+        while (cursor.MoveNext())
         {
             if (cursor.IsSymbolRefKind(ParseStage.Resume))
             {
@@ -645,7 +645,7 @@ public sealed partial class ScriptParser
     private void ParsePropertyBody(PropertyScope scope, TokenCursor cursor)
     {
         // 「設定項目」等の見出しは解析しない。
-        while (cursor.a())
+        while (cursor.MoveNext())
         {
             if (IsStatementEnd(cursor.GetLookahead()))
             {
@@ -687,13 +687,13 @@ public sealed partial class ScriptParser
             else if (cursor.IsPhrase(PhraseTypes.句点字句))
             {
                 codeList.Add(cursor.GetToken());
-                cursor.a();
+                cursor.MoveNext();
                 continue;
             }
             // その他エラー
             {
                 codeList.Add(CreateParseError("PE-13", ParseErrorPhrase.DefinitionFollowError, scope, new IPhrase[] { cursor.GetToken() }));
-                cursor.a();
+                cursor.MoveNext();
                 continue;
             }
         }
@@ -720,7 +720,7 @@ public sealed partial class ScriptParser
                 phrases.Add(verbPhrase);
             }
             TryCollectTrivia(cursor, phrases);
-            phrases.Add(cursor.GetToken()); cursor.a();
+            phrases.Add(cursor.GetToken()); cursor.MoveNext();
             AddOkurigana(phrases, cursor);
             statement = ParseProcessStatement(stack, verbPhrase, phrases, scope);
         }
@@ -733,7 +733,7 @@ public sealed partial class ScriptParser
                 phrases.Add(verbPhrase);
             }
             TryCollectTrivia(cursor, phrases);
-            phrases.Add(cursor.GetToken()); cursor.a();
+            phrases.Add(cursor.GetToken()); cursor.MoveNext();
             AddOkurigana(phrases, cursor);
             statement = ParseSingleProcessStatement(stack, verbPhrase, phrases, scope);
         }
@@ -918,7 +918,7 @@ public sealed partial class ScriptParser
                     if (IsPhraseStart(cursor.GetLookahead()) || cursor.GetLookahead().IsPhrase(PhraseTypes.コロン字句) || cursor.GetLookahead().HasToken<IKeywordToken>() || cursor.GetLookahead().HasToken<等価比較演算子字句>())
                     {
                         stack.Push((IPhrase)cursor.GetToken());
-                        cursor.a();
+                        cursor.MoveNext();
                     }
                     else if (this.ParsePhraseSequence(cursor, stack, out IPhrase phrase, scope, false, false, true))
                     {
@@ -934,7 +934,7 @@ public sealed partial class ScriptParser
                     else
                     {
                         stack.Push((IPhrase)cursor.GetToken());
-                        cursor.a();
+                        cursor.MoveNext();
                         continue;
                     }
 
@@ -944,7 +944,7 @@ public sealed partial class ScriptParser
                     }
 
                     stack.Push((IPhrase)cursor.GetToken());
-                    cursor.a();
+                    cursor.MoveNext();
                 }
 
                 // A single container phrase is unwrapped so that the error spans its inner
@@ -1054,7 +1054,7 @@ public sealed partial class ScriptParser
             }
             phrases.Add((IPhrase)cursor.GetToken());
         }
-        while (cursor.a());
+        while (cursor.MoveNext());
     }
 
     private IStatement BuildIncompleteStatement(PhraseStack unknownWords, IVariableTable scope)

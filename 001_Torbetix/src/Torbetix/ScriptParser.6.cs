@@ -21,7 +21,7 @@ namespace Torbetix
                 // phrase list so the source text can be rebuilt.
                 w = false;
                 t.Add(r.GetToken());
-                r.ReadNext();
+                r.MoveNext();
             }
             else
                 w = true;
@@ -34,7 +34,7 @@ namespace Torbetix
                 else if (z.GetDirection() == LookupMode.Prefix)
                     v = true;
                 t.Add(r.GetToken());
-                r.ReadNext();
+                r.MoveNext();
             }
             // A Pending or Fail symbol starts a bracketed variable. With no type prefix, x and y
             // stay null.
@@ -48,10 +48,10 @@ namespace Torbetix
                 Torbetix.Ast.IdentName ab;
                 if (r.IsPhrase(PhraseTypes.自分代名詞字句) || r.IsPhrase(PhraseTypes.これ代名詞字句))
                 {
-                    var ac = r.GetToken(); t.Add(ac); r.ReadNext();
+                    var ac = r.GetToken(); t.Add(ac); r.MoveNext();
                     if (r.HasToken<Torbetix.Ast.助詞字句>())
                     {
-                        var ad = r.GetToken() as Torbetix.Ast.助詞字句; r.ReadNext(); t.Add(ad);
+                        var ad = r.GetToken() as Torbetix.Ast.助詞字句; r.MoveNext(); t.Add(ad);
                         IPParticle ae = ad.ToParticle();
                         Torbetix.Ast.UserParticleParameter af;
                         // The particle の makes the pronoun the default receiver. Any other
@@ -79,7 +79,7 @@ namespace Torbetix
                 }
                 if (r.IsKeyword(Keywords.である))
                 {
-                    var ag = r.GetToken(); r.ReadNext();
+                    var ag = r.GetToken(); r.MoveNext();
                     if (!r.IsSymbolRefKind(ParseStage.Pending) && !r.IsSymbolRefKind(ParseStage.Fail))
                     {
                         // A non-closing token after である means this was not a typed parameter. The
@@ -101,10 +101,10 @@ namespace Torbetix
             }
             if (r.IsSymbolRefKind(ParseStage.Pending) || r.IsSymbolRefKind(ParseStage.Fail))
             {
-                var ah = r.GetToken(); t.Add(ah); r.ReadNext(); TryCollectTrivia(r, t);
+                var ah = r.GetToken(); t.Add(ah); r.MoveNext(); TryCollectTrivia(r, t);
                 Torbetix.Ast.IdentName ai; bool aj;
                 if (MatchPhraseTypeFollowed(r, PhraseTypes.自分代名詞字句) || MatchPhraseTypeFollowed(r, PhraseTypes.これ代名詞字句))
-                { aj = true; ai = new Torbetix.Ast.IdentName(r.GetToken().Text, r.GetToken().Range); r.ReadNext(); }
+                { aj = true; ai = new Torbetix.Ast.IdentName(r.GetToken().Text, r.GetToken().Range); r.MoveNext(); }
                 else if (ParseIdentifierName(r, out ai, ScopeKind.Shared))
                     aj = false;
                 else
@@ -115,7 +115,7 @@ namespace Torbetix
                 t.Add(new Torbetix.Ast.変数字句(ak, ai.Text, ai.Range));
                 if (r.IsPhrase(PhraseTypes.コロン字句))
                 {
-                    t.Add(r.GetToken()); r.ReadNext(); TryCollectTrivia(r, t);
+                    t.Add(r.GetToken()); r.MoveNext(); TryCollectTrivia(r, t);
                     if (!ParseTypeReference(r, q, true, out y))
                         return false;
                     t.Add(y); x = y.ProduireType; ak.SetStaticType(x);
@@ -129,7 +129,7 @@ namespace Torbetix
                 // parsing finishes.
                 if (y != null && y.ProduireType == null)
                     pendingFieldTypes.Add(new DeferredTypeBinding(ak, y.ActualText, q));
-                r.ReadNext();
+                r.MoveNext();
                 // After the closing bracket, a particle must follow before the statement ends.
                 if (IsStatementEnd(r.GetLookahead()))
                 {
@@ -141,7 +141,7 @@ namespace Torbetix
                     am = r.GetToken() as Torbetix.Ast.助詞字句;
                     if (am == null)
                         am = new Torbetix.Ast.助詞字句(r.GetToken().Text, r.GetToken().Range);
-                    r.ReadNext();
+                    r.MoveNext();
                 }
                 else if (r.HasToken<Torbetix.Ast.助詞字句>() || r.IsPhrase(PhraseTypes.連体詞の字句))
                 {
@@ -168,7 +168,7 @@ namespace Torbetix
                         }
                         else
                         {
-                            ao.Add(r.GetToken()); r.ReadNext();
+                            ao.Add(r.GetToken()); r.MoveNext();
                         }
                     }
                     // None of the particle pieces matched, so there is no particle and parsing
@@ -203,7 +203,7 @@ namespace Torbetix
                 {
                     if (r.IsSymbolKind(ParseStage.Done))
                     {
-                        t.Add(r.GetToken()); r.ReadNext();
+                        t.Add(r.GetToken()); r.MoveNext();
                     }
                 }
                 an = am.ToParticle();
@@ -240,7 +240,7 @@ namespace Torbetix
             if (!q.IsPhrase(PhraseTypes.連体詞の字句))
                 return false;
             var r = q.Clone();
-            r.ReadNext();
+            r.MoveNext();
             Torbetix.Ast.IdentName s;
             if (!ParseIdentifierName(r, out s, ScopeKind.Global, new Keywords[] { Keywords.手順宣言, Keywords.時の手順 }))
                 return false;
@@ -258,7 +258,7 @@ namespace Torbetix
                     v = true;
                 else if (ae.GetDirection() == LookupMode.Suffix)
                     w = true;
-                u.Add(r.GetToken()); r.ReadNext();
+                u.Add(r.GetToken()); r.MoveNext();
             }
             var y = r.Clone();
             Torbetix.Ast.IdentName x;
@@ -277,7 +277,7 @@ namespace Torbetix
             if (r.IsKeyword(Keywords.である))
             {
                 var ac = ResolveTypeToken(x, q); u.Add(ac); aa = ac.ProduireType;
-                u.Add(r.GetToken()); r.ReadNext();
+                u.Add(r.GetToken()); r.MoveNext();
                 if (!ParseIdentifierName(r, out x, ScopeKind.Local, new Keywords[] { Keywords.である }))
                 {
                     t = null; return false;
@@ -289,7 +289,7 @@ namespace Torbetix
             }
             else if (r.IsPhrase(PhraseTypes.コロン字句))
             {
-                ab.Add(r.GetToken()); r.ReadNext(); TryCollectTrivia(r, ab);
+                ab.Add(r.GetToken()); r.MoveNext(); TryCollectTrivia(r, ab);
                 Torbetix.Ast.IPTypeToken ad;
                 if (ParseTypeReference(r, q, true, out ad))
                 {
@@ -339,7 +339,7 @@ namespace Torbetix
                         // the source can be rebuilt.
                         if (!NotGenerateCode)
                             q.Add(r.GetToken());
-                        r.ReadNext();
+                        r.MoveNext();
                     }
                     else
                     {
@@ -369,7 +369,7 @@ namespace Torbetix
                     {
                         if (!NotGenerateCode)
                             q.Add(r.GetToken());
-                        r.ReadNext();
+                        r.MoveNext();
                     }
                     else
                     {
@@ -428,7 +428,7 @@ namespace Torbetix
             {
                 do
                 {
-                    if (!q.ReadNext())
+                    if (!q.MoveNext())
                         break;
                 }
                 while (q.IsWhiteSpaceToken());
@@ -440,12 +440,12 @@ namespace Torbetix
                     if (q.IsPhrase(PhraseTypes.空白字句))
                     {
                         r.Add(q.GetToken());
-                        if (!q.ReadNext())
+                        if (!q.MoveNext())
                             break;
                     }
                     else
                     {
-                        r.Add(q.GetToken()); if (!q.ReadNext())
+                        r.Add(q.GetToken()); if (!q.MoveNext())
                             break;
                     }
                 }
@@ -467,7 +467,7 @@ namespace Torbetix
                 {
                     if (q.IsNewLineToken())
                         ++s;
-                    if (!q.ReadNext()) break;
+                    if (!q.MoveNext()) break;
                 }
                 while (q.IsWhiteSpaceToken() || q.IsNewLineToken());
             }
@@ -479,14 +479,14 @@ namespace Torbetix
                     {
                         ++s;
                         r.Add(q.GetToken());
-                        if (!q.ReadNext())
+                        if (!q.MoveNext())
                             break;
                         // Whitespace directly after a newline is wrapped as indentation.
                         // Whitespace in the middle of a line is stored as it is.
                         if (q.IsPhrase(PhraseTypes.空白字句))
                         {
                             r.Add(new Torbetix.Ast.インデント空白(q.GetToken() as Torbetix.Ast.空白字句));
-                            q.ReadNext();
+                            q.MoveNext();
                         }
                     }
                     else
@@ -494,12 +494,12 @@ namespace Torbetix
                         if (q.IsPhrase(PhraseTypes.空白字句))
                         {
                             r.Add(q.GetToken());
-                            if (!q.ReadNext())
+                            if (!q.MoveNext())
                                 break;
                         }
                         else
                         {
-                            r.Add(q.GetToken()); if (!q.ReadNext())
+                            r.Add(q.GetToken()); if (!q.MoveNext())
                                 break;
                         }
                     }
@@ -584,7 +584,7 @@ namespace Torbetix
                         ai = aj;
                     }
                 }
-                t.Add(r.GetToken()); r.ReadNext();
+                t.Add(r.GetToken()); r.MoveNext();
                 // A target that is not already a variable token is declared here.
                 if (!(u is Torbetix.Ast.IVariableToken))
                 {
@@ -753,7 +753,7 @@ namespace Torbetix
             if (v != u) t.ReplacePhrase(v, u);
             TryCollectTrivia(r, t);
             // The operator token is taken as it is, with no check of its kind.
-            var w = r.GetToken(); t.Add(w); r.ReadNext();
+            var w = r.GetToken(); t.Add(w); r.MoveNext();
             TryCollectTrivia(r, t);
             Torbetix.Ast.IPhrase x;
             if (IsStatementEnd(r))

@@ -26,23 +26,23 @@ namespace Torbetix {
             if (IsBetweenPhrase(tokens)) {
                 if (loopPhrase) {
                     var jo = tokens.GetToken();
-                    tokens.a();
+                    tokens.MoveNext();
                     var io = tokens.GetToken() as 助詞字句;
                     token = new WhileSuffixPhrase([token, jo, io], token, io);
-                    tokens.a();
+                    tokens.MoveNext();
                 }
             }
             else if (tokens.HasToken<助数詞字句>()) {
                 var ordIndicativTok = tokens.GetToken();
                 var ord = new 序数詞句(token, ordIndicativTok, [token, ordIndicativTok]);
                 token = ord;
-                tokens.a();
+                tokens.MoveNext();
                 if (tokens.HasToken<動詞字句>()) {
                     var verb = tokens.GetToken() as 動詞字句;
                     var coll = CreatePhraseCollection([token]);
                     coll.Add(verb);
                     token = new OrdinalVerbPhrase(ord, verb, [.. coll], pPhrase.Construct());
-                    tokens.a();
+                    tokens.MoveNext();
                 }
             }
             return true;
@@ -66,17 +66,17 @@ namespace Torbetix {
                 while (!tokens.IsEnd()) {
                     if (tokens.GetLookahead().IsPhrase(PhraseTypes.カンマ字句)) {
                         coll.Add(tokens.GetToken());
-                        tokens.a();
+                        tokens.MoveNext();
                         TryCollectTrivia(tokens, coll);
                     }
                     else {
                         if (!tokens.MatchTokenSequence<連体詞の字句, IPTypeToken>()) break;
                         coll.Add(tokens.GetToken());
-                        tokens.a();
+                        tokens.MoveNext();
                         TryCollectTrivia(tokens, coll);
                         coll.Add(tokens.GetToken());
                         attrType = tokens.GetToken() as IPTypeToken;
-                        tokens.a();
+                        tokens.MoveNext();
                         break;
                     }
 
@@ -147,7 +147,7 @@ namespace Torbetix {
                 TryCollectTrivia(tokens, coll2);
                 var compToken = tokens.GetToken();
                 coll2.Add(compToken);
-                tokens.a();
+                tokens.MoveNext();
                 TryCollectTrivia(tokens, coll2);
 
                 var ruleOrder = NewPhraseStack();
@@ -181,7 +181,7 @@ namespace Torbetix {
                     TryCollectTrivia(tokens, rd);
                     var switchToken = tokens.GetToken() as 条件末尾字句;
                     rd.Add(switchToken);
-                    tokens.a();
+                    tokens.MoveNext();
                     result = new 複文条件句(stm, _result, switchToken.CompareType, [.. rd]);
                     elements.Clear();
                 }
@@ -201,7 +201,7 @@ namespace Torbetix {
                 }
                 else
                     result = new 否定条件句(result, tokens.GetToken());
-                tokens.a();
+                tokens.MoveNext();
             }
             else if (!IsBlockBoundary(tokens.GetLookahead())) {
                 if (statementConditionExpansion && IsStatementEnd(tokens.GetLookahead())) {
@@ -240,18 +240,18 @@ namespace Torbetix {
             }
             else if (ip.TryToken<IPTypeToken>()) {
                 typeToken = ip.GetToken();
-                ip.a();
+                ip.MoveNext();
             }
             else if (ip.TryToken<変数型字句>()) {
                 typeToken = ip.GetToken();
-                ip.a();
+                ip.MoveNext();
             }
             else
                 typeToken = null;
             if (ip.IsKeyword(Keywords.である) && typeToken is not null) {
                 var ptoken = rd.GetSinglePhrase();
                 result = new TypeOfCondition(subject, ptoken, typeToken, ip.GetToken());
-                ip.a();
+                ip.MoveNext();
                 tokens.CopyFrom(ip);
                 return true;
             }
@@ -281,7 +281,7 @@ namespace Torbetix {
                     rt.AddRange(rd);
                     rt.Add(expr);
                     rt.Add(tokens.GetToken());
-                    tokens.a();
+                    tokens.MoveNext();
                     result = new 日本語条件句([.. rt], subject, expr);
                 }
 
@@ -325,7 +325,7 @@ namespace Torbetix {
                 TryCollectTrivia(tokens, coll2);
                 var compToken = tokens.GetToken();
                 coll2.Add(compToken);
-                tokens.a();
+                tokens.MoveNext();
                 TryCollectTrivia(tokens, coll2);
                 if (!ParseAmpersandPhrase(tokens, out var right, NewPhraseStack(), pPhrase, args_bgn, false, false)) {
                     tokens.CopyFrom(bgn);
@@ -381,7 +381,7 @@ namespace Torbetix {
                 var date = tokens.GetToken() as 条件末尾字句;
                 _ = date.CompareType;
                 rt.Add(date);
-                tokens.a();
+                tokens.MoveNext();
                 P = new SwitchConditionPhrase([.. rt], rs, date);
             }
 
@@ -396,7 +396,7 @@ namespace Torbetix {
             TryCatchStatement tcs = new TryCatchStatement(main, last) {
                 Range = new CodeRange(new CodePosition(q), 0),
             };
-            q.a();
+            q.MoveNext();
             PhraseCollection pessimisticPhrases = new PhraseCollection();
             while (!q.IsEnd()) {
                 var fr = CopyIndentedLines(q, main);
@@ -405,7 +405,7 @@ namespace Torbetix {
                     if (fr > 0) {
                         if (IsEndVerbPhrase(q)) break;
                         else if (!MatchKeywordSequence(q, Keywords.発生した場合)) continue;
-                        q.a();
+                        q.MoveNext();
                         break;
                     }
                     // 失敗
@@ -464,7 +464,7 @@ namespace Torbetix {
             LocalScope VM = new LocalScope((IVariableTable)parent);
             TokenCursor g = f.Begin(text);
             IStatement result;
-            if (g.a()) {
+            if (g.MoveNext()) {
                 result = ParseStatement(g, (IDeclarationScope)VM);
             }
             else {
@@ -501,7 +501,7 @@ namespace Torbetix {
 
         internal IPhrase ParseExpressionFrom(string text, IVariableTable parent, Tokenizer tokenizer) {
             TokenCursor q = tokenizer.Begin(text);
-            if (q.a()) {
+            if (q.MoveNext()) {
                 ParseCallPhrase(q, out var result, parent, false);
                 return result;
             }
@@ -590,12 +590,12 @@ namespace Torbetix {
                 IPhrase current;
                 if (tokens.IsPhrase(PhraseTypes.カンマ字句)) {
                     elements.Push(tokens.GetToken());
-                    tokens.a();
+                    tokens.MoveNext();
                     PushPhrasesToStack(tokens, elements);
                 }
                 else if (tokens.HasToken<連体詞の字句>()) {
                     var fg = tokens.GetToken() as 連体詞の字句;
-                    tokens.a();
+                    tokens.MoveNext();
                     IPhrase result6;
                     if (elements.Count > 0 && ParseVerbPhrase(tokens, pPhrase, out result6, out _)) {
                         var t10 = result6 as 動詞字句;
@@ -624,22 +624,22 @@ namespace Torbetix {
                     if (speculative != null) {
                         if (speculative.HasFormComplement(tokens.GetToken().ActualText)) {
                             elements.Push(tokens.GetToken());
-                            tokens.a();
+                            tokens.MoveNext();
                         } else {
                             tokens.MatchRules(declarationTokenTypes);
                             if (tokens.IsPhrase(PhraseTypes.形式補語字句)) {
                                 elements.Push(tokens.GetToken());
-                                tokens.a();
+                                tokens.MoveNext();
                             }
                         }
                     } else if (retryPoint == null) {
                         retryPoint = tokens.Clone();
                         savedElements = elements.ToArray();
                         elements.Push(tokens.GetToken());
-                        tokens.a();
+                        tokens.MoveNext();
                     } else {
                         elements.Push(tokens.GetToken());
-                        tokens.a();
+                        tokens.MoveNext();
                     }
                 }
                 else {

@@ -17,7 +17,7 @@ namespace Torbetix
 	{
 		private bool ParseObjectAccess(TokenCursor q, PhraseStack r, IVariableTable s, PhraseCollection t, IPhrase u, out IPhrase v)
 		{
-			q.NextToken();
+			q.MoveNext();
 
 			// A phrase start or complement right after the possessive means this is not member
 			// access; v is null and false tells the caller to parse another way.
@@ -47,7 +47,7 @@ namespace Torbetix
 						u is ジェネリック型名句))
 					{
 						pcShared.Add(q.GetToken());
-						q.NextToken();
+						q.MoveNext();
 
 						ネット型名句 pnetType = ResolveNetTypeName(s, u, pcShared);
 						v = pnetType;
@@ -65,7 +65,7 @@ namespace Torbetix
 						ObjectAccessPhrase pva = new ObjectAccessPhrase(u, pSetName, pcShared.ToArray());
 						v = pva;
 
-						q.NextToken();
+						q.MoveNext();
 					}
 					else if (q.IsPhrase(PhraseTypes.形式補語字句))
 					{
@@ -81,7 +81,7 @@ namespace Torbetix
 
 							v = new ObjectAccessPhrase(u, pSetName, pcShared.ToArray());
 
-							q.NextToken();
+							q.MoveNext();
 						}
 						else
 						{
@@ -104,7 +104,7 @@ namespace Torbetix
 								pcShared.Add(ptCounter);
 								主序数詞句 valens = new 主序数詞句(u, pInstance, ptCounter, pcShared.ToArray());
 								pcShared.SetSingle(valens);
-								q.NextToken();
+								q.MoveNext();
 
 								if (q.HasToken<動詞字句>())
 								{
@@ -112,7 +112,7 @@ namespace Torbetix
 									pcShared.Add(pv);
 
 									v = new OrdinalVerbPhrase(valens, pv, pcShared.ToArray(), s.CreateContext());
-									q.NextToken();
+									q.MoveNext();
 								}
 								else
 								{
@@ -278,7 +278,7 @@ namespace Torbetix
 
 			IPhrase env = null;
 			EntryPointScope child = new EntryPointScope(r);
-			if (q.NextToken())
+			if (q.MoveNext())
 			{
 				this.CollectPhrasesUntilSeparator(q, v);
 				if (q.IsSymbolKind(ParseStage.Finish) == false)
@@ -352,14 +352,14 @@ namespace Torbetix
 							if (q.IsPhrase(PhraseTypes.カンマ字句))
 							{
 								env_list.Add(q.GetToken());
-								q.NextToken();
+								q.MoveNext();
 
 								flag_comma = true;
 							}
 							else if (q.IsPhrase(PhraseTypes.コロン字句))
 							{
 								env_list.Add(q.GetToken());
-								q.NextToken();
+								q.MoveNext();
 							}
 						}
 					} while (!IsStatementEnd(q) && !IsConditionEnd(q));
@@ -411,7 +411,7 @@ namespace Torbetix
 			{
 				括弧字句 向う括弧 = q.GetToken() as 括弧字句;
 				v.Add(向う括弧);
-				q.NextToken();
+				q.MoveNext();
 
 				PType t = p1.GetPType();
 
@@ -498,7 +498,7 @@ namespace Torbetix
 				}
 				p = q.GetToken();
 				v3.Add(p);
-				q.NextToken();
+				q.MoveNext();
 				this.TryCollectTrivia(q, v3);
 				if (IsStatementEnd(q))
 				{
@@ -513,7 +513,7 @@ namespace Torbetix
 					return false;
 				}
 				v3.Add(q.GetToken());
-				q.NextToken();
+				q.MoveNext();
 				if (!this.MatchAndConsumeInterface<名詞手順名字句>(q))
 				{
 					q.CopyFrom(r);
@@ -527,7 +527,7 @@ namespace Torbetix
 			// arguments.
 			if (名前Token.Verb.Overloads.HasDefaultParticle || s.Count > 0)
 			{
-				q.NextToken();
+				q.MoveNext();
 				while (v3.Count > 0)
 				{
 					IPhrase env = v3[0];
@@ -550,7 +550,7 @@ namespace Torbetix
 			// no formal ones.
 			if (formcomp_type == null || !formcomp_type.IsRuntimeBound())
 			{
-				q.NextToken();
+				q.MoveNext();
 
 				ComplementContainer cont = new ComplementContainer(v3.ToArray(), 名前Token.PVerb);
 				if (cont.DefaultArgument != null && cont.ComplementCount == 1 && cont.FormalComplementCount == 0)
@@ -688,7 +688,7 @@ namespace Torbetix
 				}
 			}
 			bool result;
-			if (q.NextToken())
+			if (q.MoveNext())
 			{
 				q.MatchRules(procedureCallTokenTypes);
 				result = false;
@@ -713,7 +713,7 @@ namespace Torbetix
 					if (pm != null)
 					{
 						t.SetSingle(new 設定項目アクセス句(pm, s, pset, t.ToArray()));
-						q.NextToken();
+						q.MoveNext();
 						result = true;
 					}
 				}
@@ -725,7 +725,7 @@ namespace Torbetix
 					{
 						t.Add(pv);
 						t.SetSingle(new フィールドアクセス句(pdef, s, pv, t.ToArray()));
-						q.NextToken();
+						q.MoveNext();
 						result = true;
 					}
 				}
@@ -734,7 +734,7 @@ namespace Torbetix
 					イベント手順名字句 pev = q.GetToken() as イベント手順名字句;
 					t.Add(pev);
 					t.SetSingle(new イベントアクセス句(s, pev, t.ToArray()));
-					q.NextToken();
+					q.MoveNext();
 					result = true;
 				}
 			}
@@ -819,14 +819,14 @@ namespace Torbetix
 				else if (q.IsSymbolRefKind(ParseStage.Finish))
 				{
 					括弧字句 向こう = q.GetToken() as 括弧字句;
-					q.NextToken();
+					q.MoveNext();
 					PhraseCollection paramnets = NewPhraseCollection();
 					this.CollectPhrasesUntilSeparator(q, paramnets);
 					// An empty pair of round brackets becomes a single bracketed phrase.
 					if (q.IsSymbolKind(ParseStage.Finish))
 					{
 						paramnets.Add(new 丸囲い句(向こう, q.GetToken()));
-						q.NextToken();
+						q.MoveNext();
 						r = paramnets.GetSinglePhrase();
 					}
 					else
@@ -846,7 +846,7 @@ namespace Torbetix
 						if (q.IsSymbolKind(ParseStage.Finish))
 						{
 							r = new 丸囲い句(向こう, v2.ToArray(), q.GetToken());
-							q.NextToken();
+							q.MoveNext();
 						}
 						else
 						{
@@ -864,7 +864,7 @@ namespace Torbetix
 										v2.ToArray()
 									)
 								}, q.GetToken());
-								q.NextToken();
+								q.MoveNext();
 							}
 							else
 							{
@@ -915,13 +915,13 @@ namespace Torbetix
 				{
 					r = this.CreateParseError("PE-25", "式" + ParseErrorPhrase.NotInterpretableError,
 						t, new IPhrase[] { q.GetToken() });
-					q.NextToken();
+					q.MoveNext();
 				}
 			}
 			else if (q.HasToken<数値字句>())
 			{
 				r = q.GetToken();
-				q.NextToken();
+				q.MoveNext();
 			}
 			else if (q.HasToken<代名詞字句>())
 			{
@@ -935,17 +935,17 @@ namespace Torbetix
 					r = this.CreateParseError("PE-38", "「それ」が示す文がありません。",
 						t, new IPhrase[] { pd });
 				}
-				q.NextToken();
+				q.MoveNext();
 			}
 			else if (this.MatchTokenInterface<真偽値字句>(q) || q.HasToken<バツ字句>())
 			{
 				r = q.GetToken();
-				q.NextToken();
+				q.MoveNext();
 			}
 			else if (this.MatchPhraseTypeFollowed(q, PhraseTypes.無字句))
 			{
 				r = q.GetToken();
-				q.NextToken();
+				q.MoveNext();
 			}
 			else
 			{
@@ -954,7 +954,7 @@ namespace Torbetix
 				if (q.HasToken<IOperator>())
 				{
 					r = this.CreateParseError("PE-39", "計算式の文法が間違っています。", t, new IPhrase[] { q.GetToken() });
-					q.NextToken();
+					q.MoveNext();
 					return (false);
 				}
 				IPTypeToken value2;
@@ -965,12 +965,12 @@ namespace Torbetix
 				else if (q.IsPhrase(PhraseTypes.カンマ字句))
 				{
 					r = q.GetToken();
-					q.NextToken();
+					q.MoveNext();
 				}
 				else if (this.MatchTokenInterface<変数字句>(q))
 				{
 					r = q.GetToken();
-					q.NextToken();
+					q.MoveNext();
 				}
 				else
 				{
@@ -994,23 +994,23 @@ namespace Torbetix
 								q.parser.InitializePhrases().AddPhrase(this.GetVariableWrapper(pav), pav.Name);
 							}
 						}
-						q.NextToken();
+						q.MoveNext();
 					}
 					else if (this.MatchTokenInterface<変数字句>(q))
 					{
 						r = q.GetToken();
-						q.NextToken();
+						q.MoveNext();
 					}
 					else if (this.MatchTokenInterface<種類字句>(q))
 					{
 						種類字句 p = q.GetToken() as 種類字句;
-						q.NextToken();
+						q.MoveNext();
 						r = p;
 					}
 					else if (this.MatchTokenInterface<列挙体名字句>(q))
 					{
 						r = q.GetToken();
-						q.NextToken();
+						q.MoveNext();
 					}
 					else if (this.MatchTokenInterface<種類メンバ名字句>(q))
 					{
@@ -1021,7 +1021,7 @@ namespace Torbetix
 							種類メンバ名字句 p = q.GetToken() as 種類メンバ名字句;
 							if (t.ContainsMember(p.MemberInfo))
 							{
-								q.NextToken();
+								q.MoveNext();
 								r = p;
 							}
 							else
@@ -1044,7 +1044,7 @@ namespace Torbetix
 								{
 									if (t.ContainsMember(ipm))
 									{
-										q.NextToken();
+										q.MoveNext();
 										r = new 設定項目名字句(p.Text, ipm, p.Range);
 										break;
 									}
@@ -1057,7 +1057,7 @@ namespace Torbetix
 								{
 									if (field is フィールド変数定義 && t.ContainsMember(field))
 									{
-										q.NextToken();
+										q.MoveNext();
 										r = new 変数字句(field as フィールド変数定義, p.Range);
 										break;
 									}
@@ -1073,7 +1073,7 @@ namespace Torbetix
 								if (factories != null && factories.Count == 1)
 								{
 									r = p.Materialize(factories[0], q);
-									q.NextToken();
+									q.MoveNext();
 								}
 							}
 						}
@@ -1090,13 +1090,13 @@ namespace Torbetix
 						if (fixedPhraseTable.TryGetValue(q.GetToken().ActualText, out graphic))
 						{
 							r = new 定型句(graphic, q.GetToken());
-							q.NextToken();
+							q.MoveNext();
 						}
 					}
 					else if (IsCountedVariableReference(q))
 					{
 						r = q.GetToken();
-						q.NextToken();
+						q.MoveNext();
 					}
 					// Anything still unmatched is read as a word with an optional name suffix.
 					if (r == null)
