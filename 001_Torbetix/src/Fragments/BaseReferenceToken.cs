@@ -28,7 +28,7 @@ namespace Fragments
 		/// This returns null before binding, and the type's InheritType once bound; it throws if
 		/// GetThisType returns null.
 		/// </summary>
-		public override PType GetPType() => _Context == null ? null : _Context.GetThisType().InheritType;
+		public override PType GetPType() => _Context == null ? null : _Context.Construct().InheritType;
 
 		public string GetHintUrl() => "/keywords/base.htm";
 	}

@@ -716,7 +716,7 @@ namespace Torbetix
 				// order.
 				if (!PPhrase.IsWhiteSpace(q.Peek()))
 				{
-					s = q.PopPhrase();
+					s = q.PopLastWord();
 					r.Insert(0, s);
 					break;
 				}

@@ -761,7 +761,7 @@ public sealed partial class ScriptParser
             }
             else
             {
-                complements = new ComplementsPhrase(stack.a().ToArray(), null);
+                complements = new ComplementsPhrase(stack.PopAll().ToArray(), null);
             }
             statement = ParseRepeatStatement(complements, false, verbPhrase as ブロック句, cursor, scope);
         }
@@ -798,7 +798,7 @@ public sealed partial class ScriptParser
                 if (PeekParticleMatches(stack, PParticle.Create("回")) || PeekParticleMatches(stack, PParticle.Create("になるまで")) || PeekParticleMatches(stack, PParticle.Create("となるまで")) || PeekParticleMatches(stack, PParticle.Create("間")))
                 {
                     if (verbPhrase != null) stack.Push(verbPhrase);
-                    var accompaniment = new ComplementsPhrase(stack.a().ToArray(), null);
+                    var accompaniment = new ComplementsPhrase(stack.PopAll().ToArray(), null);
                     return ParseRepeatStatement(accompaniment, false, verbPhrase as ブロック句, cursor, scope);
                 }
             }
@@ -808,7 +808,7 @@ public sealed partial class ScriptParser
                 if (PeekParticleMatches(stack, PParticle.Create("回")) || PeekParticleMatches(stack, PParticle.Create("になるまで")) || PeekParticleMatches(stack, PParticle.Create("間")) || PeekParticleMatches(stack, PParticle.Create("について")))
                 {
                     stack.Push(verbPhrase);
-                    var accompaniment = new ComplementsPhrase(stack.a().ToArray(), null);
+                    var accompaniment = new ComplementsPhrase(stack.PopAll().ToArray(), null);
                     return ParseRepeatStatement(accompaniment, true, verbPhrase as ブロック句, cursor, scope);
                 }
             }
@@ -824,7 +824,7 @@ public sealed partial class ScriptParser
                         var complement = stack.Pop() as 実補語句;
                         return ParseObjectScopeStatement(complement, cursor, scope);
                     }
-                    var accompaniment = new ComplementsPhrase(stack.a().ToArray(), null);
+                    var accompaniment = new ComplementsPhrase(stack.PopAll().ToArray(), null);
                     return ParseRepeatStatement(accompaniment, true, null, cursor, scope);
                 }
             }
@@ -866,7 +866,7 @@ public sealed partial class ScriptParser
             {
                 if (stack.Count > 0)
                 {
-                    PhraseCollection subject = CreatePhraseCollection(new IPhrase[] { stack.D() });
+                    PhraseCollection subject = CreatePhraseCollection(new IPhrase[] { stack.GetCombinedPhrase() });
                     if (verbPhrase != null)
                     {
                         subject.Add(verbPhrase);
@@ -891,7 +891,7 @@ public sealed partial class ScriptParser
             {
                 if (stack.Count > 0)
                 {
-                    return stack.b();
+                    return stack.GetCombinedPhrase();
                 }
                 else
                 {
@@ -900,7 +900,7 @@ public sealed partial class ScriptParser
             }
             else
             {
-                PhraseCollection phrases = stack.a();
+                PhraseCollection phrases = stack.PopAll();
                 if (verbPhrase != null)
                 {
                     phrases.Add(verbPhrase);
@@ -924,7 +924,7 @@ public sealed partial class ScriptParser
                     {
                         if (stack.Count > 0)
                         {
-                            phrases.AddRange(stack.a());
+                            phrases.AddRange(stack.PopAll());
                         }
                         if (phrase != null)
                         {

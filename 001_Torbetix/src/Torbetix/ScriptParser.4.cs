@@ -291,7 +291,7 @@ namespace Torbetix
                         if (body.Count > 0)
                         {
                             body.Push(statement);
-                            sentence = Sentence.CreateFromPhrases(body.ToPhraseList(), scope);
+                            sentence = Sentence.CreateFromPhrases(body.PopAll(), scope);
                         }
                         else if (statement is ProcedureCallExpression)
                         {
@@ -345,7 +345,7 @@ namespace Torbetix
                     else
                     {
                         PushPhrase(body, statement, scope);
-                        tree.CodeList.Add(body.ParseToStatement());
+                        tree.CodeList.Add(body.GetCombinedPhrase());
                     }
 
                 }

@@ -263,7 +263,7 @@ namespace Torbetix
 				{
 					// An operator after stacked phrases turns the most recent phrase into a field
 					// name. The field gets a type only when the value is a で-copula complement.
-					IPhrase verb = itemStack.PopPhrase();
+					IPhrase verb = itemStack.PopLastWord();
 					PType verbType = null;
 					if (   this.ParseCallPhrase(cursor, out IPhrase additionalPhrase, constructDefinition, false)
 						&& additionalPhrase is 実補語句 realComplement

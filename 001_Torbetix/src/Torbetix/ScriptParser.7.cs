@@ -59,7 +59,7 @@ namespace Torbetix {
             // 属性句等の解釈
             else if (tokens.MatchTokenSequence<連体詞の字句, IPTypeToken>()) {
                 elements.Push(phrase);
-                var coll = elements.a();
+                var coll = elements.PopAll();
                 IPTypeToken attrType = null;
                 TryCollectTrivia(tokens, coll);
 
@@ -83,7 +83,7 @@ namespace Torbetix {
                     if (!ParseConditionPhrase(tokens, out var ph, elements, pPhrase, args_bgn, false, false))
                         break;
                     coll.Add(ph);
-                    coll.AddRange(elements.B());
+                    coll.AddRange(elements.PopToArray());
                 }
 
                 if (attrType != null) {
@@ -160,7 +160,7 @@ namespace Torbetix {
                 if (IsBlockBoundary(tokens.GetLookahead()) || IsStatementEnd(tokens.GetLookahead()) || tokens.GetLookahead().TryToken<NegatedConditionEndToken>()) {
                     coll2.Add(right2);
                     if (ruleOrder.Count > 0) {
-                        coll2.AddRange(ruleOrder.B());
+                        coll2.AddRange(ruleOrder.PopToArray());
                     }
                     result = new 二項演算式(_result, compToken, right2, [.. coll2]);
                     coll = true;
@@ -277,7 +277,7 @@ namespace Torbetix {
             // 結果がであるで終了する
             else {
                 if (tokens.IsKeyword(Keywords.である)) {
-                    if (elements != null) rt.InsertRange(0, elements.B());
+                    if (elements != null) rt.InsertRange(0, elements.PopToArray());
                     rt.AddRange(rd);
                     rt.Add(expr);
                     rt.Add(tokens.GetToken());
@@ -289,7 +289,7 @@ namespace Torbetix {
                 // 連体助詞なら、属性値を示す式になるため、後続の解析を続行
                 // 読点が続けば、配列の解釈になるため、式解釈を続行
                 else if (IsBlockBoundary(tokens.GetLookahead()) || tokens.GetLookahead().TryToken<NegatedConditionEndToken>() || tokens.GetLookahead().TryToken<接続詞字句>() || tokens.MatchTokenSequence<連体詞の字句, IPTypeToken>() || tokens.GetLookahead().TryToken<カンマ字句>() || (statementConditionExpansion && IsStatementEnd(tokens.GetLookahead()))) {
-                    if (elements != null) rt.InsertRange(0, elements.B());
+                    if (elements != null) rt.InsertRange(0, elements.PopToArray());
                     rt.AddRange(rd);
                     rt.Add(expr);
                     result = new 日本語条件句([.. rt], subject, expr);
@@ -332,7 +332,7 @@ namespace Torbetix {
                     result = left;
                     return true;
                 }
-                coll2.InsertRange(0, elements.B());
+                coll2.InsertRange(0, elements.PopToArray());
                 coll2.Add(right);
                 result = new 二項演算式(left, compToken, right, [.. coll2]);
             }
@@ -549,7 +549,7 @@ namespace Torbetix {
         }
 
         private void AddCallError(PhraseCollection coll, PhraseStack rest, IVariableTable s) {
-            var errExpr = CreateParseError("PE-08", "手順呼出し文として解釈できませんでした。呼び出す手順の動詞と動詞に係る助詞が合致していません。", s, rest.B());
+            var errExpr = CreateParseError("PE-08", "手順呼出し文として解釈できませんでした。呼び出す手順の動詞と動詞に係る助詞が合致していません。", s, rest.PopToArray());
             coll.Add(errExpr);
         }
 

@@ -195,7 +195,7 @@ namespace Torbetix
             // error PE-06 holding everything read, so the text is kept.
             if (!ParsePhraseSequence(cursor, innerStack, out callPhrase, table, allowCall, false, false) || innerStack.Count != 0)
             {
-                phrases.AddRange(innerStack.ToPhraseArray());
+                phrases.AddRange(innerStack.PopToArray());
                 if (callPhrase is not null)
                 {
                     phrases.Add(callPhrase);
@@ -210,7 +210,7 @@ namespace Torbetix
             }
             else if (callPhrase is Torbetix.Ast.動詞字句 verbPhrase)
             {
-                prototype = new Torbetix.Ast.NoArgsPrototypePhrase(verbPhrase, table.CurrentScope());
+                prototype = new Torbetix.Ast.NoArgsPrototypePhrase(verbPhrase, table.Construct());
             }
             else if (callPhrase is Torbetix.Ast.FunctionStyleBasePhrase functionPhrase)
             {
@@ -237,7 +237,7 @@ namespace Torbetix
                 {
                     Torbetix.Ast.PhraseCollection functionPhrases = new Torbetix.Ast.PhraseCollection(functionPhrase.Phrases);
                     functionPhrases.ReplacePhrase(functionPhrase.FunctionName, functionVerb);
-                    prototype = new Torbetix.Ast.FunctionCallPhrase(functionVerb, functionPhrase.ParameterPhrase, functionPhrases.ToArray(), table.CurrentScope());
+                    prototype = new Torbetix.Ast.FunctionCallPhrase(functionVerb, functionPhrase.ParameterPhrase, functionPhrases.ToArray(), table.Construct());
                 }
                 else
                 {
@@ -277,7 +277,7 @@ namespace Torbetix
                 return true;
             }
             phrases.Add((IPhrase)prototype);
-            Torbetix.Ast.レシーバ呼出句 receiverCall = new Torbetix.Ast.レシーバ呼出句(receiver, prototype, phrases.ToArray(), table.CurrentScope());
+            Torbetix.Ast.レシーバ呼出句 receiverCall = new Torbetix.Ast.レシーバ呼出句(receiver, prototype, phrases.ToArray(), table.Construct());
             Torbetix.Ast.ProcedureCallExpression? createdCall = Torbetix.Ast.ProcedureCallExpression.CreateCall(receiverCall, (IProcedureResolver)table);
             // A failed call creation is not an error: the unresolved receiver call is returned for
             // later binding.

@@ -111,7 +111,7 @@ namespace Torbetix
 									動詞字句 pv = q.GetToken() as 動詞字句;
 									pcShared.Add(pv);
 
-									v = new OrdinalVerbPhrase(valens, pv, pcShared.ToArray(), s.CreateContext());
+									v = new OrdinalVerbPhrase(valens, pv, pcShared.ToArray(), s.Construct());
 									q.MoveNext();
 								}
 								else
@@ -322,7 +322,7 @@ namespace Torbetix
 							}
 							if (z.Count > 0)
 							{
-								foreach (IPhrase complement in z.Backup())
+								foreach (IPhrase complement in z.PopToArray())
 								{
 									if (complement is 実補語句 ||
 										complement is 形式補語字句)
@@ -437,7 +437,7 @@ namespace Torbetix
 				else if (p1 is 動詞字句)
 				{
 					ProcedureCallExpression callexp = ProcedureCallExpression.CreateCall(
-						new FunctionCallPhrase(p1 as 動詞字句, env, v.ToArray(), r.CreateContext()),
+						new FunctionCallPhrase(p1 as 動詞字句, env, v.ToArray(), r.Construct()),
 						(IProcedureResolver)r
 						);
 					// Verbs that return arrays add the array type's verbs to the current file's
@@ -556,7 +556,7 @@ namespace Torbetix
 				if (cont.DefaultArgument != null && cont.ComplementCount == 1 && cont.FormalComplementCount == 0)
 				{
 					v3.Add(名前Token);
-					BaseNounPhrase bne = new BaseNounPhrase(cont.DefaultArgument, 名前Token, v3.ToArray(), v.CreateContext());
+					BaseNounPhrase bne = new BaseNounPhrase(cont.DefaultArgument, 名前Token, v3.ToArray(), v.Construct());
 					w = this.BuildProcedureCall(bne, v);
 					return true;
 				}
@@ -658,11 +658,11 @@ namespace Torbetix
 			// form.
 			if (s != null || pc.ComplementCount != 1 || pc.FormalComplementCount != 0 || pc.DefaultArgument == null)
 			{
-				value = new ComplementBaseNounPhrase(pc, s, t, array, u.CreateContext());
+				value = new ComplementBaseNounPhrase(pc, s, t, array, u.Construct());
 			}
 			else
 			{
-				value = new BaseNounPhrase(pc.DefaultArgument, t, array, u.CreateContext());
+				value = new BaseNounPhrase(pc.DefaultArgument, t, array, u.Construct());
 			}
 			return (BuildProcedureCall(value, u));
 		}

@@ -86,7 +86,7 @@ namespace Torbetix.Ast
 		public override TypeModel.PType GetPType()
 		{
 			// Unlike これ代名詞字句, this has no null check on the context.
-			return _Context.GetThisType();
+			return _Context.Construct();
 		}
 
 		public string GetHintUrl()

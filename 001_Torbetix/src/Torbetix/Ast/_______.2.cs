@@ -24,7 +24,7 @@ namespace Torbetix.Ast
 		/// <summary>
 		/// This returns null until BindContext has been called.
 		/// </summary>
-		public override PType GetPType() => _Context == null ? null : _Context.GetThisType();
+		public override PType GetPType() => _Context == null ? null : _Context.Construct();
 
 		public override PhraseTypes PhraseType => PhraseTypes.これ代名詞字句;
 

@@ -23,7 +23,7 @@ namespace Torbetix.Ast
 		/// <summary>
 		/// This returns null before binding and the current this-type after binding.
 		/// </summary>
-		public override PType GetPType() => _Context == null ? null : _Context.GetThisType();
+		public override PType GetPType() => _Context == null ? null : _Context.Construct();
 
 		public override PhraseTypes PhraseType => PhraseTypes.自分代名詞字句;
 

@@ -26,14 +26,14 @@ namespace Torbetix.Ast
         /// <summary>
         /// 呼出しが書かれたスコープです。
         /// </summary>
-        private readonly Parsing.IProcedureResolver _Scope;
+        private readonly Torbetix.Ast.Construct _Scope;
 
         /// <summary>
         /// 解決された呼び出し式です。
         /// </summary>
         private Torbetix.Ast.ProcedureCallExpression _CallExpression;
 
-        internal レシーバ呼出句(Torbetix.Ast.IPhrase receiver, Torbetix.Ast.IPrototypeExpression prototype, Torbetix.Ast.IPhrase[] phrases, Parsing.IProcedureResolver scope)
+        internal レシーバ呼出句(Torbetix.Ast.IPhrase receiver, Torbetix.Ast.IPrototypeExpression prototype, Torbetix.Ast.IPhrase[] phrases, Torbetix.Ast.Construct scope)
         {
             this._Receiver = receiver;
             this._Prototype = prototype;
@@ -88,6 +88,48 @@ namespace Torbetix.Ast
                 return ((IVerbTokenOwner)this._Prototype).PVerb.Overloads;
             }
         }
+
+        #region IProcedurePrototype
+
+        public 動詞字句 動詞字句 => this._Prototype.動詞字句;
+
+        public 動詞語 PVerb => this._Prototype.PVerb;
+
+        /// <summary>
+        /// 受け手があればその型、なければ原型の受け手の型です。
+        /// </summary>
+        public PType ReceiverType => this._Receiver != null ? this._Receiver.GetPType() : this._Prototype.ReceiverType;
+
+        /// <summary>
+        /// 呼出しが書かれた種類です。
+        /// </summary>
+        public PType ScopeType => this._Scope;
+
+        public bool UseReturnValue => this._Prototype.UseReturnValue;
+
+        public bool ForRuntime => this._Prototype.ForRuntime;
+
+        public Sentence BaseSentence => this._Prototype.BaseSentence;
+
+        public int ComplementCount => this._Prototype.ComplementCount;
+
+        public int FormalComplementCount => this._Prototype.FormalComplementCount;
+
+        public PType GetReceiverType(ISelfComplement complement) => this._Prototype.GetReceiverType(complement);
+
+        public string[] GetParticleNames() => this._Prototype.GetParticleNames();
+
+        public bool Contains(IComplement complement) => this._Prototype.Contains(complement);
+
+        public bool Contains(IPParticle particle) => this._Prototype.Contains(particle);
+
+        public PType GetParameterType(IComplement complement) => this._Prototype.GetParameterType(complement);
+
+        public bool TryGetPhrase(IPParticle particle, out IPhrase phrase) => this._Prototype.TryGetPhrase(particle, out phrase);
+
+        public bool TryGetPhrase(IComplement complement, out IPhrase phrase) => this._Prototype.TryGetPhrase(complement, out phrase);
+
+        #endregion
 
         public override Torbetix.Ast.IPhrase[] Phrases
         {
