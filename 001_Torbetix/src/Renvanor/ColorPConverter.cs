@@ -125,7 +125,7 @@ namespace Renvanor
                 return true;
             }
             Color c;
-            if (pValue is 文字列 && TryFromString((pValue as 文字列).amf, out c))
+            if (pValue is 文字列 && TryFromString(((文字列)pValue).内容, out c))
             {
                 result = c;
                 return true;

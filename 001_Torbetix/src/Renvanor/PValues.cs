@@ -12,7 +12,7 @@ namespace Renvanor
     /// </summary>
     [種類(ClassLoadMode.Explicit, DocUrl = "/primitive/color.htm")]
     [対応型(typeof(Color))]
-    public struct 色情報 : IPValueType
+    public struct 色情報 : IPValueType, IProduireValue, IInspectable
     {
         /// <summary>
         /// Runtime type descriptor. ColorPConverter.TryCast compares against it.

@@ -68,7 +68,7 @@ namespace Torbetix
             else if (value is string)
             {
                 bool b;
-                if (Bool.TryParse((string)value, out b))
+                if (bool.TryParse((string)value, out b))
                 {
                     return new 真偽値(b);
                 }

@@ -990,7 +990,7 @@ namespace Torbetix.CoreLibrary
                 {
                     var array = PTypeArray.GetPArrayType(managedType);
 
-                    result = 配列形.Convert(array, (配列形)this);
+                    result = 配列形.ConvertFrom(array, (配列形)this);
                 }
                 else if (WKTypes.IProduireValue.IsAssignableFrom(managedType))
                 {
@@ -1099,6 +1099,56 @@ namespace Torbetix.CoreLibrary
             }
             // Always reports success; failures surface as the exceptions above.
             return true;
+        }
+
+        /// <summary>
+        /// 入れ子の配列をたどり、深さごとの最大の要素数を集めます。
+        /// </summary>
+        internal void GetLengths(List<int> lengths, int depth)
+        {
+            if (lengths.Count <= depth)
+            {
+                lengths.Add(this.rawList.Count);
+            }
+            else if (lengths[depth] < this.rawList.Count)
+            {
+                lengths[depth] = this.rawList.Count;
+            }
+
+            foreach (T item in this.rawList)
+            {
+                if (item is 配列<T> child)
+                {
+                    child.GetLengths(lengths, depth + 1);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 入れ子の配列の要素を、多次元の配列へ要素の型に変換して移します。深さdepthの位置は、
+        /// 後ろの次元から順に入ります。
+        /// </summary>
+        internal void SetValues(Array array, System.Type elementType, int[] index, int depth)
+        {
+            int rank = index.Length;
+
+            for (int i = 0; i < this.rawList.Count; i++)
+            {
+                index[rank - depth - 1] = i;
+                T item = this.rawList[i];
+
+                if (depth < rank - 1)
+                {
+                    if (item is 配列<T> child)
+                    {
+                        child.SetValues(array, elementType, index, depth + 1);
+                    }
+                }
+                else
+                {
+                    array.SetValue(PConverter.CastTo(item, elementType), index);
+                }
+            }
         }
 
         /// <summary>

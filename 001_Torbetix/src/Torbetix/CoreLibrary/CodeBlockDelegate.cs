@@ -41,7 +41,7 @@ namespace Torbetix.CoreLibrary
 			// Positional arguments go into one array that is stored as the block's current result,
 			// so the block reads them through that result.
 			var argv = new 配列();
-			argv.A<object>(parameters);
+			argv.SetFromTypedArray<object>(parameters);
 
 			function.StoreResult(argv);
 

@@ -254,7 +254,7 @@ namespace Torbetix.CoreLibrary
                 {
                     var array = PTypeArray.GetPArrayType(managedType);
 
-                    result = 配列形.Convert(array, (配列形)this);
+                    result = 配列形.ConvertFrom(array, (配列形)this);
                 }
                 else if (managedType == WKTypes.IProduireValue)
                 {

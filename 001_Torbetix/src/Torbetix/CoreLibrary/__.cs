@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Web;
 using Torbetix.TypeModel;
 using Torbetix.Ast;
@@ -31,7 +32,7 @@ namespace Torbetix.CoreLibrary
             var f = scope as ScopeBase;
             foreach (string v in 一覧)
             {
-                f.DeclareVariable((string)変数一覧, new 文字列(v), false);
+                f.DeclareVariable(変数一覧.Value, new 文字列(v), false);
                 pDelegate.Invoke<string>();
             }
         }
@@ -879,7 +880,7 @@ namespace Torbetix.CoreLibrary
             }
             else if (target2 is not null)
             {
-                targetName = (string)target2;
+                targetName = target2.Value;
             }
             else
             {

@@ -23,7 +23,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 		Rows = raw;
 	}
 
-	public 表配列() : this(new())
+	public 表配列() : this(new List<配列>())
 	{
 	}
 
@@ -99,7 +99,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 		bool b = false;
 		StringComparison strComparison = StringComparison.CurrentCulture;
 
-		switch (オプション)
+		switch (オプション?.Value)
 		{
 			case "大小区別しない":
 				strComparison = StringComparison.CurrentCultureIgnoreCase;
@@ -159,7 +159,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 	{
 		bool isThisComplete = false;
 		StringComparison stringComparison = StringComparison.CurrentCulture;
-		switch (オプション)
+		switch (オプション?.Value)
 		{
 			case "大小区別しない":
 				stringComparison = StringComparison.CurrentCultureIgnoreCase;
@@ -318,7 +318,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 			}
 
 			List<IProduireValue> list2 = [];
-			配列形<IProduireValue>.A(l, list2);
+			配列形<IProduireValue>.ParseStatement(l, list2);
 
 			配列 item = new(list2);
 

@@ -79,7 +79,7 @@ namespace Torbetix.CoreLibrary
             StringComparison comparisonType = StringComparison.CurrentCulture;
             if (オプション != null)
             {
-                string option = (string)オプション;
+                string option = オプション.Value;
                 if (option == "大文字小文字を無視する")
                 {
                     comparisonType = StringComparison.CurrentCultureIgnoreCase;
@@ -157,7 +157,7 @@ namespace Torbetix.CoreLibrary
                 配列形? 配列形 = array2d.GetPItem(i) as 配列形;
                 if (配列形 != null && 列番号 >= 0 && 配列形.個数 >= 列番号)
                 {
-                    配列形.A(列番号);
+                    配列形.RemoveAt(列番号);
                 }
             }
         }
@@ -170,7 +170,7 @@ namespace Torbetix.CoreLibrary
             {
                 throw new ProduireException(PErrors.範囲外, qo.rw.po(), 行番号);
             }
-            array2d.A(行番号);
+            array2d.RemoveAt(行番号);
         }
     }
 }

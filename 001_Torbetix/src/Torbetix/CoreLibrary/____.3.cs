@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.IO;
 using App.Invocation;
 using Torbetix.Ast;
 using Torbetix.TypeModel;

@@ -25,7 +25,7 @@ namespace Torbetix.CoreLibrary
             {
                 // A null target type means no conversion was asked for, so the boxed native value
                 // is handed back unchanged.
-                newValue = value.ObjectValue;
+                newValue = value.ManagedObject;
             }
             else if (type == WKTypes.Int)
             {
@@ -33,11 +33,11 @@ namespace Torbetix.CoreLibrary
             }
             else if (type == WKTypes.Short)
             {
-                newValue = Convert.ToInt16(value.ObjectValue);
+                newValue = Convert.ToInt16(value.ManagedObject);
             }
             else if (type == WKTypes.Float)
             {
-                newValue = Convert.ToSingle(value.ObjectValue);
+                newValue = Convert.ToSingle(value.ManagedObject);
             }
             else if (type == WKTypes.Long)
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text;
+using Parsing;
 using Torbetix.TypeModel;
 
 namespace Torbetix.CoreLibrary
@@ -12,6 +14,14 @@ namespace Torbetix.CoreLibrary
 	public abstract class 配列形 : IProduireClass, IProduireValue, IPConvertable, IInspectable, ICloneable, IEnumerable<IProduireValue>, IEnumerable
 	{
 		protected PType produireType;
+
+		/// <summary>
+		/// 要素の型を持つ配列には配列の型情報を、種類として登録された配列にはその型情報を持たせます。
+		/// </summary>
+		protected 配列形()
+		{
+			produireType = GetType().IsGenericType ? PTypeArray.GetPArrayType(GetType()) : PluginManager.GetProduireType(GetType());
+		}
 
 		/// <summary>
 		/// 要素の型を問わない配列の型情報です。
@@ -77,6 +87,16 @@ namespace Torbetix.CoreLibrary
 		internal virtual int[] GetLengths()
 		{
 			return new int[] { 個数 };
+		}
+
+		/// <summary>
+		/// 1から始まる位置の要素を取り除きます。
+		/// </summary>
+		internal virtual void RemoveAt(int index1)
+		{
+			if (index1 < 1 || 個数 < index1)
+				throw new ProduireException(PErrors.要素番号範囲外, index1, 個数);
+			AsRawList().RemoveAt(index1 - 1);
 		}
 
 		public abstract IEnumerator<IProduireValue> GetEnumerator();
@@ -183,8 +203,72 @@ namespace Torbetix.CoreLibrary
 				case PTypeArray.ArrayKind.Fixed:
 					return 固定長配列<IProduireValue>.CreateSized(arrayType, lengths == null ? 0 : lengths[0]);
 				default:
-					return 配列<IProduireValue>.CreateFor(arrayType);
+					return 配列.CreateFor(arrayType);
 			}
+		}
+
+		/// <summary>
+		/// 文字列から「,」で区切られた要素を読み取ります。「{」で始まるときは対応する「}」まで、
+		/// それ以外は行の終わり、「}」、文字列の終わりまでを読みます。
+		/// </summary>
+		internal static void ParseStatement(TextCursor cursor, List<IProduireValue> list)
+		{
+			bool braced = !cursor.IsAtEnd() && cursor.CurrentChar() == '{';
+			if (braced)
+				cursor.Advance();
+
+			if (!cursor.IsAtEnd() && !cursor.IsAtNewline() && cursor.CurrentChar() != '}')
+			{
+				while (true)
+				{
+					list.Add(ParseItem(cursor));
+					if (cursor.IsAtEnd() || cursor.CurrentChar() != ',')
+						break;
+					cursor.Advance();
+				}
+			}
+
+			if (braced && !cursor.IsAtEnd() && cursor.CurrentChar() == '}')
+				cursor.Advance();
+		}
+
+		/// <summary>
+		/// 要素を一つ読み取ります。「{」で始まる要素は配列に、「"」で囲まれた要素は「""」を「"」にした文字列になります。
+		/// </summary>
+		private static IProduireValue ParseItem(TextCursor cursor)
+		{
+			if (!cursor.IsAtEnd() && cursor.CurrentChar() == '{')
+			{
+				var items = new List<IProduireValue>();
+				ParseStatement(cursor, items);
+				return new 配列(items);
+			}
+
+			var builder = new StringBuilder();
+			bool quoted = false;
+			while (!cursor.IsAtEnd())
+			{
+				char c = cursor.CurrentChar();
+				if (c == '"')
+				{
+					cursor.Advance();
+					if (quoted && !cursor.IsAtEnd() && cursor.CurrentChar() == '"')
+					{
+						builder.Append('"');
+						cursor.Advance();
+					}
+					else
+					{
+						quoted = !quoted;
+					}
+					continue;
+				}
+				if (!quoted && (c == ',' || c == '}' || cursor.IsAtNewline()))
+					break;
+				builder.Append(c);
+				cursor.Advance();
+			}
+			return new 文字列(builder.ToString());
 		}
 
 		#endregion
@@ -236,8 +320,8 @@ namespace Torbetix.CoreLibrary
 		/// </summary>
 		public virtual T this[番目 ordinal]
 		{
-			get { return this[ordinal.Value]; }
-			set { this[ordinal.Value] = value; }
+			get { return this[ordinal.Index]; }
+			set { this[ordinal.Index] = value; }
 		}
 
 		/// <summary>
