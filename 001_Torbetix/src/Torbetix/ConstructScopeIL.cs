@@ -131,7 +131,7 @@ namespace Torbetix
         {
             PType ptype = this.callSite.References.GetProduireType(type);
             if (ptype == null)
-                ptype = PTypeArray.A(type);
+                ptype = PTypeArray.GetPArrayType(type);
             if (ptype == null)
                 ptype = PTypeManaged.GetInstance(type);
             return ptype;

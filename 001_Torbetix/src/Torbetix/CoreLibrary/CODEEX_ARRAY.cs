@@ -36,13 +36,13 @@ namespace Torbetix.CoreLibrary
 
 				var args = pName.GetElements();
 
-				result = context.CreateInstanceByName(pName.FunctionName, args);
+				result = context.CreateInstanceByName(pName.FunctionName.ActualText, args);
 			}
 			else
 			{
 				var base_ = context.References().GetProduireType(種類名.ActualText);
 
-				var model = Torbetix.TypeModel.PTypeArray.A(base_, Torbetix.TypeModel.PTypeArray.ArrayKind.Flex);
+				var model = Torbetix.TypeModel.PTypeArray.GetInstance(base_, Torbetix.TypeModel.PTypeArray.ArrayKind.Flex);
 				result = context.CreateInstanceWithArgs(model, false);
 			}
 

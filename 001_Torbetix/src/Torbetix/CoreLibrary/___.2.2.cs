@@ -48,7 +48,7 @@ namespace Torbetix.CoreLibrary
         {
             // Needs a managed enum type: when _enumType is null this cast and HasFlag cannot
             // succeed. A flag value of zero always counts as contained.
-            var enumValue = (Enum)PConverter.CastTo(_enumType, フラグ);
+            var enumValue = (Enum)PConverter.EnumFromString(_enumType, フラグ);
             return ((Enum)_value).HasFlag(enumValue);
         }
 
@@ -63,7 +63,7 @@ namespace Torbetix.CoreLibrary
             }
             set
             {
-                _value = PConverter.CastTo(_enumType, value);
+                _value = PConverter.EnumFromString(_enumType, value);
             }
         }
 

@@ -193,9 +193,14 @@ namespace Torbetix.CoreLibrary
 
 		/// <summary>
 		/// 配列の型情報から配列を作成します。lengthsは、固定長配列と多次元配列の要素数です。
+		/// 要素の型を持たない型情報からは、配列を作成します。
 		/// </summary>
-		internal static 配列形 Create(PTypeArray arrayType, int[] lengths)
+		internal static 配列形 Create(PType pType, int[] lengths)
 		{
+			var arrayType = pType as PTypeArray;
+			if (arrayType == null)
+				return new 配列();
+
 			switch (arrayType.Kind)
 			{
 				case PTypeArray.ArrayKind.Multi:
