@@ -55,7 +55,7 @@ namespace Bindings
             base.SetExecutionState(value);
             if (this.OuterScope != null)
             {
-                if (value == TokenPriority.VeryHigh || this.OuterScope.ExecutionState() == TokenPriority.VeryHigh &&
+                if (value == TokenPriority.Higher || this.OuterScope.ExecutionState() == TokenPriority.Higher &&
                     value == TokenPriority.Lowest)
                 {
                     this.OuterScope.SetExecutionState(value);

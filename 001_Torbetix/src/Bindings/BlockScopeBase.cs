@@ -121,14 +121,14 @@ namespace Bindings
             if (!InitVariable)
                 v = this.parentScope.AddVariable(name, Type, InitVariable);
 
-            else if (!this.localVariables.Contains(name))
+            else if (!this.localVariables.ContainsName(name))
             {
                 v = new PLocalVariable(name, Type, this.CurrentProcedure());
 
-                this.localVariables.Add(v, null);
+                this.localVariables.AddVariable(v, null);
 
                 if (this.GetCallFrame() != null)
-                    this.GetCallFrame().Lexicon().Add(new VariableFactory(v), v.Name);
+                    this.GetCallFrame().Lexicon().AddPhrase(new VariableFactory(v), v.Name);
             }
             else
                 v = null;
@@ -145,7 +145,7 @@ namespace Bindings
             {
                 List.Add(item);
             }
-            foreach (var item in this.localVariables.GetVariables())
+            foreach (var item in this.localVariables.GetVariableKeys())
             {
                 List.Add(item);
             }

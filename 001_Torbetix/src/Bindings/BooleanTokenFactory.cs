@@ -30,7 +30,7 @@ namespace Bindings
         /// </summary>
         public override Token CreateToken(TrieNode<ITokenFactory> i, string m)
         {
-            int index = (i.Value() as TaggedMatcher<int>).Value();
+            int index = (i.Value as TaggedMatcher<int>).Value();
             if (index % 2 == 0 || index > 5)
             {
                 return new 真値字句(index);

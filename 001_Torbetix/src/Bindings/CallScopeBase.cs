@@ -40,7 +40,7 @@ namespace Bindings
         internal override void RejectReturn(IProduireValue value)
         {
             this.ReturnValue = value;
-            if (Engine.EngineStatus == ExecuteStatus.InNow)
+            if (Engine.EngineStatus == EngineState.Running)
                 executionState = TokenPriority.High;
         }
     }

@@ -186,7 +186,7 @@ namespace Bindings
                 // The new field keeps allocationIndex -1, so it lives in localVariables and not in
                 // the fixed slot array.
                 v = new フィールド変数定義(name, null, AccessModifiers.None, FieldAccessTypes.ReadAndWrite, construct);
-                this.localVariables.Add(v, Value);
+                this.localVariables.AddVariable(v, Value);
             }
             else
                 ReportErrorNumber(122, new object[] { name });
@@ -255,7 +255,7 @@ namespace Bindings
         public override PVariable AddVariable(string name, PType Type, bool Throw)
         {
             // A duplicate name returns null and does not throw; callers must check for null.
-            if (localVariables.Contains(name))
+            if (localVariables.ContainsName(name))
             {
                 return null;
             }
@@ -263,7 +263,7 @@ namespace Bindings
             var v = new フィールド変数定義(
                 name, Type, AccessModifiers.None, FieldAccessTypes.ReadAndWrite, this.Construct());
 
-            this.localVariables.Add(v, null);
+            this.localVariables.AddVariable(v, null);
 
             return v;
         }
@@ -413,7 +413,7 @@ namespace Bindings
             {
                 List.Add(item);
             }
-            foreach (PVariable item in this.LocalScope().GetVariables())
+            foreach (PVariable item in this.LocalScope().GetVariableKeys())
             {
                 List.Add(item);
             }

@@ -96,7 +96,7 @@ namespace Bindings
             var gc = name.Owner as GlobalConstruct;
             if (gc != null && !object.ReferenceEquals(gc.ProduireFile, this.CurrentFile()))
             {
-                return Engine.RootScope.TryGetFieldValue(name, out value, this);
+                return Engine.RootScope.TryGetField(name, out value, this);
             }
             else
                 return base.TryGetFieldValue(name, out value);

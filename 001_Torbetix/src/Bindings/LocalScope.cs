@@ -360,7 +360,7 @@ namespace Bindings
         /// <returns>該当する動詞が見つかった場合はtrue,見つからなかった場合はfalse。</returns>
         public bool TryResolveVerb(string name, out Torbetix.TypeModel.動詞語 verb)
         {
-            return CurrentFile().References.VerbList.A(name, out verb);
+            return CurrentFile().References.VerbList.TryGetVerb(name, out verb);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Bindings
                     return true;
                 }
                 // Stops the loop as well when the engine has left the running state.
-                if (Engine.engineState != ExecuteStatus.InNow)
+                if (Engine.engineState != EngineState.Running)
                     return true;
             }
 

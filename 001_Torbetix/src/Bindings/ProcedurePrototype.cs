@@ -242,13 +242,13 @@ namespace Bindings
                     ptype = PluginManager.ConvertType(lastValue.GetType());
                 else
                     ptype = null;
-                List<int> indics = this.verb.Overloads.A(this, ptype);
+                List<int> indics = this.verb.Overloads.FindMatchingIndices(this, ptype);
                 if (indics.Count == 1)
                     this.procedure = this.verb.Overloads[indics[0]];
             }
             else
             {
-                this.verb.Overloads.A(this, out this.procedure);
+                this.verb.Overloads.Resolve(this, out this.procedure);
             }
             return this.procedure;
         }

@@ -179,7 +179,7 @@ namespace Bindings
             base.SetExecutionState(cont);
             if (this.invoker != null)
             {
-                if (cont == TokenPriority.VeryHigh || this.invoker.ExecutionState() == TokenPriority.VeryHigh &&
+                if (cont == TokenPriority.Higher || this.invoker.ExecutionState() == TokenPriority.Higher &&
                     cont == TokenPriority.Lowest)
                 {
                     this.invoker.SetExecutionState(cont);
@@ -287,7 +287,7 @@ namespace Bindings
 
         internal void StoreVariable(PVariable v, IProduireValue Value)
         {
-            this.localVariables.Add(v, Value);
+            this.localVariables.AddVariable(v, Value);
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Bindings
             if (!InitVariable || procedure == this.Construct().EntryCode)
                 v = this.parentScope.AddVariable(name, Type, InitVariable);
 
-            else if (!this.localVariables.Contains(name))
+            else if (!this.localVariables.ContainsName(name))
             {
                 v = new PLocalVariable(name, Type, procedure);
                 this.StoreVariable(v, null);
@@ -328,7 +328,7 @@ namespace Bindings
             {
                 List.Add(item);
             }
-            foreach (var item in this.localVariables.GetVariables())
+            foreach (var item in this.localVariables.GetVariableKeys())
             {
                 List.Add(item);
             }

@@ -31,7 +31,7 @@ internal class PronounTokenFactory : StringListMatcher
     {
         // This assumes the node's value is a TaggedMatcher<int>, otherwise the as-cast gives null
         // and the line throws.
-        int index = (node.Value as TaggedMatcher<int>).Value;
+        int index = (node.Value as TaggedMatcher<int>).Value();
 
         // The indexes must match the base(n) values in each pronoun class, and any index of 4 or
         // more becomes "それら".

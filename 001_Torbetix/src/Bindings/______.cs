@@ -32,7 +32,7 @@ namespace Bindings
 
         public override Token CreateToken(TrieNode<ITokenFactory> i, string m)
         {
-            return new 条件末尾字句((i.Value() as TaggedMatcher<int>).Value());
+            return new 条件末尾字句((i.Value as TaggedMatcher<int>).Value());
         }
     }
 

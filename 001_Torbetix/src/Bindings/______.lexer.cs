@@ -21,5 +21,5 @@ internal class SpecialVariableFactory : StringListMatcher
         => phraseType == PPhrase.GetPhraseType(typeof(特別変数字句));
 
     public override Token CreateToken(TrieNode<ITokenFactory> node, string t)
-    => new 特別変数字句((node.Value as TaggedMatcher<int>).Value);
+    => new 特別変数字句((node.Value as TaggedMatcher<int>).Value());
 }

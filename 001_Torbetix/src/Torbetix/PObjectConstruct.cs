@@ -38,7 +38,7 @@ namespace Torbetix
 			}
 			if( isStatic )
 			{
-				engine.RootScope.localValues[ c ] = this;
+				engine.RootScope.TypeInstances[ c ] = this;
 			}
 			this.isStatic = isStatic;
 			this.baseConstruct = c;

@@ -120,7 +120,7 @@ namespace Torbetix
             }
             catch (TargetInvocationException ex)
             {
-                this.engine.A("広域種類を生成できません。" + type.FullName, ex.InnerException);
+                this.engine.ShowFatalError("広域種類を生成できません。" + type.FullName, ex.InnerException);
                 return null;
             }
             catch (ThreadAbortException)
@@ -129,7 +129,7 @@ namespace Torbetix
             }
             catch (Exception ex)
             {
-                this.engine.A("広域種類を生成できません。" + type.FullName, ex);
+                this.engine.ShowFatalError("広域種類を生成できません。" + type.FullName, ex);
                 return null;
             }
             // Only types implementing IProduireGlobalClass are also exposed as global members. All

@@ -1378,7 +1378,7 @@ namespace Torbetix
             scope.errorInfo = ipObject.ManagedObject as エラー情報;
             runner.Start(scope, tryCatchStatement.TryStatements);
             // Critical after the try block means an error was reported inside it.
-            if (scope.ExecutionState() == TokenPriority.Critical)
+            if (scope.ExecutionState() == TokenPriority.Higher)
             {
                 PVariable errVariable = tryCatchStatement.ErrorVariable;
                 if (errVariable != null)
@@ -1508,7 +1508,7 @@ namespace Torbetix
             }
             // A return whose expression raised an error leaves the state at Critical and does not
             // overwrite it with a return.
-            if (scope.ExecutionState() == TokenPriority.Critical)
+            if (scope.ExecutionState() == TokenPriority.Higher)
             {
                 return;
             }
@@ -1695,9 +1695,9 @@ namespace Torbetix
         void ExecuteDeclareVariable(IStatement statement, ScriptRunner runner, ScopeBase scope)
         {
             PVariable variable = (statement as 変数宣言句).Variable;
-            // A declaration that is already present in the local scope is removed; otherwise the
-            // variable is created as null.
-            if (!scope.LocalScope().RemoveVariable(variable))
+            // A declaration that is already present in the local scope keeps its value; otherwise
+            // the variable is created as null.
+            if (!scope.LocalScope().ContainsVariable(variable))
             {
                 scope.AssignTypedVariable(variable, null);
             }
@@ -1765,7 +1765,7 @@ namespace Torbetix
             // through the construct scope.
             if (ass.ActionPhrase is ブロック句)
             {
-                if (!p.ProduireType.BindEvent(p, ev, ass.ActionPhrase as ブロック句, scope))
+                if (!p.ProduireType.BindEventHandler(p, ev, ass.ActionPhrase as ブロック句, scope))
                 {
                     scope.ReportErrorNumber(306, new object[]{
                         p.ProduireType.Name,
@@ -3300,7 +3300,7 @@ namespace Torbetix
             PPrimitiveType pPrimitiveType;
             if (pType == null)
             {
-                pPrimitiveType = PPrimitiveType.Void;
+                pPrimitiveType = PPrimitiveType.物;
             }
             else
             {
@@ -5430,7 +5430,7 @@ namespace Torbetix
             {
                 if (rc != null)
                 {
-                    rc.SetExecutionState(TokenPriority.Critical);
+                    rc.SetExecutionState(TokenPriority.Higher);
                 }
                 Stop();
             }

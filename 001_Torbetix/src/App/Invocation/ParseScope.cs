@@ -64,12 +64,12 @@ namespace App.Invocation
 		internal void AddVariableSymbol(PVariable variable)
 		{
 			// Registers the variable name in the tokenizer lexicon so later tokens resolve to it.
-			this.GetSymbols().Lexicon().AddSymbol(this.GetVariableLocation(variable), variable.Name);
+			this.GetSymbols().Lexicon().AddPhrase(this.GetVariableLocation(variable), variable.Name);
 		}
 
 		internal void RemoveVariableSymbol(PVariable variable)
 		{
-			this.GetSymbols().Lexicon().RemoveSymbol<VariableFactory>(variable.Name);
+			this.GetSymbols().Lexicon().RemoveTokens<VariableFactory>(variable.Name);
 		}
 
 		public bool TryResolveVerb(string name, out 動詞語 verb)

@@ -77,9 +77,9 @@ namespace App.Invocation
         TrieNode<ITokenFactory> node;
         if(_Table.TryGet(key, out node))
 				{
-          if(node.Value() is MemberCandidates)
+          if(node.Value is MemberCandidates)
 					{
-            (node.Value() as MemberCandidates).AddFactory(factory);
+            (node.Value as MemberCandidates).AddFactory(factory);
 					}
 				}
         else
@@ -115,19 +115,19 @@ namespace App.Invocation
       bool isMatch = false;
       while(now != null)
 			{
-        if(now.HasValue())
+        if(now.HasValue)
 				{
-          isMatch = now.Value().AcceptsType(typeof(TToken));
+          isMatch = now.Value.AcceptsType(typeof(TToken));
           if(isMatch)
 					{
             break;
           }
         }
-        if (now.ParentNode() == null)
+        if (now.ParentNode == null)
 				{
           break;
         }
-        now = now.ParentNode();
+        now = now.ParentNode;
 			}
 
       return isMatch;
@@ -141,7 +141,7 @@ namespace App.Invocation
     internal void RemoveTokenType<TToken>( string key )
     {
       // Checks the stored value's type, not the token type.
-      if(_Table.Item(key) is TToken)
+      if(_Table[key] is TToken)
       {
         _Table.Remove(key);
       }
@@ -207,11 +207,11 @@ namespace App.Invocation
       var query = hs[i];
       for(;;)
 			{ 
-        if (query.HasValue())
+        if (query.HasValue)
         {
-          if (length <= 0 || query.Key().Length <= length)
+          if (length <= 0 || query.Key.Length <= length)
           {
-            isMatch = query.Value().AcceptsType(type);
+            isMatch = query.Value.AcceptsType(type);
             if (isMatch)
             {
               break;
@@ -221,9 +221,9 @@ namespace App.Invocation
 
         // Parents are followed until the root. Earlier entries in hs are used only when the
         // current node has no parent.
-        if (query.ParentNode() != null)
+        if (query.ParentNode != null)
         {
-          query = query.ParentNode();
+          query = query.ParentNode;
           if (query != null)
           {
             continue;
@@ -263,12 +263,12 @@ namespace App.Invocation
       var query = hs[i];
       for (; ; )
       {
-        if (query.HasValue())
+        if (query.HasValue)
         {
           // Types are tried in the given order, so an earlier type wins on the same node.
           for(int j = 0; j < types.Length; j++)
 					{
-            isMatch = query.Value().AcceptsType(types[j]);
+            isMatch = query.Value.AcceptsType(types[j]);
             if (isMatch)
             {
               maxType = types[j];
@@ -281,9 +281,9 @@ namespace App.Invocation
           }
         }
 
-        if (query.ParentNode() != null)
+        if (query.ParentNode != null)
         {
-          query = query.ParentNode();
+          query = query.ParentNode;
         }
         else
 				{
@@ -319,13 +319,13 @@ namespace App.Invocation
       var query = hs[i];
       for (; ; )
       {
-        if (query.HasValue())
+        if (query.HasValue)
         {
-          if (query.Value() is IKeywordMatcher)
+          if (query.Value is IKeywordMatcher)
           {
-            if (length<=0 || query.Key().Length <= length)
+            if (length<=0 || query.Key.Length <= length)
             {
-              isMatch = (query.Value() as IKeywordMatcher).MatchKeyword(keyword);
+              isMatch = (query.Value as IKeywordMatcher).MatchKeyword(keyword);
               if (isMatch)
               {
                 break;
@@ -334,9 +334,9 @@ namespace App.Invocation
           }
         }
 
-        if (query.ParentNode() != null)
+        if (query.ParentNode != null)
         {
-          query = query.ParentNode();
+          query = query.ParentNode;
           if (query != null)
           {
             continue;
@@ -381,13 +381,13 @@ namespace App.Invocation
       var query = hs[i];
       for (; ; )
       {
-        if (query.HasValue())
+        if (query.HasValue)
         {
-          if (query.Value() is IKeywordMatcher)
+          if (query.Value is IKeywordMatcher)
           {
-            if (length <= 0 || query.Key().Length <= length)
+            if (length <= 0 || query.Key.Length <= length)
             {
-              isMatch = query.Value().AcceptsPhraseType(type);
+              isMatch = query.Value.AcceptsPhraseType(type);
               if (isMatch)
               {
                 break;
@@ -396,9 +396,9 @@ namespace App.Invocation
           }
         }
 
-        if (query.ParentNode() != null)
+        if (query.ParentNode != null)
         {
-          query = query.ParentNode();
+          query = query.ParentNode;
           if (query != null)
           {
             continue;
@@ -431,7 +431,7 @@ namespace App.Invocation
       // Find moves head to the end of the match. A null result here would throw, so callers must
       // first check that FindIndex is above zero.
       var node = _Table.Find(str, ref head);
-      var token = node.Value().CreateToken(node, str.Substring(start, head - start));
+      var token = node.Value.CreateToken(node, str.Substring(start, head - start));
       t.SetToken(token);
 
       return true;
@@ -455,7 +455,7 @@ namespace App.Invocation
         return false;
 			}
 
-      var token = m.Value().CreateToken(m, t.sourceText.Substring(t.GetPosition(), m.Key().Length));
+      var token = m.Value.CreateToken(m, t.sourceText.Substring(t.GetPosition(), m.Key.Length));
       t.SetToken(token);
 
       return true;
@@ -469,7 +469,7 @@ namespace App.Invocation
         return;
       }
 
-      var token = m.Value().CreateToken(m, t.sourceText.Substring(t.GetPosition(), m.Key().Length));
+      var token = m.Value.CreateToken(m, t.sourceText.Substring(t.GetPosition(), m.Key.Length));
       t.SetToken(token);
     }
 
@@ -478,7 +478,7 @@ namespace App.Invocation
       var m = FindPhraseTypeNode(t, type, length);
       if (m != null)
       {
-        var token = m.Value().CreateToken(m, t.sourceText.Substring(t.GetPosition(), m.Key().Length));
+        var token = m.Value.CreateToken(m, t.sourceText.Substring(t.GetPosition(), m.Key.Length));
         t.SetToken(token);
       }
     }
@@ -506,8 +506,8 @@ namespace App.Invocation
       }
       if (maxMatchedNode != null)
       {
-        var count = maxMatchedNode.Key().Length;
-        return maxMatchedNode == null || !maxMatchedNode.HasValue() ? 0 : count;
+        var count = maxMatchedNode.Key.Length;
+        return maxMatchedNode == null || !maxMatchedNode.HasValue ? 0 : count;
       }
       return 0;
     }

@@ -77,7 +77,7 @@ namespace App.Invocation {
                 // Overloads declared on abstract types are never candidates, because they cannot
                 // be invoked on an instance.
                 if (!overloads[i].DeclaringType.IsAbstract) {
-                    if (overloads[i].MatchProcedure(this, recType).IsSuccess()) {
+                    if (overloads[i].MatchProcedure(this, recType).IsSuccess) {
                         applicants.Add(i);
                     }
                 }

@@ -1310,7 +1310,7 @@ namespace App.Invocation
 		internal Torbetix.IProduireValue GetRootObject( PType type )
 		{
 			// 物の始めを探して返し、なければ作って返す
-			if ( Engine.RootScope.Instances.TryGetValue( type, out IProduireValue objectValue ) || type.IsStatic )
+			if ( Engine.RootScope.TypeInstances.TryGetValue( type, out IProduireValue objectValue ) || type.IsStatic )
 			{
 				Torbetix.IPObject pObject = objectValue as Torbetix.IPObject;
 				if ( pObject == null || pObject.IsRemoved )
@@ -1334,7 +1334,7 @@ namespace App.Invocation
 					}
 					// The cache is written even when creation failed, so a null entry is stored
 					// and creation is retried on the next call.
-					Engine.RootScope.Instances[type] = pObject;
+					Engine.RootScope.TypeInstances[type] = pObject;
 				}
 				return pObject;
 			}
@@ -1636,11 +1636,11 @@ namespace App.Invocation
 
 			if ( procResolver == null && definedType is PTypePlugin && definedType.IsGlobalClass )
 			{
-				foreach ( Torbetix.TypeModel.PType helperClass in Engine.RootScope.GetInstances().Keys )
+				foreach ( Torbetix.TypeModel.PType helperClass in Engine.RootScope.GlobalInstances().Keys )
 				{
 					if ( helperClass == definedType )
 					{
-						procResolver = Engine.RootScope.GetInstance( helperClass );
+						procResolver = Engine.RootScope.GetOrCreateInstance( helperClass );
 						break;
 					}
 				}
@@ -2238,10 +2238,10 @@ namespace App.Invocation
 				this.errorInfo.メッセージ = errorMessage;
 				this.errorInfo.ファイル = e.ReservedText;
 				this.errorInfo.行番号 = e.ReservedNumber;
-				this.SetExecutionState( TokenPriority.VeryHigh );
+				this.SetExecutionState( TokenPriority.Higher );
 			}
 			else
-				Engine.ReportError( e, statement, this );
+				Engine.HandleError( e, statement, this );
 		}
 		/// <summary>
 		/// Builds the location suffix. For example, with construct name A, procedure name B and
