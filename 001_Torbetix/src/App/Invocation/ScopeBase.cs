@@ -60,7 +60,9 @@ namespace App.Invocation
 				{
 					break;
 				}
-				Runner.ExecuteNext();
+				// Runs what the statement queued (block bodies); an empty runner would end the engine.
+				while( Runner.HasNext )
+					Runner.ExecuteNext();
 				switch( Engine.EngineStatus )
 				{
 					case EngineState.Running:
