@@ -133,7 +133,7 @@ namespace App.Cli
 			=> 0;
 
 		public PhraseTypes PhraseType
-			=> PhraseTypes.Null;
+			=> PhraseTypes.なし;
 
 		public PType GetPType()
 			=> null;

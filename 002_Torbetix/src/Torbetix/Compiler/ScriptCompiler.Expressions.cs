@@ -249,7 +249,7 @@ public sealed partial class ScriptFullCompiler
 			{
 				// An untyped string argument counts as a string when choosing the constructor
 				// overload.
-				if (typeArgs[i].PhraseType == PhraseTypes.UntypedString) typeArgList.Add(ResolvePType(WKTypes.String));
+				if (typeArgs[i].PhraseType == PhraseTypes.文字列字句片) typeArgList.Add(ResolvePType(WKTypes.String));
 				else
 				{
 					var at = typeArgs[i].GetPType();

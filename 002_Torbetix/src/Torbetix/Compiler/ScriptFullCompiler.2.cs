@@ -138,7 +138,7 @@ namespace Torbetix.Compiler
 		private void EmitUnwrappedPhraseAs(ILGenerator il, IPhrase phrase, Type targetType, BlockContext context)
 		{
 			// Ordinals are unwrapped to their index before the typed emission.
-			if (phrase.PhraseType == PhraseTypes.Ordinal)
+			if (phrase.PhraseType == PhraseTypes.序数詞句)
 			{
 				phrase = (phrase as 序数詞句).Index;
 			}
@@ -497,7 +497,7 @@ namespace Torbetix.Compiler
 				if (targetType == typeof(PTypeName))
 				{
 					PhraseTypes type = phrase.PhraseType;
-					if (type == PhraseTypes.TypeExpression)
+					if (type == PhraseTypes.ParameteredType)
 					{
 						#region 型表現
 						ParameteredTypePhrase typePhrase = phrase as ParameteredTypePhrase;
@@ -511,12 +511,12 @@ namespace Torbetix.Compiler
 						}
 						#endregion
 					}
-					else if (type == PhraseTypes.AttributedType)
+					else if (type == PhraseTypes.AttributedTypeName)
 					{
 						AttributedTypeNamePhrase attributedPhrase = phrase as AttributedTypeNamePhrase;
 						EmitAttributedType(il, context, attributedPhrase);
 					}
-					else if (type == PhraseTypes.TypePhrase)
+					else if (type == PhraseTypes.種類字句)
 					{
 						EmitTypeLoad(il, context, phrase.GetPType());
 					}

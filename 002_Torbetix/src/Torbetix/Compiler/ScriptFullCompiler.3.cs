@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime;
 using System.Security.Cryptography;
-using static Torbetix.VMCore;
 using SysType = System.Type;
 
 #nullable enable
@@ -201,7 +200,7 @@ namespace Torbetix.Compiler
 
 			switch (prefixed.Prefix.PhraseType)
 			{
-				case PhraseTypes.NEG:
+				case PhraseTypes.減算演算子:
 					if (type == WKTypes.Decimal)
 					{
 						EmitPhraseOrThrow(mi, expression, context);
@@ -243,14 +242,14 @@ namespace Torbetix.Compiler
 						mi.Emit(OpCodes.Mul);
 					}
 					break;
-				case PhraseTypes.POSI:
+				case PhraseTypes.加算演算子:
 					if (autoDoubled)
 					{
 						type = WKTypes.Double;
 					}
 					EmitPhraseWithType(mi, prefixed.Expr, type, context);
 					break;
-				case PhraseTypes.NOT:
+				case PhraseTypes.波字句:
 					if (autoDoubled)
 					{
 						type = WKTypes.Int;
@@ -266,7 +265,7 @@ namespace Torbetix.Compiler
 						return false;
 					}
 					break;
-				case PhraseTypes.LOR:
+				case PhraseTypes.否定論理演算子:
 					if (autoDoubled)
 					{
 						type = WKTypes.Int;
@@ -449,7 +448,7 @@ namespace Torbetix.Compiler
 
 			// Comparing against nil becomes a reference ceq with null. Only EQ-style semantics
 			// result here, whatever op holds.
-			if (((ICodeElement)leftPhrase).PhraseType == PhraseTypes.nil)
+			if (((ICodeElement)leftPhrase).PhraseType == PhraseTypes.無字句)
 			{
 				mi.Emit(OpCodes.Ldnull);
 				EmitPhraseOrThrow(mi, rightPhrase, context);
@@ -457,7 +456,7 @@ namespace Torbetix.Compiler
 				return;
 			}
 
-			if (((ICodeElement)rightPhrase).PhraseType == PhraseTypes.nil)
+			if (((ICodeElement)rightPhrase).PhraseType == PhraseTypes.無字句)
 			{
 				EmitPhraseOrThrow(mi, leftPhrase, context);
 				mi.Emit(OpCodes.Ldnull);

@@ -849,13 +849,13 @@ public sealed partial class ScriptFullCompiler
     private Type GetPhraseType(IPhrase p, BlockContext ss)
     {
         PhraseTypes fo = ((ICodeElement)p).PhraseType;
-        if (fo == PhraseTypes.Constant)
+        if (fo == PhraseTypes.なし)
         {
             return ss.GetReturnType();
         }
 
         PType pt = p.GetPType();
-        if (fo == PhraseTypes.CallFunctionStyle)
+        if (fo == PhraseTypes.ParameteredType)
         {
             return GetSystemReferenceType(pt);
         }

@@ -571,7 +571,7 @@ namespace Torbetix.Compiler
             }
             else
             {
-                phraseType = PhraseTypes.Blank;
+                phraseType = PhraseTypes.空白字句;
             }
             PhraseEmitter lambda;
             if (expressionSteps.TryGetValue(phraseType, out lambda))
@@ -595,25 +595,25 @@ namespace Torbetix.Compiler
             // Decimal has no IL arithmetic opcodes, so remainder and the bitwise operators treat
             // it specially.
             var isDecimal = (valueType == WKTypes.Decimal);
-            if (ty == PhraseTypes.BinPlus)
+            if (ty == PhraseTypes.加算演算子)
             {
                 return this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Addition, valueType);
             }
-            else if (ty == PhraseTypes.BinMinus)
+            else if (ty == PhraseTypes.減算演算子)
             {
                 return this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Subtraction, valueType);
             }
             // Multiply and divide fall through to the shared return true, unlike plus and minus,
             // which return the arithmetic result directly.
-            if (ty == PhraseTypes.BinMulti || ty == PhraseTypes.BinMulti2)
+            if (ty == PhraseTypes.乗算演算子 || ty == PhraseTypes.バツ字句)
             {
                 this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Multiply, valueType);
             }
-            else if (ty == PhraseTypes.BinDiv)
+            else if (ty == PhraseTypes.除算演算子)
             {
                 this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Division, valueType);
             }
-            else if (ty == PhraseTypes.BinMod)
+            else if (ty == PhraseTypes.除余算演算子)
             {
                 if (valueType == WKTypes.Int || valueType == WKTypes.Long || valueType == WKTypes.Short)
                 {
@@ -637,14 +637,14 @@ namespace Torbetix.Compiler
                     this.EmitTypeCheckCast(il, valueType, WKTypes.Long);
                 }
             }
-            else if (ty == PhraseTypes.BinPow)
+            else if (ty == PhraseTypes.冪乗算演算子)
             {
                 // Pow is computed in double; both operands are converted to double first.
                 this.EmitPhraseWithType(il, left, WKTypes.Double, compileContext);
                 this.EmitPhraseWithType(il, right, WKTypes.Double, compileContext);
                 il.Emit(OpCodes.Call, typeof(System.Math).GetMethod(nameof(System.Math.Pow)));
             }
-            else if (ty == PhraseTypes.BinRest)
+            else if (ty == PhraseTypes.剰余算演算子)
             {
                 this.EmitPhraseWithType(il, left, valueType, compileContext);
                 this.EmitPhraseWithType(il, right, valueType, compileContext);
@@ -658,7 +658,7 @@ namespace Torbetix.Compiler
                     il.Emit(OpCodes.Rem);
                 }
             }
-            else if (ty == PhraseTypes.BinOr || ty == PhraseTypes.BitOr)
+            else if (ty == PhraseTypes.論理和演算子 || ty == PhraseTypes.論理和字句)
             {
                 if (valueType == WKTypes.Boolean)
                 {
@@ -711,7 +711,7 @@ namespace Torbetix.Compiler
                 }
                 return true;
             }
-            else if (ty == PhraseTypes.BinAnd || ty == PhraseTypes.BitAnd)
+            else if (ty == PhraseTypes.論理積演算子 || ty == PhraseTypes.論理積字句)
             {
                 if (valueType == WKTypes.Boolean)
                 {
@@ -769,7 +769,7 @@ namespace Torbetix.Compiler
                 }
                 return true;
             }
-            else if (ty == PhraseTypes.BitXor)
+            else if (ty == PhraseTypes.排他的論理和演算子)
             {
                 // Xor and shifts need primitive operands; decimal and other types report no
                 // emission.
@@ -781,7 +781,7 @@ namespace Torbetix.Compiler
                 this.EmitPhraseWithType(il, right, valueType, compileContext);
                 il.Emit(OpCodes.Xor);
             }
-            else if (ty == PhraseTypes.BitShiftL || ty == PhraseTypes.BitShiftL2)
+            else if (ty == PhraseTypes.左シフト演算子 || ty == PhraseTypes.左シフト演算子句)
             {
                 if (!valueType.IsPrimitive || isDecimal)
                 {
@@ -802,7 +802,7 @@ namespace Torbetix.Compiler
                 this.EmitPhraseWithType(il, right, WKTypes.Int, compileContext);
                 il.Emit(OpCodes.Shl);
             }
-            else if (ty == PhraseTypes.BitShiftR || ty == PhraseTypes.BitShiftR2)
+            else if (ty == PhraseTypes.右シフト演算子 || ty == PhraseTypes.右シフト演算子句)
             {
                 if (!valueType.IsPrimitive || isDecimal)
                 {
