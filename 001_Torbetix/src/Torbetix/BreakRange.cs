@@ -50,6 +50,24 @@ public class BreakRange
 
 	public virtual int LineNo => lineNo;
 
+	/// <summary>
+	/// The text of line LineNo, read from the file the same way the parser reads it; null when the
+	/// file cannot be read or has no such line.
+	/// </summary>
+	public string LineText
+	{
+		get
+		{
+			if (string.IsNullOrEmpty(FullPath) || LineNo < 1 || !File.Exists(FullPath))
+				return null;
+			string text = FileUtils.OpenText(FullPath);
+			if (text == null)
+				return null;
+			string[] lines = text.Split('\n');
+			return LineNo <= lines.Length ? lines[LineNo - 1].TrimEnd('\r') : null;
+		}
+	}
+
 	public override string ToString()
 	{
 		return $"{FullPath} {LineNo}行目の{Row + 1}文字目";

@@ -587,8 +587,8 @@ namespace App.Cli {
         /// <summary>
         /// エラーハンドルイベント
         /// </summary>
-        static bool ParserError(string filepath, string reason, BreakPoint range) {
-            ErrorMessage(Res.R11 + filepath + Res.R14 + reason + Res.R15 + range.Range.ToString());
+        static bool ParserError(string code, string reason, BreakPoint range) {
+            ErrorMessage(Res.R11 + range.FullPath + Res.R14 + reason + Res.R15 + range.Range.ToString());
             // The source line and the position marker are written only when the error carries the
             // text of its line.
             if (!String.IsNullOrEmpty(range.LineText)) {
