@@ -36,13 +36,15 @@ namespace Torbetix
         public const string プロデル = "プロデル";
 
         public const string バージョン = "バージョン";
+
+        public const string 説明 = "説明";
         #endregion
         public const string 語尾 = "語尾";
 
         public const string お上品 = "お上品";
         #region コメント
         /// <summary>
-        /// Not every constant is listed: コンパイル, 製品名, 著作権, プロデル and バージョン are absent, so a check
+        /// Not every constant is listed: コンパイル, 製品名, 著作権, プロデル, バージョン and 説明 are absent, so a check
         /// against All rejects them.
         /// </summary>
         public static readonly string[] All =

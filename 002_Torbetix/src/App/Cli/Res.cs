@@ -75,7 +75,7 @@ namespace App.Cli {
 
         #region アノテーション
 
-        internal const string AttrSuperUser = "管理者";
+        internal const string AttrSuperUser = "管理者実行";
         internal const string AttrNTDN = "プラグインなし";
         internal const string AttrConsole = "コンソール";
         internal const string AttrLibrary = "ライブラリ";

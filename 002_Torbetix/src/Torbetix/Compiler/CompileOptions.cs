@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Torbetix.Ast;
+using Torbetix.Compiler.Properties;
 
 namespace Torbetix.Compiler
 {
@@ -37,22 +38,22 @@ namespace Torbetix.Compiler
 
 		public void SetFromProduireFile(ProduireFile qualetro)
 		{
-			this.RunAsAdmin=qualetro.Global.ContainsAnnotation(CanonicalPhrases.ForceAdmin);
+			this.RunAsAdmin=qualetro.Global.ContainsAnnotation(KomeWords.管理者実行);
 
 			// Falls back to the source file name without its extension when no product name is
 			// annotated; for example "app.qualetro" gives "app".
-			if(!qualetro.Global.TryGetAnnotation(CanonicalPhrases.ProductName, out string product)) { product=Path.GetFileNameWithoutExtension(qualetro.FullPath); }
-			this.VersionInfo[CanonicalPhrases.ProductName] = product;
+			if(!qualetro.Global.TryGetAnnotation(KomeWords.製品名, out string product)) { product=Path.GetFileNameWithoutExtension(qualetro.FullPath); }
+			this.VersionInfo[KomeWords.製品名] = product;
 
-			if(qualetro.Global.TryGetAnnotation(CanonicalPhrases.Copyright, out string copyright))
-				this.VersionInfo[CanonicalPhrases.Copyright] = copyright;
+			if(qualetro.Global.TryGetAnnotation(KomeWords.著作権, out string copyright))
+				this.VersionInfo[KomeWords.著作権] = copyright;
 
 			// An empty description leaves any earlier entry untouched.
-			string description=qualetro.Global.GetAnnotationParam(CanonicalPhrases.Description);
+			string description=qualetro.Global.GetAnnotationParam(KomeWords.説明);
 			if(!string.IsNullOrEmpty(description))
-				this.VersionInfo[CanonicalPhrases.Description] = description;
+				this.VersionInfo[KomeWords.説明] = description;
 
-			if(qualetro.Global.TryGetAnnotation(CanonicalPhrases.Version, out string version))
+			if(qualetro.Global.TryGetAnnotation(KomeWords.バージョン, out string version))
 				this.SetVersion(version);
 		}
 
