@@ -10,7 +10,7 @@ namespace Torbetix
         /// </summary>
         public bool ShowError(string メッセージ)
         {
-            RuntimeHelper.GetStandardError().WriteLine(メッセージ);
+            System.Console.Error.WriteLine(メッセージ);
             return true;
         }
     }

@@ -325,7 +325,7 @@ namespace Torbetix.Compiler
 		{
 			キャスト句 cast = (キャスト句)phrase;
 
-			kc(mi, cast.Expression, cast.CastPType, context);
+			EmitPhraseAsPType(mi, cast.Expression, cast.CastPType, context);
 			return true;
 		}
 
@@ -664,9 +664,9 @@ namespace Torbetix.Compiler
 			// 0x00010000}, which is scale 1 and sign 0, and is rebuilt as new decimal(15, 0, 0,
 			// false, 1).
 			Int32[] parts = Decimal.GetBits(value);
-			kc(il, (object)parts[0]);
-			kc(il, (object)parts[1]);
-			kc(il, (object)parts[2]);
+			ILLoadType(il, (object)parts[0]);
+			ILLoadType(il, (object)parts[1]);
+			ILLoadType(il, (object)parts[2]);
 			int sign = (parts[3] >> 31) & 1;
 			int scale = (parts[3] >> 16) & 0xff;
 
@@ -679,7 +679,7 @@ namespace Torbetix.Compiler
 				il.Emit(OpCodes.Ldc_I4_1);
 			}
 
-			kc(il, (object)scale);
+			ILLoadType(il, (object)scale);
 			// The five pushes above must match this constructor's (int, int, int, bool, byte)
 			// parameter order exactly.
 			il.Emit(OpCodes.Newobj, WKTypes.Decimal.GetConstructor(new SysType[] { WKTypes.Int, WKTypes.Int, WKTypes.Int, WKTypes.Boolean, typeof(Byte) }));
@@ -699,7 +699,7 @@ namespace Torbetix.Compiler
 		{
 			if (phrase is NullPhrase)
 			{
-				kc(mi, context);
+				EmitBlockBody(mi, context);
 				return true;
 			}
 

@@ -298,7 +298,7 @@ namespace Torbetix.Compiler
 		{
 			this.EmitStoredCompoundPhrase(il, phrase, scope);
 			IPhrase paramSentence = NullPhrase.Instance;
-			kc(il, paramSentence, phrase.GetPType(), scope);
+			EmitPhraseAsPType(il, paramSentence, phrase.GetPType(), scope);
 			return true;
 		}
 
@@ -343,13 +343,13 @@ namespace Torbetix.Compiler
 						kc(il, method, scope);
 						return false;
 					case SpecialMethods.Fold:
-						if (kc(il, method, scope, true))
+						if (FastMakeCode(il, method, scope, true))
 						{
 							return false;
 						}
 						break;
 					case SpecialMethods.Map:
-						if (kc(il, method, scope, false))
+						if (FastMakeCode(il, method, scope, false))
 						{
 							return false;
 						}
@@ -654,7 +654,7 @@ namespace Torbetix.Compiler
 					pe.TryGetPhrase(sci, out IPhrase phrase);
 					if (sci.ParameterPType != null)
 					{
-						kc(il, phrase, sci.ParameterPType, scope);
+						EmitPhraseAsPType(il, phrase, sci.ParameterPType, scope);
 					}
 					else
 					{
@@ -686,14 +686,14 @@ namespace Torbetix.Compiler
 						if (hasFormer && 実補語定義.IsEssential)
 						{
 							IPhrase paramSentence = NullPhrase.Instance;
-							kc(il, paramSentence, 実補語定義.ManagedValueType, scope);
+							EmitUnwrappedPhraseAs(il, paramSentence, 実補語定義.ManagedValueType, scope);
 						}
 						else if (ca?.IsValueType ?? false)
 						{
 							var rc = 実補語定義.GetDefaultValue();
 							if (rc != null)
 							{
-								kc(il, rc);
+								ILLoadType(il, rc);
 							}
 							else
 							{
@@ -754,11 +754,11 @@ namespace Torbetix.Compiler
 						}
 						else if (実補語定義 is 外部実補語定義)
 						{
-							kc(il, ph!, 実補語定義.ManagedValueType, scope);
+							EmitUnwrappedPhraseAs(il, ph!, 実補語定義.ManagedValueType, scope);
 						}
 						else
 						{
-							kc(il, ph!, ke(実補語定義.ParamType), scope);
+							EmitUnwrappedPhraseAs(il, ph!, ke(実補語定義.ParamType), scope);
 						}
 					}
 				}
