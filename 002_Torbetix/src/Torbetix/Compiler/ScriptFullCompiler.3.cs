@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime;
 using System.Security.Cryptography;
-using static Torbetix.VMCore;
 using SysType = System.Type;
 
 #nullable enable
@@ -201,7 +200,7 @@ namespace Torbetix.Compiler
 
 			switch (prefixed.Prefix.PhraseType)
 			{
-				case PhraseTypes.NEG:
+				case PhraseTypes.減算演算子:
 					if (type == WKTypes.Decimal)
 					{
 						EmitPhraseOrThrow(mi, expression, context);
@@ -243,14 +242,14 @@ namespace Torbetix.Compiler
 						mi.Emit(OpCodes.Mul);
 					}
 					break;
-				case PhraseTypes.POSI:
+				case PhraseTypes.加算演算子:
 					if (autoDoubled)
 					{
 						type = WKTypes.Double;
 					}
 					EmitPhraseWithType(mi, prefixed.Expr, type, context);
 					break;
-				case PhraseTypes.NOT:
+				case PhraseTypes.波字句:
 					if (autoDoubled)
 					{
 						type = WKTypes.Int;
@@ -266,7 +265,7 @@ namespace Torbetix.Compiler
 						return false;
 					}
 					break;
-				case PhraseTypes.LOR:
+				case PhraseTypes.否定論理演算子:
 					if (autoDoubled)
 					{
 						type = WKTypes.Int;
@@ -326,7 +325,7 @@ namespace Torbetix.Compiler
 		{
 			キャスト句 cast = (キャスト句)phrase;
 
-			kc(mi, cast.Expression, cast.CastPType, context);
+			EmitPhraseAsPType(mi, cast.Expression, cast.CastPType, context);
 			return true;
 		}
 
@@ -449,7 +448,7 @@ namespace Torbetix.Compiler
 
 			// Comparing against nil becomes a reference ceq with null. Only EQ-style semantics
 			// result here, whatever op holds.
-			if (((ICodeElement)leftPhrase).PhraseType == PhraseTypes.nil)
+			if (((ICodeElement)leftPhrase).PhraseType == PhraseTypes.無字句)
 			{
 				mi.Emit(OpCodes.Ldnull);
 				EmitPhraseOrThrow(mi, rightPhrase, context);
@@ -457,7 +456,7 @@ namespace Torbetix.Compiler
 				return;
 			}
 
-			if (((ICodeElement)rightPhrase).PhraseType == PhraseTypes.nil)
+			if (((ICodeElement)rightPhrase).PhraseType == PhraseTypes.無字句)
 			{
 				EmitPhraseOrThrow(mi, leftPhrase, context);
 				mi.Emit(OpCodes.Ldnull);
@@ -665,9 +664,9 @@ namespace Torbetix.Compiler
 			// 0x00010000}, which is scale 1 and sign 0, and is rebuilt as new decimal(15, 0, 0,
 			// false, 1).
 			Int32[] parts = Decimal.GetBits(value);
-			kc(il, (object)parts[0]);
-			kc(il, (object)parts[1]);
-			kc(il, (object)parts[2]);
+			ILLoadType(il, (object)parts[0]);
+			ILLoadType(il, (object)parts[1]);
+			ILLoadType(il, (object)parts[2]);
 			int sign = (parts[3] >> 31) & 1;
 			int scale = (parts[3] >> 16) & 0xff;
 
@@ -680,7 +679,7 @@ namespace Torbetix.Compiler
 				il.Emit(OpCodes.Ldc_I4_1);
 			}
 
-			kc(il, (object)scale);
+			ILLoadType(il, (object)scale);
 			// The five pushes above must match this constructor's (int, int, int, bool, byte)
 			// parameter order exactly.
 			il.Emit(OpCodes.Newobj, WKTypes.Decimal.GetConstructor(new SysType[] { WKTypes.Int, WKTypes.Int, WKTypes.Int, WKTypes.Boolean, typeof(Byte) }));
@@ -700,7 +699,7 @@ namespace Torbetix.Compiler
 		{
 			if (phrase is NullPhrase)
 			{
-				kc(mi, context);
+				EmitBlockBody(mi, context);
 				return true;
 			}
 
