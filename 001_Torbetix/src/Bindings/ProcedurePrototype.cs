@@ -343,7 +343,7 @@ namespace Bindings
                         // A missing argument becomes the converter's value for the managed type.
                         if (arg == null)
                         {
-                            arg = PConverter.A(t);
+                            arg = PConverter._GetNull(t);
                         }
                         else if (!t.IsAssignableFrom(arg.GetType()))
                         {

@@ -139,6 +139,20 @@ namespace Torbetix
             return _To<T>((IPConvertable)value);
         }
 
+        /// <summary>
+        /// .NET型値へ変換します。変換できない場合はfalseを返します。
+        /// </summary>
+        public static bool TryConvertTo<T>(IProduireValue value, out T result)
+        {
+            if (value is IPConvertable c && ToManagedValue(c, typeof(T)) is T converted)
+            {
+                result = converted;
+                return true;
+            }
+            result = default(T);
+            return false;
+        }
+
 
         /// <summary><para>指定したIProduireValueを指定した型へキャストします。変換できない場合は型を返す。</para></summary>
         /// <param name="value"></param>
@@ -285,11 +299,11 @@ namespace Torbetix
             if ((s = ((IIreServiceContainer)_creator).GetSerivce<EngineService>()) != null)
             {
                 var eng = s.Engine;
-                if (_nsList.TryGetValue(type, out PType pclass) && pclass is Construct m)
+                if (_nsList.TryGetType(type, out PType pclass) && pclass is Construct m)
                 {
                     var pv = new PObjectConstruct(eng, m, false);
                     var managed = new PObjectManaged(value);
-                    pv.InitializeInstance((ScopeBase)eng.rootConstruct.GetDerivedScope(), null, managed);
+                    pv.InitializeInstance((ScopeBase)eng.rootConstruct.GetExecutor(), null, managed);
                     return pv;
                 }
             }

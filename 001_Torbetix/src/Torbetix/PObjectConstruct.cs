@@ -444,7 +444,7 @@ namespace Torbetix
 				IProduireValue[] values = new IProduireValue[ args.Length ];
 				for( int i = 0; i < args.Length; i++ )
 				{
-					values[ i ] = PConverter.ToProduireValue( args[ i ] );
+					values[ i ] = PConverter.CreateValue( args[ i ] );
 				}
 				return exec.RunProcedure( runner, values );
 			}

@@ -149,7 +149,7 @@ namespace Torbetix
 			}
 			else if (target is 辞書 hash)
 			{
-				IProduireValue name = PConverter.a(memberName);
+				IProduireValue name = PConverter.CreateValue(memberName);
 				return hash[name];
 			}
 			else if (targetType.TryGetField(memberName, out IPField field))
@@ -214,7 +214,7 @@ namespace Torbetix
 
 			if (target is 辞書 hash)
 			{
-				IProduireValue name = PConverter.a(memberName);
+				IProduireValue name = PConverter.CreateValue(memberName);
 				hash[name] = valueVal;
 				return;
 			}
@@ -230,7 +230,7 @@ namespace Torbetix
 				else if (field is PField pf && target is IProduireClass pv)
 				{
 					// The value is converted to the field's declared .NET type before assignment.
-					pf.SetValue(pv, converter.A((valueVal), pf.Field.FieldType));
+					pf.SetValue(pv, converter._ToManagedValue((valueVal), pf.Field.FieldType));
 					return;
 				}
 			}
@@ -287,12 +287,12 @@ namespace Torbetix
 			}
 			else
 			{
-				valueVal = PConverter.a(value);
+				valueVal = PConverter.CreateValue(value);
 			}
 
 			// The script value is converted to the property's declared .NET type before the setter
 			// runs.
-			value = converter.A(valueVal, p.PropertyInfo.PropertyType);
+			value = converter._ToManagedValue(valueVal, p.PropertyInfo.PropertyType);
 			p.SetPropertyValue(target as IProduireClass, value);
 		}
 
@@ -390,7 +390,7 @@ namespace Torbetix
 				return;
 			}
 
-			IProduireValue index = PConverter.a(index1);
+			IProduireValue index = PConverter.CreateValue(index1);
 
 			IProduireValue[] args = [index];
 			PType[] types = PType.GetProduireTypes(args);
@@ -433,7 +433,7 @@ namespace Torbetix
 			}
 			else
 			{
-				IProduireValue index = PConverter.a(index1);
+				IProduireValue index = PConverter.CreateValue(index1);
 
 				IProduireValue[] args = [index];
 				PType[] types = PType.GetProduireTypes(args);
@@ -964,7 +964,7 @@ namespace Torbetix
 				{
 					// Each .NET argument is converted to a script value before the constructor is
 					// chosen.
-					args2[i] = PConverter.B(args[i]);
+					args2[i] = PConverter._CreateFromObj(args[i]);
 				}
 				//コンストラクタ
 				creation = pType.CreateInstance(scope.CallSite, false, args2);

@@ -82,7 +82,7 @@ namespace Torbetix
 
         public Ast.PVariable SetVariableValue(string name, object value)
         {
-            var v = PConverter.a(value);
+            var v = PConverter.CreateValue(value);
             // Static classes are stored as the type's single instance, not declared as variables.
             // Null is returned because no variable exists for them.
             if (value is IProduireStaticClass || (value is PObjectConstruct && (value as PObjectConstruct).IsStatic))

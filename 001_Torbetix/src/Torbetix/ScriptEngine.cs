@@ -1153,7 +1153,7 @@ namespace Torbetix
                 List<IProduireValue> list = new List<IProduireValue>();
                 foreach (object item in items)
                 {
-                    list.Add(converter.ToProduireValue(item));
+                    list.Add(converter._ToProduireValue(item));
                 }
                 result = list;
             }
@@ -1166,7 +1166,7 @@ namespace Torbetix
             {
                 辞書 dic = value as 辞書;
                 // A dictionary is iterated through its 一覧 list.
-                result = converter.ToProduireValue((object)dic.一覧) as 配列;
+                result = converter._ToProduireValue((object)dic.一覧) as 配列;
             }
             else if (value is PObjectPlugin && (value as PObjectPlugin).ManagedObject is IEnumerable)
             {
@@ -1174,7 +1174,7 @@ namespace Torbetix
                 List<IProduireValue> list = new List<IProduireValue>();
                 foreach (object item in items)
                 {
-                    list.Add(converter.ToProduireValue(item));
+                    list.Add(converter._ToProduireValue(item));
                 }
                 result = list;
             }
@@ -1189,13 +1189,13 @@ namespace Torbetix
                     List<IProduireValue> list = new List<IProduireValue>(il.Count);
                     foreach (object item in items)
                     {
-                        list.Add(converter.ToProduireValue(item));
+                        list.Add(converter._ToProduireValue(item));
                     }
                     result = list;
                 }
                 else
                 {
-                    result = converter.ToProduireValues(items);
+                    result = converter._ConvertItems(items);
                 }
             }
             else
@@ -2057,7 +2057,7 @@ namespace Torbetix
         bool EvaluateEnumName(IPhrase phrase, out IProduireValue result, bool stupid, ScopeBase scope)
         {
             列挙体名字句 pe = phrase as 列挙体名字句;
-            result = PConverter.ToEnumValue(pe.enumType, phrase.ActualText);
+            result = PConverter._EnumFromString(pe.enumType, phrase.ActualText);
             return true;
         }
 
@@ -2216,14 +2216,14 @@ namespace Torbetix
             ブロック句 token = phrase as ブロック句;
             // A block used as a value is not run; it becomes an anonymous procedure that captures
             // the current scope.
-            result = PConverter.FromObject(new 匿名手順(scope, new CodeBlockDelegate(token, scope)));
+            result = PConverter.CreateValue(new 匿名手順(scope, new CodeBlockDelegate(token, scope)));
             return true;
         }
 
         bool EvaluateParameteredBlock(IPhrase phrase, out IProduireValue result, bool stupid, ScopeBase scope)
         {
             ParameteredBlockPhrase phrase2 = phrase as ParameteredBlockPhrase;
-            result = PConverter.FromObject(new 匿名手順(scope, new CodeBlockDelegate(phrase2.BlockPhrase, scope)));
+            result = PConverter.CreateValue(new 匿名手順(scope, new CodeBlockDelegate(phrase2.BlockPhrase, scope)));
             return true;
         }
 
@@ -2336,7 +2336,7 @@ namespace Torbetix
                 result = null;
                 return false;
             }
-            return PConverter.TryCast(phrase2.CastPType, item, out result);
+            return PConverter._ConvertTo(phrase2.CastPType, item, out result);
         }
 
         bool EvaluateAttributedTypeName(IPhrase phrase, out IProduireValue result, bool stupid, ScopeBase scope)
@@ -2760,7 +2760,7 @@ namespace Torbetix
                         jgp[fx] = PConverter.ToManagedValue(kt, null);
                     }
                     hjk = to.InvokeMember(mae.MemberPhrase.ActualText, BindingFlags.GetProperty, null, jj, jgp);
-                    ir = PConverter.FromManaged(hjk);
+                    ir = PConverter.CreateValue(hjk);
                     return true;
                 }
                 // Other receivers evaluate the member. The result becomes the value that is
@@ -3100,7 +3100,7 @@ namespace Torbetix
             try
             {
                 object l = fromPType.ManagedType.InvokeMember(methPhrase.ActualText, BindingFlags.InvokeMethod, null, managedObject, mparams);
-                target = converter.ToProduireValue(l);
+                target = converter._ToProduireValue(l);
                 return true;
             }
             catch (TargetInvocationException ex)

@@ -239,7 +239,7 @@ namespace App.Invocation {
                     if (rp.PhraseType == Torbetix.PhraseTypes.ProcedureExtendParticleParameter) { //手順専用助詞引数
                         var pep = rp as Torbetix.Ast.ProcedureExtendParticleParameter;
                         if ((expression as Torbetix.TypeModel.IComplementOwner).TryGetPhrase(pep.Particle, out Torbetix.Ast.IPhrase phrase)) {
-                            values[i] = Torbetix.PConverter.a(Torbetix.Ast.PPhrase.GetActual(phrase));
+                            values[i] = Torbetix.PConverter.CreateValue(Torbetix.Ast.PPhrase.GetActual(phrase));
                         }
                     }
                     else if (rp is Torbetix.TypeModel.実補語定義) {
@@ -251,12 +251,12 @@ namespace App.Invocation {
                             if ((expression as Torbetix.TypeModel.IComplementOwner).TryGetPhrase(rc.Particle, out Torbetix.Ast.IPhrase phrase)) {
                                 var li = System.Activator.CreateInstance(pt) as Torbetix.Ast.IPhraseConvertible;
                                 li.SetPhrase(Torbetix.Ast.PPhrase.GetActual(phrase), scope);
-                                values[i] = Torbetix.PConverter.a(li);
+                                values[i] = Torbetix.PConverter.CreateValue(li);
                             }
                         }
                         else if (pt == Torbetix.WKTypes.文構造定義) {
                             if ((expression as Torbetix.TypeModel.IComplementOwner).TryGetPhrase(rc.Particle, out Torbetix.Ast.IPhrase phrase)) {
-                                values[i] = Torbetix.PConverter.a(phrase);
+                                values[i] = Torbetix.PConverter.CreateValue(phrase);
                             }
                         }
                         else if (rc.IsByRef) {
@@ -278,7 +278,7 @@ namespace App.Invocation {
                         }
                     }
                     else if (rp is Torbetix.Ast.ProcedureExtendSingleParameter) {
-                        values[i] = Torbetix.PConverter.a(expression);
+                        values[i] = Torbetix.PConverter.CreateValue(expression);
                     }
                 }
             }
@@ -316,7 +316,7 @@ namespace App.Invocation {
                             if (!scope.TryEvaluateOrdinal(phrase, out Torbetix.IProduireValue wi)) {
                                 return null;
                             }
-                            values[rlength] = Torbetix.PConverter.A(wi, simpleParam.ParameterType);
+                            values[rlength] = Torbetix.PConverter.ConvertTo(wi, simpleParam.ParameterType);
                         }
                     }
                     else if (pocom is Torbetix.TypeModel.実補語定義) {
@@ -358,7 +358,7 @@ namespace App.Invocation {
                     Torbetix.TypeModel.実補語定義 rc = pocom as Torbetix.TypeModel.実補語定義;
                     if (rc.IsByRef) {
                         if ((expression as Torbetix.TypeModel.IComplementOwner).TryGetPhrase(rc.Particle, out Torbetix.Ast.IPhrase phrase)) {
-                            scope.AssignValue(phrase, Torbetix.PConverter.a(args[pNum]));
+                            scope.AssignValue(phrase, Torbetix.PConverter.CreateValue(args[pNum]));
                         }
                     }
                 }
@@ -550,16 +550,16 @@ namespace App.Invocation {
                 // text without evaluation. Other phrases are evaluated and then converted from
                 // their string form.
                 if (argPhrase is Torbetix.Ast.列挙体名字句 || argPhrase is Torbetix.Ast.文字列定数句 || argPhrase is Torbetix.Ast.IPTypeToken) {
-                    value = Torbetix.PConverter.A(wType, argPhrase.ActualText);
+                    value = Torbetix.PConverter._EnumFromString(wType, argPhrase.ActualText);
                 }
                 else if (argPhrase is Torbetix.Ast.メンバ名字句) {
                     Torbetix.Ast.メンバ名字句 vqual = argPhrase as Torbetix.Ast.メンバ名字句;
-                    value = Torbetix.PConverter.A(wType, vqual.ActualText);
+                    value = Torbetix.PConverter._EnumFromString(wType, vqual.ActualText);
                 }
                 else {
                     Torbetix.IProduireValue? produire;
                     if (this.TryEvaluateComplement(specific, argPhrase, out produire, scope)) {
-                        value = Torbetix.PConverter.A(wType, Torbetix.PConverter.ToString(produire));
+                        value = Torbetix.PConverter._EnumFromString(wType, Torbetix.PConverter.ToString(produire));
                     }
                     else {
                         value = null;
@@ -577,12 +577,12 @@ namespace App.Invocation {
                 }
             }
             else if (mType == Torbetix.WKTypes.文構造定義) {
-                value = Torbetix.PConverter.a(expression);
+                value = Torbetix.PConverter.CreateValue(expression);
             }
             else {
                 Torbetix.IProduireValue? prod;
                 if (this.TryEvaluateComplement(specific, argPhrase, out prod, scope)) {
-                    value = Torbetix.PConverter.A(prod, mType);
+                    value = Torbetix.PConverter.ConvertTo(prod, mType);
                 }
                 else {
                     value = null;
@@ -643,7 +643,7 @@ namespace App.Invocation {
             }
             else {
                 Torbetix.POrdinalReceiver obj = new Torbetix.POrdinalReceiver(receiver, indexer, ord.MeasureWord);
-                prod = Torbetix.PConverter.a(obj.ResolveValue());
+                prod = Torbetix.PConverter.CreateValue(obj.ResolveValue());
             }
             return prod;
         }
@@ -671,7 +671,7 @@ namespace App.Invocation {
                             receiverValue = (selfValue as Torbetix.POrdinalReceiver).Receiver;
                         }
                         else {
-                            receiverValue = Torbetix.PConverter.a((selfValue as Torbetix.POrdinalReceiver).ResolveValue());
+                            receiverValue = Torbetix.PConverter.CreateValue((selfValue as Torbetix.POrdinalReceiver).ResolveValue());
                         }
                     }
                     else if (selfValue != null) {
@@ -684,7 +684,7 @@ namespace App.Invocation {
                             // When the value is not directly assignable, a conversion to the
                             // declaring type is tried; on failure the original value is kept and
                             // the call fails later at dispatch.
-                            if (Torbetix.PConverter.A(candidate.DeclaringType, selfValue, out Torbetix.IProduireValue prod)) {
+                            if (Torbetix.PConverter._ConvertTo(candidate.DeclaringType, selfValue, out Torbetix.IProduireValue prod)) {
                                 receiverValue = prod;
                             }
                             else {
@@ -821,7 +821,7 @@ namespace App.Invocation {
                     }
                     else {
                         if (ordproc.Receiver.ProduireType.HasRuntimeBoundBase()) {
-                            produire = Torbetix.PConverter.a(ordproc.ResolveValue());
+                            produire = Torbetix.PConverter.CreateValue(ordproc.ResolveValue());
                         }
                         else {
                             produire = null;

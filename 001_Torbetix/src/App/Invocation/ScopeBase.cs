@@ -569,7 +569,7 @@ namespace App.Invocation
 			if ( type is Torbetix.TypeModel.PTypeArray arrayType && value != null )
 			{
 				Torbetix.TypeModel.PType elementType = arrayType.GetElementPType( indexes.Length );
-				if ( ! Torbetix.PConverter.TryConvert( elementType, ref value ) )
+				if ( ! Torbetix.PConverter._ConvertValue( elementType, ref value ) )
 				{
 					this.ReportErrorNumberAt( phrase, 131, new object[]{ elementType.Name, phrase.ActualText, value.ProduireType.Name } );
 					return false;
@@ -616,7 +616,7 @@ namespace App.Invocation
 			if ( value == null )
 				return true;
 			Torbetix.TypeModel.PType valueType = value.ProduireType;
-			return type.IsAssignable( valueType ) || type.CanConvertFrom( valueType ) && Torbetix.PConverter.TryConvert( type, value, out value );
+			return type.IsAssignable( valueType ) || type.CanConvertFrom( valueType ) && Torbetix.PConverter._ConvertTo( type, value, out value );
 		}
 
 		private bool AssignFieldAccess( Torbetix.Ast.フィールドアクセス句 fieldAccess, Torbetix.Ast.IPhrase valuePhrase, out Torbetix.IProduireValue value )
@@ -833,7 +833,7 @@ namespace App.Invocation
 					}
 					else if ( memberInfo is Torbetix.Ast.フィールド変数定義 field )
 					{
-						if ( ! Torbetix.PConverter.TryConvert( field, ref value ) )
+						if ( ! Torbetix.PConverter._ConvertValue( field, ref value ) )
 						{
 							this.ReportErrorNumber( 115, new object[]{ field.ValueType.Name, field.Name, value.ProduireType.Name } );
 							return false;
@@ -906,7 +906,7 @@ namespace App.Invocation
 				if ( Variable.Kind != Torbetix.Ast.VariableKind.Argument || ! ( ( Torbetix.Ast.PArgVariable )Variable ).IsByRef )
 				{
 					if ( Variable.ValueType != null )
-						PConverter.TryConvert( Variable.ValueType, value, out value );
+						PConverter._ConvertTo( Variable.ValueType, value, out value );
 				}
 			}
 			return this.StoreVariableValue( Variable, value );
@@ -1386,7 +1386,7 @@ namespace App.Invocation
 			// plain value.
 			if ( retValue is Torbetix.POrdinalReceiver current )
 			{
-				retValue = Torbetix.PConverter.ToPValue( current.ResolveValue() );
+				retValue = Torbetix.PConverter.CreateValue( current.ResolveValue() );
 			}
 			return success;
 		}
@@ -1850,7 +1850,7 @@ namespace App.Invocation
 
 			if ( retValue is Torbetix.POrdinalReceiver current )
 			{
-				retValue = Torbetix.PConverter.ToPValue( current.ResolveValue() );
+				retValue = Torbetix.PConverter.CreateValue( current.ResolveValue() );
 			}
 			return true;
 		}
@@ -2006,7 +2006,7 @@ namespace App.Invocation
 
 			Torbetix.Ast.IPhrase value = parser.ParseExpressionText( text, this );
 			if ( value is Torbetix.Ast.ParseErrorPhrase )
-				return PConverter.ConvertTo<T>( ( IPConvertable )PConverter.ToPValue( ( object )( ( Torbetix.Ast.ParseErrorPhrase )value ).Reason ) );
+				return PConverter.ConvertTo<T>( ( IPConvertable )PConverter.CreateValue( ( object )( ( Torbetix.Ast.ParseErrorPhrase )value ).Reason ) );
 
 			bool wasPreserved = this.IsFixed();
 			this.SetChanged( true );

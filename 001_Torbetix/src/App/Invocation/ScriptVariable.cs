@@ -30,7 +30,7 @@ namespace App.Invocation
         public override void SetValue<T>(T value)
         {
             // The value is converted to a script value before assignment to the phrase.
-            this.scope.AssignValue(this.phrase, PConverter.ToProduireValue(value));
+            this.scope.AssignValue(this.phrase, PConverter.CreateValue(value));
         }
         public override T CreateObject<T>()
         {

@@ -1067,7 +1067,7 @@ namespace Torbetix.Ast
                 // A negated verb passes the result through PConverter.A before it is returned.
                 if(info.動詞字句.IsNegative)
                 {
-                    result = PConverter.A(result);
+                    result = PConverter._Negative(result);
                 }
                 return result;
             }

@@ -448,12 +448,12 @@ namespace Torbetix.Ast
 
 		public object ProduireTo(Type type, IProduireValue value)
 		{
-			return PConverter.ProduireTo((IPConvertable)value, type);
+			return PConverter.ToManagedValue((IPConvertable)value, type);
 		}
 
 		public IProduireValue ProduireFrom(object value)
 		{
-			return PConverter.ProduireFrom(value);
+			return PConverter.CreateValue(value);
 		}
 
 

@@ -413,12 +413,12 @@ namespace Torbetix.Ast
             {
                 // This path is outside the try, so an OverflowException from array conversion
                 // propagates instead of returning false.
-                return PConverter.TryImplicitFromSpecialFrom(this.valueType, ref value);
+                return PConverter._ConvertValue(this.valueType, ref value);
             }
 
             try
             {
-                return PConverter.TryImplicitFromSpecialFrom(pType, ref value);
+                return PConverter._ConvertValue(pType, ref value);
             }
             catch (OverflowException)
             {

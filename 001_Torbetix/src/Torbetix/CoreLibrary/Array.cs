@@ -907,7 +907,7 @@ namespace Torbetix.CoreLibrary
             foreach (object item in list)
             {
                 // Each raw object is wrapped as a script value before it is stored.
-                this.SetPItem(index1, PConverter.ObjectToPValue(item));
+                this.SetPItem(index1, PConverter.CreateValue(item));
                 index1++;
             }
         }
@@ -923,7 +923,7 @@ namespace Torbetix.CoreLibrary
 
             for (int i = 0; i < count; i++)
             {
-                result[i] = PConverter.ToManagedType<T>((IPConvertable)GetPItem(i + 1));
+                result[i] = PConverter._To<T>((IPConvertable)GetPItem(i + 1));
             }
             return result;
         }
@@ -937,7 +937,7 @@ namespace Torbetix.CoreLibrary
 
             for (int i = 0; i < count; i++)
             {
-                this.SetPItem(i + 1, PConverter.ObjectToPValue(array.GetValue(i)));
+                this.SetPItem(i + 1, PConverter.CreateValue(array.GetValue(i)));
             }
         }
 
@@ -970,9 +970,9 @@ namespace Torbetix.CoreLibrary
                 }
                 else
                 {
-                    pitem = PConverter.ObjectToPValue(item);
+                    pitem = PConverter.CreateValue(item);
                 }
-                PConverter.CheckPTypeForPImpl(elementPType, ref pitem);
+                PConverter._ConvertValue(elementPType, ref pitem);
                 this.SetPItem(i + 1, pitem);
             }
         }

@@ -54,7 +54,7 @@ namespace Torbetix.CoreLibrary
 				result = function.CurrentValue();
 			}
 
-			return PConverter.A<T>(result);
+			return PConverter.ConvertTo<T>(result);
 
 		}
 
@@ -86,7 +86,7 @@ namespace Torbetix.CoreLibrary
 				result = function.CurrentValue();
 			}
 
-			return PConverter.A<T>(result);
+			return PConverter.ConvertTo<T>(result);
 		}
 	}
 }

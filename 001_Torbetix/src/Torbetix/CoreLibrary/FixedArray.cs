@@ -291,7 +291,7 @@ namespace Torbetix.CoreLibrary
 
                         for (int i = 0; i < arr.Length; i++)
                         {
-                            arr.SetValue(PConverter.ToManagedType((IPConvertable)this.GetPItem(i + 1), elementType), i);
+                            arr.SetValue(PConverter.ToManagedValue((IPConvertable)this.GetPItem(i + 1), elementType), i);
                         }
                         result = arr;
                     }
@@ -434,7 +434,7 @@ namespace Torbetix.CoreLibrary
 
             for (int i = this.rawArray.Length, j = 0; j < i; j++)
             {
-                sources[j] = PConverter.ToManagedType<T>((IPConvertable)GetPItem(j + 1));
+                sources[j] = PConverter._To<T>((IPConvertable)GetPItem(j + 1));
             }
             return sources;
         }
@@ -458,10 +458,10 @@ namespace Torbetix.CoreLibrary
                 }
                 else
                 {
-                    pitem = PConverter.ObjectToPValue(item);
+                    pitem = PConverter.CreateValue(item);
                 }
 
-                PConverter.CheckPTypeForPImpl(elementPType, ref pitem);
+                PConverter._ConvertValue(elementPType, ref pitem);
                 this.SetPItem(i + 1, pitem);
             }
         }
@@ -475,7 +475,7 @@ namespace Torbetix.CoreLibrary
         public override IProduireValue GetPItem(int index1)
         {
             // Wraps the raw element as a script value.
-            return PConverter.ObjectToPValue(this[index1]);
+            return PConverter.CreateValue(this[index1]);
         }
 
         /// <summary>
@@ -514,7 +514,7 @@ namespace Torbetix.CoreLibrary
 
             for (int i = 0; i < count; i++)
             {
-                this.SetPItem(i + 1, PConverter.ObjectToPValue(array.GetValue(i)));
+                this.SetPItem(i + 1, PConverter.CreateValue(array.GetValue(i)));
             }
         }
 

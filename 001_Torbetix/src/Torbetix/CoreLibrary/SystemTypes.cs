@@ -702,7 +702,7 @@ public struct 日時形式 :
             v = System.DateTime.Parse(value.内容);
         }
 
-        return PConverter.A(_value, v, type);
+        return PConverter._Compare(_value, v, type);
     }
     #endregion
 
@@ -1192,7 +1192,7 @@ public struct 日時期間形式 :
             v = System.TimeSpan.Parse(value.内容);
         }
 
-        return PConverter.A(_value, v, type);
+        return PConverter._Compare(_value, v, type);
     }
     #endregion
 
@@ -1612,7 +1612,7 @@ public struct 単一文字 :
             c2 = (char)((数値)c).ToInt();
         }
 
-        return PConverter.A(charValue, c2, d);
+        return PConverter._Compare(charValue, c2, d);
     }
 
 

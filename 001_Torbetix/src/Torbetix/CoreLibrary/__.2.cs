@@ -183,7 +183,7 @@ public struct 整数 : 数値, IProduireValue, IPConvertable, IPPrimitive, IPVal
             dd = ((object)value as 数値).ToInt();
         }
 
-        return PConverter.A(intValue, dd, compareType);
+        return PConverter._Compare(intValue, dd, compareType);
     }
 
     public PPrimitiveType PrimitiveType => PPrimitiveType.整数;

@@ -184,7 +184,7 @@ public struct 短整数 : 数値, IProduireValue, IPConvertable, IPPrimitive, IP
             dd = (short)((数値)(object)value).ToInt();
         }
 
-        return PConverter.A(shortValue, dd, compareType);
+        return PConverter._Compare(shortValue, dd, compareType);
     }
 
     public PPrimitiveType PrimitiveType => PPrimitiveType.短整数;

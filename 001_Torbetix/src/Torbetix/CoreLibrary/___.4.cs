@@ -391,7 +391,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 		else
 		{
 			List<string[]> list = new();
-			foreach (配列 item in Rows!) list.Add(PConverter.A<string[]>(item));
+			foreach (配列 item in Rows!) list.Add(PConverter.ConvertTo<string[]>(item));
 			result = list.ToArray();
 		}
 		return true;

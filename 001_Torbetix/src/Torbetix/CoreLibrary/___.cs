@@ -176,7 +176,7 @@ public struct 長整数 : 数値, IProduireValue, IPConvertable, IPPrimitive, IP
             dd = ((数値)(object)value).ToLong();
         }
 
-        return PConverter.A(longValue, dd, compareType);
+        return PConverter._Compare(longValue, dd, compareType);
     }
 
     public PPrimitiveType PrimitiveType => PPrimitiveType.長整数;

@@ -33,7 +33,7 @@ public class 辞書<T> : PObjectPlugin, IPStringConvertable, IInspectable
 		foreach (object key in dic.Keys)
 		{
 			object value = dic[key];
-			IProduireValue prkey = PConverter.B(key);
+			IProduireValue prkey = PConverter._CreateFromObj(key);
 			T value2 = PConverter.CastTo<T>(value);
 
 			this.Entries.Add(prkey, value2);
@@ -145,7 +145,7 @@ public class 辞書<T> : PObjectPlugin, IPStringConvertable, IInspectable
 		{
 			string[] list = new string[Entries.Count];
 			int index = 0;
-			foreach (KeyValuePair<IProduireValue, T> item2 in Entries) { list[index++] = PConverter.A<string>(item2.Key); }
+			foreach (KeyValuePair<IProduireValue, T> item2 in Entries) { list[index++] = PConverter.ConvertTo<string>(item2.Key); }
 			return list;
 		}
 	}
@@ -267,7 +267,7 @@ public class 辞書<T> : PObjectPlugin, IPStringConvertable, IInspectable
 		get
 		{
 			if (key == null) throw new ProduireException("キーが無です。");
-			IProduireValue key2 = PConverter.B(key);
+			IProduireValue key2 = PConverter._CreateFromObj(key);
 			// A missing key returns default(T) instead of throwing, unlike 得る.
 			Entries.TryGetValue(key2, out T? value);
 			return value;
@@ -275,7 +275,7 @@ public class 辞書<T> : PObjectPlugin, IPStringConvertable, IInspectable
 		set
 		{
 			if (key == null) throw new ProduireException("無をキーとすることはできません。");
-			IProduireValue key2 = PConverter.B(key);
+			IProduireValue key2 = PConverter._CreateFromObj(key);
 			Entries[key2] = value!;
 		}
 	}
@@ -309,7 +309,7 @@ public class 辞書<T> : PObjectPlugin, IPStringConvertable, IInspectable
 			Hashtable hashtable = new Hashtable();
 			foreach (var (key, value) in Entries)
 			{
-				hashtable.Add(PConverter.A<object>(key), PConverter.CastTo<object>(value));
+				hashtable.Add(PConverter.ConvertTo<object>(key), PConverter.CastTo<object>(value));
 			}
 			result = hashtable;
 		}
@@ -321,7 +321,7 @@ public class 辞書<T> : PObjectPlugin, IPStringConvertable, IInspectable
 			Type[] gargs = managedType.GetGenericArguments();
 			foreach (var (key, value) in Entries)
 			{
-				dictionary[PConverter.A(key, gargs[0])] = PConverter.CastTo(value, gargs[1])!;
+				dictionary[PConverter.ConvertTo(key, gargs[0])] = PConverter.CastTo(value, gargs[1])!;
 			}
 			result = dictionary;
 		}

@@ -159,7 +159,7 @@ public class 多次元配列<T> : 配列形
 	public override IEnumerator<IProduireValue> GetEnumerator()
 	{
 		List<IProduireValue> values = new();
-		foreach (object value in RawArray) values.Add(PConverter.B(value));
+		foreach (object value in RawArray) values.Add(PConverter._CreateFromObj(value));
 		return values.GetEnumerator();
 	}
 	private int inspectDepth = 0;
@@ -254,7 +254,7 @@ public class 多次元配列<T> : 配列形
 		int[] index = new int[numdimensions];
 		for (int i = 0; i < count; i++)
 		{
-			arr[i] = PConverter.A<TItem>((IPConvertable)(RawArray.GetValue(index) as IProduireValue));
+			arr[i] = PConverter._To<TItem>((IPConvertable)(RawArray.GetValue(index) as IProduireValue));
 			for (int j = numdimensions - 1; j > -1; j--)
 			{
 				index[j]++;
@@ -285,7 +285,7 @@ public class 多次元配列<T> : 配列形
 		int count = RawArray.Length;
 		while (num < count)
 		{
-			current!.追加(PConverter.a(RawArray.GetValue(index)!));
+			current!.追加(PConverter.CreateValue(RawArray.GetValue(index)!));
 			for (int j = numdimensions - 1; j > -1; j--)
 			{
 				index[j]++;
@@ -314,7 +314,7 @@ public class 多次元配列<T> : 配列形
 		int[] index = new int[numdimensions];
 		for (int k = 0, num = RawArray.Length; k < num; k++)
 		{
-			RawArray.SetValue(PConverter.a(a[k]), index);
+			RawArray.SetValue(PConverter.CreateValue(a[k]), index);
 			for (int j = numdimensions; j > 0; j--)
 			{
 				index[j - 1]++;
@@ -334,7 +334,7 @@ public class 多次元配列<T> : 配列形
 		int[] index = new int[numdimensions];
 		for (int k = 0, num = RawArray.Length; k < num; k++)
 		{
-			RawArray.SetValue(PConverter.a(a.GetValue(index)!), index);
+			RawArray.SetValue(PConverter.CreateValue(a.GetValue(index)!), index);
 			for (int j = numdimensions; j > 0; j--)
 			{
 				index[j - 1]++;
@@ -346,12 +346,12 @@ public class 多次元配列<T> : 配列形
 
 	public override IProduireValue GetPItem(int index1)
 	{
-		return PConverter.a(this[index1])!;
+		return PConverter.CreateValue(this[index1])!;
 	}
 
 	public override IProduireValue GetPItem(int[] indices)
 	{
-		return PConverter.a(this[indices])!;
+		return PConverter.CreateValue(this[indices])!;
 	}
 
 	public override void SetPItem(int index1, IProduireValue value)

@@ -38,7 +38,7 @@ namespace Torbetix.TypeModel
             if (this.s_get == null)
                 LoadGetter();
             object pobj = this.s_get(baseObject);
-            return ireService.GetSerivce<PConverter>().FromPObject( pobj);
+            return ireService.GetSerivce<PConverter>()._ToProduireValue( pobj);
         }
         private void LoadGetter()
         {
@@ -72,7 +72,7 @@ namespace Torbetix.TypeModel
                 throw new ProduireException(PErrors.プロパティSetterアクセス不可, this.Name);  
             // The script value is converted to the property type before the setter is built. A
             // value that is not IPConvertable fails on the cast.
-            object nobj = PConverter.FromPObject((IPConvertable)value, PropertyInfo.PropertyType);
+            object nobj = PConverter.ToManagedValue((IPConvertable)value, PropertyInfo.PropertyType);
             if (this.s_set == null)
                 LoadSetter();
             this.s_set(baseObject, nobj);

@@ -1027,12 +1027,12 @@ namespace Torbetix.TypeModel
 		public object GetFieldValueManaged(IProduireValue receiver, IPField field)
 		{
 			IProduireValue result = GetFieldValue(receiver, field);
-			return PConverter.ConvertToManaged((IPConvertable)result, field.DeclaringType.ManagedType);
+			return PConverter.ToManagedValue((IPConvertable)result, field.DeclaringType.ManagedType);
 		}
 
 		public void SetFieldValueManaged(IProduireValue receiver, IPField field, object value)
 		{
-			IProduireValue fieldValue = PConverter.ToProduireValue(value);
+			IProduireValue fieldValue = PConverter.CreateValue(value);
 			SetFieldValue(receiver, field, fieldValue);
 		}
 
@@ -1933,17 +1933,17 @@ namespace Torbetix.TypeModel
 
 		public static object GetPropertyValueManaged(IPObject target, IPPropertyInfo propInfo, IScope callerScope)
 		{
-			return PConverter.ConvertToManaged((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, callerScope), propInfo.ManagedType);
+			return PConverter.ToManagedValue((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, callerScope), propInfo.ManagedType);
 		}
 
 		public static T GetPropertyValueManaged<T>(IPObject target, IPPropertyInfo propInfo)
 		{
-			return (T)PConverter.ConvertToManaged((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, null), typeof(T));
+			return (T)PConverter.ToManagedValue((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, null), typeof(T));
 		}
 
 		public static void SetPropertyValueManaged(IProduireValue receiver, IPPropertyInfo propInfo, object value, IScope callerScope)
 		{
-			IProduireValue propValue = PConverter.ToProduireValue(value);
+			IProduireValue propValue = PConverter.CreateValue(value);
 			receiver.ProduireType.SetPropertyValueOn(receiver, propInfo, propValue, callerScope);
 		}
 
@@ -1958,7 +1958,7 @@ namespace Torbetix.TypeModel
 				args[i] = PConverter.ConvertTo(f[i], parameters[i].ParameterType, g);
 			}
 
-			return PConverter.FromManaged(e.GetIndexerValue(d, args));
+			return PConverter.CreateValue(e.GetIndexerValue(d, args));
 		}
 
 		internal static void SetIndexedValue(IProduireValue d, IPIndexerInfo e, IProduireValue[] f, IProduireValue g, bool h)

@@ -36,7 +36,7 @@ namespace Torbetix.TypeModel
             if (_get == null)
                 LoadGetter();
             // A raw managed result is wrapped into a script value before it is returned.
-            return PConverter.InitializePObject(_get(o, index23));
+            return PConverter.CreateValue(_get(o, index23));
         }
         public void SetOrdinalValue(IProduireValue receiver, int index,string measureWord, IProduireValue value)
         {

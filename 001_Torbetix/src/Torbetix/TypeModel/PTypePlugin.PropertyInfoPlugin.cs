@@ -80,7 +80,7 @@ namespace Torbetix.TypeModel
             {
                 // A default from the attribute is wrapped as a script value. No attribute gives
                 // null.
-                return PConverter.InitializePObject(attr.Value);
+                return PConverter.CreateValue(attr.Value);
             }
             return null;
         }

@@ -472,7 +472,7 @@ namespace Torbetix.TypeModel
 				// returned.
 				if (jh.動詞字句.IsNegative)
 				{
-					result = PConverter.A(result);
+					result = PConverter._Negative(result);
 				}
 				return result;
 			}
@@ -488,7 +488,7 @@ namespace Torbetix.TypeModel
 				jh.WriteBackArguments(ref array);
 				if (jh.動詞字句.IsNegative)
 				{
-					result = PConverter.A(result);
+					result = PConverter._Negative(result);
 				}
 				return result;
 			}
@@ -519,7 +519,7 @@ namespace Torbetix.TypeModel
 				jh.WriteBackArguments(ref array);
 				if (jh.動詞字句.IsNegative)
 				{
-					result = PConverter.A(result);
+					result = PConverter._Negative(result);
 				}
 				return result;
 			}
@@ -583,13 +583,13 @@ namespace Torbetix.TypeModel
 			PFieldPlugin fp = field as PFieldPlugin;
 			object mr = GetManagedReceiver(receiver);
 			object value = fp.Field.GetValue(mr);
-			return PConverter.a(value);
+			return PConverter.CreateValue(value);
 		}
 		public override void SetFieldValue(IProduireValue receiver, IPField field, IProduireValue value)
 		{
 			PFieldPlugin fp = field as PFieldPlugin;
 			object mr = GetManagedReceiver(receiver);
-			fp.Field.SetValue(mr, PConverter.A((IPConvertable)value, fp.Field.FieldType));
+			fp.Field.SetValue(mr, PConverter.ToManagedValue((IPConvertable)value, fp.Field.FieldType));
 		}
 
 		internal override IProduireValue ReadProperty(IProduireValue bp, IPPropertyInfo info, IScope bg)
@@ -619,9 +619,9 @@ namespace Torbetix.TypeModel
 			// environment.
 			if (bg != null)
 			{
-				return ((IIreServiceContainer)bg).GetSerivce<PConverter>().A(value);
+				return ((IIreServiceContainer)bg).GetSerivce<PConverter>()._ToProduireValue(value);
 			}
-			return PConverter.B(value);
+			return PConverter._CreateFromObj(value);
 		}
 		internal override void WriteProperty(IProduireValue bp, IPPropertyInfo info, IProduireValue vl, IScope bg)
 		{
@@ -636,7 +636,7 @@ namespace Torbetix.TypeModel
 			else
 			{
 				PConverter converter = ((IIreServiceContainer)bg).GetSerivce<PConverter>();
-				value = converter.A(vl, pp.ManagedType);
+				value = converter._ToManagedValue(vl, pp.ManagedType);
 			}
 			// Conversion may yield a value of another type; anything not assignable to the
 			// property type is rejected before any UI-thread call.

@@ -335,7 +335,7 @@ public class 外部手順定義 : 手順定義
         }
         if (HasReturnValue)
         {
-            return scope.GetSerivce<PConverter>().ToProduireValue(response);
+            return scope.GetSerivce<PConverter>()._ToProduireValue(response);
         }
         return null;
     }
@@ -377,7 +377,7 @@ public class 外部手順定義 : 手順定義
         object retValue = this.Call(baseObject, parameterList);
         if (HasReturnValue)
         {
-            return ((IIreServiceContainer)scope).GetSerivce<PConverter>().ToProduireValue(retValue);
+            return ((IIreServiceContainer)scope).GetSerivce<PConverter>()._ToProduireValue(retValue);
         }
         return null;
     }
