@@ -108,7 +108,7 @@ namespace Bindings
 		{
 			var s = po.PVerb.Overloads;
 			// Matching uses only the verb's overloads; the global construct is not consulted.
-			return s.Match(po, out rv).State;
+			return s.Resolve(po, out rv).State;
 		}
 
 		internal override ITokenFactory GetVariableLocation(PVariable b)

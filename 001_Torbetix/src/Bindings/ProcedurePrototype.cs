@@ -242,13 +242,13 @@ namespace Bindings
                     ptype = PluginManager.ConvertType(lastValue.GetType());
                 else
                     ptype = null;
-                List<int> indics = this.verb.Overloads.A(this, ptype);
+                List<int> indics = this.verb.Overloads.FindMatchingIndices(this, ptype);
                 if (indics.Count == 1)
                     this.procedure = this.verb.Overloads[indics[0]];
             }
             else
             {
-                this.verb.Overloads.A(this, out this.procedure);
+                this.verb.Overloads.Resolve(this, out this.procedure);
             }
             return this.procedure;
         }
@@ -309,7 +309,7 @@ namespace Bindings
                     if (index != -1)
                     {
                         object recv = this.arguments[index];
-                        PType recvPType = sc.ParamType;
+                        PType recvPType = ((実補語定義型)sc).ParamType;
                         // If the declared type already accepts the argument's type, the raw value
                         // is unwrapped instead of being cast.
                         if (recvPType.ManagedType.IsAssignableFrom(this.argTypes[index]))

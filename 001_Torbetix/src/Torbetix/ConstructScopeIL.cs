@@ -131,7 +131,7 @@ namespace Torbetix
         {
             PType ptype = this.callSite.References.GetProduireType(type);
             if (ptype == null)
-                ptype = PTypeArray.A(type);
+                ptype = PTypeArray.GetPArrayType(type);
             if (ptype == null)
                 ptype = PTypeManaged.GetInstance(type);
             return ptype;
@@ -315,7 +315,7 @@ namespace Torbetix
             var prot = resolver.SelectProcedure(isPartial, lastValue);
 
             if (prot == null)
-                throw new ProduireException(118, new object[] { shortVerbName, resolver.PVerb.Overloads.A() });
+                throw new ProduireException(118, new object[] { shortVerbName, resolver.PVerb.Overloads.GetDisplayText() });
 
             object[] realArgs = resolver.BuildArguments(this, ref targetObject, isPartial, lastValue, this.callSite);
 

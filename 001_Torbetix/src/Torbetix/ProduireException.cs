@@ -49,6 +49,14 @@ namespace Torbetix
         }
 
         /// <summary>
+        /// 説明と原因となった例外を指定してエラーを作成します。
+        /// </summary>
+        public ProduireException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        /// <summary>
         /// 発生した例外を包んでエラーを作成します。
         /// </summary>
         public ProduireException(Exception innerException)

@@ -54,7 +54,7 @@ partial class ScriptParser
             {
                 if (otherPType.IsNumberType)
                 {
-                    boxType = PTypeArray.GetInstance(null, PTypeArray.ArrayKind.Flex);
+                    boxType = PTypeArray.GetInstance((PType)null, PTypeArray.ArrayKind.Flex);
                     ApplyValueType(variable!, boxType);
                 }
                 else if (otherPType.PrimitiveType == PPrimitiveType.文字列)

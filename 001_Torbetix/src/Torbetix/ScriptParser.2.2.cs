@@ -864,7 +864,7 @@ namespace Torbetix
                     {
                         phrases.Add(q.GetToken() as IPhrase);
                         string sss = phrases.ToString();
-                        PTypeGenerics type = ((PNamespacePlugin)配列形.Instance.Namespace).CreateGenericType(types, parameters);
+                        PTypeGenerics type = ((PNamespacePlugin)配列形.ArrayPType.Namespace).CreateGenericType(types, parameters);
                         r.CurrentFile().References.AddVerbs(type);
                         t = new 種類字句(sss, phrases.GetRange(), type);
                         phrases.Add(t);

@@ -256,10 +256,10 @@ public sealed partial class ScriptParser
 
     // 「終わり」の場合だけ解析
     private bool IsEndVerbPhrase(TokenCursor cursor)
-        => TryParseVerbPhrase(cursor, ReservedVerbs.終わり, false, out Torbetix.Ast.動詞字句 verbToken) && verbToken.Verb.A(ReservedVerbs.終わり);
+        => TryParseVerbPhrase(cursor, ReservedVerbs.終わり, false, out Torbetix.Ast.動詞字句 verbToken) && verbToken.Verb.IsReservedVerb(ReservedVerbs.終わり);
 
     private bool MatchesVerb(TokenCursor cursor, ReservedVerbs verb)
-     => TryParseVerbPhrase(cursor, verb, false, out Ast.動詞字句 verbToken) && verbToken.Verb.A(verb);
+     => TryParseVerbPhrase(cursor, verb, false, out Ast.動詞字句 verbToken) && verbToken.Verb.IsReservedVerb(verb);
 
     private bool TryParseBlockEnd(TokenCursor cursor, ReservedVerbs verb, Ast.BlockTypes blockType, Ast.IStatementContainer container, out Ast.ブロック終了文 blockEnd)
     {
@@ -292,7 +292,7 @@ public sealed partial class ScriptParser
         }
 
         verbToken = verbCursor.GetToken() as Ast.動詞字句;
-        if (!verbToken.Verb.A(verb))
+        if (!verbToken.Verb.IsReservedVerb(verb))
         {
             verbToken = null;
             return false;

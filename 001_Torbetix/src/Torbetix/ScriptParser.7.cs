@@ -748,7 +748,7 @@ namespace Torbetix {
                         ApplyTypeToPhrase(pred, meth.DeclaringType);
                     }
                     // 新規作成文の場合
-                    if (verb.A(ReservedVerbs.作る)) {
+                    if (verb.IsReservedVerb(ReservedVerbs.作る)) {
                         var almond = CreateObjectFromCall(expr, pPhrase);
                         if (almond != null) {
                             phrase = almond;

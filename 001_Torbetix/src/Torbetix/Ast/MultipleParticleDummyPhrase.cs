@@ -26,7 +26,7 @@ namespace Torbetix.Ast
 
         public override PType GetPType()
         {
-            return 配列形.anc;
+            return 配列形.ArrayPType;
         }
 
         public override string ToString()

@@ -46,7 +46,7 @@ namespace Torbetix.Ast
         public override PType GetPType()
         {
             // Always reported as the array type, whatever the elements are.
-            return 配列形.Type;
+            return 配列形.ArrayPType;
         }
 
         override public string ToString()

@@ -42,7 +42,7 @@ namespace Torbetix.Ast
         internal override void ResolveType(App.Invocation.IVariableTable context)
         {
             PType produireType = produireTypeToken!.ProduireType;
-            PTypeGenerics pTypeGenerics = ((PNamespacePlugin)配列形.anc.Namespace!).CreateGenericType(produireType, this.汎用種類);
+            PTypeGenerics pTypeGenerics = ((PNamespacePlugin)配列形.ArrayPType.Namespace!).CreateGenericType(produireType, this.汎用種類);
             context.CurrentFile().References.AddVerbs(pTypeGenerics);
         }
     }

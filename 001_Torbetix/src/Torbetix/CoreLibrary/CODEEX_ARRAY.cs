@@ -42,7 +42,7 @@ namespace Torbetix.CoreLibrary
 			{
 				var base_ = context.References().GetProduireType(種類名.ActualText);
 
-				var model = Torbetix.TypeModel.PTypeArray.A(base_, Torbetix.TypeModel.PTypeArray.ArrayKind.Flex);
+				var model = Torbetix.TypeModel.PTypeArray.GetInstance(base_, Torbetix.TypeModel.PTypeArray.ArrayKind.Flex);
 				result = context.CreateInstanceWithArgs(model, false);
 			}
 

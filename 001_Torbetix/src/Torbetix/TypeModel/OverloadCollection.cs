@@ -567,8 +567,8 @@ namespace Torbetix.TypeModel
             ISelfComplement selfParameter = item.GetReceiverComplement();
             if (selfParameter != null 
                 && !phrase.Contains(selfParameter) 
-                && selfParameter.ParamType != null
-                && selfParameter.ParamType.IsAssignable(objType))
+                && ((実補語定義型)selfParameter).ParamType != null
+                && ((実補語定義型)selfParameter).ParamType.IsAssignable(objType))
             {
                 declaringType = objType;
             }
@@ -657,7 +657,7 @@ namespace Torbetix.TypeModel
                 // owner must accept that construct.
                 if (receiverType == null && phrase is ProcedureCallResolver resolver)
                 {
-                    Construct? scopeConstruct = resolver.scope.E().B();
+                    Construct? scopeConstruct = resolver.scope.GetDerivedScope().Construct();
                     if (ownerType.IsAssignable(scopeConstruct))
                     {
                         declaringType = scopeConstruct;

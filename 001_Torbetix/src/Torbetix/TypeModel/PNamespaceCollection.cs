@@ -67,6 +67,18 @@ namespace Torbetix.TypeModel
         }
 
         /// <summary>
+        /// 対応型をドライバ型に結びつけ、ドライバ型の名前空間から引けるようにします。
+        /// </summary>
+        internal void RegisterDriverType(System.Type correspondType, PType driverType)
+        {
+            var plugin = driverType.Namespace as PNamespacePlugin;
+            if (plugin != null)
+            {
+                plugin.RegisterType(correspondType, driverType);
+            }
+        }
+
+        /// <summary>
         /// 出力型への変換器を探します。
         /// </summary>
         public bool TryGetConverter(System.Type outputType, out IPConverter converter)

@@ -206,6 +206,14 @@ namespace Torbetix.TypeModel
         }
 
         /// <summary>
+        /// 他のアセンブリのマネージ型を、この名前空間の型に対応付けます。
+        /// </summary>
+        internal void RegisterType(Type type, PType pType)
+        {
+            typeTable[type] = pType;
+        }
+
+        /// <summary>
         /// 出力型への変換器を返します。
         /// </summary>
         public bool TryGetConverter(Type outputType, out IPConverter converter)

@@ -502,7 +502,7 @@ namespace Torbetix.TypeModel
 				// equal score adds to them. h starts at the None state, so the first success
 				// always compares above it.
 				MatchResult l = k.MatchForCall(d, this);
-				if (l.IsSuccess())
+				if (l.IsSuccess)
 				{
 					int m = l.CompareTo(h);
 					if (m == 0)
@@ -814,7 +814,7 @@ namespace Torbetix.TypeModel
 
 			// The security demand runs only when a scope is given. Calls with a null scope, such
 			// as the generic GetPropertyValueManaged, skip it.
-			if (f != null && e.RequireAction != TrustTypes.None)
+			if (f != null && e.RequireAction != RequireActions.None)
 				((IIreServiceContainer)f).GetSerivce<IPSecurityService>().Demand(e.RequireAction);
 
 			if (this != e.DeclaringType)

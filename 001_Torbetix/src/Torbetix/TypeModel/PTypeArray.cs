@@ -141,6 +141,9 @@ namespace Torbetix.TypeModel
 
 		public static PTypeArray GetPArrayType(Type arrayType)
 		{
+			// 配列でない型には配列の型情報はない
+			if (!arrayType.IsArray && !WKTypes.配列形.IsAssignableFrom(arrayType))
+				return null;
 			if (arrayType.IsArray)
 				return GetInstance(arrayType.GetElementType(), arrayType.GetArrayRank() > 1 ? ArrayKind.Multi : ArrayKind.Fixed);
 

@@ -107,7 +107,7 @@ namespace Torbetix.TypeModel
 					PluginManager.RegisterConvertedType(correspondType, this);
 					if (typeof(IPDriverType).IsAssignableFrom(managedType))
 					{
-						PluginManager.Plugins.A(correspondType, (PType)this);
+						PluginManager.Plugins.RegisterDriverType(correspondType, (PType)this);
 					}
 
 					// The corresponding managed type decides the primitive kind. It overrides the
@@ -948,9 +948,9 @@ namespace Torbetix.TypeModel
 				if (ps.Length == 1 && typeof(IMeasureWord).IsAssignableFrom(ps[0].ParameterType))
 				{
 					Type conT = ps[0].ParameterType;
-					if (conT.IsDefined(typeof(助数詞形Attribute), false))
+					if (conT.IsDefined(typeof(順序数詞項目Attribute), false))
 					{
-						var attr = FindAttributeInherited<助数詞形Attribute>(conT, false);
+						var attr = FindAttributeInherited<順序数詞項目Attribute>(conT, false);
 
 						if (ordinalIndexers == null)
 						{
@@ -960,7 +960,8 @@ namespace Torbetix.TypeModel
 						// The synthetic name adds the current property count to keep indexer names
 						// apart; the second property seen, "Item", gives "Item1". A later indexer
 						// with the same measure word replaces the earlier one.
-						ordinalIndexers[attr.助数詞] = new POrdinalIndexerInfoPlugin(info, new PName(info.Name + propList.Count), ps, vis, this);
+						foreach (var 助数詞 in attr.助数詞一覧)
+							ordinalIndexers[助数詞] = new POrdinalIndexerInfoPlugin(info, new PName(info.Name + propList.Count), ps, vis, this);
 					}
 					continue;
 				}

@@ -72,7 +72,7 @@ namespace Torbetix.TypeModel
             // duplicating them.
             verbList.Clear();
 
-            VerbOption opt;
+            予約動詞語 opt;
 
             //--------予約語--------
 #pragma warning disable 618

@@ -150,7 +150,7 @@ namespace Torbetix.TypeModel
             return sVerb;
         }
 
-        internal 予約動詞語 AddReservedVerb(ReservedVerbs eType, string verb, string yomi, string[] na, string[] rcs)
+        internal 予約動詞語 AddReservedVerb(ReservedVerbs eType, string verb, string yomi, string[] na, params string[] rcs)
         {
             string shortName = KanaHelper.TrimTrailingKana(verb);
             OverloadCollection os = this.GetOverloads(shortName);

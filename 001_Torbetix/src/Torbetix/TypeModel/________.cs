@@ -66,7 +66,7 @@ public abstract class 動詞語 : IProduireClass
     /// <returns></returns>
     internal virtual bool ContainsParticle( string particle )
     {
-        foreach( IPParticle item in this.overloads.Particles )
+        foreach( IPParticle item in this.overloads._usingParticles )
         {
             if( item.Contains( particle ) )
             {
@@ -111,7 +111,7 @@ public abstract class 動詞語 : IProduireClass
 
     public virtual void EnumerateParticles(List<string> list)
     {
-        List<IPParticle> particles = this.overloads.Particles;
+        List<IPParticle> particles = this.overloads._usingParticles;
         int num = particles.Count;
 
         for (int i = 0; i < num; i++)
