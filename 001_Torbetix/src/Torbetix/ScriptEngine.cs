@@ -1486,7 +1486,7 @@ namespace Torbetix
 
             // The plugin info is checked even after a type-load error was reported, so a single
             // import can produce two reports.
-            PluginInfo pli = pnp.GetPluginInfo();
+            PluginInfo pli = PluginInfo.GetPluginInfo(pnp.Assembly, pnp.Location);
             if (pli == PluginInfo.Empty)
             {
                 scope.ReportErrorNumber(4, new object[] { imStatement.FileName, "プラグインが利用できないか、プロデルプラグインではありません。\n" + pli.Status });

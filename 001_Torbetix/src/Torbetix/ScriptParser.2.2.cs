@@ -762,7 +762,7 @@ namespace Torbetix
                         // preceding name is looked up as a .NET type; this assumes that keyword
                         // plus any separator spans exactly 5 characters of the joined text.
                         string sss2 = sss.Substring(0, (sss.Length - 5)).Trim();
-                        Type net = r.Plugins().FindType(sss2);
+                        Type net = r.Plugins().ResolveType(sss2);
                         if (net != null)
                         {
                             pType = PTypeManaged.GetInstance(net);
@@ -851,7 +851,7 @@ namespace Torbetix
                     parameters.Add(arrayType);
                     if (arrayType != null)
                     {
-                        r.CurrentFile().References.AddType(arrayType);
+                        r.CurrentFile().References.AddVerbs(arrayType);
                     }
                 }
                 else
@@ -914,12 +914,12 @@ namespace Torbetix
                     t = null;
                     return false;
                 }
-                Type net = r.Plugins().FindType(df.ActualText);
+                Type net = r.Plugins().ResolveType(df.ActualText);
                 PType pType;
                 if (net != null)
                 {
                     pType = PTypeManaged.GetInstance(net);
-                    r.CurrentFile().References.AddType(pType);
+                    r.CurrentFile().References.AddVerbs(pType);
                 }
                 else
                 {
@@ -934,7 +934,7 @@ namespace Torbetix
                 // A type token directly before a statement end or comparison is refused so it can
                 // be read as a value instead.
                 if (IsStatementEnd(q) || IsEqualityComparison(q)) { return false; }
-                r.CurrentFile().References.AddType(t.ProduireType);
+                r.CurrentFile().References.AddVerbs(t.ProduireType);
             }
             else
             {

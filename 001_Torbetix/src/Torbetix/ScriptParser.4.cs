@@ -563,7 +563,7 @@ namespace Torbetix
                         phrase = blocks.GetToken();
                         if (phrase is Ast.種類字句)
                         {
-                            scope.CurrentFile().References.AddTypeReference((phrase as Ast.種類字句).ProduireType);
+                            scope.CurrentFile().References.CollectReferences((phrase as Ast.種類字句).ProduireType);
                         }
                         blocks.MoveNext();
                     }
@@ -970,7 +970,7 @@ namespace Torbetix
                 {
                     // 参照リストに登録
                     var t = blocks_.GetToken() as Ast.種類字句;
-                    scope.CurrentFile().References.AddTypeReference(t.ProduireType);
+                    scope.CurrentFile().References.CollectReferences(t.ProduireType);
                 }
 
                 blocks_.MoveNext();

@@ -200,7 +200,7 @@ namespace Torbetix
 			{
 				mappable = gtype.TypeName;
 
-				Type head = used_by_macro.Plugins().GetFacade(mappable.ActualText);
+				Type head = used_by_macro.Plugins().ResolveManagedType(mappable.ActualText);
 				if (head != null)
 				{
 					var types = gtype.GetElements();
@@ -231,7 +231,7 @@ namespace Torbetix
 			Type type;
 			try
 			{
-				type = used_by_macro.Plugins().GetType(mappable.ActualText);
+				type = used_by_macro.Plugins().ResolveManagedType(mappable.ActualText);
 			}
 			catch (Exception)
 			{

@@ -910,6 +910,14 @@ namespace Torbetix.TypeModel
 			return list.ToArray();
 		}
 
+		/// <summary>
+		/// イベントをメンバの一覧に加えます。
+		/// </summary>
+		internal void ListEvents(List<IPMemberInfo> members)
+		{
+			members.AddRange(GetEvents());
+		}
+
 		public string[] GetEventNames()
 		{
 			List<IPEvent> list = new List<IPEvent>();
