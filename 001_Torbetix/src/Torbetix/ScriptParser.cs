@@ -519,41 +519,41 @@
                   if(!verb.Overloads.IsNounForm) {
                       var s1 = v.ConnectForm;
                       if (s1 != null) {
-                          mem.AddPhrase(v.ConnectFormFactory(), s1);
+                          mem.AddPhrase(v.ContinuativeFactory, s1);
                       }
                       var s11 = v.ConnectShortForm;
                       if (s11 != null) {
-                          mem.AddPhrase(v.ConnectShortFormFactory(), s11);
+                          mem.AddPhrase(v.ShortContinuativeFactory, s11);
                       }
                       var s12 = v.ProgressForm;
                       if (s12 != null) {
-                          mem.AddPhrase(v.ProgressFormFactory(), s12);
+                          mem.AddPhrase(v.AdverbialFactory, s12);
                       }
                   }
                   var s2 = v.NegativeForm;
                   if (s2 != null) {
-                      mem.AddPhrase(v.NegativeFormFactory(), s2);
+                      mem.AddPhrase(v.NegatedFactory, s2);
                       if (!isReserved) {
                           var s3 = v.NotSuppositionForm;
                           if (s3 != null) {
-                              mem.AddPhrase(v.NotSuppositionFormFactory(), s3);
+                              mem.AddPhrase(v.NegatedConditionalFactory, s3);
                           }
                       }
                   }
                   if (!isReserved) {
                       var s4 = v.SuppositionForm;
                       if (s4 != null) {
-                          mem.AddPhrase(v.SuppositionFormFactory(), s4);
+                          mem.AddPhrase(v.ConditionalFactory, s4);
                       }
                   }
                   var s5 = v.NominalizedForm;
                   if (s5 != null) {
-                      mem.AddPhrase(v.NominalizedFormFactory(), s5);
+                      mem.AddPhrase(v.NominalizedFactory, s5);
                   }
                   var s6 = v.PastForm;
                   if (s6 != null) {
-                      mem.AddPhrase(v.PastFormFactory(), s6);
-                      mem.AddPhrase(v.SuppositionFormFactory(), s6 + "ら");
+                      mem.AddPhrase(v.PastFactory, s6);
+                      mem.AddPhrase(v.ConditionalFactory, s6 + "ら");
                   }
                   var s7 = v.ImperativeForm;
                   if (s7 != null) {
