@@ -309,7 +309,7 @@ namespace Bindings
                     if (index != -1)
                     {
                         object recv = this.arguments[index];
-                        PType recvPType = sc.ParamType;
+                        PType recvPType = ((実補語定義型)sc).ParamType;
                         // If the declared type already accepts the argument's type, the raw value
                         // is unwrapped instead of being cast.
                         if (recvPType.ManagedType.IsAssignableFrom(this.argTypes[index]))
@@ -343,7 +343,7 @@ namespace Bindings
                         // A missing argument becomes the converter's value for the managed type.
                         if (arg == null)
                         {
-                            arg = PConverter.A(t);
+                            arg = PConverter._GetNull(t);
                         }
                         else if (!t.IsAssignableFrom(arg.GetType()))
                         {

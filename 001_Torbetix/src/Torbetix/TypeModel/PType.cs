@@ -502,7 +502,7 @@ namespace Torbetix.TypeModel
 				// equal score adds to them. h starts at the None state, so the first success
 				// always compares above it.
 				MatchResult l = k.MatchForCall(d, this);
-				if (l.IsSuccess())
+				if (l.IsSuccess)
 				{
 					int m = l.CompareTo(h);
 					if (m == 0)
@@ -814,7 +814,7 @@ namespace Torbetix.TypeModel
 
 			// The security demand runs only when a scope is given. Calls with a null scope, such
 			// as the generic GetPropertyValueManaged, skip it.
-			if (f != null && e.RequireAction != TrustTypes.None)
+			if (f != null && e.RequireAction != RequireActions.None)
 				((IIreServiceContainer)f).GetSerivce<IPSecurityService>().Demand(e.RequireAction);
 
 			if (this != e.DeclaringType)
@@ -908,6 +908,14 @@ namespace Torbetix.TypeModel
 			ListEvents(list);
 
 			return list.ToArray();
+		}
+
+		/// <summary>
+		/// イベントをメンバの一覧に加えます。
+		/// </summary>
+		internal void ListEvents(List<IPMemberInfo> members)
+		{
+			members.AddRange(GetEvents());
 		}
 
 		public string[] GetEventNames()
@@ -1027,12 +1035,12 @@ namespace Torbetix.TypeModel
 		public object GetFieldValueManaged(IProduireValue receiver, IPField field)
 		{
 			IProduireValue result = GetFieldValue(receiver, field);
-			return PConverter.ConvertToManaged((IPConvertable)result, field.DeclaringType.ManagedType);
+			return PConverter.ToManagedValue((IPConvertable)result, field.DeclaringType.ManagedType);
 		}
 
 		public void SetFieldValueManaged(IProduireValue receiver, IPField field, object value)
 		{
-			IProduireValue fieldValue = PConverter.ToProduireValue(value);
+			IProduireValue fieldValue = PConverter.CreateValue(value);
 			SetFieldValue(receiver, field, fieldValue);
 		}
 
@@ -1933,17 +1941,17 @@ namespace Torbetix.TypeModel
 
 		public static object GetPropertyValueManaged(IPObject target, IPPropertyInfo propInfo, IScope callerScope)
 		{
-			return PConverter.ConvertToManaged((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, callerScope), propInfo.ManagedType);
+			return PConverter.ToManagedValue((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, callerScope), propInfo.ManagedType);
 		}
 
 		public static T GetPropertyValueManaged<T>(IPObject target, IPPropertyInfo propInfo)
 		{
-			return (T)PConverter.ConvertToManaged((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, null), typeof(T));
+			return (T)PConverter.ToManagedValue((IPConvertable)target.ProduireType.GetPropertyValueOn(target, propInfo, null), typeof(T));
 		}
 
 		public static void SetPropertyValueManaged(IProduireValue receiver, IPPropertyInfo propInfo, object value, IScope callerScope)
 		{
-			IProduireValue propValue = PConverter.ToProduireValue(value);
+			IProduireValue propValue = PConverter.CreateValue(value);
 			receiver.ProduireType.SetPropertyValueOn(receiver, propInfo, propValue, callerScope);
 		}
 
@@ -1958,7 +1966,7 @@ namespace Torbetix.TypeModel
 				args[i] = PConverter.ConvertTo(f[i], parameters[i].ParameterType, g);
 			}
 
-			return PConverter.FromManaged(e.GetIndexerValue(d, args));
+			return PConverter.CreateValue(e.GetIndexerValue(d, args));
 		}
 
 		internal static void SetIndexedValue(IProduireValue d, IPIndexerInfo e, IProduireValue[] f, IProduireValue g, bool h)

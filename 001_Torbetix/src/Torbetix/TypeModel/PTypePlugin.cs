@@ -107,7 +107,7 @@ namespace Torbetix.TypeModel
 					PluginManager.RegisterConvertedType(correspondType, this);
 					if (typeof(IPDriverType).IsAssignableFrom(managedType))
 					{
-						PluginManager.Plugins.A(correspondType, (PType)this);
+						PluginManager.Plugins.RegisterDriverType(correspondType, (PType)this);
 					}
 
 					// The corresponding managed type decides the primitive kind. It overrides the
@@ -472,7 +472,7 @@ namespace Torbetix.TypeModel
 				// returned.
 				if (jh.動詞字句.IsNegative)
 				{
-					result = PConverter.A(result);
+					result = PConverter._Negative(result);
 				}
 				return result;
 			}
@@ -488,7 +488,7 @@ namespace Torbetix.TypeModel
 				jh.WriteBackArguments(ref array);
 				if (jh.動詞字句.IsNegative)
 				{
-					result = PConverter.A(result);
+					result = PConverter._Negative(result);
 				}
 				return result;
 			}
@@ -519,7 +519,7 @@ namespace Torbetix.TypeModel
 				jh.WriteBackArguments(ref array);
 				if (jh.動詞字句.IsNegative)
 				{
-					result = PConverter.A(result);
+					result = PConverter._Negative(result);
 				}
 				return result;
 			}
@@ -583,13 +583,13 @@ namespace Torbetix.TypeModel
 			PFieldPlugin fp = field as PFieldPlugin;
 			object mr = GetManagedReceiver(receiver);
 			object value = fp.Field.GetValue(mr);
-			return PConverter.a(value);
+			return PConverter.CreateValue(value);
 		}
 		public override void SetFieldValue(IProduireValue receiver, IPField field, IProduireValue value)
 		{
 			PFieldPlugin fp = field as PFieldPlugin;
 			object mr = GetManagedReceiver(receiver);
-			fp.Field.SetValue(mr, PConverter.A((IPConvertable)value, fp.Field.FieldType));
+			fp.Field.SetValue(mr, PConverter.ToManagedValue((IPConvertable)value, fp.Field.FieldType));
 		}
 
 		internal override IProduireValue ReadProperty(IProduireValue bp, IPPropertyInfo info, IScope bg)
@@ -619,9 +619,9 @@ namespace Torbetix.TypeModel
 			// environment.
 			if (bg != null)
 			{
-				return ((IIreServiceContainer)bg).GetSerivce<PConverter>().A(value);
+				return ((IIreServiceContainer)bg).GetSerivce<PConverter>()._ToProduireValue(value);
 			}
-			return PConverter.B(value);
+			return PConverter._CreateFromObj(value);
 		}
 		internal override void WriteProperty(IProduireValue bp, IPPropertyInfo info, IProduireValue vl, IScope bg)
 		{
@@ -636,7 +636,7 @@ namespace Torbetix.TypeModel
 			else
 			{
 				PConverter converter = ((IIreServiceContainer)bg).GetSerivce<PConverter>();
-				value = converter.A(vl, pp.ManagedType);
+				value = converter._ToManagedValue(vl, pp.ManagedType);
 			}
 			// Conversion may yield a value of another type; anything not assignable to the
 			// property type is rejected before any UI-thread call.
@@ -948,9 +948,9 @@ namespace Torbetix.TypeModel
 				if (ps.Length == 1 && typeof(IMeasureWord).IsAssignableFrom(ps[0].ParameterType))
 				{
 					Type conT = ps[0].ParameterType;
-					if (conT.IsDefined(typeof(助数詞形Attribute), false))
+					if (conT.IsDefined(typeof(順序数詞項目Attribute), false))
 					{
-						var attr = FindAttributeInherited<助数詞形Attribute>(conT, false);
+						var attr = FindAttributeInherited<順序数詞項目Attribute>(conT, false);
 
 						if (ordinalIndexers == null)
 						{
@@ -960,7 +960,8 @@ namespace Torbetix.TypeModel
 						// The synthetic name adds the current property count to keep indexer names
 						// apart; the second property seen, "Item", gives "Item1". A later indexer
 						// with the same measure word replaces the earlier one.
-						ordinalIndexers[attr.助数詞] = new POrdinalIndexerInfoPlugin(info, new PName(info.Name + propList.Count), ps, vis, this);
+						foreach (var 助数詞 in attr.助数詞一覧)
+							ordinalIndexers[助数詞] = new POrdinalIndexerInfoPlugin(info, new PName(info.Name + propList.Count), ps, vis, this);
 					}
 					continue;
 				}
