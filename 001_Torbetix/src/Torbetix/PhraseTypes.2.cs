@@ -222,5 +222,8 @@ namespace Torbetix
         /// </summary>
         左シフト演算子句,
         右シフト演算子句,
+        補助型名句,
+        ConditionSuffix,
+        AssistWordToken,
     }
 }

@@ -48,6 +48,14 @@ namespace Torbetix.Ast
         }
 
         /// <summary>
+        /// 引数を一つずつの句に分けて参照します。
+        /// </summary>
+        public Torbetix.Ast.IPhrase[] Parameters
+        {
+            get { return this.GetElements(); }
+        }
+
+        /// <summary>
         /// 引数を一つずつの句に分けて返します。
         /// </summary>
         public Torbetix.Ast.IPhrase[] GetElements()

@@ -13,7 +13,7 @@ namespace Torbetix.Ast
 
         private readonly Procedure _procedure;
 
-        public override PhraseTypes PhraseType => PhraseTypes.名前句;
+        public override PhraseTypes PhraseType => PhraseTypes.NamePhrase;
 
         public override string Text => _procedure.VerbName;
 

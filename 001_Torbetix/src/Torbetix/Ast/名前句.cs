@@ -73,6 +73,6 @@ namespace Torbetix.Ast
         /// <summary>
         /// 文節種類。
         /// </summary>
-        public override PhraseTypes PhraseType => PhraseTypes.名前句;
+        public override PhraseTypes PhraseType => PhraseTypes.NamePhrase;
     }
 }
