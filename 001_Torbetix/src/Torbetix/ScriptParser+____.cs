@@ -54,7 +54,7 @@ partial class ScriptParser
             {
                 if (otherPType.IsNumberType)
                 {
-                    boxType = PTypeArray.GetInstance(null, PTypeArray.ArrayKind.Flex);
+                    boxType = PTypeArray.GetInstance((PType)null, PTypeArray.ArrayKind.Flex);
                     ApplyValueType(variable!, boxType);
                 }
                 else if (otherPType.PrimitiveType == PPrimitiveType.文字列)
@@ -737,7 +737,7 @@ partial class ScriptParser
 
                 // A counter declared in the header is registered as a symbol so later tokens
                 // resolve to it.
-                startPoint.parser.GetSymbols().AddSymbol((ITokenFactory)GetVariableWrapper(declaration.Variable), declaration.Text);
+                startPoint.parser.Lexicon().AddPhrase((ITokenFactory)GetVariableWrapper(declaration.Variable), declaration.Text);
             }
             else if (object1 is 二項演算式)
             {

@@ -175,7 +175,7 @@ public sealed partial class ScriptParser
         }
         // Members are registered before the body is read so that sentences in the body can resolve
         // the type's own and inherited members.
-        AddTypeMembers(construct, scope.GetSymbols().A(), scope);
+        AddTypeMembers(construct, scope.GetSymbols().Lexicon(), scope);
 
         while (!cursor.IsEnd())
         {
@@ -207,7 +207,7 @@ public sealed partial class ScriptParser
             }
             // Each member is examined from the current cursor position. Anything that is neither a
             // procedure, a property nor a bare sentence end is treated as a declaration.
-            var member = scope.GetSource().A(cursor);
+            var member = scope.GetSource().GetScope(cursor);
             if (member is ProcedureScope2)
             {
                 // 処理を解析
@@ -247,7 +247,7 @@ public sealed partial class ScriptParser
         // This undoes the registration done before the body was parsed, so members of this type
         // are not visible to later types. It must run after the body loop, including when that
         // loop stopped at the block end.
-        RemoveTypeMembers(construct, scope.GetSymbols().A(), scope);
+        RemoveTypeMembers(construct, scope.GetSymbols().Lexicon(), scope);
     }
 
     // 句点またはピリオドによる文の終わり
@@ -256,10 +256,10 @@ public sealed partial class ScriptParser
 
     // 「終わり」の場合だけ解析
     private bool IsEndVerbPhrase(TokenCursor cursor)
-        => TryParseVerbPhrase(cursor, ReservedVerbs.終わり, false, out Torbetix.Ast.動詞字句 verbToken) && verbToken.Verb.A(ReservedVerbs.終わり);
+        => TryParseVerbPhrase(cursor, ReservedVerbs.終わり, false, out Torbetix.Ast.動詞字句 verbToken) && verbToken.Verb.IsReservedVerb(ReservedVerbs.終わり);
 
     private bool MatchesVerb(TokenCursor cursor, ReservedVerbs verb)
-     => TryParseVerbPhrase(cursor, verb, false, out Ast.動詞字句 verbToken) && verbToken.Verb.A(verb);
+     => TryParseVerbPhrase(cursor, verb, false, out Ast.動詞字句 verbToken) && verbToken.Verb.IsReservedVerb(verb);
 
     private bool TryParseBlockEnd(TokenCursor cursor, ReservedVerbs verb, Ast.BlockTypes blockType, Ast.IStatementContainer container, out Ast.ブロック終了文 blockEnd)
     {
@@ -292,7 +292,7 @@ public sealed partial class ScriptParser
         }
 
         verbToken = verbCursor.GetToken() as Ast.動詞字句;
-        if (!verbToken.Verb.A(verb))
+        if (!verbToken.Verb.IsReservedVerb(verb))
         {
             verbToken = null;
             return false;
@@ -675,7 +675,7 @@ public sealed partial class ScriptParser
                 continue;
             }
 
-            var member = scope.GetSource().A(cursor);
+            var member = scope.GetSource().GetScope(cursor);
             // 手順
             if (member is ProcedureScope2)
             {

@@ -88,7 +88,7 @@ namespace Torbetix
 
                 PVariable variable;
                 // 変数宣言としてみる
-                if (blocks.IsSymbolRefKind(ParseStage.ClosingBracket))
+                if (blocks.IsSymbolRefKind(ParseStage.Fail))
                 {
                     first_word_index = blocks.Clone();
                     if (!ParseFieldDeclarationStatement(blocks, tree.CodeList, scope))
@@ -103,7 +103,7 @@ namespace Torbetix
 
                     variable = null;
                 }
-                else if (blocks.IsSymbolRefKind(ParseStage.DoubleQuote))
+                else if (blocks.IsSymbolRefKind(ParseStage.Recover))
                 {
                     var name_quote = blocks.Clone();
                     DoubleQuotedPhrase dq;
@@ -405,7 +405,7 @@ namespace Torbetix
         /// <param name="scope"></param>
         void ParseDocument(ParseScope scope)
         {
-            TokenCursor blocks = scope.GetSymbols().Open(scope.GetSource().GetSourceText());
+            TokenCursor blocks = scope.GetSymbols().Begin(scope.GetSource().GetSourceText());
             scope.CurrentFile().isModified = false;
 
             string prev_blank = null;
@@ -537,13 +537,13 @@ namespace Torbetix
 
                     IPhrase phrase;
 
-                    if (blocks.IsSymbolRefKind(ParseStage.OpenBracket))
+                    if (blocks.IsSymbolRefKind(ParseStage.Resume))
                     {
                         scope.SetChanged(true);
                         ParseQuotedString(blocks, out phrase, scope);
                         scope.SetChanged(false);
                     }
-                    else if (blocks.IsSymbolRefKind(ParseStage.DoubleQuote))
+                    else if (blocks.IsSymbolRefKind(ParseStage.Recover))
                     {
                         var first = blocks.Clone();
                         DoubleQuotedPhrase dq;
@@ -640,7 +640,7 @@ namespace Torbetix
                 break;
 
             case "語尾":
-                var role = scope.GetSymbols().GetSymbolTable();
+                var role = scope.GetSymbols().Lexicon();
                 foreach (var item in annotation.SplitContentItems())
                 {
                     role.AddPhrase(OkuriganaFactory.Alias, item);
@@ -753,7 +753,7 @@ namespace Torbetix
 
                     np.LoadTypes(false);
                     scope.CurrentFile().References.Add(np);
-                    this.AddTypeSymbols(scope.GetSymbols().GetSymbolTable(), np);
+                    this.AddTypeSymbols(scope.GetSymbols().Lexicon(), np);
                 }
                 else
                 {
@@ -825,7 +825,7 @@ namespace Torbetix
                 {
                     try
                     {
-                        file = ParseSource.OpenWithReferences(dll_path, scope.CurrentFile().References, scope.GetSymbols());
+                        file = global::Parsing.ParseSource.OpenWithReferences(dll_path, scope.CurrentFile().References, scope.GetSymbols());
                         if (file != null)
                         {
                             file.SourceFile.IndexName = dll_index;
@@ -957,7 +957,7 @@ namespace Torbetix
                     proc.AnnotationList.Add(code);
                     continue;
                 }
-                else if (blocks_.IsSymbolRefKind(ParseStage.OpenBracket))
+                else if (blocks_.IsSymbolRefKind(ParseStage.Resume))
                 {   // ネームスペース
                     scope.SetChanged(true);
 

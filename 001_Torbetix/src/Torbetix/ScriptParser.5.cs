@@ -39,7 +39,7 @@ namespace Torbetix
 			// 種類の本体の構文解析
 			var constructDefinition = new ConstructScope(construct, scope);
 
-			scope.GetSource().Register(texts, constructDefinition);
+			scope.GetSource().SetScope(texts, constructDefinition);
 
 			var itemStack = new PhraseStack();
 

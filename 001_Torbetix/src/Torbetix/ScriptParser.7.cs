@@ -231,7 +231,7 @@ namespace Torbetix {
 
             // 型による条件式
             IPhrase typeToken;
-            if (ip.IsSymbolRefKind(ParseStage.DoubleQuote)) {
+            if (ip.IsSymbolRefKind(ParseStage.Recover)) {
                 if (ParseDoubleQuoted(ip, out var dt))
                     typeToken = dt;
                 else {
@@ -349,7 +349,7 @@ namespace Torbetix {
             }
 
             var elements = NewPhraseStack();
-            if (tokens.IsSymbolRefKind(ParseStage.ClosingBracket)) {
+            if (tokens.IsSymbolRefKind(ParseStage.Fail)) {
                 if (!ParseVariableDeclarationPhrase(tokens, out P, pPhrase, true))
                     return false;
             }
@@ -521,7 +521,7 @@ namespace Torbetix {
                 ResolvePrototype(ref phrase, s);
                 if (phrase is ProcedureCallExpression) {
                     var meth = phrase as ProcedureCallExpression;
-                    if (meth.Expression.PVerb.A(ReservedVerbs.作る)) {
+                    if (meth.Expression.PVerb.IsReservedVerb(ReservedVerbs.作る)) {
                         var almond = CreateObjectFromCall(meth, s);
                         if (almond != null) {
                             phrase = almond;
@@ -748,7 +748,7 @@ namespace Torbetix {
                         ApplyTypeToPhrase(pred, meth.DeclaringType);
                     }
                     // 新規作成文の場合
-                    if (verb.A(ReservedVerbs.作る)) {
+                    if (verb.IsReservedVerb(ReservedVerbs.作る)) {
                         var almond = CreateObjectFromCall(expr, pPhrase);
                         if (almond != null) {
                             phrase = almond;

@@ -675,7 +675,7 @@ namespace Torbetix
 			}
 			// Event names are added to the lexicon only for this one token read and removed below,
 			// on success or failure alike.
-			PhraseLexicon lexicon = q.parser.InitializePhrases();
+			PhraseLexicon lexicon = q.parser.Lexicon();
 			List<IPMemberInfo> accessibleMembers = new List<IPMemberInfo>();
 			r.ListEvents(accessibleMembers);
 			this.BindMemberNames(q, accessibleMembers);
@@ -759,7 +759,7 @@ namespace Torbetix
 		}
 		private void UnbindMemberNames(TokenCursor q, List<IPMemberInfo> r)
 		{
-			PhraseLexicon s = q.parser.InitializePhrases();
+			PhraseLexicon s = q.parser.Lexicon();
 			// Members are removed in reverse order of binding, so a name bound twice is unwound in
 			// the opposite order.
 			for (int count = r.Count, i = 0; i < count; i++)
@@ -780,7 +780,7 @@ namespace Torbetix
 		}
 		private void BindMemberNames(TokenCursor q, List<IPMemberInfo> r)
 		{
-			PhraseLexicon s = q.parser.InitializePhrases();
+			PhraseLexicon s = q.parser.Lexicon();
 			foreach (IPMemberInfo member in r)
 			{
 				if (member is IPPropertyInfo)
@@ -991,7 +991,7 @@ namespace Torbetix
 								// A special variable is created on first use and bound as a word,
 								// so later mentions in the procedure read as that variable.
 								PArgVariable pav = sbd.GetSpecialVariable(r.ActualText, true);
-								q.parser.InitializePhrases().AddPhrase(this.GetVariableWrapper(pav), pav.Name);
+								q.parser.Lexicon().AddPhrase(this.GetVariableWrapper(pav), pav.Name);
 							}
 						}
 						q.MoveNext();

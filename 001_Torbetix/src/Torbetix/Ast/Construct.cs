@@ -132,7 +132,7 @@ namespace Torbetix.Ast
             // base object, provided the event's declaring type is assignable from the base's type.
             if(eventInfo.DeclaringType == this)
             {
-                obj.GetExecutor().A(eventInfo as ConstructEvent, eventHandle);
+                obj.GetExecutor().RegisterEventHandler(eventInfo as ConstructEvent, eventHandle);
                 return true;
             }
             else if(inherit != null)
@@ -1067,7 +1067,7 @@ namespace Torbetix.Ast
                 // A negated verb passes the result through PConverter.A before it is returned.
                 if(info.動詞字句.IsNegative)
                 {
-                    result = PConverter.A(result);
+                    result = PConverter._Negative(result);
                 }
                 return result;
             }

@@ -313,7 +313,7 @@ namespace Torbetix.Ast
 			if (!escape || IsEscapeName(name))
 				return new 未知語字句(name, CodeRange.Empty);
 
-			var m = new OpenBracketToken(ParseStage.DoubleQuote, false);
+			var m = new OpenBracketToken(ParseStage.Recover, false);
 			return new DoubleQuotedPhrase(m, new 未知語字句(name, CodeRange.Empty), m);
 		}
 

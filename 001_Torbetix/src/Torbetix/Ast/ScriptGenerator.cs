@@ -218,9 +218,9 @@ namespace Torbetix.Ast
 					if (s is ImportStatement)
 					{
 						ImportStatement istat = s as ImportStatement;
-						if (istat.A != null)
+						if (istat.Plugin != null)
 						{
-							if (!qualetro.Plugins.Contains(istat.A.FileName))
+							if (!qualetro.Plugins.Contains(istat.Plugin.FileName))
 							{
 								// The post-decrement keeps i on the element that slides into the
 								// removed slot, so the next element is not skipped.
@@ -289,9 +289,9 @@ namespace Torbetix.Ast
 				for (int i = 0; i < sc.Count; i++)
 				{
 					ImportStatement istat = sc[i] as ImportStatement;
-					if (istat != null && istat.A != null)
+					if (istat != null && istat.Plugin != null)
 					{
-						if (string.Compare(ltdr.FileName, istat.A.FileName, true)==0)
+						if (string.Compare(ltdr.FileName, istat.Plugin.FileName, true)==0)
 						{
 							flag = true;
 							break;

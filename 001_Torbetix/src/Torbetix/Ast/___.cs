@@ -48,7 +48,7 @@ namespace Torbetix.Ast
             }
             else
             {
-                return PTypeArray.A(ptype, PTypeArray.ArrayKind.Flex);
+                return PTypeArray.GetInstance(ptype, PTypeArray.ArrayKind.Flex);
             }
         }
 

@@ -186,13 +186,13 @@ namespace Torbetix.Ast
             if (Sentence is IVerbTokenOwner)
             {
                 var verb = (Sentence as IVerbTokenOwner).PVerb;
-                if (verb != null && verb.A(verbType))
+                if (verb != null && verb.IsReservedVerb(verbType))
                     return true;
             }
             if (Sentence is Sentence)
             {
                 var sen = Sentence as Sentence;
-                if (sen.Former != null && sen.Former.PVerb.A(verbType))
+                if (sen.Former != null && sen.Former.PVerb.IsReservedVerb(verbType))
                     return true;
             }
             return false;

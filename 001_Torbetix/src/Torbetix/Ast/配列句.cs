@@ -80,7 +80,7 @@ namespace Torbetix.Ast
         public override Torbetix.TypeModel.PType GetPType()
         {
             // Without a type from the assignment target the literal is a flexible array.
-            return this._ArrayPType ?? Torbetix.TypeModel.PTypeArray.GetInstance(null, Torbetix.TypeModel.PTypeArray.ArrayKind.Flex);
+            return this._ArrayPType ?? Torbetix.TypeModel.PTypeArray.GetInstance((Torbetix.TypeModel.PType)null, Torbetix.TypeModel.PTypeArray.ArrayKind.Flex);
         }
     }
 }
