@@ -32,7 +32,7 @@ partial class ScriptParser
         }
         else if (q.ReceiverPhrase is IVariableToken && q.MemberPhrase is Torbetix.Ast.メンバ名字句)
         {
-            var members = (q.MemberPhrase as Torbetix.Ast.メンバ名字句)!.Candidates();
+            var members = (q.MemberPhrase as Torbetix.Ast.メンバ名字句)!.Candidates;
             if (members.Count() == 1)
             {
                 var member = members.SingleMember();
@@ -1138,7 +1138,7 @@ partial class ScriptParser
         var targetType = phrase.GetPType();
         h1.scopeType = targetType;
 
-        var visibleMembers = new List<IPMemberInfo>();
+        var visibleMembers = new List<IPEvent>();
         if (targetType != null)
         {
             targetType.ListEvents(visibleMembers);

@@ -671,7 +671,7 @@ namespace Torbetix
         /// <returns></returns>
         bool IsSingleKeywordPhrase(PhraseCollection code)
         {
-            if (code.CountNonWhiteSpace() != 1)
+            if (code.CountNonWhiteSpace != 1)
             {
                 return false;
             }

@@ -811,7 +811,7 @@ namespace Torbetix
             // Only variables in Inferred mode change. The first value sets the type. A null type
             // after a type was assigned clears it. Otherwise the new type is merged with the
             // current type, for example MergeType(value type, current type).
-            if (q != null && q.GetTypingMode() == Torbetix.Ast.TypingMode.Inferred)
+            if (q != null && q.GetTypingMode() == Torbetix.Ast.TypingMode.Dynamic)
                 if (null == q.ValueType && !q.IsTypeAssigned())
                     q.SetInferredType(r);
                 else

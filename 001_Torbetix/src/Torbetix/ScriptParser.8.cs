@@ -836,7 +836,7 @@ namespace Torbetix
                     {
                         this.ParseMultiplexParticles(stack, phrases, table);
                     }
-                    result = new Torbetix.Ast.反復後置句(PPhrase.SingleOrCombined(phrases), (cursor.GetToken() as Torbetix.Ast.KeywordToken)!);
+                    result = new Torbetix.Ast.反復後置句(PPhrase.SingleOrCombined(phrases), (cursor.GetToken() as Torbetix.KeywordToken)!);
                     phrases.SetSingle(result);
                     repeatSuffix = result as Torbetix.Ast.反復後置句;
                     cursor.MoveNext();

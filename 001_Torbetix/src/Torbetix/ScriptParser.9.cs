@@ -258,13 +258,13 @@ namespace Torbetix
 			s.Clear();
 
 			bool b = false;
-			List<IPMemberInfo> AccessibleMembers = null;
+			List<IPEvent> AccessibleMembers = null;
 			// For a type, its members are bound as words while the bracket is read, so property
 			// names can be written as initial values inside it.
 			if (p1 is 種類字句)
 			{
 				PType pt = (p1 as 種類字句).ProduireType;
-				AccessibleMembers = new List<IPMemberInfo>();
+				AccessibleMembers = new List<IPEvent>();
 				pt.ListEvents(AccessibleMembers);
 				this.BindMemberNames(q, AccessibleMembers);
 				b = true;
@@ -676,7 +676,7 @@ namespace Torbetix
 			// Event names are added to the lexicon only for this one token read and removed below,
 			// on success or failure alike.
 			PhraseLexicon lexicon = q.parser.Lexicon();
-			List<IPMemberInfo> accessibleMembers = new List<IPMemberInfo>();
+			List<IPEvent> accessibleMembers = new List<IPEvent>();
 			r.ListEvents(accessibleMembers);
 			this.BindMemberNames(q, accessibleMembers);
 			string[] eventNames = r.GetEventNames();
@@ -757,7 +757,7 @@ namespace Torbetix
 			}
 			return result;
 		}
-		private void UnbindMemberNames(TokenCursor q, List<IPMemberInfo> r)
+		private void UnbindMemberNames(TokenCursor q, IReadOnlyList<IPMemberInfo> r)
 		{
 			PhraseLexicon s = q.parser.Lexicon();
 			// Members are removed in reverse order of binding, so a name bound twice is unwound in
@@ -768,7 +768,7 @@ namespace Torbetix
 				if (member is IPPropertyInfo)
 				{
 					IPPropertyInfo property = member as IPPropertyInfo;
-					s.RemoveAll<SettingItemFactory>(property.Names);
+					s.RemoveNamed<SettingItemFactory>(property.Names);
 				}
 				else if (member is フィールド変数定義)
 				{
@@ -778,7 +778,7 @@ namespace Torbetix
 			// Re-reads the current token so it is matched against the changed lexicon.
 			q.ReadNext();
 		}
-		private void BindMemberNames(TokenCursor q, List<IPMemberInfo> r)
+		private void BindMemberNames(TokenCursor q, IReadOnlyList<IPMemberInfo> r)
 		{
 			PhraseLexicon s = q.parser.Lexicon();
 			foreach (IPMemberInfo member in r)
@@ -786,7 +786,7 @@ namespace Torbetix
 				if (member is IPPropertyInfo)
 				{
 					IPPropertyInfo property = member as IPPropertyInfo;
-					s.AddMatcherPhrases(this.GetPropertyWrapper(property), property.Names);
+					s.AddNamedPhrase(this.GetPropertyWrapper(property), property.Names);
 				}
 				else if (member is フィールド変数定義)
 				{
@@ -1035,12 +1035,12 @@ namespace Torbetix
 						メンバ名字句 p = q.GetToken() as メンバ名字句;
 						if (t is EntryPointScope == false || this.ParseAttributeValue(q, out r, t as EntryPointScope) == false)
 						{
-							MemberCandidates q3 = p.Candidates();
+							MemberCandidates q3 = p.Candidates;
 							r = null;
 
-							if (q3.Properties() != null)
+							if (q3.Properties != null)
 							{
-								foreach (IPPropertyInfo ipm in q3.Properties())
+								foreach (IPPropertyInfo ipm in q3.Properties)
 								{
 									if (t.ContainsMember(ipm))
 									{
@@ -1051,9 +1051,9 @@ namespace Torbetix
 								}
 							}
 
-							if (r == null && q3.Fields() != null)
+							if (r == null && q3.Fields != null)
 							{
-								foreach (IPField field in q3.Fields())
+								foreach (IPField field in q3.Fields)
 								{
 									if (field is フィールド変数定義 && t.ContainsMember(field))
 									{
@@ -1069,7 +1069,7 @@ namespace Torbetix
 							// factories r stays null and ParseWordPhrase below gets the token.
 							if (r == null)
 							{
-								List<ITokenFactory> factories = q3.Factories();
+								List<ITokenFactory> factories = q3.Factories;
 								if (factories != null && factories.Count == 1)
 								{
 									r = p.Materialize(factories[0], q);

@@ -18,7 +18,7 @@ namespace Torbetix.Ast
 		public void WriteLine()
 		{
 			// A null text is passed here; the NewLine branch of Write never reads it.
-			this.Write( null, CodePartsType.NewLine );
+			this.Write( (string)null, CodePartsType.NewLine );
 		}
 
 		/// <summary>

@@ -679,9 +679,9 @@ namespace Torbetix.Ast
                 if(fieldList.Count != fieldVariables.Count)
                 {
                     fieldList.Clear();
-                    foreach(PVariable field in fieldVariables)
+                    foreach(PVariable @field in fieldVariables)
                     {
-                        fieldList.Add(field as フィールド変数定義);
+                        fieldList.Add(@field as フィールド変数定義);
                     }
                 }
                 return fieldList;
@@ -1303,7 +1303,7 @@ namespace Torbetix.Ast
                 if(!p.IsAbstract)
                 {
                     MatchResult matchResult = p.MatchForCall(proto, this);
-                    if(matchResult.IsSuccess())
+                    if(matchResult.IsSuccess)
                     {
                         // Candidates tie when CompareTo returns 0 and are kept together; a
                         // strictly better match clears earlier ones, so the list only ever holds

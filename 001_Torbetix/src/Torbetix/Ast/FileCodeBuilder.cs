@@ -41,7 +41,7 @@ namespace Torbetix.Ast
 		/// </summary>
 		public void WriteLine()
 		{
-			this.Write( null, CodePartsType.NewLine );
+			this.Write( (string)null, CodePartsType.NewLine );
 		}
 
 		/// <summary>

@@ -77,7 +77,7 @@ namespace Bindings
 
 		public override Token CreateToken(TrieNode<ITokenFactory> i, string m)
 		{
-			int index = (i.Value() as TaggedMatcher<int>).Value();
+			int index = (i.Value as TaggedMatcher<int>).Value();
 			// Only the word at index 0 builds a logical-and token. Every other index builds a
 			// logical-or token.
 			if (index == 0)
