@@ -1223,7 +1223,7 @@ namespace Torbetix
 					return;
 				}
 
-				var ph = this.CreatePhraseCollection(q.PopAll());
+				var ph = q.PopAll();
 				ph.Add(r);
 
 				q.Push((IPhrase)this.CreateParseError(

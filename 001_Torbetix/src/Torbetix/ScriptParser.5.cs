@@ -572,7 +572,7 @@ namespace Torbetix
 									// as its receiver.
 									if (!hasAttributive)
 									{
-										complementList.Add(new UserDefaultReceiverComplement("自分", offset.Construct(), PParticle.の));
+										complementList.Add(new UserDefaultReceiverComplement("自分", offset.Construct(), PParticle.の, new IPhrase[0]));
 									}
 									// The suffix is fixed unless the name itself ends in "かどうか".
 									nameIsFixed = !name.EndsWith("かどうか");
@@ -629,7 +629,7 @@ namespace Torbetix
 								}
 							default:
 								{
-									if (KeywordToken.Matches(headToken, Keywords.時の手順))
+									if (KeywordToken.IsKeyword(headToken, Keywords.時の手順))
 									{
 										// Event handlers predeclare the variables 発生元, イベント and
 										// この時 so the handler body can refer to them.

@@ -357,7 +357,7 @@ namespace Torbetix.Ast
 					IAttributiveComplement item2 = item as IAttributiveComplement;
 					// When several attributive complements are given, the last one's particle
 					// becomes the default particle.
-					this.defaultParticle = item2.Particle;
+					this.defaultParticle = ((実補語定義型)item2).Particle;
 				}
 				if (!(item is ISelfComplement) && !(item is 形式補語定義))
 				{

@@ -1032,7 +1032,7 @@ namespace Torbetix.Ast
 
 			if (opti.ElseCase != null)
 			{
-				this.WritePhrasesAs(opti.ElseCase.variableList, CodePartsType.IfStruct, builder);
+				this.WritePhrasesAs(opti.ElseCase.elsePhrases, CodePartsType.IfStruct, builder);
 				this.WriteStatements(opti.ElseCase.Statements, builder, true);
 			}
 

@@ -1026,7 +1026,7 @@ namespace Torbetix.Ast
                     // 「繰り返す」と対になる「条件(限定)」は二つの節の文頭であるため
                     // 二つ先読みする必要があると考えられる。
                     // かなり複雑な実装になるので、ここでは確保しない
-                    if (verb.ContainsParticle(ReservedVerbs.繰り返す))
+                    if (verb.IsReservedVerb(ReservedVerbs.繰り返す))
                     {
                         phraseList.Insert(0, scanner.Pop());
                         ++pars;
