@@ -33,7 +33,7 @@ partial class ScriptParser
         else if (q.ReceiverPhrase is IVariableToken && q.MemberPhrase is Torbetix.Ast.メンバ名字句)
         {
             var members = (q.MemberPhrase as Torbetix.Ast.メンバ名字句)!.Candidates;
-            if (members.Count() == 1)
+            if (members.Count == 1)
             {
                 var member = members.SingleMember();
                 ApplyTypeToTarget(q.ReceiverPhrase, member.DeclaringType);

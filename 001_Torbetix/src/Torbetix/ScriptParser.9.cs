@@ -169,7 +169,7 @@ namespace Torbetix
 				if (par != null)
 				{
 					種類字句 ptype = new 種類字句(r2.Text, s.GetRange(), f);
-					par.SetType(ptype);
+					par.IsEnclosure(ptype);
 				}
 			}
 			else

@@ -26,7 +26,7 @@ namespace Torbetix.Ast
         /// <summary>
         /// Text and range cover every phrase, including the start and end ones.
         /// </summary>
-        public override string Text => PPhrase.ToString(m_phrases!);
+        public override string Text => PPhrase.JoinText(m_phrases!);
 
         public override CodeRange Range => PPhrase.GetRange(m_phrases!);
 

@@ -6,7 +6,7 @@ namespace Torbetix.Ast
     /// <summary>
     /// 「ボタン(1, 2)」「整数[10]」のように、種類名に作成時の引数を続けた句です。
     /// </summary>
-    public class ParameteredTypePhrase : Torbetix.Ast.FunctionStyleBasePhrase
+    public class ParameteredTypePhrase : Torbetix.Ast.FunctionStyleBasePhrase, Torbetix.Ast.IPTypeToken
     {
         internal ParameteredTypePhrase(Torbetix.Ast.IPTypeToken typeToken, Torbetix.Ast.IPhrase parameter, Torbetix.Ast.IPhrase[] phrases)
             : base(typeToken, parameter, phrases)
@@ -40,6 +40,14 @@ namespace Torbetix.Ast
         public override PhraseTypes PhraseType
         {
             get { return PhraseTypes.ParameteredType; }
+        }
+
+        /// <summary>
+        /// 保留中の型を種類名の字句に設定します。
+        /// </summary>
+        public void SetPendingType(Torbetix.TypeModel.PType ptype)
+        {
+            this.TypeToken?.SetPendingType(ptype);
         }
 
         public override Torbetix.TypeModel.PType GetPType()

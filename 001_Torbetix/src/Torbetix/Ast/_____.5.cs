@@ -14,6 +14,15 @@ namespace Torbetix.Ast
         private IPTypeToken _token;
 
         /// <summary>
+        /// コンストラクタ。囲われた型名の字句が型を指します。
+        /// </summary>
+        public 型名囲い句(IPhrase start, IPTypeToken token, IPhrase end)
+            : base(start, new IPhrase[] { token }, end)
+        {
+            this._token = token;
+        }
+
+        /// <summary>
         /// このTokenが指すPType。
         /// </summary>
         public PType ProduireType => this._token.ProduireType;
