@@ -32,8 +32,8 @@ partial class ScriptParser
         }
         else if (q.ReceiverPhrase is IVariableToken && q.MemberPhrase is Torbetix.Ast.メンバ名字句)
         {
-            var members = (q.MemberPhrase as Torbetix.Ast.メンバ名字句)!.Candidates();
-            if (members.Count() == 1)
+            var members = (q.MemberPhrase as Torbetix.Ast.メンバ名字句)!.Candidates;
+            if (members.Count == 1)
             {
                 var member = members.SingleMember();
                 ApplyTypeToTarget(q.ReceiverPhrase, member.DeclaringType);
@@ -737,7 +737,7 @@ partial class ScriptParser
 
                 // A counter declared in the header is registered as a symbol so later tokens
                 // resolve to it.
-                startPoint.parser.GetSymbols().AddSymbol((ITokenFactory)GetVariableWrapper(declaration.Variable), declaration.Text);
+                startPoint.parser.Lexicon().AddPhrase((ITokenFactory)GetVariableWrapper(declaration.Variable), declaration.Text);
             }
             else if (object1 is 二項演算式)
             {
@@ -1138,7 +1138,7 @@ partial class ScriptParser
         var targetType = phrase.GetPType();
         h1.scopeType = targetType;
 
-        var visibleMembers = new List<IPMemberInfo>();
+        var visibleMembers = new List<IPEvent>();
         if (targetType != null)
         {
             targetType.ListEvents(visibleMembers);
