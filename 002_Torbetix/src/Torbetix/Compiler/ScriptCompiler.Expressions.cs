@@ -68,8 +68,8 @@ public sealed partial class ScriptFullCompiler
 			ilGen.Emit(OpCodes.Ldloc, cacheLocal!);
 			return true;
 		}
-		var resType = GetManagedType(phrase.GetPType()!);
-		var innerType = GetManagedType(itPhrase.Inner!.GetPType()!);
+		var resType = GetSystemType(phrase.GetPType()!);
+		var innerType = GetSystemType(itPhrase.Inner!.GetPType()!);
 		var listType = WKTypes.配列T.MakeGenericType(innerType);
 		ResolvePType(listType).TryGetMethodInfo("が末尾追加する", out 手順定義[] addProcs);
 		// Only the first overload found for the append method is used.
@@ -78,9 +78,9 @@ public sealed partial class ScriptFullCompiler
 		ilGen.Emit(OpCodes.Newobj, listType.GetConstructor([])!);
 		ilGen.Emit(OpCodes.Stloc, resLocal);
 		var aType = itPhrase.IteratorPhrase.ArrayPhrase.GetPType()!;
-		var arlbType = GetManagedType(aType);
+		var arlbType = GetSystemType(aType);
 		var arryType = PTypeArray.GetElementType(aType);
-		var itemType = GetManagedType(arryType);
+		var itemType = GetSystemType(arryType);
 		var gtor = typeof(IEnumerable<>).MakeGenericType(itemType);
 		// The generic enumerator is used only when the element type is not object and the
 		// collection really implements IEnumerable<T>; otherwise it falls back to the non-generic
@@ -193,7 +193,7 @@ public sealed partial class ScriptFullCompiler
 		}
 		else
 		{
-			storeType = GetManagedType(type);
+			storeType = GetSystemType(type);
 		}
 		// IProduireValue is stored as object.
 		if(storeType == WKTypes.IProduireValue) storeType = WKTypes.Object;
@@ -276,7 +276,7 @@ public sealed partial class ScriptFullCompiler
 			ReportCompileError(RESERVED.ERR_CANNOT_INSTANCING_ABSTACT_TYPE, $"{typeInfo.Name}{RESERVED.IS_Kaiyan_Uzu_La_Nai_In_Syinsyou_Sare_Sakusei_Sare}", context, newObj.Range);
 			return false;
 		}
-		var localType = GetManagedType(typeInfo);
+		var localType = GetSystemType(typeInfo);
 		if (localType.IsValueType)
 		{
 			if (namePhrase is IVariableToken vtoken)
@@ -318,7 +318,7 @@ public sealed partial class ScriptFullCompiler
 	void EmitObjectInitialization(ILGenerator ilGen, CreateObjectExpression phrase, PType producer, IPhrase[]? args, ConstructorInfo? ctr, PType[] argTypes, BlockContext context)
 	{
 		var createPhrase = phrase.CreateTypePhrase;
-		var targetType = GetManagedType(producer);
+		var targetType = GetSystemType(producer);
 		if (producer.IsArray && createPhrase is ParameteredTypePhrase)
 			EmitArrayCreation(ilGen, (PTypeArray)producer, targetType, (ParameteredTypePhrase)createPhrase, context);
 		else
@@ -374,7 +374,7 @@ public sealed partial class ScriptFullCompiler
 				{
 					// Only single parameters add a type, so the arguments are matched to these
 					// types by position.
-					if (up is UserSingleParameter usp) tg.Add(GetManagedType(usp.Variable.ValueType));
+					if (up is UserSingleParameter usp) tg.Add(GetSystemType(usp.Variable.ValueType));
 				}
 				paramTypes = tg.ToArray();
 			}
@@ -411,7 +411,7 @@ public sealed partial class ScriptFullCompiler
 		}
 		else if (inType is PTypeArray type)
 		{
-			var iype = GetManagedType(inType);
+			var iype = GetSystemType(inType);
 			var tts = ResolveClrTypes(cts);
 			// A type with a plugin mapping is still a TypeBuilder-based generic, so its
 			// constructor has to be mapped from the template through TypeBuilder.GetConstructor.
@@ -422,7 +422,7 @@ public sealed partial class ScriptFullCompiler
 			var pluginCtor = PTypeManaged.GetConstructor(pluginType.ManagedType!, cts);
 			if (pluginCtor != null) return pluginCtor;
 		}
-		return PTypeManaged.GetConstructor(GetManagedType(inType), cts);
+		return PTypeManaged.GetConstructor(GetSystemType(inType), cts);
 	}
 
 	Type[] ResolveClrTypes(PType[] itp)
@@ -453,7 +453,7 @@ public sealed partial class ScriptFullCompiler
 			ilGen.Emit(OpCodes.Ldstr, phrMinfo.Name);
 			ilGen.Emit(OpCodes.Callvirt, sgetter);
 			EmitUnboxOrCast(ilGen, phrMinfo.ManagedType, true);
-			var resultType = GetManagedType(phrMinfo.ValueType);
+			var resultType = GetSystemType(phrMinfo.ValueType);
 			EmitConvertType(ilGen, resultType, phrMinfo.ManagedType);
 		}
 		else if (phrMinfo is PPropertyInfoPlugin pplg)
@@ -469,7 +469,7 @@ public sealed partial class ScriptFullCompiler
 			if (!ainfo.IsStatic)
 				EmitValueAs(ilGen, siv.ReceiverPhrase, pplg.DeclaringType, context);
 			ILUtils.EmitCall(ilGen, ainfo);
-			var resultType = GetManagedType(phrMinfo.ValueType);
+			var resultType = GetSystemType(phrMinfo.ValueType);
 			EmitConvertType(ilGen, resultType, pplg.PropertyInfo.PropertyType);
 		}
 		else if (phrMinfo is PPropertyInfoProcedure propproc)
@@ -478,7 +478,7 @@ public sealed partial class ScriptFullCompiler
 			if (!mi.IsStatic)
 				EmitValueAs(ilGen, siv.ReceiverPhrase, phrMinfo.DeclaringType, context);
 			ILUtils.EmitCall(ilGen, mi);
-			var resultType = GetManagedType(phrMinfo.ValueType);
+			var resultType = GetSystemType(phrMinfo.ValueType);
 			EmitConvertType(ilGen, resultType, mi.ReturnType);
 		}
 		else if (phrMinfo is PPropertyInfoManaged pman)
@@ -495,7 +495,7 @@ public sealed partial class ScriptFullCompiler
 	//この関数で明示キャストを行う
 	void EmitValueAs(ILGenerator ilGen, IPhrase phrase, PType type, BlockContext context)
 	{
-		var itype = GetManagedType(type);
+		var itype = GetSystemType(type);
 		var storeType = type is PTypePlugin ? type.ManagedType! : itype;
 		// The receiver of a value-type variable is passed by address, so that member calls act on
 		// the stored value and not on a copy.

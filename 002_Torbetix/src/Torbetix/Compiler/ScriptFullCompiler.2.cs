@@ -1,3 +1,4 @@
+using a;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -60,7 +61,7 @@ namespace Torbetix.Compiler
 								if (statement is IItReferedPhrase itPhrase && itPhrase.IsRefered)
 								{
 									var id = new LocalHolder();
-									Type type = ke((statement as IPhrase).GetPType());
+									Type type = GetSystemType((statement as IPhrase).GetPType());
 									id.Local = context.DefineTempLocal(il, type);
 									il.Emit(OpCodes.Stloc, id.Local);
 									context.SetOwner(new EmitCallback(id.EmitLoadFourthLocal));
@@ -108,7 +109,7 @@ namespace Torbetix.Compiler
 				// Array and dictionary locals are not given a null store here.
 				if (!IsArrayOrDictionaryType(val_type))
 				{
-					Type t = ke(val_type);
+					Type t = GetSystemType(val_type);
 					// Reference-typed locals get an explicit null store; value types keep their
 					// default and need no store.
 					if (!t.IsValueType)
@@ -154,7 +155,7 @@ namespace Torbetix.Compiler
 				return;
 			}
 
-			Type managedType = ke(targetType);
+			Type managedType = GetSystemType(targetType);
 			this.EmitPhraseWithType(il, phrase, managedType, context);
 		}
 
@@ -706,7 +707,7 @@ namespace Torbetix.Compiler
 		{
 			// Inside a generic context the closure field is reached through the parent scope's
 			// closure field first.
-			GenericContext scope = context.FindAncestor2<GenericContext>();
+			GenericContext scope = context.FindAncestor<GenericContext>();
 			if (scope == null)
 			{
 				#region Current
@@ -726,7 +727,7 @@ namespace Torbetix.Compiler
 
 		private void EmitBoxPType(ILGenerator il, PType type)
 		{
-			Type managedType = ke(type);
+			Type managedType = GetSystemType(type);
 			EmitBoxIfValueType(il, managedType);
 		}
 
@@ -1088,7 +1089,7 @@ namespace Torbetix.Compiler
 				#endregion
 			}
 
-			EmitUnboxOrCast(il, this.ke(targetPType), unbox);
+			EmitUnboxOrCast(il, this.GetSystemType(targetPType), unbox);
 		}
 
 		private static void EmitTypeCheckCast(ILGenerator il, Type targetType, Type sourceType)

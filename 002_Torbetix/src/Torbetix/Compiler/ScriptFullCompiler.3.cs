@@ -26,7 +26,7 @@ namespace Torbetix.Compiler
 
 			switch (op)
 			{
-				case OperatorTypes.ADD:
+				case OperatorTypes.Plus:
 					if (isDecimal || type.IsPrimitive)
 					{
 						EmitPhraseWithType(mi, left, type, context);
@@ -51,7 +51,7 @@ namespace Torbetix.Compiler
 						EmitOperatorCall(mi, op, left, right, type, context);
 					}
 					break;
-				case OperatorTypes.SUB:
+				case OperatorTypes.Minus:
 					if (isDecimal || type.IsPrimitive)
 					{
 						EmitPhraseWithType(mi, left, type, context);
@@ -74,7 +74,7 @@ namespace Torbetix.Compiler
 						EmitOperatorCall(mi, op, left, right, type, context);
 					}
 					break;
-				case OperatorTypes.MUL:
+				case OperatorTypes.Multiply:
 					if (isDecimal || type.IsPrimitive)
 					{
 						EmitPhraseWithType(mi, left, type, context);
@@ -105,7 +105,7 @@ namespace Torbetix.Compiler
 						}
 					}
 					break;
-				case OperatorTypes.DIV:
+				case OperatorTypes.Divide:
 					if (isDecimal || type.IsPrimitive)
 					{
 						EmitPhraseWithType(mi, left, type, context);
@@ -167,7 +167,7 @@ namespace Torbetix.Compiler
 				MethodInfo method = ((外部手順定義)lpool).MethodInfo;
 
 				il.EmitCall(method);
-				SysType type = this.ke(lpool.ReturnValueType);
+				SysType type = this.GetSystemType(lpool.ReturnValueType);
 				EmitConvertType(il, type, method.ReturnType);
 			}
 			else
@@ -309,7 +309,7 @@ namespace Torbetix.Compiler
 			// The value is boxed to object first so that isinst can apply to value types as well.
 			mi.EmitCall(OpCodes.Call, GetGenericBoxMethod(WKTypes.Object), null);
 			// isinst leaves the instance or null on the stack, not a bool.
-			mi.Emit(OpCodes.Isinst, ke(condition.RightPhrase.GetPType()));
+			mi.Emit(OpCodes.Isinst, GetSystemType(condition.RightPhrase.GetPType()));
 			return true;
 		}
 
@@ -341,7 +341,7 @@ namespace Torbetix.Compiler
 			}
 			else
 			{
-				op = OperatorTypes.EQ;
+				op = OperatorTypes.Equal;
 			}
 
 			this.EmitComparison(mi, context, crossCondition.左辺, crossCondition.右辺, op);
@@ -368,11 +368,11 @@ namespace Torbetix.Compiler
 					num = left;
 				}
 
-				if (PType.IsTypeOf(left, PPrimitiveType.Char))
+				if (PType.IsTypeOf(left, PPrimitiveType.単一文字))
 				{
 					num = left;
 				}
-				else if (PType.IsTypeOf(right, PPrimitiveType.Char))
+				else if (PType.IsTypeOf(right, PPrimitiveType.単一文字))
 				{
 					num = right;
 				}
@@ -382,7 +382,7 @@ namespace Torbetix.Compiler
 					num = PType.MergeType(num, right)!;
 				}
 
-				SysType type = this.ke(num);
+				SysType type = this.GetSystemType(num);
 
 				// Interface-typed operands cannot use IL compare opcodes, so they go through
 				// OperatorValueMethod with the operator code pushed last.
@@ -425,18 +425,18 @@ namespace Torbetix.Compiler
 				EmitCompareOpcodes(mi, op);
 				return;
 			}
-			else if (op == OperatorTypes.EQ || op == OperatorTypes.NE)
+			else if (op == OperatorTypes.Equal || op == OperatorTypes.NotEqual)
 			{
-				if (PType.IsTypeOf(left, PPrimitiveType.Char) && PType.IsTypeOf(right, PPrimitiveType.Char))
+				if (PType.IsTypeOf(left, PPrimitiveType.単一文字) && PType.IsTypeOf(right, PPrimitiveType.単一文字))
 				{
 					EmitPhraseWithType(mi, leftPhrase, WKTypes.Boolean, context);
 					EmitPhraseWithType(mi, rightPhrase, WKTypes.Boolean, context);
 
-					if (op == OperatorTypes.EQ)
+					if (op == OperatorTypes.Equal)
 					{
 						mi.Emit(OpCodes.Ceq);
 					}
-					else if (op == OperatorTypes.NE)
+					else if (op == OperatorTypes.NotEqual)
 					{
 						mi.Emit(OpCodes.Ceq);
 						mi.Emit(OpCodes.Ldc_I4_0);
@@ -464,21 +464,21 @@ namespace Torbetix.Compiler
 				return;
 			}
 
-			SysType leftType = this.ke(leftPhrase.GetPType());
-			SysType rightType = this.ke(rightPhrase.GetPType());
+			SysType leftType = this.GetSystemType(leftPhrase.GetPType());
+			SysType rightType = this.GetSystemType(rightPhrase.GetPType());
 
-			if (op == OperatorTypes.EQ || op == OperatorTypes.NE)
+			if (op == OperatorTypes.Equal || op == OperatorTypes.NotEqual)
 			{
 				if (leftType.IsEnum && rightType.IsEnum)
 				{
 					EmitPhraseWithType(mi, leftPhrase, leftType, context);
 					EmitPhraseWithType(mi, rightPhrase, rightType, context);
-					if (op == OperatorTypes.EQ)
+					if (op == OperatorTypes.Equal)
 					{
 						mi.Emit(OpCodes.Ceq);
 						return;
 					}
-					else if (op == OperatorTypes.NE)
+					else if (op == OperatorTypes.NotEqual)
 					{
 						mi.Emit(OpCodes.Ceq);
 						mi.Emit(OpCodes.Ldc_I4_0);
@@ -517,11 +517,11 @@ namespace Torbetix.Compiler
 		/// </summary>
 		private static void EmitCompareOpcodes(ILGenerator il, OperatorTypes op)
 		{
-			if (op == OperatorTypes.EQ)
+			if (op == OperatorTypes.Equal)
 			{
 				il.Emit(OpCodes.Call, StringCompareMethod);
 			}
-			else if (op == OperatorTypes.NE)
+			else if (op == OperatorTypes.NotEqual)
 			{
 				il.Emit(OpCodes.Call, StringCompareOtherMethod);
 			}
@@ -532,18 +532,18 @@ namespace Torbetix.Compiler
 
 				switch (op)
 				{
-					case OperatorTypes.GT:
+					case OperatorTypes.LargerThan:
 						il.Emit(OpCodes.Cgt);
 						break;
-					case OperatorTypes.GE:
+					case OperatorTypes.LargerEqual:
 						il.Emit(OpCodes.Clt);
 						il.Emit(OpCodes.Ldc_I4_0);
 						il.Emit(OpCodes.Ceq);
 						break;
-					case OperatorTypes.LT:
+					case OperatorTypes.SmallerThan:
 						il.Emit(OpCodes.Clt);
 						break;
-					case OperatorTypes.LE:
+					case OperatorTypes.SmallEqual:
 						il.Emit(OpCodes.Cgt);
 						il.Emit(OpCodes.Ldc_I4_0);
 						il.Emit(OpCodes.Ceq);
@@ -555,30 +555,30 @@ namespace Torbetix.Compiler
 		{
 			switch (op)
 			{
-				case OperatorTypes.EQ:
+				case OperatorTypes.Equal:
 					il.Emit(OpCodes.Ceq);
 					break;
 				// NE inverts the ceq result by comparing it with 0, since IL has no cne.
-				case OperatorTypes.NE:
+				case OperatorTypes.NotEqual:
 					il.Emit(OpCodes.Ceq);
 					il.Emit(OpCodes.Ldc_I4_0);
 					il.Emit(OpCodes.Ceq);
 					break;
-				case OperatorTypes.GT:
+				case OperatorTypes.LargerThan:
 					il.Emit(OpCodes.Cgt);
 					break;
 				// GE is emitted as "not less than", i.e. clt followed by a compare with 0, because
 				// IL has no cge.
-				case OperatorTypes.GE:
+				case OperatorTypes.LargerEqual:
 					il.Emit(OpCodes.Clt);
 					il.Emit(OpCodes.Ldc_I4_0);
 					il.Emit(OpCodes.Ceq);
 					break;
-				case OperatorTypes.LT:
+				case OperatorTypes.SmallerThan:
 					il.Emit(OpCodes.Clt);
 					break;
 				// LE is emitted as "not greater than" for the same reason.
-				case OperatorTypes.LE:
+				case OperatorTypes.SmallEqual:
 					il.Emit(OpCodes.Cgt);
 					il.Emit(OpCodes.Ldc_I4_0);
 					il.Emit(OpCodes.Ceq);
@@ -772,7 +772,7 @@ namespace Torbetix.Compiler
 		{
 			変数宣言句 declare = (変数宣言句)phrase;
 			this.EmitLocalDeclaration(mi, declare, context);
-			SysType type = ke(declare.Variable.ValueType);
+			SysType type = GetSystemType(declare.Variable.ValueType);
 
 			// Pushes a zero default of the declared type. When kc cannot produce a constant for
 			// that type, null is pushed instead.
@@ -804,7 +804,7 @@ namespace Torbetix.Compiler
 			{
 				// Defines the local in the block context so later loads find it through
 				// TryFindLocal.
-				localBuilder = context.DefineLocal(mi, this.ke(localVar.ValueType), localVar);
+				localBuilder = context.DefineLocal(mi, this.GetSystemType(localVar.ValueType), localVar);
 				if (Options.OutputPdb)
 				{
 					localBuilder.SetLocalSymInfo(localVar.Name);
@@ -828,7 +828,7 @@ namespace Torbetix.Compiler
 
 		private void EmitLoadVariable(ILGenerator mi, PVariable variable, BlockContext context)
 		{
-			GenericContext pool = ((DelegatingContext)context).FindAncestor2<GenericContext>();
+			GenericContext pool = ((DelegatingContext)context).FindAncestor<GenericContext>();
 
 			// Captured variables are checked first. A closure must read from its closure field,
 			// never from a local or argument slot of the current method.
@@ -846,7 +846,7 @@ namespace Torbetix.Compiler
 				// A by-ref argument slot holds an address, so the value is read indirectly.
 				if (arg.IsByRef)
 				{
-					this.EmitIndirectAccess(mi, this.ke(arg.ValueType), false);
+					this.EmitIndirectAccess(mi, this.GetSystemType(arg.ValueType), false);
 				}
 			}
 			else if (variable is フィールド変数定義 prop)
@@ -880,7 +880,7 @@ namespace Torbetix.Compiler
 				}
 				else
 				{
-					pv = context.DefineLocal(mi, this.ke(local.ValueType), local);
+					pv = context.DefineLocal(mi, this.GetSystemType(local.ValueType), local);
 					if (Options.OutputPdb)
 					{
 						pv.SetLocalSymInfo(local.Name);
@@ -896,7 +896,7 @@ namespace Torbetix.Compiler
 
 		private void EmitVariableAddress(ILGenerator mi, PVariable variable, BlockContext context)
 		{
-			GenericContext pool = ((DelegatingContext)context).FindAncestor2<GenericContext>();
+			GenericContext pool = ((DelegatingContext)context).FindAncestor<GenericContext>();
 
 			if (pool != null && pool.RequiresCapture(variable))
 			{
@@ -952,7 +952,7 @@ namespace Torbetix.Compiler
 				}
 				else
 				{
-					pv = context.DefineLocal(mi, this.ke(local.ValueType), local);
+					pv = context.DefineLocal(mi, this.GetSystemType(local.ValueType), local);
 					if (Options.OutputPdb)
 					{
 						pv.SetLocalSymInfo(local.Name);

@@ -80,7 +80,7 @@ public sealed partial class ScriptFullCompiler
 
 	private void EmitVariableFieldLoad(ILGenerator il, PVariable variable, BlockContext context)
 	{
-		FieldBuilder field = ((GenericContext)context).DefineCapturedField(variable, this.ToManagedType(variable.ValueType));
+		FieldBuilder field = ((GenericContext)context).DefineCapturedField(variable, this.GetSystemType(variable.ValueType));
 		il.Emit(OpCodes.Ldarg_0);
 		il.Emit(OpCodes.Ldfld, field);
 	}
@@ -134,7 +134,7 @@ public sealed partial class ScriptFullCompiler
 		ネット型名句 typeName = phrase as ネット型名句;
 		// Wraps the managed type object in a ドットネット型 built from the runtime type handle.
 		ConstructorInfo constructor = typeof(CoreLibrary.ドットネット型).GetConstructor(new Type[1] { WKTypes.Type });
-		EmitTypeToken(il, this.ToManagedType(typeName.ProduireType));
+		EmitTypeToken(il, this.GetSystemType(typeName.ProduireType));
 		il.Emit(OpCodes.Newobj, constructor);
 		return true;
 	}
@@ -187,7 +187,7 @@ public sealed partial class ScriptFullCompiler
 		this.EmitLoadScope(il, (DelegatingContext)context);
 		if (typeToken != null)
 		{
-			Type type = this.ToScopeType(typeToken.ProduireType);
+			Type type = this.GetSystemType(typeToken.ProduireType);
 			il.Emit(OpCodes.Ldloc, localBuilder);
 			il.Emit(OpCodes.Ldloc, localBuilder2);
 			il.EmitCall(OpCodes.Callvirt, ScopeInitWithArrayMethod.MakeGenericMethod(type), null);
@@ -203,7 +203,7 @@ public sealed partial class ScriptFullCompiler
 
 	private void EmitTypeLoad(ILGenerator il, BlockContext context, PType pType)
 	{
-		Type type = this.ToScopeType(pType);
+		Type type = this.GetSystemType(pType);
 		this.EmitLoadScope(il, (DelegatingContext)context);
 		// A null argument array stands in for "no arguments" when the type is initialized through
 		// the scope.
@@ -219,7 +219,7 @@ public sealed partial class ScriptFullCompiler
 		// by its text and resolved at runtime.
 		if (target is IPTypeToken)
 		{
-			Type type = this.ToScopeType((target as IPTypeToken).ProduireType);
+			Type type = this.GetSystemType((target as IPTypeToken).ProduireType);
 			il.Emit(OpCodes.Ldloc, localBuilder);
 			il.EmitCall(OpCodes.Call, ScopeInitArrayMethod.MakeGenericMethod(type), null);
 		}
@@ -430,7 +430,7 @@ public sealed partial class ScriptFullCompiler
 				}
 			}
 			ILUtils.EmitCall(il, methodInfo);
-			Type type = this.ToManagedType(pPropertyInfo.ValueType);
+			Type type = this.GetSystemType(pPropertyInfo.ValueType);
 			EmitConvertType(il, type, methodInfo.ReturnType);
 		}
 		return true;
@@ -558,7 +558,7 @@ public sealed partial class ScriptFullCompiler
 				// for instance methods.
 				this.EmitPhraseValue(il, receiver, context);
 			}
-			Type type = this.ToManagedType(receiver.GetPType());
+			Type type = this.GetSystemType(receiver.GetPType());
 			MethodInfo methodInfo = dotNetProcedure.MethodInfo;
 			this.EmitArgumentsForParameters(il, context, classicPhrase.Parameters, methodInfo.GetParameters());
 			this.EmitMethodCall(il, type, methodInfo);
@@ -617,11 +617,11 @@ public sealed partial class ScriptFullCompiler
 	private void EmitArrayCreation(ILGenerator il, BlockContext context, 配列句 arrayPhrase)
 	{
 		PTypeArray arrayPType = arrayPhrase.ArrayPType;
-		this.ToManagedType(arrayPType);
+		this.GetSystemType(arrayPType);
 		Type type;
 		if (arrayPType != null)
 		{
-			type = this.ToManagedType(arrayPType.ElementPType);
+			type = this.GetSystemType(arrayPType.ElementPType);
 		}
 		else
 		{

@@ -1,3 +1,4 @@
+using a;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -30,7 +31,7 @@ namespace Torbetix.Compiler
 					// The index width decides which indexer overload is looked up and which
 					// constant width is added in IL mode. The add needs operands of the same
 					// width.
-					bool indexByLong = PType.IsTypeOf(index.GetPType(), PPrimitiveType.Long);
+					bool indexByLong = PType.IsTypeOf(index.GetPType(), PPrimitiveType.長整数);
 					Type indexType = indexByLong ? WKTypes.Long : WKTypes.Int;
 					this.EmitPhraseIfTyped(il, target, process, scope);
 					var kind = arrayPType.Kind;
@@ -95,7 +96,7 @@ namespace Torbetix.Compiler
 					{
 						// Indexer Property方式に置き換え
 						var elementPType = arrayPType.ElementPType;
-						var elementType = ke(elementPType);
+						var elementType = GetSystemType(elementPType);
 
 						EmitPhraseWithType(il, index, indexType, scope);
 						if (ilMode)
@@ -167,7 +168,7 @@ namespace Torbetix.Compiler
 
 					il.Emit(OpCodes.Callvirt, method);
 
-					Type typ = ke(indexerInfo.ValueType);
+					Type typ = GetSystemType(indexerInfo.ValueType);
 					if (method.ReturnType != typ)
 					{
 						EmitConvertType(il, typ, method.ReturnType);
@@ -199,7 +200,7 @@ namespace Torbetix.Compiler
 				kc(il, ilMode);
 				il.EmitCall(QualetroGetValueMethod);
 
-				var objType = this.ke(valueType);
+				var objType = this.GetSystemType(valueType);
 				var convMethodType = QualetroGetValueMethod.ReturnType;
 				// Convert the runtime getter's result only when it differs from the requested
 				// value type.
@@ -339,41 +340,41 @@ namespace Torbetix.Compiler
 			{
 				switch (メソッド情報.SpecialType)
 				{
-					case SpecialMethods.ToString:
+					case SpecialMethods.Extract:
 						kc(il, method, scope);
 						return false;
-					case SpecialMethods.Fold:
+					case SpecialMethods.Increase:
 						if (FastMakeCode(il, method, scope, true))
 						{
 							return false;
 						}
 						break;
-					case SpecialMethods.Map:
+					case SpecialMethods.Decrease:
 						if (FastMakeCode(il, method, scope, false))
 						{
 							return false;
 						}
 						break;
-					case SpecialMethods.ADD:
-						if (EmitOperatorCall(il, OperatorTypes.ADD, method, scope))
+					case SpecialMethods.Addition:
+						if (EmitOperatorCall(il, OperatorTypes.Plus, method, scope))
 						{
 							return false;
 						}
 						break;
-					case SpecialMethods.SUB:
-						if (EmitOperatorCall(il, OperatorTypes.SUBTRACT, method, scope))
+					case SpecialMethods.Subtraction:
+						if (EmitOperatorCall(il, OperatorTypes.Minus, method, scope))
 						{
 							return false;
 						}
 						break;
-					case SpecialMethods.MULT:
-						if (EmitOperatorCall(il, OperatorTypes.MULTIPLY, method, scope))
+					case SpecialMethods.Multiply:
+						if (EmitOperatorCall(il, OperatorTypes.Multiply, method, scope))
 						{
 							return false;
 						}
 						break;
-					case SpecialMethods.DIV:
-						if (this.EmitOperatorCall(il, OperatorTypes.DIVIDE, method, scope))
+					case SpecialMethods.Division:
+						if (this.EmitOperatorCall(il, OperatorTypes.Divide, method, scope))
 						{
 							return false;
 						}
@@ -428,19 +429,19 @@ namespace Torbetix.Compiler
 			実補語定義? complement;
 			// Particle roles depend on the operator. Add and multiply take left from へ and right
 			// from を. Subtract takes left from から. Divide takes left from を and right from で.
-			if (ore.Operator == OperatorTypes.ADD || ore.Operator == OperatorTypes.MULTIPLY)
+			if (ore.Operator == OperatorTypes.Plus || ore.Operator == OperatorTypes.Multiply)
 			{
 				pEpr.TryGetPhrase(PParticle.へ, out ore.Left);
 				pEpr.TryGetPhrase(PParticle.を, out ore.Right);
 				complement = call.MethodInfo.FindComplement(PParticle.を) as 実補語定義;
 			}
-			else if (ore.Operator == OperatorTypes.SUBTRACT)
+			else if (ore.Operator == OperatorTypes.Minus)
 			{
 				pEpr.TryGetPhrase(PParticle.から, out ore.Left);
 				pEpr.TryGetPhrase(PParticle.を, out ore.Right);
 				complement = call.MethodInfo.FindComplement(PParticle.を) as 実補語定義;
 			}
-			else if (ore.Operator == OperatorTypes.DIVIDE)
+			else if (ore.Operator == OperatorTypes.Divide)
 			{
 				pEpr.TryGetPhrase(PParticle.を, out ore.Left);
 				pEpr.TryGetPhrase(PParticle.で, out ore.Right);
@@ -461,7 +462,7 @@ namespace Torbetix.Compiler
 			var lType = ore.Left.GetPType();
 			// Boolean left operands are never turned into arithmetic. Returning false lets the
 			// normal call path handle them.
-			if (lType != null && lType.PrimitiveType == PPrimitiveType.Boolean)
+			if (lType != null && lType.PrimitiveType == PPrimitiveType.真偽値)
 			{
 				return false;
 			}
@@ -484,7 +485,7 @@ namespace Torbetix.Compiler
 			手順定義 meth = call.MethodInfo;
 			IPrototypeExpression pe = call.Expression;
 			if (valueType == null) valueType = call.GetPType();
-			Type retType = ke(valueType);
+			Type retType = GetSystemType(valueType);
 
 			Sentence? baseSentence = ((IProcedurePrototype)pe).BaseSentence;
 			bool hasFormer = baseSentence != null && baseSentence.Former != null;
@@ -530,7 +531,7 @@ namespace Torbetix.Compiler
 
 			if (meth is 外部手順定義 mi && rec != null)
 			{
-				var soDecl = ke(rec.GetPType()!);
+				var soDecl = GetSystemType(rec.GetPType()!);
 				var miDecl = mi.MethodInfo.DeclaringType!;
 				// The method may belong to a different instantiation of the same generic
 				// definition as the receiver. It is then swapped for the method at the same
@@ -598,7 +599,7 @@ namespace Torbetix.Compiler
 				{
 					// Inside a generic context, this is reached through the closure field rather
 					// than argument 0 itself.
-					var ba = ((DelegatingContext)scope).FindAncestor2<GenericContext>();
+					var ba = ((DelegatingContext)scope).FindAncestor<GenericContext>();
 					if (ba != null)
 					{
 						il.Emit(OpCodes.Ldarg_0);
@@ -758,7 +759,7 @@ namespace Torbetix.Compiler
 						}
 						else
 						{
-							EmitUnwrappedPhraseAs(il, ph!, ke(実補語定義.ParamType), scope);
+							EmitUnwrappedPhraseAs(il, ph!, GetSystemType(実補語定義.ParamType), scope);
 						}
 					}
 				}
@@ -773,7 +774,7 @@ namespace Torbetix.Compiler
 
 			if (rec != null)
 			{
-				Type iJap = this.ke(rec.GetPType()!);
+				Type iJap = this.GetSystemType(rec.GetPType()!);
 				EmitMethodCall(il, iJap, methodInfo!);
 			}
 			else

@@ -480,7 +480,7 @@ namespace Torbetix.Compiler
                     {
                         var compiledToken = computalbeToken as PArgVariable;
 
-                        if (this.ToPType((compiledToken as PVariable).ValueType) == desType)
+                        if (this.GetSystemType((compiledToken as PVariable).ValueType) == desType)
                         {
                             var paramV = currentCodeBlock.FindArgument(compiledToken);
                             return new ArgumentNode(compiledToken, paramV, phrase);
@@ -541,13 +541,13 @@ namespace Torbetix.Compiler
             OperatorTypes type;
             var operatorCall = callExpression.VerbType;
             if (operatorCall == ReservedVerbs.EqualOperator)
-                type = OperatorTypes.Eq;
+                type = OperatorTypes.Equal;
             else if (operatorCall == ReservedVerbs.UnEqualOperator)
-                type = OperatorTypes.Ne;
+                type = OperatorTypes.NotEqual;
             else if (operatorCall == ReservedVerbs.GreaterThanOperator || operatorCall == ReservedVerbs.GreaterThanOrEqualOperator)
-                type = OperatorTypes.Gt;
+                type = OperatorTypes.LargerThan;
             else if (operatorCall == ReservedVerbs.LessThanOperator)
-                type = OperatorTypes.Lt;
+                type = OperatorTypes.SmallerThan;
             else
                 return false;
 

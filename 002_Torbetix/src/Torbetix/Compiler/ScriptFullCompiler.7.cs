@@ -1,3 +1,4 @@
+using a;
 using App.Cli;
 using Torbetix.Ast;
 using Torbetix.TypeModel;
@@ -376,7 +377,7 @@ public sealed partial class ScriptFullCompiler
                     {
                         EmitVariableInitializer(g, f, ss);
                     }
-                    else if (t.PrimitiveType == PPrimitiveType.String)
+                    else if (t.PrimitiveType == PPrimitiveType.文字列)
                     {
                         EmitVariableAssignment(g, f, _ => g.Emit(OpCodes.Ldstr, string.Empty), ss);
                     }
@@ -395,7 +396,7 @@ public sealed partial class ScriptFullCompiler
                     {
                         EmitVariableInitializer(g, or, ss);
                     }
-                    else if (t.PrimitiveType == PPrimitiveType.String)
+                    else if (t.PrimitiveType == PPrimitiveType.文字列)
                     {
                         EmitVariableAssignment(g, or, _ => g.Emit(OpCodes.Ldstr, string.Empty), ss);
                     }
@@ -861,6 +862,28 @@ public sealed partial class ScriptFullCompiler
         }
 
         return GetSystemType(pt);
+    }
+
+    /// <summary>
+    /// Maps a script type to the managed type the emitted code uses. No type is object, a construct
+    /// being compiled gives its TypeBuilder, and an array type goes through GetArrayManagedType.
+    /// </summary>
+    private Type GetSystemType(PType pt)
+    {
+        if (pt == null)
+        {
+            return WKTypes.Object;
+        }
+        if (pt is Construct c && constructBuilders.TryGetValue(c, out TypeContext context))
+        {
+            return context.Builder;
+        }
+        if (pt is PTypeArray array)
+        {
+            return GetArrayManagedType(array, false);
+        }
+
+        return pt.ManagedType ?? WKTypes.Object;
     }
 
     /// <summary>

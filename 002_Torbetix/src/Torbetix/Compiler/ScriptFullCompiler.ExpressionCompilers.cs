@@ -24,7 +24,7 @@ namespace Torbetix.Compiler
         {
             // A code block compiles inside a GenericContext; when there is none, this method is
             // emitting into an ordinary procedure body and no capture handling applies.
-            var strand = ((DelegatingContext)compileContext).FindAncestor2<GenericContext>();
+            var strand = ((DelegatingContext)compileContext).FindAncestor<GenericContext>();
 
             // 変数解決
             if (strand != null && strand.RequiresCapture(variable))
@@ -39,7 +39,7 @@ namespace Torbetix.Compiler
                 }
                 // The captured field is typed from the variable's declared type, so emitStore
                 // converts the value to that field type before Stfld.
-                var tempField = strand.DefineCapturedField(variable, this.ResolveType(variable.ValueType));
+                var tempField = strand.DefineCapturedField(variable, this.GetSystemType(variable.ValueType));
                 // Stfld needs the target object beneath the value, so the closure instance
                 // (this.closureField) is loaded before emitStore pushes the value.
                 il.Emit(OpCodes.Ldarg_0);
@@ -54,7 +54,7 @@ namespace Torbetix.Compiler
 
             if (variable is Torbetix.Ast.PLocalVariable local)
             {
-                var localType = this.ResolveType(local.ValueType);
+                var localType = this.GetSystemType(local.ValueType);
                 // The value is pushed before the local is looked up or defined, so the local's
                 // definition never interleaves with the IL that computes the value.
                 emitStore(localType);
@@ -72,7 +72,7 @@ namespace Torbetix.Compiler
             else if (variable is Torbetix.Ast.PArgVariable argV)
             {
                 var argNum = compileContext.FindArgument(variable as Torbetix.Ast.PArgVariable);
-                var type = this.ResolveType(argV.ValueType);
+                var type = this.GetSystemType(argV.ValueType);
 
                 // A by-ref argument holds an address, so the address is loaded first and the value
                 // is then stored through it indirectly instead of replacing the argument itself.
@@ -175,13 +175,13 @@ namespace Torbetix.Compiler
             if (state.ReturnPhrase != null)
             {
                 // 動的手順かどうか
-                var se = ((DelegatingContext)compileContext).FindAncestor2<GenericContext>();
+                var se = ((DelegatingContext)compileContext).FindAncestor<GenericContext>();
                 Type rType;
                 // Outside a block the return type comes from the procedure definition; inside a
                 // block it is the Invoke method's generic parameter.
                 if (se == null)
                 {
-                    rType = this.ResolveType(((手順定義)compileContext.GetProcedure()).ReturnValueType);
+                    rType = this.GetSystemType(((手順定義)compileContext.GetProcedure()).ReturnValueType);
                 }
                 else
                 {
@@ -232,7 +232,7 @@ namespace Torbetix.Compiler
 
             // Referenced files are resolved relative to the directory of the source file being
             // compiled.
-            var fu = ((DelegatingContext)compileContext).FindAncestor2<ModuleContext>();
+            var fu = ((DelegatingContext)compileContext).FindAncestor<ModuleContext>();
             var dir = Path.GetDirectoryName(fu.GetSourceFile().FullPath);
             var filePath = Path.GetFullPath(Path.Combine(dir, refState.FileName));
 
@@ -362,9 +362,9 @@ namespace Torbetix.Compiler
             state.Compiler = this;
             // The counter makes each nested closure type name unique within the build.
             nestedTypeCounter++;
-            var dy = ((DelegatingContext)compileContext).FindAncestor2<TypeContext>().Builder.DefineNestedType(BuildStrings.acu() + nestedTypeCounter.ToString(), TypeAttributes.Public | TypeAttributes.NestedPublic | TypeAttributes.BeforeFieldInit);
+            var dy = ((DelegatingContext)compileContext).FindAncestor<TypeContext>().Builder.DefineNestedType(BuildStrings.acu() + nestedTypeCounter.ToString(), TypeAttributes.Public | TypeAttributes.NestedPublic | TypeAttributes.BeforeFieldInit);
             dy.AddInterfaceImplementation(typeof(IProduireDelegate));
-            var closureType = this.ResolveType(compileContext.GetProcedureType());
+            var closureType = this.GetSystemType(compileContext.GetProcedureType());
             var closureCtorFld = dy.DefineField(BuildStrings.acv(), closureType, FieldAttributes.Private);
             var argsType = typeof(object[]);
             // Invoke implements IProduireDelegate, hence Virtual, Final and NewSlot.
@@ -587,7 +587,7 @@ namespace Torbetix.Compiler
         {
             var node = obj as Ast.二項演算式;
             var opTok = node.OperatorPhrase;
-            var valueType = this.ResolveType(obj.GetPType());
+            var valueType = this.GetSystemType(obj.GetPType());
 
             var left = node.LeftPhrase;
             var right = node.RightPhrase;
@@ -597,11 +597,11 @@ namespace Torbetix.Compiler
             var isDecimal = (valueType == WKTypes.Decimal);
             if (ty == PhraseTypes.加算演算子)
             {
-                return this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Addition, valueType);
+                return this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Plus, valueType);
             }
             else if (ty == PhraseTypes.減算演算子)
             {
-                return this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Subtraction, valueType);
+                return this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Minus, valueType);
             }
             // Multiply and divide fall through to the shared return true, unlike plus and minus,
             // which return the arithmetic result directly.
@@ -611,7 +611,7 @@ namespace Torbetix.Compiler
             }
             else if (ty == PhraseTypes.除算演算子)
             {
-                this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Division, valueType);
+                this.EmitArithmetic(il, compileContext, left, right, OperatorTypes.Divide, valueType);
             }
             else if (ty == PhraseTypes.除余算演算子)
             {
@@ -736,7 +736,7 @@ namespace Torbetix.Compiler
                     {
                         // When the last operand is boolean, its value is the result left on the
                         // stack, and the constant 1 is skipped.
-                        if (PType.IsTypeOf(right.GetPType(), PPrimitiveType.Boolean))
+                        if (PType.IsTypeOf(right.GetPType(), PPrimitiveType.真偽値))
                         {
                             il.Emit(OpCodes.Br, andLabel);
                         }

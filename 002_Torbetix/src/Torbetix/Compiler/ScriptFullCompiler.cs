@@ -1,3 +1,4 @@
+using a;
 using App.Cli;
 using System;
 using System.Collections.Generic;
@@ -320,7 +321,7 @@ public sealed partial class ScriptFullCompiler
 			{
 				if (parameter is Torbetix.Ast.UserSingleParameter usp)
 				{
-					list.Add(ToClrType(((Torbetix.Ast.PVariable)usp.Variable).ValueType));
+					list.Add(GetSystemType(((Torbetix.Ast.PVariable)usp.Variable).ValueType));
 				}
 			}
 			ConstructorBuilder constructorBuilder = s.DefineConstructor(methodAttributes, CallingConventions.Standard, list.ToArray());
@@ -520,7 +521,7 @@ public sealed partial class ScriptFullCompiler
 				}
 				attributes |= MethodAttributes.Virtual;
 			}
-			System.Type returnType = ToClrType(item.ValueType);
+			System.Type returnType = GetSystemType(item.ValueType);
 			List<System.Type> parameterTypes = new List<System.Type>();
 			if (item.Getter is not null)
 			{
@@ -541,7 +542,7 @@ public sealed partial class ScriptFullCompiler
 					{
 						if (ipPropertyInfo.ValueType is null)
 						{
-							returnType = ToClrType(ipPropertyInfo.ValueType);
+							returnType = GetSystemType(ipPropertyInfo.ValueType);
 						}
 						else if (((Torbetix.TypeModel.手順定義)getter).ReturnValueType is not null && !ipPropertyInfo.ValueType.IsAssignable(ipPropertyInfo.ValueType))
 						{
@@ -585,7 +586,7 @@ public sealed partial class ScriptFullCompiler
 				}
 				// The setter's single parameter has the property's value type, and the special
 				// variable 値 is bound to argument index 1, since index 0 is the instance.
-				parameterTypes.Add(ToClrType(((Torbetix.TypeModel.手順定義)setter).ReturnValueType));
+				parameterTypes.Add(GetSystemType(((Torbetix.TypeModel.手順定義)setter).ReturnValueType));
 				Torbetix.Ast.PArgVariable specialVariable = setter.GetSpecialVariable("値", true);
 				item3.ArgumentIndices.Add(specialVariable, 1);
 				MethodBuilder methodBuilder2 = t.DefineMethod("set_" + ((Torbetix.TypeModel.手順定義)setter).UniqueName, attributes, typeof(void), parameterTypes.ToArray());
@@ -596,7 +597,7 @@ public sealed partial class ScriptFullCompiler
 			// before the PropertyBuilder is created.
 			if (((Torbetix.TypeModel.PType)item.Construct).InheritType is not null && ((Torbetix.TypeModel.PType)item.Construct).InheritType.TryGetPropertyInfo(item.Name, out IPPropertyInfo info) && info.ValueType is null)
 			{
-				returnType = ToClrType(info.ValueType);
+				returnType = GetSystemType(info.ValueType);
 			}
 			// Properties are defined without index parameters, so every script property is a plain
 			// non-indexed property.
