@@ -11,7 +11,7 @@ namespace Torbetix
         /// <summary>
         /// 整数定数を読み込む命令を、最も短い形式で出力します。
         /// </summary>
-        public static void EmitFastInt(ILGenerator il, int value)
+        public static void EmitFastInt(this ILGenerator il, int value)
         {
             switch (value)
             {
@@ -59,7 +59,7 @@ namespace Torbetix
         /// <summary>
         /// メソッドの呼び出し命令を出力します。静的メソッドと値型のメソッドはcall、それ以外はcallvirtで呼び出します。
         /// </summary>
-        public static void EmitCall(ILGenerator il, MethodInfo method)
+        public static void EmitCall(this ILGenerator il, MethodInfo method)
         {
             if (method.IsStatic || method.DeclaringType.IsValueType)
             {

@@ -157,7 +157,7 @@ public sealed partial class ScriptFullCompiler
 			// inner phrase gets its source text loaded as a string.
 			if (innerType != null && innerType.ManagedType == typeof(ドットネット型))
 			{
-				CompileExpression(ilGen, stv.Inner, context);
+				EmitPhraseOrThrow(ilGen, stv.Inner, context);
 				ilGen.Emit(OpCodes.Call, HostType.GetMethod(RESERVED.IS_Syuturyokusuru, [WKTypes.Object])!);
 			}
 			else ilGen.Emit(OpCodes.Ldstr, stv.ActualText);
@@ -449,7 +449,7 @@ public sealed partial class ScriptFullCompiler
 		{
 			var sgetter = MemberGetter;
 			ilGen.Emit(OpCodes.Ldsfld, HostField);
-			CompileExpression(ilGen, siv.ReceiverPhrase, context);
+			EmitPhraseOrThrow(ilGen, siv.ReceiverPhrase, context);
 			ilGen.Emit(OpCodes.Ldstr, phrMinfo.Name);
 			ilGen.Emit(OpCodes.Callvirt, sgetter);
 			EmitUnboxOrCast(ilGen, phrMinfo.ManagedType, true);
@@ -575,7 +575,7 @@ public sealed partial class ScriptFullCompiler
 	{
 		var acc = (ObjectAccessPhrase)phrase;
 		ilGen.Emit(OpCodes.Ldsfld, HostField);
-		CompileExpression(ilGen, acc.ReceiverPhrase, context);
+		EmitPhraseOrThrow(ilGen, acc.ReceiverPhrase, context);
 		ilGen.Emit(OpCodes.Ldstr, acc.MemberPhrase.ActualText);
 		ilGen.Emit(OpCodes.Callvirt, MemberGetter);
 		return true;
@@ -601,7 +601,7 @@ public sealed partial class ScriptFullCompiler
 		// receiver come after it.
 		ilGen.Emit(OpCodes.Ldarg_0);
 		ilGen.Emit(OpCodes.Ldstr, name);
-		CompileExpression(ilGen, expr, context);
+		EmitPhraseOrThrow(ilGen, expr, context);
 		ilGen.Emit(OpCodes.Call, DynamicCallMethod);
 	}
 
@@ -645,11 +645,11 @@ public sealed partial class ScriptFullCompiler
 		string str = paphr.MemberPhrase.Text;
 		// These two member words return the receiver itself; every other member is read by name
 		// through the host.
-		if (str == RESERVED.IS_Yukkuri_To || str == RESERVED.IS_Gokuyukkuri_Yukkutimasite_Ne) CompileExpression(ilGen, paphr.ReceiverPhrase, context);
+		if (str == RESERVED.IS_Yukkuri_To || str == RESERVED.IS_Gokuyukkuri_Yukkutimasite_Ne) EmitPhraseOrThrow(ilGen, paphr.ReceiverPhrase, context);
 		else
 		{
 			ilGen.Emit(OpCodes.Ldsfld, HostField);
-			CompileExpression(ilGen, paphr.ReceiverPhrase, context);
+			EmitPhraseOrThrow(ilGen, paphr.ReceiverPhrase, context);
 			ilGen.Emit(OpCodes.Ldstr, paphr.MemberPhrase.ActualText);
 			ilGen.Emit(OpCodes.Callvirt, MemberGetter);
 		}

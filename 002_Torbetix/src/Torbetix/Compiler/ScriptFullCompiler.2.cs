@@ -151,7 +151,7 @@ namespace Torbetix.Compiler
 			// Without a target type the phrase is emitted with no conversion.
 			if (targetType == null)
 			{
-				kc(il, phrase, context);
+				EmitPhraseOrThrow(il, phrase, context);
 				return;
 			}
 
@@ -174,7 +174,7 @@ namespace Torbetix.Compiler
 			// for the caller.
 			if (targetType == null || targetType.IsGenericParameter)
 			{
-				kc(il, phrase, context);
+				EmitPhraseOrThrow(il, phrase, context);
 				return;
 			}
 
@@ -296,7 +296,7 @@ namespace Torbetix.Compiler
 			// the general type conversion.
 			if (targetType == typeof(IEnumerable))
 			{
-				kc(il, phrase, context);
+				EmitPhraseOrThrow(il, phrase, context);
 				if (!targetType.IsAssignableFrom(phraseManagedType)) EmitConvertType(il, targetType, phraseManagedType);
 			}
 			else if (phrasePType is PTypeArray || (phrasePType != null && phrasePType.IsArray))
@@ -483,7 +483,7 @@ namespace Torbetix.Compiler
 					}
 					else if (phraseManagedType == WKTypes.IProduireValue)
 					{
-						this.kc(il, phrase, context);
+						this.EmitPhraseOrThrow(il, phrase, context);
 						ke(il, targetType);
 					}
 					else
@@ -542,13 +542,13 @@ namespace Torbetix.Compiler
 					#region target系
 					if (phrase is 主序数詞句 mainOrdinal)
 					{
-						this.kc(il, mainOrdinal.ReceiverPhrase, context);
-						this.kc(il, mainOrdinal.Index, context);
+						this.EmitPhraseOrThrow(il, mainOrdinal.ReceiverPhrase, context);
+						this.EmitPhraseOrThrow(il, mainOrdinal.Index, context);
 					}
 					else if (phrase is ObjectAccessPhrase access)
 					{
-						this.kc(il, access.ReceiverPhrase, context);
-						this.kc(il, access.MemberPhrase, context);
+						this.EmitPhraseOrThrow(il, access.ReceiverPhrase, context);
+						this.EmitPhraseOrThrow(il, access.MemberPhrase, context);
 					}
 
 					// The target object is built from two values, receiver and index or member;

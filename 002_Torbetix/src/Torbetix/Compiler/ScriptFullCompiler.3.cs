@@ -150,8 +150,8 @@ namespace Torbetix.Compiler
 			{
 				il.Emit(OpCodes.Ldsfld, this.HostField);
 				il.EmitFastInt((int)op);
-				kc(il, left, context);
-				kc(il, right, context);
+				EmitPhraseOrThrow(il, left, context);
+				EmitPhraseOrThrow(il, right, context);
 				il.Emit(OpCodes.Call, QualetroOperatorMethod);
 				return;
 			}
@@ -305,7 +305,7 @@ namespace Torbetix.Compiler
 		{
 			TypeOfCondition condition = (TypeOfCondition)phrase;
 
-			kc(mi, condition.LeftPhrase, context);
+			EmitPhraseOrThrow(mi, condition.LeftPhrase, context);
 			// The value is boxed to object first so that isinst can apply to value types as well.
 			mi.EmitCall(OpCodes.Call, GetGenericBoxMethod(WKTypes.Object), null);
 			// isinst leaves the instance or null on the stack, not a bool.
@@ -399,8 +399,8 @@ namespace Torbetix.Compiler
 				// values and then the operator code on the stack.
 				if (PType.IsVariant(type))
 				{
-					kc(mi, leftPhrase, context);
-					kc(mi, rightPhrase, context);
+					EmitPhraseOrThrow(mi, leftPhrase, context);
+					EmitPhraseOrThrow(mi, rightPhrase, context);
 					mi.EmitFastInt((int)op);
 					mi.EmitCall(OpCodes.Call, OperatorObjectMethod, null);
 					return;
@@ -493,7 +493,7 @@ namespace Torbetix.Compiler
 			if (leftType == rightType && typeof(IComparable).IsAssignableFrom(leftType))
 			{
 				EmitPhraseWithType(mi, leftPhrase, typeof(IComparable), context);
-				kc(mi, rightPhrase, context);
+				EmitPhraseOrThrow(mi, rightPhrase, context);
 				// The 0 pushed next becomes the right-hand operand that EmitCompareResult compares
 				// the CompareTo result against.
 				mi.EmitCall(typeof(IComparable).GetMethod("CompareTo"));
@@ -504,8 +504,8 @@ namespace Torbetix.Compiler
 
 			// Fallback for every other case: the runtime helper decides the comparison from the
 			// object values and the operator code.
-			kc(mi, leftPhrase, context);
-			kc(mi, rightPhrase, context);
+			EmitPhraseOrThrow(mi, leftPhrase, context);
+			EmitPhraseOrThrow(mi, rightPhrase, context);
 			mi.EmitFastInt((int)op);
 			mi.EmitCall(OpCodes.Call, OperatorObjectMethod, null);
 		}

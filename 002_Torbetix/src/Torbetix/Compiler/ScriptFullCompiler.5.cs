@@ -196,7 +196,7 @@ namespace Torbetix.Compiler
 				// and the IL-mode flag.
 				EmitPhraseOrThrow(il, target, scope);
 
-				this.kc(il, index, scope);
+				this.EmitPhraseOrThrow(il, index, scope);
 				kc(il, ilMode);
 				il.EmitCall(QualetroGetValueMethod);
 

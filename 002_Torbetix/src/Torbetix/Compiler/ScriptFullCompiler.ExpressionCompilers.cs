@@ -513,7 +513,7 @@ namespace Torbetix.Compiler
             il.Emit(OpCodes.Newobj, handleCtor);
         }
 
-        private void EmitPhraseOrThrow(ILGenerator il, Ast.IPhrase arg2, BlockContext arg3)
+        private bool EmitPhraseOrThrow(ILGenerator il, Ast.IPhrase arg2, BlockContext arg3)
         {
             // A sequence point is marked before each phrase so debuggers can step to it.
             this.MarkSequencePoint(il, arg3, arg2, true);
@@ -522,7 +522,8 @@ namespace Torbetix.Compiler
             {
                 // An emitter returning false has pushed nothing, so null is pushed to keep one
                 // value on the stack.
-                if (proc(il, arg2, arg3) == false) { il.Emit(OpCodes.Ldnull); }
+                if (proc(il, arg2, arg3) == false) { il.Emit(OpCodes.Ldnull); return false; }
+                return true;
             }
             else
             {
@@ -668,7 +669,7 @@ namespace Torbetix.Compiler
                     Label andLabel = il.DefineLabel();
                     while (true)
                     {
-                        if (this.CompileExpression(il, left, compileContext))
+                        if (this.EmitPhraseOrThrow(il, left, compileContext))
                         {
                             il.Emit(OpCodes.Brtrue, endLabel);
                         }
@@ -682,7 +683,7 @@ namespace Torbetix.Compiler
                         if (right is Ast.二項演算式 asNode && (asNode.OperatorPhrase.PhraseType == ty)) { left = asNode.LeftPhrase; right = asNode.RightPhrase; continue; }
                         break;
                     }
-                    if (this.CompileExpression(il, right, compileContext))
+                    if (this.EmitPhraseOrThrow(il, right, compileContext))
                     {
                         il.Emit(OpCodes.Brtrue, endLabel);
                     }
@@ -721,7 +722,7 @@ namespace Torbetix.Compiler
                     Label andLabel = il.DefineLabel();
                     while (true)
                     {
-                        if (this.CompileExpression(il, left, compileContext))
+                        if (this.EmitPhraseOrThrow(il, left, compileContext))
                         {
                             il.Emit(OpCodes.Brfalse, endLabel);
                         }
@@ -732,7 +733,7 @@ namespace Torbetix.Compiler
                         if (right is Ast.二項演算式 asNode && (asNode.OperatorPhrase.PhraseType == ty)) { left = asNode.LeftPhrase; right = asNode.RightPhrase; continue; }
                         break;
                     }
-                    if (this.CompileExpression(il, right, compileContext))
+                    if (this.EmitPhraseOrThrow(il, right, compileContext))
                     {
                         // When the last operand is boolean, its value is the result left on the
                         // stack, and the constant 1 is skipped.
