@@ -571,7 +571,7 @@ namespace Torbetix.Compiler
 						if (pvar is PArgVariable argVariable)
 						{
 							short index = context.FindArgument(argVariable);
-							ArgumentEmitter.gl(il, index);
+							ArgumentEmitter.IlArg(il, index);
 						}
 						else
 						{

@@ -841,7 +841,7 @@ namespace Torbetix.Compiler
 			if (variable is PArgVariable arg)
 			{
 				short value = context.FindArgument(arg);
-				ArgumentEmitter.gl(mi, value);
+				ArgumentEmitter.IlArg(mi, value);
 
 				// A by-ref argument slot holds an address, so the value is read indirectly.
 				if (arg.IsByRef)
@@ -916,11 +916,11 @@ namespace Torbetix.Compiler
 				}
 				else if (arg.IsByRef)
 				{
-					mi.Emit(OpCodes.Ldarg_S, value);
+					mi.Emit(OpCodes.Ldarg, value);
 				}
 				else
 				{
-					mi.Emit(OpCodes.Ldarga_S, value);
+					mi.Emit(OpCodes.Ldarga, value);
 				}
 			}
 			else if (variable is フィールド変数定義 prop)

@@ -749,7 +749,7 @@ namespace Torbetix.Compiler
 								}
 								else
 								{
-									ArgumentEmitter.gl(il, co.Index);
+									ArgumentEmitter.IlArg(il, co.Index);
 								}
 							}
 						}

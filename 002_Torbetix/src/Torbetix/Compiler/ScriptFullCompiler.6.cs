@@ -246,7 +246,7 @@ namespace Torbetix.Compiler
                 if (type.IsValueType)
                     EmitPhraseOrThrow(ilGenerator, token, currentCodeblock);
                 else
-                    MakeCode(ilGenerator, token, currentCodeblock);
+                    EmitPhraseOrThrow(ilGenerator, token, currentCodeblock);
 
                 // A value typed only as Object cannot be checked at compile time, so the
                 // conversion to typeToLoad is deferred to runtime and the core-value construction
@@ -572,7 +572,7 @@ namespace Torbetix.Compiler
         {
             EmitContextInstance(ilGenerator, currentCodeblock);
             if (target != null)
-                MakeCode(ilGenerator, target, currentCodeblock);
+                EmitPhraseOrThrow(ilGenerator, target, currentCodeblock);
             else
                 ilGenerator.Emit(OpCodes.Ldnull);
 
@@ -749,8 +749,8 @@ namespace Torbetix.Compiler
                         // word.
                         if (prototype is OrdinalVerbPhrase)
                         {
-                            MakeCode(ilGenerator, ordinal.ReceiverPhrase, currentCodeblock);
-                            MakeCode(ilGenerator, ordinal.Index, currentCodeblock);
+                            EmitPhraseOrThrow(ilGenerator, ordinal.ReceiverPhrase, currentCodeblock);
+                            EmitPhraseOrThrow(ilGenerator, ordinal.Index, currentCodeblock);
                             ilGenerator.Emit(OpCodes.Newobj, typeof(PTargetRuntime).GetConstructor(new[] { WKTypes.Object, WKTypes.Object }));
                         }
                         else
@@ -764,7 +764,7 @@ namespace Torbetix.Compiler
                     }
                     else if (phrase != null)
                     {
-                        MakeCode(ilGenerator, phrase, currentCodeblock);
+                        EmitPhraseOrThrow(ilGenerator, phrase, currentCodeblock);
                     }
                     else
                     {
