@@ -417,14 +417,14 @@ namespace Torbetix.Compiler
 						// check; otherwise the value is left unconverted.
 						if (this.kc(phrase))
 						{
-							kg(il, phraseManagedType);
+							EmitValueConversion(il, phraseManagedType);
 						}
 					}
 					else if (!flag)
 					{
 						if (this.ResolvePType(targetType).CanConvertFrom(phrasePType))
 						{
-							kf(il, targetType, phraseManagedType);
+							EmitConvertType(il, targetType, phraseManagedType);
 						}
 						else
 						{
@@ -442,11 +442,11 @@ namespace Torbetix.Compiler
 				{
 					if (WKTypes.IProduireValue.IsAssignableFrom(phraseManagedType))
 					{
-						kf(il, targetType, phraseManagedType);
+						EmitConvertType(il, targetType, phraseManagedType);
 					}
 					else
 					{
-						kg(il, phraseManagedType);
+						EmitValueConversion(il, phraseManagedType);
 						ke(il, targetType);
 					}
 				}
@@ -457,7 +457,7 @@ namespace Torbetix.Compiler
 				// path that emits the phrase itself.
 				if (!WKTypes.IProduireValue.IsAssignableFrom(phraseManagedType) && WKTypes.IProduireValue.IsAssignableFrom(targetType))
 				{
-					this.kf(il, phrase, targetType, context);
+					this.ILLoadType(il, phrase, targetType, context);
 					return;
 				}
 
@@ -637,7 +637,7 @@ namespace Torbetix.Compiler
 							// registered plugin converter.
 							if (targetType.IsValueType || PluginManager.TryGetConverter(targetType, out _))
 							{
-								kf(il, targetType, phraseManagedType);
+								EmitConvertType(il, targetType, phraseManagedType);
 								return;
 							}
 						}

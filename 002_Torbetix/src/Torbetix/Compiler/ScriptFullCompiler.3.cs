@@ -101,7 +101,7 @@ namespace Torbetix.Compiler
 						// A 数値 result takes the double on the stack through kg.
 						if (type == WKTypes.数値)
 						{
-							kg(mi, WKTypes.Double);
+							EmitValueConversion(mi, WKTypes.Double);
 						}
 					}
 					break;
@@ -129,7 +129,7 @@ namespace Torbetix.Compiler
 
 						if (type == WKTypes.数値)
 						{
-							kg(mi, WKTypes.Double);
+							EmitValueConversion(mi, WKTypes.Double);
 						}
 					}
 					break;
@@ -178,7 +178,7 @@ namespace Torbetix.Compiler
 
 				if (resultType == WKTypes.数値)
 				{
-					kg(il, WKTypes.Double);
+					EmitValueConversion(il, WKTypes.Double);
 				}
 				if (resultType == WKTypes.Object)
 				{

@@ -640,7 +640,7 @@ public sealed partial class ScriptFullCompiler
 
             if (!ss.IsTerminated)
             {
-                if (proc.Kind == Procedure.ProcedureKinds.Function || ((手順定義)proc).HasReturnValue)
+                if (proc.Kind == Procedure.ProcedureKinds.Getter || ((手順定義)proc).HasReturnValue)
                 {
                     if (((手順定義)proc).ReturnValueType == null)
                     {

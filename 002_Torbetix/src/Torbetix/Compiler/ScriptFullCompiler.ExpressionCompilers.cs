@@ -201,7 +201,7 @@ namespace Torbetix.Compiler
                 // with Unbox_Any to match Invoke's declared return type.
                 if (rType.IsGenericParameter) { il.Emit(OpCodes.Unbox_Any, rType); }
             }
-            else if (compileContext.GetProcedure().Kind == Ast.Procedure.ProcedureKinds.Function || ((手順定義)compileContext.GetProcedure()).HasReturnValue)
+            else if (compileContext.GetProcedure().Kind == Ast.Procedure.ProcedureKinds.Getter || ((手順定義)compileContext.GetProcedure()).HasReturnValue)
             {
                 il.Emit(OpCodes.Ldnull);
             }

@@ -305,7 +305,7 @@ public sealed partial class ScriptFullCompiler
 		{
 			// Only procedures marked as constructors become CLR constructors; all other code
 			// elements are skipped here.
-			if (!(item3 is Torbetix.Ast.FixedProcedure fp) || fp.Kind != Torbetix.Ast.Procedure.ProcedureKinds.Constructor)
+			if (!(item3 is Torbetix.Ast.FixedProcedure fp) || fp.Kind != Torbetix.Ast.Procedure.ProcedureKinds.はじめ)
 			{
 				continue;
 			}
