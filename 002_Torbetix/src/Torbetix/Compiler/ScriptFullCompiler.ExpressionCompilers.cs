@@ -628,14 +628,14 @@ namespace Torbetix.Compiler
                     this.EmitPhraseWithType(il, left, WKTypes.Int, compileContext);
                     this.EmitPhraseWithType(il, right, WKTypes.Int, compileContext);
                     il.Emit(OpCodes.Div);
-                    this.EmitTypeCheckCast(il, valueType, WKTypes.Int);
+                    EmitTypeCheckCast(il, valueType, WKTypes.Int);
                 }
                 else
                 {
                     this.EmitPhraseWithType(il, left, WKTypes.Long, compileContext);
                     this.EmitPhraseWithType(il, right, WKTypes.Long, compileContext);
                     il.Emit(OpCodes.Div);
-                    this.EmitTypeCheckCast(il, valueType, WKTypes.Long);
+                    EmitTypeCheckCast(il, valueType, WKTypes.Long);
                 }
             }
             else if (ty == PhraseTypes.冪乗算演算子)
