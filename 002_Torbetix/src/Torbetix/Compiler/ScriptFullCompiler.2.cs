@@ -1,3 +1,4 @@
+using a;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -60,7 +61,7 @@ namespace Torbetix.Compiler
 								if (statement is IItReferedPhrase itPhrase && itPhrase.IsRefered)
 								{
 									var id = new LocalHolder();
-									Type type = ke((statement as IPhrase).GetPType());
+									Type type = GetSystemType((statement as IPhrase).GetPType());
 									id.Local = context.DefineTempLocal(il, type);
 									il.Emit(OpCodes.Stloc, id.Local);
 									context.SetOwner(new EmitCallback(id.EmitLoadFourthLocal));
@@ -108,7 +109,7 @@ namespace Torbetix.Compiler
 				// Array and dictionary locals are not given a null store here.
 				if (!IsArrayOrDictionaryType(val_type))
 				{
-					Type t = ke(val_type);
+					Type t = GetSystemType(val_type);
 					// Reference-typed locals get an explicit null store; value types keep their
 					// default and need no store.
 					if (!t.IsValueType)
@@ -150,11 +151,11 @@ namespace Torbetix.Compiler
 			// Without a target type the phrase is emitted with no conversion.
 			if (targetType == null)
 			{
-				kc(il, phrase, context);
+				EmitPhraseOrThrow(il, phrase, context);
 				return;
 			}
 
-			Type managedType = ke(targetType);
+			Type managedType = GetSystemType(targetType);
 			this.EmitPhraseWithType(il, phrase, managedType, context);
 		}
 
@@ -173,7 +174,7 @@ namespace Torbetix.Compiler
 			// for the caller.
 			if (targetType == null || targetType.IsGenericParameter)
 			{
-				kc(il, phrase, context);
+				EmitPhraseOrThrow(il, phrase, context);
 				return;
 			}
 
@@ -295,7 +296,7 @@ namespace Torbetix.Compiler
 			// the general type conversion.
 			if (targetType == typeof(IEnumerable))
 			{
-				kc(il, phrase, context);
+				EmitPhraseOrThrow(il, phrase, context);
 				if (!targetType.IsAssignableFrom(phraseManagedType)) EmitConvertType(il, targetType, phraseManagedType);
 			}
 			else if (phrasePType is PTypeArray || (phrasePType != null && phrasePType.IsArray))
@@ -416,14 +417,14 @@ namespace Torbetix.Compiler
 						// check; otherwise the value is left unconverted.
 						if (this.kc(phrase))
 						{
-							kg(il, phraseManagedType);
+							EmitValueConversion(il, phraseManagedType);
 						}
 					}
 					else if (!flag)
 					{
 						if (this.ResolvePType(targetType).CanConvertFrom(phrasePType))
 						{
-							kf(il, targetType, phraseManagedType);
+							EmitConvertType(il, targetType, phraseManagedType);
 						}
 						else
 						{
@@ -441,11 +442,11 @@ namespace Torbetix.Compiler
 				{
 					if (WKTypes.IProduireValue.IsAssignableFrom(phraseManagedType))
 					{
-						kf(il, targetType, phraseManagedType);
+						EmitConvertType(il, targetType, phraseManagedType);
 					}
 					else
 					{
-						kg(il, phraseManagedType);
+						EmitValueConversion(il, phraseManagedType);
 						ke(il, targetType);
 					}
 				}
@@ -456,7 +457,7 @@ namespace Torbetix.Compiler
 				// path that emits the phrase itself.
 				if (!WKTypes.IProduireValue.IsAssignableFrom(phraseManagedType) && WKTypes.IProduireValue.IsAssignableFrom(targetType))
 				{
-					this.kf(il, phrase, targetType, context);
+					this.ILLoadType(il, phrase, targetType, context);
 					return;
 				}
 
@@ -482,7 +483,7 @@ namespace Torbetix.Compiler
 					}
 					else if (phraseManagedType == WKTypes.IProduireValue)
 					{
-						this.kc(il, phrase, context);
+						this.EmitPhraseOrThrow(il, phrase, context);
 						ke(il, targetType);
 					}
 					else
@@ -541,13 +542,13 @@ namespace Torbetix.Compiler
 					#region target系
 					if (phrase is 主序数詞句 mainOrdinal)
 					{
-						this.kc(il, mainOrdinal.ReceiverPhrase, context);
-						this.kc(il, mainOrdinal.Index, context);
+						this.EmitPhraseOrThrow(il, mainOrdinal.ReceiverPhrase, context);
+						this.EmitPhraseOrThrow(il, mainOrdinal.Index, context);
 					}
 					else if (phrase is ObjectAccessPhrase access)
 					{
-						this.kc(il, access.ReceiverPhrase, context);
-						this.kc(il, access.MemberPhrase, context);
+						this.EmitPhraseOrThrow(il, access.ReceiverPhrase, context);
+						this.EmitPhraseOrThrow(il, access.MemberPhrase, context);
 					}
 
 					// The target object is built from two values, receiver and index or member;
@@ -570,7 +571,7 @@ namespace Torbetix.Compiler
 						if (pvar is PArgVariable argVariable)
 						{
 							short index = context.FindArgument(argVariable);
-							ArgumentEmitter.gl(il, index);
+							ArgumentEmitter.IlArg(il, index);
 						}
 						else
 						{
@@ -636,7 +637,7 @@ namespace Torbetix.Compiler
 							// registered plugin converter.
 							if (targetType.IsValueType || PluginManager.TryGetConverter(targetType, out _))
 							{
-								kf(il, targetType, phraseManagedType);
+								EmitConvertType(il, targetType, phraseManagedType);
 								return;
 							}
 						}
@@ -706,7 +707,7 @@ namespace Torbetix.Compiler
 		{
 			// Inside a generic context the closure field is reached through the parent scope's
 			// closure field first.
-			GenericContext scope = context.FindAncestor2<GenericContext>();
+			GenericContext scope = context.FindAncestor<GenericContext>();
 			if (scope == null)
 			{
 				#region Current
@@ -726,7 +727,7 @@ namespace Torbetix.Compiler
 
 		private void EmitBoxPType(ILGenerator il, PType type)
 		{
-			Type managedType = ke(type);
+			Type managedType = GetSystemType(type);
 			EmitBoxIfValueType(il, managedType);
 		}
 
@@ -1088,7 +1089,7 @@ namespace Torbetix.Compiler
 				#endregion
 			}
 
-			EmitUnboxOrCast(il, this.ke(targetPType), unbox);
+			EmitUnboxOrCast(il, this.GetSystemType(targetPType), unbox);
 		}
 
 		private static void EmitTypeCheckCast(ILGenerator il, Type targetType, Type sourceType)
