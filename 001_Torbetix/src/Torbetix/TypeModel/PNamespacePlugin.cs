@@ -14,6 +14,7 @@ namespace Torbetix.TypeModel
         private readonly PTypeCollection types = new PTypeCollection();
         private readonly Dictionary<Type, PType> typeTable = new Dictionary<Type, PType>();
         private readonly Dictionary<Type, IPConverter> converters = new Dictionary<Type, IPConverter>();
+        private readonly Dictionary<Type, PTypeGenerics> genericTypes = new Dictionary<Type, PTypeGenerics>();
         private bool isComplete;
 
         /// <summary>
@@ -211,6 +212,47 @@ namespace Torbetix.TypeModel
         internal void RegisterType(Type type, PType pType)
         {
             typeTable[type] = pType;
+        }
+
+        /// <summary>
+        /// ジェネリックのプラグイン型(またはそれを継承する型)を、要素の型で閉じた型情報を返します。
+        /// </summary>
+        public PTypeGenerics CreateGenericType(PType genericType, List<PType> typeArguments)
+        {
+            Type definition = PTypeGenerics.GetGenericDefinition(genericType.ManagedType, typeArguments.Count);
+            if (definition == null)
+            {
+                return null;
+            }
+            return CreateGenericType(definition, typeArguments.ToArray());
+        }
+
+        /// <summary>
+        /// 型引数を一つ持つジェネリック型(またはその定義)を、要素の型で閉じた型情報を返します。
+        /// </summary>
+        public PTypeGenerics CreateGenericType(PType typeArgument, Type genericType)
+        {
+            return CreateGenericType(PTypeGenerics.GetGenericDefinition(genericType, 1), new[] { typeArgument });
+        }
+
+        private PTypeGenerics CreateGenericType(Type genericDefinition, PType[] typeArguments)
+        {
+            var types = new Type[typeArguments.Length];
+            for (int i = 0; i < types.Length; i++)
+            {
+                types[i] = PTypeGenerics.GetArgumentType(typeArguments[i]);
+            }
+            Type managedType = genericDefinition.MakeGenericType(types);
+            lock (genericTypes)
+            {
+                PTypeGenerics result;
+                if (!genericTypes.TryGetValue(managedType, out result))
+                {
+                    result = new PTypeGenerics(managedType, this, typeArguments);
+                    genericTypes.Add(managedType, result);
+                }
+                return result;
+            }
         }
 
         /// <summary>

@@ -240,6 +240,23 @@ namespace Torbetix.TypeModel
         }
 
         /// <summary>
+        /// 参照している名前空間から、指定した数の型引数を持つジェネリック型を継承する型を名前で検索します。なければnullを返します。
+        /// </summary>
+        internal PType FindGenericType(string typeName, int count)
+        {
+            foreach (var ns in this.namespaces.GetList())
+            {
+                PType result;
+                if (ns.Types.TryGetValue(typeName, out result) && result.ManagedType != null
+                    && PTypeGenerics.GetGenericDefinition(result.ManagedType, count) != null)
+                {
+                    return result;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
         /// 型に名前に含まれる動詞を追加します。
         /// </summary>
         public void AddVerbs(PType pType)
