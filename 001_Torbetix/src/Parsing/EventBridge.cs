@@ -28,7 +28,7 @@ namespace Parsing
 
         internal Delegate CreateHandler()
         {
-            if (type1 == B.ew)
+            if (type1 == Torbetix.WKTypes.ProduireEventHandler)
             {
                 return CreateProduireEventHandler();
             }
@@ -61,7 +61,7 @@ namespace Parsing
         /// </summary>
         void Invoke(object sender, EventArgs e)
         {
-            if (type2 == B.ew)
+            if (type2 == Torbetix.WKTypes.ProduireEventHandler)
                 (handler as Torbetix.ProduireEventHandler).Invoke(sender, (Torbetix.ProduireEventArgs)e);
             else if (type2 == Torbetix.WKTypes.EventHandler)
                 (handler as System.EventHandler).Invoke(sender, e);

@@ -67,7 +67,7 @@ namespace Torbetix
 				var func = phrase as FunctionStyleBasePhrase;
 				var ph = func.GetElements();
 
-				produire_value = engine.CreateInstanceByName(func.FunctionName,ph);
+				produire_value = engine.CreateInstanceByName(func.FunctionName.Text,ph);
 			}
 			else
 			{

@@ -659,7 +659,7 @@ namespace Torbetix
 
                 if (c.CorrespondTypePhrase != null && c.InheritType is PTypeManaged)
                 {
-                    reference.Namespaces.Add(c);
+                    reference.Namespaces.RegisterDriverType(c.InheritType.ManagedType, c);
                 }
             }
         }

@@ -28,6 +28,7 @@ namespace Torbetix
         public static readonly Type ArrayInt = typeof(int[]);
         public static readonly Type ArrayFloat = typeof(float[]);
         public static readonly Type EventHandler = typeof(System.EventHandler);
+        public static readonly Type ProduireEventHandler = typeof(Torbetix.ProduireEventHandler);
         public static readonly Type 数値 = typeof(Torbetix.CoreLibrary.数値);
         public static readonly Type 文字列 = typeof(Torbetix.CoreLibrary.文字列);
         public static readonly Type 単一文字 = typeof(Torbetix.CoreLibrary.単一文字);

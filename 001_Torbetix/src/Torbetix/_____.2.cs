@@ -73,7 +73,7 @@ public class 配列変換器 : IPStringConverter, IPConverter
 					lengths[n] = vls.GetLength(n);
 				}
 				var ma = new 多次元配列(lengths);
-				ma.Initialize(vls);
+				ma.SetFromArray(vls);
 				return ma;
 			}
 		}

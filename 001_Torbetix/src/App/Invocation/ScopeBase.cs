@@ -1914,7 +1914,7 @@ namespace App.Invocation
 				{
 					// A value that cannot be converted is reported at the phrase and returns
 					// default(T).
-					retValue = Torbetix.PConverter.ConvertTo<T>( ( Torbetix.IPConvertable )localValue );
+					retValue = Torbetix.PConverter._To<T>( ( Torbetix.IPConvertable )localValue );
 					return true;
 				}
 				catch ( Torbetix.ProduireException pe )
@@ -1980,7 +1980,7 @@ namespace App.Invocation
 			{
 				try
 				{
-					v = Torbetix.PConverter.ConvertTo<bool>( ( Torbetix.IPConvertable )localValue );
+					v = Torbetix.PConverter._To<bool>( ( Torbetix.IPConvertable )localValue );
 				}
 				catch ( Torbetix.ProduireException pe )
 				{
@@ -2008,7 +2008,7 @@ namespace App.Invocation
 
 			Torbetix.Ast.IPhrase value = parser.ParseExpressionText( text, this );
 			if ( value is Torbetix.Ast.ParseErrorPhrase )
-				return PConverter.ConvertTo<T>( ( IPConvertable )PConverter.CreateValue( ( object )( ( Torbetix.Ast.ParseErrorPhrase )value ).Reason ) );
+				return PConverter._To<T>( ( IPConvertable )PConverter.CreateValue( ( object )( ( Torbetix.Ast.ParseErrorPhrase )value ).Reason ) );
 
 			bool wasPreserved = this.IsFixed();
 			this.SetChanged( true );

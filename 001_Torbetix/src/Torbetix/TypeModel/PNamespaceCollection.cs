@@ -8,6 +8,11 @@ namespace Torbetix.TypeModel
     public class PNamespaceCollection : Dictionary<string, IPNamespace>
     {
         /// <summary>
+        /// プラグインでない名前空間の型(対応する種類)を結びつけた対応型の表
+        /// </summary>
+        private readonly Dictionary<System.Type, PType> driverTypes = new Dictionary<System.Type, PType>();
+
+        /// <summary>
         /// 名前空間を追加します。
         /// </summary>
         public void Add(IPNamespace pNamespace)
@@ -40,6 +45,7 @@ namespace Torbetix.TypeModel
         /// </summary>
         public bool TryGetType(System.Type type, out PType pType)
         {
+            if (driverTypes.TryGetValue(type, out pType)) return true;
             foreach (var ns in Values)
             {
                 var plugin = ns as PNamespacePlugin;
@@ -75,6 +81,10 @@ namespace Torbetix.TypeModel
             if (plugin != null)
             {
                 plugin.RegisterType(correspondType, driverType);
+            }
+            else
+            {
+                driverTypes[correspondType] = driverType;
             }
         }
 
