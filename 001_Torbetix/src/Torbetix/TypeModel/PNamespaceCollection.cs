@@ -74,6 +74,7 @@ namespace Torbetix.TypeModel
 
         /// <summary>
         /// 対応型をドライバ型に結びつけ、ドライバ型の名前空間から引けるようにします。
+        /// プラグインでない型(対応するスクリプトの種類)は、この一覧の対応表に記録します。
         /// </summary>
         internal void RegisterDriverType(System.Type correspondType, PType driverType)
         {
