@@ -28,11 +28,7 @@ namespace Parsing
 
         internal Delegate CreateHandler()
         {
-<<<<<<< HEAD
-            if (type1 == typeof(Torbetix.ProduireEventHandler))
-=======
             if (type1 == Torbetix.WKTypes.ProduireEventHandler)
->>>>>>> typemodel
             {
                 return CreateProduireEventHandler();
             }
@@ -65,11 +61,7 @@ namespace Parsing
         /// </summary>
         void Invoke(object sender, EventArgs e)
         {
-<<<<<<< HEAD
-            if (type2 == typeof(Torbetix.ProduireEventHandler))
-=======
             if (type2 == Torbetix.WKTypes.ProduireEventHandler)
->>>>>>> typemodel
                 (handler as Torbetix.ProduireEventHandler).Invoke(sender, (Torbetix.ProduireEventArgs)e);
             else if (type2 == Torbetix.WKTypes.EventHandler)
                 (handler as System.EventHandler).Invoke(sender, e);
