@@ -50,7 +50,7 @@ partial class ScriptParser
         {
             var variable = variableToken.Variable;
             var otherPType = other.GetPType();
-            if (otherPType != null && (variable == null || variable.GetTypingMode() != PVariableKinds.Local || !variable.IsTypeAssigned()))
+            if (otherPType != null && (variable == null || variable.GetTypingMode() != TypingMode.Static || !variable.IsTypeAssigned()))
             {
                 if (otherPType.IsNumberType)
                 {

@@ -384,7 +384,7 @@ namespace Torbetix
                 // duplicate enum type to the current file.
                 if (u)
                 {
-                    列挙型定義 bb = new 列挙型定義(cc);
+                    列挙型定義 bb = new 列挙型定義(s.CurrentFile(), cc);
                     s.CurrentFile().Constructs.Register(bb);
                 }
                 q.MoveNext();

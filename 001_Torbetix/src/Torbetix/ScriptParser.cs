@@ -252,7 +252,7 @@
                       var v = (DynamicCallEntry)item;
                       var expr = ProcedureCallExpression.CreateCall(v.Call.Expression, v.context);
                       if(expr is StaticCallExpression) {
-                          v.Call.SetMethodInfo(expr.MethodInfo);
+                          v.Call.SetResolvedMethod(expr.MethodInfo);
                       }
                   }
               }
@@ -302,7 +302,7 @@
                       mem.AddPhrase(GetVariableWrapper(item), item.Name);
                   }
               }
-              foreach (var item in qualetro.LocalScope().GetVariables()) {
+              foreach (var item in qualetro.LocalScope().GetVariableKeys()) {
                   if (item.IsAllocated) {
                       continue;
                   }
@@ -316,7 +316,7 @@
               if (qualetro.ParentScope() != null) {
                   RemoveBlockSymbols(qualetro.ParentScope(), mem);
               }
-              foreach (var item in qualetro.LocalScope().GetVariables()) {
+              foreach (var item in qualetro.LocalScope().GetVariableKeys()) {
                   if (item.IsAllocated) {
                       continue;
                   }
@@ -722,7 +722,7 @@
               foreach (var type in qualetro.CurrentFile().References.Namespaces.Values) {
                   if (type is ProduireFile) {
                       foreach (var mg in (type as ProduireFile).Global.FieldVariables) {
-                          ctx.BindVariable(mg);
+                          ctx.AddVariableSymbol(mg);
                       }
                   }
               }

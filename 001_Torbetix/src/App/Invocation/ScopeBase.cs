@@ -791,7 +791,7 @@ namespace App.Invocation
 				return this.DeclareVariable( target.Text, value, this.Construct().ProduireFile.isModified ) != null;
 			}
 
-			if ( target is Torbetix.Ast.IndexerAccessPhrase indexerAccess )
+			if ( target is Torbetix.Ast.インデクサアクセス句 indexerAccess )
 			{
 				// The 零 form of indexer access passes isNoneZero, which shifts the index by one
 				// where it is applied.

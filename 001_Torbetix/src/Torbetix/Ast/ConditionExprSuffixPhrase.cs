@@ -38,7 +38,7 @@ namespace Torbetix.Ast
 
         public override PType GetPType()
         {
-            return 真偽値.amk;
+            return 真偽値.BooleanType;
         }
 
         public override string ToString()

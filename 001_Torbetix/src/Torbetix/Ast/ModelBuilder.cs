@@ -294,7 +294,7 @@ namespace Torbetix.Ast
 			// Cache only successful lookups; an unknown verb is looked up again on every call and
 			// gets a null 動詞語.
 			if (!verbTable_.TryGetValue(verbName, out verb)
-				&& this.producefile_.References.VerbList.TryFind(verbName, out verb))
+				&& this.producefile_.References.VerbList.TryGetVerb(verbName, out verb))
 			{
 				verbTable_[verbName] = verb;
 			}

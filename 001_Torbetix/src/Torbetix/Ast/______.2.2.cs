@@ -67,7 +67,7 @@ namespace Torbetix.Ast
         {
             // The node itself always has the .NET type type; the referenced type is read through
             // ProduireType.
-            return Torbetix.TypeModel.PTypeManaged.GetInstance(typeof(ドットネット型));
+            return Torbetix.TypeModel.PTypeManaged.GetInstance(typeof(PType));
         }
 
     }

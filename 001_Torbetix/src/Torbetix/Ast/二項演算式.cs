@@ -60,5 +60,13 @@ namespace Torbetix.Ast
             }
             return LeftPhrase?.GetPType() ?? RightPhrase?.GetPType();
         }
+
+        /// <summary>
+        /// 式の型の基本型。型が決まらなければ「物」。
+        /// </summary>
+        public PPrimitiveType GetPrimitiveType()
+        {
+            return GetPType()?.PrimitiveType ?? PPrimitiveType.物;
+        }
     }
 }
