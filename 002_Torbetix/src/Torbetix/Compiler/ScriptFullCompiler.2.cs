@@ -86,7 +86,7 @@ namespace Torbetix.Compiler
 			{
 				if (phrase is 反復句)
 				{
-					ke(il, phrase, context);
+					EmitIterationToLocal(il, phrase, context);
 				}
 				else if (phrase is PhraseContainer)
 				{
@@ -189,7 +189,7 @@ namespace Torbetix.Compiler
 				#region NumericPhrase
 				// Numeric literals go straight to the typed overload, which bypasses every enum
 				// and conversion rule below.
-				this.kc(il, numeric, targetType, 0, context);
+				this.EmitNumericLiteralAs(il, numeric, targetType, 0, context);
 				return;
 				#endregion
 			}
@@ -415,7 +415,7 @@ namespace Torbetix.Compiler
 					{
 						// Variant targets only get the extra step when the phrase passes this
 						// check; otherwise the value is left unconverted.
-						if (this.kc(phrase))
+						if (this.IsTypedPhrase(phrase))
 						{
 							EmitValueConversion(il, phraseManagedType);
 						}
@@ -447,7 +447,7 @@ namespace Torbetix.Compiler
 					else
 					{
 						EmitValueConversion(il, phraseManagedType);
-						ke(il, targetType);
+						EmitUnwrapValue(il, targetType);
 					}
 				}
 			}
@@ -484,7 +484,7 @@ namespace Torbetix.Compiler
 					else if (phraseManagedType == WKTypes.IProduireValue)
 					{
 						this.EmitPhraseOrThrow(il, phrase, context);
-						ke(il, targetType);
+						EmitUnwrapValue(il, targetType);
 					}
 					else
 					{
@@ -600,13 +600,13 @@ namespace Torbetix.Compiler
 				if (phrase is 定数値名字句 || (phrase is 種類字句 && !targetType.IsAssignableFrom(phraseManagedType)))
 				{
 					EmitPhraseOrThrow(il, phrase, context);
-					kf(il, targetType);
+					EmitParseString(il, targetType);
 				}
 				else
 				{
 					if (phrase is 主序数詞句 mainOrdinal2)
 					{
-						mn(il, mainOrdinal2, context);
+						EmitOrdinalReceiver(il, context, mainOrdinal2);
 					}
 					else if (phrase is 序数詞句)
 					{
@@ -646,7 +646,7 @@ namespace Torbetix.Compiler
 							// Enum型以外でのunboxingを実施
 							if (phraseManagedType == WKTypes.IProduireValue)
 							{
-								ke(il, targetType);
+								EmitUnwrapValue(il, targetType);
 							}
 							else if (phraseManagedType == WKTypes.Object)
 							{
@@ -693,7 +693,7 @@ namespace Torbetix.Compiler
 
 		private void EmitPhraseIfTyped(ILGenerator il, IPhrase phrase, Type targetType, BlockContext context)
 		{
-			if (this.kc(phrase))
+			if (this.IsTypedPhrase(phrase))
 			{
 				this.EmitPhraseWithType(il, phrase, targetType, context);
 			}
@@ -796,7 +796,7 @@ namespace Torbetix.Compiler
 				}
 				else
 				{
-					kf(il, targetType);
+					EmitParseString(il, targetType);
 				}
 				#endregion
 				return;
@@ -972,7 +972,7 @@ namespace Torbetix.Compiler
 				if (targetType == WKTypes.数値)
 				{
 					#region 数値型
-					kd(il, sourceType, !targetType.IsValueType);
+					EmitNumberValue(il, sourceType, !targetType.IsValueType);
 					return;
 					#endregion
 				}
@@ -1097,7 +1097,7 @@ namespace Torbetix.Compiler
 			// String sources go through parsing rather than a cast.
 			if (sourceType == WKTypes.String)
 			{
-				kf(il, targetType);
+				EmitParseString(il, targetType);
 			}
 			else if (targetType == WKTypes.Object && sourceType.IsValueType)
 			{

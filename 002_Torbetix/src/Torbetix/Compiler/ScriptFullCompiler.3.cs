@@ -159,7 +159,7 @@ namespace Torbetix.Compiler
 			// When a static operator is found, each operand is loaded as its own declared managed
 			// type. The method's return type is then converted to the operator's declared result
 			// type.
-			if (leftPType.TyrGetOperator(op, rightPType, out var lpool))
+			if (leftPType.TryGetOperator(op, rightPType, out var lpool))
 			{
 				EmitPhraseWithType(il, left, leftPType.ManagedType, context);
 				EmitPhraseWithType(il, right, rightPType.ManagedType, context);
@@ -215,7 +215,7 @@ namespace Torbetix.Compiler
 						mi.Emit(OpCodes.Mul);
 						// Object and 数値 operands were computed as double; kd converts that double
 						// back for the surrounding expression.
-						kd(mi, WKTypes.Double, true);
+						EmitNumberValue(mi, WKTypes.Double, true);
 					}
 					else
 					{
@@ -305,7 +305,7 @@ namespace Torbetix.Compiler
 		{
 			TypeOfCondition condition = (TypeOfCondition)phrase;
 
-			EmitPhraseOrThrow(mi, condition.LeftPhrase, context);
+			EmitPhraseOrThrow(mi, condition.Former, context);
 			// The value is boxed to object first so that isinst can apply to value types as well.
 			mi.EmitCall(OpCodes.Call, GetGenericBoxMethod(WKTypes.Object), null);
 			// isinst leaves the instance or null on the stack, not a bool.
@@ -317,7 +317,7 @@ namespace Torbetix.Compiler
 		{
 			複文条件句 condition = (複文条件句)phrase;
 
-			EmitComparison(mi, context, condition.LeftPhrase, condition.RightPhrase, condition.CompareType);
+			EmitComparison(mi, context, condition.Former, condition.RightPhrase, condition.CompareType);
 			return true;
 		}
 
@@ -776,7 +776,7 @@ namespace Torbetix.Compiler
 
 			// Pushes a zero default of the declared type. When kc cannot produce a constant for
 			// that type, null is pushed instead.
-			if (!kc(mi, type, 0.0))
+			if (!EmitPrimitiveConstant(mi, type, 0.0))
 			{
 				mi.Emit(OpCodes.Ldnull);
 			}

@@ -133,9 +133,10 @@ public sealed partial class ScriptFullCompiler
 	{
 		ネット型名句 typeName = phrase as ネット型名句;
 		// Wraps the managed type object in a ドットネット型 built from the runtime type handle.
-		ConstructorInfo constructor = typeof(CoreLibrary.ドットネット型).GetConstructor(new Type[1] { WKTypes.Type });
+		MethodInfo constructor = typeof(PTypeManaged).GetMethod(nameof(PTypeManaged.GetInstanceManaged));
 		EmitTypeToken(il, this.GetSystemType(typeName.ProduireType));
-		il.Emit(OpCodes.Newobj, constructor);
+		il.Emit(OpCodes.Call, constructor);
+		il.Emit(OpCodes.Call, typeof(RuntimeHelper).GetMethod(nameof(RuntimeHelper.CreateManagedStaticType)));
 		return true;
 	}
 
@@ -172,7 +173,7 @@ public sealed partial class ScriptFullCompiler
 			ILUtils.EmitFastInt(il, i);
 			if (phrase2 != null)
 			{
-				this.EmitPhraseValue(il, phrase2, context);
+				this.EmitPhraseWithType(il, phrase2, WKTypes.Object, context);
 			}
 			else
 			{
@@ -184,7 +185,7 @@ public sealed partial class ScriptFullCompiler
 		il.Emit(OpCodes.Stloc, localBuilder2);
 		// The scope must be pushed after both arrays are parked in locals, since it is the first
 		// argument of the init call and the arrays follow it.
-		this.EmitLoadScope(il, (DelegatingContext)context);
+		this.EmitClosureScope(il, (DelegatingContext)context);
 		if (typeToken != null)
 		{
 			Type type = this.GetSystemType(typeToken.ProduireType);
@@ -204,7 +205,7 @@ public sealed partial class ScriptFullCompiler
 	private void EmitTypeLoad(ILGenerator il, BlockContext context, PType pType)
 	{
 		Type type = this.GetSystemType(pType);
-		this.EmitLoadScope(il, (DelegatingContext)context);
+		this.EmitClosureScope(il, (DelegatingContext)context);
 		// A null argument array stands in for "no arguments" when the type is initialized through
 		// the scope.
 		il.Emit(OpCodes.Ldnull);
@@ -214,7 +215,7 @@ public sealed partial class ScriptFullCompiler
 	private void EmitPhraseInvocation(ILGenerator il, BlockContext context, IPhrase target, IPhrase[] parameters)
 	{
 		LocalBuilder localBuilder = this.EmitPhraseArrayLocal(il, context, parameters);
-		this.EmitLoadScope(il, (DelegatingContext)context);
+		this.EmitClosureScope(il, (DelegatingContext)context);
 		// A type token is initialized through the generic scope method; any other target is passed
 		// by its text and resolved at runtime.
 		if (target is IPTypeToken)
@@ -252,7 +253,7 @@ public sealed partial class ScriptFullCompiler
 			}
 			else if (phrase != null)
 			{
-				this.EmitPhraseValue(il, phrase, context);
+				this.EmitPhraseWithType(il, phrase, WKTypes.Object, context);
 			}
 			else
 			{
@@ -269,7 +270,7 @@ public sealed partial class ScriptFullCompiler
 	{
 		// The scope is pushed before the argument array is built, so it sits below the name and
 		// the arguments and becomes the first constructor argument.
-		this.EmitLoadScope(il, (DelegatingContext)context);
+		this.EmitClosureScope(il, (DelegatingContext)context);
 		LocalBuilder localBuilder = this.EmitPhraseArrayLocal(il, context, parameters);
 		il.Emit(OpCodes.Ldstr, name.ActualText);
 		il.Emit(OpCodes.Ldloc, localBuilder);
@@ -397,9 +398,8 @@ public sealed partial class ScriptFullCompiler
 			if (pPropertyInfo is PPropertyInfoPlugin)
 			{
 				PPropertyInfoPlugin pPropertyInfoPlugin = pPropertyInfo as PPropertyInfoPlugin;
-				// A plugin property that maps to another property reads through that property's
-				// getter.
-				methodInfo = ((pPropertyInfoPlugin.CorrespondProp != null) ? pPropertyInfoPlugin.CorrespondProp.PropertyInfo.GetGetMethod() : pPropertyInfoPlugin.PropertyInfo.GetGetMethod());
+				// A plugin property reads through its own getter.
+				methodInfo = pPropertyInfoPlugin.PropertyInfo.GetGetMethod();
 			}
 			else if (pPropertyInfo is PPropertyInfoProcedure)
 			{
@@ -500,7 +500,7 @@ public sealed partial class ScriptFullCompiler
 			return true;
 		}
 		LocalBuilder localBuilder = this.EmitPhraseArrayLocal(il, context, functionPhrase.Parameters);
-		this.EmitLoadScope(il, (DelegatingContext)context);
+		this.EmitClosureScope(il, (DelegatingContext)context);
 		il.Emit(OpCodes.Ldstr, ((FunctionStyleBasePhrase)functionPhrase).FunctionName.ActualText);
 		il.Emit(OpCodes.Ldloc, localBuilder);
 		il.Emit(OpCodes.Callvirt, ScopeInvokeStringMethod);
@@ -528,8 +528,8 @@ public sealed partial class ScriptFullCompiler
 	private bool LoadReceiverFunction(ILGenerator il, IPhrase phrase, BlockContext context)
 	{
 		TypicalReceiverFunctionStylePhrase receiverPhrase = phrase as TypicalReceiverFunctionStylePhrase;
-		this.EmitLoadScope(il, (DelegatingContext)context);
-		this.EmitPhraseValue(il, receiverPhrase.Receiver, context);
+		this.EmitClosureScope(il, (DelegatingContext)context);
+		this.EmitPhraseWithType(il, receiverPhrase.Receiver, WKTypes.Object, context);
 		il.Emit(OpCodes.Ldstr, ((FunctionStyleBasePhrase)receiverPhrase).FunctionName.ActualText);
 		IPhrase[] parameters = receiverPhrase.Parameters;
 		// With no parameters, null is passed in place of an empty array.
@@ -556,7 +556,7 @@ public sealed partial class ScriptFullCompiler
 			{
 				// Static .NET methods take no receiver, so the receiver phrase is evaluated only
 				// for instance methods.
-				this.EmitPhraseValue(il, receiver, context);
+				this.EmitPhraseOrThrow(il, receiver, context);
 			}
 			Type type = this.GetSystemType(receiver.GetPType());
 			MethodInfo methodInfo = dotNetProcedure.MethodInfo;
@@ -682,7 +682,7 @@ public sealed partial class ScriptFullCompiler
 			}
 			else if (flag)
 			{
-				this.EmitPhraseValue(il, phrase, context);
+				this.EmitPhraseWithType(il, phrase, WKTypes.Object, context);
 				il.Emit(OpCodes.Stelem_Ref);
 			}
 			else
