@@ -223,6 +223,11 @@ namespace Torbetix.Ast
         IPhrase casePhrase;
         internal readonly OperatorTypes compareOperator;
 
+        /// <summary>
+        /// 分岐対象と場合の値を比べる演算子です。
+        /// </summary>
+        public OperatorTypes CompareOperator { get { return this.compareOperator; } }
+
         internal SwitchCase(IPhrase c, IPhrase label) : base(label)
         {
             caseLabel = label;

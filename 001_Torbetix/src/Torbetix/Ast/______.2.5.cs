@@ -11,6 +11,11 @@ namespace Torbetix.Ast
         /// </summary>
         internal readonly PTypeEnum enumType;
 
+        /// <summary>
+        /// 名前が属する列挙型です。
+        /// </summary>
+        public PTypeEnum EnumPType { get => this.enumType; }
+
         internal 列挙体名字句(string value, PTypeEnum type) : base(value)
         {
             this.enumType = type;

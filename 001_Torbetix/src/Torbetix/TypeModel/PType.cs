@@ -1598,6 +1598,22 @@ namespace Torbetix.TypeModel
 			}
 		}
 
+		/// <summary>
+		/// メッセージに出す型の名前です。型がないときは「なんでも」とします。
+		/// </summary>
+		public static string GetFriendlyName(PType ptype)
+		{
+			return ptype == null ? "なんでも" : ptype.Name;
+		}
+
+		public static string GetFriendlyName(Type managed)
+		{
+			if (managed == null)
+				return GetFriendlyName((PType)null);
+			PType ptype = PluginManager.ConvertType(managed);
+			return ptype != null ? GetFriendlyName(ptype) : managed.Name;
+		}
+
 		public static bool IsVariant(PType ptype)
 		{
 			if (ptype == null)

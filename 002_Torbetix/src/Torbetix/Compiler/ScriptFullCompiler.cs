@@ -163,13 +163,13 @@ public sealed partial class ScriptFullCompiler
 		expressionSteps.Add(PhraseTypes.序数詞句, new PhraseEmitter(EmitOrdinalPhrase));
 		expressionSteps.Add(PhraseTypes.ComplementBaseNoun, new PhraseEmitter(EmitComplementBasePhrase));
 		expressionSteps.Add(PhraseTypes.StaticCallExpression, new PhraseEmitter(EmitDefaultPhrase));
-		expressionSteps.Add(PhraseTypes.SequencePhrase, new PhraseEmitter(EmitSequencePhrase));
-		expressionSteps.Add(PhraseTypes.SelectionPhrase, new PhraseEmitter(EmitSelectionPhrase));
-		expressionSteps.Add(PhraseTypes.FormattedText, new PhraseEmitter(EmitFormattedText));
-		expressionSteps.Add(PhraseTypes.InterpolatedText, new PhraseEmitter(EmitFormattedText));
+		expressionSteps.Add(PhraseTypes.Sentence, new PhraseEmitter(EmitSequencePhrase));
+		expressionSteps.Add(PhraseTypes.DynamicCallExpression, new PhraseEmitter(MakeCodeResolvedDynamicCall));
+		expressionSteps.Add(PhraseTypes.動詞字句, new PhraseEmitter(MakeCodeNoArgsCall));
+		expressionSteps.Add(PhraseTypes.動詞名詞化, new PhraseEmitter(MakeCodeNoArgsCall));
 		expressionSteps.Add(PhraseTypes.ParseError, new PhraseEmitter(EmitInvalidPhrase));
 		expressionSteps.Add(PhraseTypes.IncompleteStatement, new PhraseEmitter(EmitInvalidPhrase));
-		expressionSteps.Add(PhraseTypes.UnsupportedPhrase, new PhraseEmitter(EmitUnsupportedPhrase));
+		expressionSteps.Add(PhraseTypes.RuntimeValuePhrase, new PhraseEmitter(EmitUnsupportedPhrase));
 		expressionSteps.Add(PhraseTypes.複文句, new PhraseEmitter(EmitFormerThenValue));
 		expressionSteps.Add(PhraseTypes.MultipleParticleDummy, new PhraseEmitter(EmitMultipleParticleArray));
 	}
@@ -181,8 +181,8 @@ public sealed partial class ScriptFullCompiler
 	private void InitProcedureSteps()
 	{
 		procedureSteps = new DelegateList<StatementEmitter>();
-		procedureSteps.Add(PhraseTypes.ExpressionStatement, new StatementEmitter(EmitExpressionStatement));
-		procedureSteps.Add(PhraseTypes.ProcedureCallStatement, new StatementEmitter(EmitProcedureCallStatement));
+		procedureSteps.Add(PhraseTypes.Sentence, new StatementEmitter(EmitExpressionStatement));
+		procedureSteps.Add(PhraseTypes.NoArgsProcedureCallExpression, new StatementEmitter(EmitProcedureCallStatement));
 		procedureSteps.Add(PhraseTypes.もし文, new StatementEmitter(EmitIfStatement));
 		procedureSteps.Add(PhraseTypes.繰り返し文, new StatementEmitter(EmitRepeatStatement));
 		procedureSteps.Add(PhraseTypes.TryCatchStatement, new StatementEmitter(EmitTryStatement));

@@ -17,6 +17,7 @@ namespace Torbetix.Compiler
 		/// 式が何も指していないときのエラーです。
 		/// </summary>
 		internal const string 式の指し先がnullのオブジェクトを返却しました10 = "式の指し先がnullのオブジェクトを返却しました";
+		internal const string __3ac58094b90e8ec4cf1b623017 = nameof(__3ac58094b90e8ec4cf1b623017);
 
 		/// <summary>
 		/// 他の言語で書かれたモジュールの変数を読もうとしたときのエラーです。
