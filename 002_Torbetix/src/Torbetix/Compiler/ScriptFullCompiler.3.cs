@@ -305,7 +305,7 @@ namespace Torbetix.Compiler
 		{
 			TypeOfCondition condition = (TypeOfCondition)phrase;
 
-			EmitPhraseOrThrow(mi, condition.Former, context);
+			EmitPhraseOrThrow(mi, condition.LeftPhrase, context);
 			// The value is boxed to object first so that isinst can apply to value types as well.
 			mi.EmitCall(OpCodes.Call, GetGenericBoxMethod(WKTypes.Object), null);
 			// isinst leaves the instance or null on the stack, not a bool.
