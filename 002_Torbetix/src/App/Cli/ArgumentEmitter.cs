@@ -76,5 +76,24 @@ namespace App.Cli
 		{
 			builder.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyInformationalVersionAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { version }));
 		}
+
+		internal static void SetAssemblyVersion(AssemblyBuilder builder, string version)
+		{
+			builder.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyVersionAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { version }));
+		}
+
+		/// <summary>
+		/// No copyright annotation leaves the attribute out.
+		/// </summary>
+		internal static void SetAssemblyCopyright(AssemblyBuilder builder, string copyright)
+		{
+			if (string.IsNullOrEmpty(copyright)) return;
+			builder.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyCopyrightAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { copyright }));
+		}
+
+		internal static void SetAssemblyFileVersion(AssemblyBuilder builder, string version)
+		{
+			builder.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyFileVersionAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { version }));
+		}
 	}
 }

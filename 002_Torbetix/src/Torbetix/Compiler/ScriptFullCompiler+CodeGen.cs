@@ -299,9 +299,9 @@ public sealed partial class ScriptFullCompiler
         if (!string.IsNullOrEmpty(Options.DreamerPhrase))
             ArgumentEmitter.SetAssemblyInformationalVersion(ab, Options.DreamerPhrase);
 
-        ArgumentEmitter.SetAssemblyVersion(ab);
-        ArgumentEmitter.SetAssemblyCopyright(ab);
-        ArgumentEmitter.SetAssemblyFileVersion(ab);
+        ArgumentEmitter.SetAssemblyVersion(ab, Options.FormatVersionString());
+        ArgumentEmitter.SetAssemblyCopyright(ab, Options.VersionInfo.GetValueOrDefault(KomeWords.著作権));
+        ArgumentEmitter.SetAssemblyFileVersion(ab, Options.FormatVersionString());
 
         // This must run before globalClassBuilder.CreateType, because it finishes IL that belongs
         // to that type's methods.
@@ -699,7 +699,7 @@ public sealed partial class ScriptFullCompiler
     {
         foreach (フィールド変数定義 vde in qualetro.Global.StaticVariables)
         {
-            var fb = globalClassBuilder.DefineField(vde.Name, ResolveStorageType(vde.ValueType),
+            var fb = globalClassBuilder.DefineField(vde.Name, GetSystemType(vde.ValueType),
                 FieldAttributes.Private | FieldAttributes.FamANDAssem | FieldAttributes.Static);
 
             p11.FieldBuilders.Add(vde, fb);
