@@ -155,7 +155,7 @@ public sealed partial class ScriptFullCompiler
 			var innerType = stv.Inner.GetPType();
 			// Only a value of the .NET type wrapper goes through the host output method; any other
 			// inner phrase gets its source text loaded as a string.
-			if (innerType != null && innerType.ManagedType == typeof(ドットネット型))
+			if (innerType != null && innerType.ManagedType == typeof(PManagedStaticType))
 			{
 				EmitPhraseOrThrow(ilGen, stv.Inner, context);
 				ilGen.Emit(OpCodes.Call, HostType.GetMethod(RESERVED.IS_Syuturyokusuru, [WKTypes.Object])!);
@@ -219,14 +219,14 @@ public sealed partial class ScriptFullCompiler
 		if (isStaticCall)
 		{
 			var sInfo = callExpr.MethodInfo as 外部手順定義;
-			if (sInfo == null || sInfo.SpecialType != SpecialMethods.ドットネット種別から動作生成)
+			if (sInfo == null || sInfo.SpecialType != SpecialMethods.Create)
 			{
 				return EmitStaticCall(ilGen, callExpr, newObj.GetPType()!, context);
 			}
 		}
 		else
 		{
-			return CompileExpression(ilGen, newObj, callExpr.Expression!, context, false);
+			return MakeCode(ilGen, newObj, callExpr.Expression!, context, false);
 		}
 		// Only a static call to the special method that builds a type from a .NET type gets this
 		// far; every other call has already returned.
@@ -336,7 +336,7 @@ public sealed partial class ScriptFullCompiler
 				if (attr is カンマ字句) continue;
 				if (attr is 属性値代入句 attr2)
 				{
-					CompileObject(ilGen, ldLocal!, attr2.MemberName, attr2.AssignValue, context);
+					CompileVariableMetaStore(ilGen, ldLocal!, attr2.MemberName, attr2.AssignValue, context);
 				}
 				else ReportCompileError(RESERVED.ERR_CANT_FIND_ARTICLE_PROPERTY_TO_ASIGN, RESERVED.IS_Rekonsutorakuta + attr.ActualText + RESERVED.IS_Ha_Folder + attr.GetType().Name, context, attr.Range);
 			}
@@ -419,10 +419,10 @@ public sealed partial class ScriptFullCompiler
 		}
 		else if (inType is PTypePlugin pluginType)
 		{
-			var pluginCtor = PTypeManaged.GetConstructor(pluginType.ManagedType!, cts);
+			var pluginCtor = PTypeManaged.GetConstructor(pluginType.ManagedType!, ResolveClrTypes(cts));
 			if (pluginCtor != null) return pluginCtor;
 		}
-		return PTypeManaged.GetConstructor(GetSystemType(inType), cts);
+		return PTypeManaged.GetConstructor(GetSystemType(inType), ResolveClrTypes(cts));
 	}
 
 	Type[] ResolveClrTypes(PType[] itp)
@@ -564,7 +564,7 @@ public sealed partial class ScriptFullCompiler
 				// unbox or cast to the target.
 				var productType = ResolveClrType(inType);
 				EmitBoxIfValueType(ilGen, productType);
-				ilEmitSystemProduceValue(ilGen, productType);
+				EmitValueConversion(ilGen, WKTypes.IProduireValue);
 				EmitUnboxOrCast(ilGen, storeType, true);
 			}
 		}
@@ -596,7 +596,7 @@ public sealed partial class ScriptFullCompiler
 
 	void EmitNamedInvoke(ILGenerator ilGen, BlockContext context, string name, IPhrase expr)
 	{
-		CompileExpressions(ilGen, context);
+		EmitClosureScope(ilGen, context);
 		// The first argument loaded is argument 0 of the method being generated; the name and
 		// receiver come after it.
 		ilGen.Emit(OpCodes.Ldarg_0);

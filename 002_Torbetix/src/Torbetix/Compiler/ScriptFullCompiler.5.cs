@@ -72,7 +72,7 @@ namespace Torbetix.Compiler
 							int ind = ilMode ? 0 : -1;
 							for (int j = 0; j < phrases.Length; j++)
 							{
-								kc(il, phrases[j], WKTypes.Int, ind, scope);
+								EmitPhraseWithOffset(il, phrases[j], WKTypes.Int, ind, scope);
 							}
 							MethodInfo addMethod = arrayType.GetMethod(BuildStrings.aeg(), BindingFlags.Instance | BindingFlags.Public)!;
 							il.Emit(OpCodes.Callvirt, addMethod);
@@ -80,7 +80,7 @@ namespace Torbetix.Compiler
 						}
 						else
 						{
-							this.kc(il, phrases, ilMode, scope);
+							this.EmitPhraseArray(il, phrases, ilMode, scope);
 							il.EmitCall(ArrayGetByIndicesMethod);
 							methodType = WKTypes.IProduireValue;
 						}
@@ -187,7 +187,7 @@ namespace Torbetix.Compiler
 			{
 				this.EmitPhraseIfTyped(il, target, WKTypes.配列形, scope);
 				IPhrase[] phrases2 = komma列挙句2.GetElements();
-				this.kc(il, phrases2, ilMode, scope);
+				this.EmitPhraseArray(il, phrases2, ilMode, scope);
 				il.EmitCall(ArrayGetByIndicesMethod);
 			}
 			else
@@ -197,7 +197,7 @@ namespace Torbetix.Compiler
 				EmitPhraseOrThrow(il, target, scope);
 
 				this.EmitPhraseOrThrow(il, index, scope);
-				kc(il, ilMode);
+				ILLoadType(il, ilMode);
 				il.EmitCall(QualetroGetValueMethod);
 
 				var objType = this.GetSystemType(valueType);
@@ -278,7 +278,7 @@ namespace Torbetix.Compiler
 		private bool EmitOrdinalVerbPhrase(ILGenerator il, IPhrase phrase, BlockContext scope)
 		{
 			var method = (phrase as OrdinalVerbPhrase)!;
-			return this.kc(il, method, method, scope, false);
+			return this.MakeCode(il, method, method, scope, false);
 		}
 
 		private bool EmitOrdinalPhrase(ILGenerator il, IPhrase phrase, BlockContext scope)
@@ -292,7 +292,7 @@ namespace Torbetix.Compiler
 		private bool EmitComplementBasePhrase(ILGenerator il, IPhrase phrase, BlockContext scope)
 		{
 			var method = (phrase as ComplementBaseNounPhrase)!;
-			return this.kc(il, method, method, scope, false);
+			return this.MakeCode(il, method, method, scope, false);
 		}
 
 		private bool EmitFormerThenValue(ILGenerator il, IPhrase phrase, BlockContext scope)
@@ -341,7 +341,7 @@ namespace Torbetix.Compiler
 				switch (メソッド情報.SpecialType)
 				{
 					case SpecialMethods.Extract:
-						kc(il, method, scope);
+						MakeArrayCallRaggedArrayIL(il, method, scope);
 						return false;
 					case SpecialMethods.Increase:
 						if (FastMakeCode(il, method, scope, true))
@@ -401,7 +401,7 @@ namespace Torbetix.Compiler
 				}
 				else
 				{
-					result = kc(il, method, method.Expression, scope, false);
+					result = MakeCode(il, method, method.Expression, scope, false);
 
 					if (result)
 					{
@@ -473,7 +473,7 @@ namespace Torbetix.Compiler
 			// Everything else returns false so that the caller emits the ordinary call.
 			if (lType != null && lType.IsNumberType && rType != null && rType.IsNumberType && PType.IsNumberAssignable(lType, rType))
 			{
-				kc(ore.Generator, ore.Left, ore.EmitOperator, ore.Scope);
+				EmitPhrase(ore.Generator, ore.Left, ore.EmitOperator, ore.Scope);
 				return true;
 			}
 
@@ -494,7 +494,7 @@ namespace Torbetix.Compiler
 				this.EmitStoredCompoundPhrase(il, baseSentence!.Former!, scope);
 			}
 
-			kc(il, scope, call, false);
+			MarkSequencePoint(il, scope, call, false);
 
 			bool needSelfWarping = false;
 			IPhrase? rec;
@@ -568,7 +568,7 @@ namespace Torbetix.Compiler
 				{
 					if (pe.TryGetPhrase(実補語定義.Particle, out var ph))
 					{
-						var b = this.kc(il, ph, 実補語定義.ManagedValueType, 実補語定義.IsByRef, false, scope);
+						var b = this.MakeCodeLoadArgumentData(il, ph, 実補語定義.ManagedValueType, 実補語定義.IsByRef, false, scope);
 						if (b != null)
 						{
 							varStoreHelpers ??= new EmitNode?[priComplement.Length];
@@ -580,7 +580,7 @@ namespace Torbetix.Compiler
 
 			if (varStoreHelpers != null)
 			{
-				kc(il, varStoreHelpers, scope);
+				MakeCode(il, varStoreHelpers!, scope);
 			}
 
 			var declType = meth.DeclaringType!;
@@ -622,7 +622,7 @@ namespace Torbetix.Compiler
 					}
 					else
 					{
-						kc(il, rec, declType, scope);
+						EmitPhraseAsPType(il, rec, declType, scope);
 					}
 				}
 				else if (needSelfWarping)
@@ -640,7 +640,7 @@ namespace Torbetix.Compiler
 				var pci = priComplement[j];
 				if (pci is PScopeParameter)
 				{
-					kd(il, scope);
+					EmitClosureScope(il, (DelegatingContext)scope);
 				}
 				else if (pci is IreHostParameter)
 				{
@@ -699,7 +699,7 @@ namespace Torbetix.Compiler
 							else
 							{
 								// If no typed zero could be emitted, an Int32 zero is pushed.
-								if (this.kc(il, ca, 0d) == false)
+								if (EmitPrimitiveConstant(il, ca, 0d) == false)
 								{
 									il.Emit(OpCodes.Ldc_I4_0);
 								}
@@ -766,7 +766,7 @@ namespace Torbetix.Compiler
 			}
 
 			// Closure procedures take two extra trailing arguments, which are passed as null here.
-			if (meth is Procedure && (meth as Procedure)!.Kind == Procedure.ProcedureKinds.Closure)
+			if (meth is Procedure && (meth as Procedure)!.Kind == Procedure.ProcedureKinds.EventHandle)
 			{
 				il.Emit(OpCodes.Ldnull);
 				il.Emit(OpCodes.Ldnull);
@@ -802,7 +802,7 @@ namespace Torbetix.Compiler
 					// reloaded so that it stays on top of the stack.
 					var v = il.DeclareLocal(retType);
 					il.Emit(OpCodes.Stloc, v);
-					kc(il, scope, varStoreHelpers);
+					EmitWriteBacks(il, scope, varStoreHelpers!);
 					il.Emit(OpCodes.Ldloc, v);
 				}
 			}
@@ -810,7 +810,7 @@ namespace Torbetix.Compiler
 			{
 				if (varStoreHelpers != null)
 				{
-					kc(il, scope, varStoreHelpers);
+					EmitWriteBacks(il, scope, varStoreHelpers!);
 				}
 			}
 

@@ -60,7 +60,7 @@ namespace Torbetix.Compiler
                 arrayType = WKTypes.ArrayObject;
                 emitter.ElementType = WKTypes.Object;
                 emitter.Array = emitter.Generator.DeclareLocal(arrayType);
-                EmitTypeCast(emitter.Generator, arrayType);
+                EmitUnboxOrCast(emitter.Generator, arrayType, true);
             }
 
             // The array value is stored once in a local, so each element read reloads it and never
@@ -134,16 +134,16 @@ namespace Torbetix.Compiler
             state.HasFormer = !state.HasSecondPhrase && (state.Sentence != null && state.Sentence.Former != null);
 
             PType type0 = state.Target.GetPType();
-            // Targets of primitive type 二 are rejected, and the caller falls back to the general
+            // Targets of primitive type 真偽値 are rejected, and the caller falls back to the general
             // call path.
-            if (type0 != null && type0.PrimitiveType == PPrimitiveType.二)
+            if (type0 != null && type0.PrimitiveType == PPrimitiveType.真偽値)
                 return false;
             TypeModel.PType type1 = state.HasSecondPhrase ? state.SecondPhrase.GetPType() : null;
             // The fast path needs both types known and the step assignable to the target as a
             // number; with no だけ phrase, type1 is null and false is returned.
             if (type0 == null || type1 == null || !PType.IsNumberAssignable(type0, type1))
                 return false;
-            EmitPhraseAccess(state.Generator, state.Target, state.EmitStepValue, state.Scope);
+            EmitPhrase(state.Generator, state.Target, state.EmitStepValue, state.Scope);
             return true;
         }
 
@@ -157,7 +157,7 @@ namespace Torbetix.Compiler
             }
             else if (iVariable.FindClosureField() != null)
             {
-                EmitContextInstance(ilGenerator, iVariable);
+                EmitClosureScope(ilGenerator, iVariable);
             }
             else
             {
@@ -365,7 +365,7 @@ namespace Torbetix.Compiler
         {
             var docks_Literal = array.Phrase;
             FixPhrase(ref docks_Literal);
-            EmitContextInstance(ilGenerator, currentCodeblock);
+            EmitClosureScope(ilGenerator, currentCodeblock);
             // Names that can be written back pass their source text with the value; constants pass
             // an empty name; anything else passes its text with a null value.
             if (docks_Literal is IVariableToken || docks_Literal is ObjectAccessPhrase || docks_Literal is MathIndexerAccessPhrase)
@@ -540,13 +540,13 @@ namespace Torbetix.Compiler
 
             OperatorTypes type;
             var operatorCall = callExpression.VerbType;
-            if (operatorCall == ReservedVerbs.EqualOperator)
+            if (operatorCall == ReservedVerbs.等しい)
                 type = OperatorTypes.Equal;
-            else if (operatorCall == ReservedVerbs.UnEqualOperator)
+            else if (operatorCall == ReservedVerbs.満たす)
                 type = OperatorTypes.NotEqual;
-            else if (operatorCall == ReservedVerbs.GreaterThanOperator || operatorCall == ReservedVerbs.GreaterThanOrEqualOperator)
+            else if (operatorCall == ReservedVerbs.大きい || operatorCall == ReservedVerbs.超える)
                 type = OperatorTypes.LargerThan;
-            else if (operatorCall == ReservedVerbs.LessThanOperator)
+            else if (operatorCall == ReservedVerbs.小さい)
                 type = OperatorTypes.SmallerThan;
             else
                 return false;
@@ -570,7 +570,7 @@ namespace Torbetix.Compiler
         #region 値を読み込む
         private void EmitExecuteCall(ILGenerator ilGenerator, IPhrase target, EmitState state, 動詞字句 verb, BlockContext currentCodeblock, bool hasContinuation, bool isDynamic)
         {
-            EmitContextInstance(ilGenerator, currentCodeblock);
+            EmitClosureScope(ilGenerator, currentCodeblock);
             if (target != null)
                 EmitPhraseOrThrow(ilGenerator, target, currentCodeblock);
             else
@@ -685,13 +685,13 @@ namespace Torbetix.Compiler
             }
             if (phrase is ObjectAccessPhrase)
             {
-                EmitObjectAccess(loader.Generator, (LocalBuilder)null, phrase, emitLoad, currentCodeblock);
+                CompileFieldExpressionChainStore(loader.Generator, (LocalBuilder)null, phrase, emitLoad, currentCodeblock);
                 return;
             }
             if (phrase is MathFunctionStylePhrase)
             {
                 var functionPhrase = phrase as MathFunctionStylePhrase;
-                EmitFunctionStyleAccess(loader.Generator, functionPhrase.FunctionName, functionPhrase.ParameterPhrase, false, emitLoad, currentCodeblock);
+                CompileFunctionStyleExpression(loader.Generator, functionPhrase.FunctionName, functionPhrase.ParameterPhrase, false, emitLoad, currentCodeblock);
             }
         }
 

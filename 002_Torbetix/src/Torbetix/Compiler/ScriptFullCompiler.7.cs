@@ -216,7 +216,7 @@ public sealed partial class ScriptFullCompiler
         // statements.
         foreach (ICodeElement ce in c.CodeList)
         {
-            if (ce is FixedProcedure pe && pe.Kind == Procedure.ProcedureKinds.EntryPoint)
+            if (ce is FixedProcedure pe && pe.Kind == Procedure.ProcedureKinds.はじめ)
             {
                 ILGenerator g1 = ProcedureConstructors[pe].GetILGenerator();
                 g1.Emit(OpCodes.Ldarg_0);
@@ -277,7 +277,7 @@ public sealed partial class ScriptFullCompiler
             ILGenerator g1 = ctor.GetILGenerator();
 
             ProcedureContext ss0 = new(c, proc!, context);
-            if (c.ImplementType == Construct.ImplementTypes.ユーザー定義拡張定義子)
+            if (c.ImplementType == Construct.ImplementTypes.実装なし)
             {
                 ReportCompileError(BuildStrings.ady(), BuildStrings.ago(), context, c.Range);
             }

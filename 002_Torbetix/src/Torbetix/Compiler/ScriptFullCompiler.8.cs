@@ -35,21 +35,21 @@ public sealed partial class ScriptFullCompiler
     /// uses the handle.
     /// </summary>
     private static readonly MethodInfo QualetroInvokeMethod = QualetroCallSiteType.GetMethod(
-        "SetFieldValue",
+        nameof(QualetroCallSite.SetValue),
         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
         null,
         [WKTypes.Object, WKTypes.String, WKTypes.Object],
         null);
 
     private static readonly MethodInfo MemberGetter = QualetroCallSiteType.GetMethod(
-        "GetFieldValue",
+        nameof(QualetroCallSite.GetValue),
         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
         null,
         [WKTypes.Object, WKTypes.String],
         null);
 
     private static readonly MethodInfo QualetroObjectInvokeMethod = QualetroCallSiteType.GetMethod(
-        "GetStaticValue",
+        nameof(QualetroCallSite.GetWarpper),
         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
         null,
         [WKTypes.Object],
@@ -59,47 +59,47 @@ public sealed partial class ScriptFullCompiler
     /// These lookups go by name alone and throw AmbiguousMatchException if QualetroCallSite ever
     /// declares overloads of these names.
     /// </summary>
-    private static readonly MethodInfo QualetroGetValueMethod = QualetroCallSiteType.GetMethod("AssemblySearch");
-    private static readonly MethodInfo QualetroSetValueMethod = QualetroCallSiteType.GetMethod("AssemblyLoaderLoad");
-    private static readonly MethodInfo QualetroCallMethod = QualetroCallSiteType.GetMethod("NewResolve");
+    private static readonly MethodInfo QualetroGetValueMethod = QualetroCallSiteType.GetMethod(nameof(QualetroCallSite.GetIndexerValue));
+    private static readonly MethodInfo QualetroSetValueMethod = QualetroCallSiteType.GetMethod(nameof(QualetroCallSite.SetIndexerValue));
+    private static readonly MethodInfo QualetroCallMethod = QualetroCallSiteType.GetMethod(nameof(QualetroCallSite.Compare));
 
     private static readonly MethodInfo ArrayGetByIndexMethod =
-        WKTypes.配列形.GetMethod("Get", [typeof(int)])!;
+        WKTypes.配列形.GetMethod(nameof(CoreLibrary.配列形.GetPItem), [typeof(int)])!;
 
     private static readonly MethodInfo ArraySetByIndexMethod =
-        WKTypes.配列形.GetMethod("Set", [typeof(int), WKTypes.IProduireValue])!;
+        WKTypes.配列形.GetMethod(nameof(CoreLibrary.配列形.SetPItem), [typeof(int), WKTypes.IProduireValue])!;
 
     private static readonly MethodInfo ArrayGetByIndicesMethod =
-        WKTypes.配列形.GetMethod("Get", [typeof(int[])])!;
+        WKTypes.配列形.GetMethod(nameof(CoreLibrary.配列形.GetPItem), [typeof(int[])])!;
 
     private static readonly MethodInfo ArraySetByIndicesMethod =
-        WKTypes.配列形.GetMethod("Set", [typeof(int[]), WKTypes.IProduireValue])!;
+        WKTypes.配列形.GetMethod(nameof(CoreLibrary.配列形.SetPItem), [typeof(int[]), WKTypes.IProduireValue])!;
 
     private static readonly MethodInfo TypeGetMethod = WKTypes.Type.GetMethod(nameof(Type.GetTypeFromHandle))!;
 
-    private static readonly MethodInfo ConverterDefaultMethod = PConverterType.GetMethod(nameof(PConverter.ConvertToValue))!;
+    private static readonly MethodInfo ConverterDefaultMethod = PConverterType.GetMethod(nameof(PConverter.CreateValue), [WKTypes.Object])!;
 
     /// <summary>
     /// ConvertToValue and ConvertToValueDefaultError are overloaded, so each handle is pinned to
     /// one overload by its single parameter type.
     /// </summary>
     private static readonly MethodInfo ConverterToObjectMethod = PConverterType
-        .GetMethod(nameof(PConverter.ConvertToValue), [WKTypes.Object])!;
+        .GetMethod(nameof(PConverter.ToString), [WKTypes.Object])!;
 
     private static readonly MethodInfo ConverterStringLiteralMethod = PConverterType
-        .GetMethod(nameof(PConverter.ConvertToValue), [WKTypes.String])!;
+        .GetMethod(nameof(PConverter.ToInt), [WKTypes.String])!;
 
     private static readonly MethodInfo ConverterParseStringMethod = PConverterType
-        .GetMethod(nameof(PConverter.ConvertToValueDefaultError), [WKTypes.String])!;
+        .GetMethod(nameof(PConverter.ToLong), [WKTypes.String])!;
 
     private static readonly MethodInfo ConverterFromStringMethod = PConverterType
         .GetMethod(a.BuildStrings.aca(), [WKTypes.String])!;
 
     private static readonly MethodInfo ConverterToStringObjectMethod =
-        PConverterType.GetMethod(nameof(PConverter.ConvertToValue), [WKTypes.Object])!;
+        PConverterType.GetMethod(nameof(PConverter.ToInt), [WKTypes.Object])!;
 
     private static readonly MethodInfo ConverterParseObjectMethod = PConverterType
-        .GetMethod(nameof(PConverter.ConvertToValueDefaultError), [WKTypes.Object])!;
+        .GetMethod(nameof(PConverter.ToLong), [WKTypes.Object])!;
 
     private static readonly MethodInfo ConverterFromValueMethod = PConverterType
         .GetMethod(a.BuildStrings.aci(), [WKTypes.IProduireValue])!;
@@ -109,54 +109,54 @@ public sealed partial class ScriptFullCompiler
 
 
     private static readonly MethodInfo OperatorValueMethod = PConverterType
-        .GetMethod(nameof(PConverter.SelectToValue), [WKTypes.IProduireValue, WKTypes.IProduireValue, typeof(OperatorTypes)])!;
+        .GetMethod(nameof(PConverter.Compare), [WKTypes.IProduireValue, WKTypes.IProduireValue, typeof(OperatorTypes)])!;
 
     private static readonly MethodInfo OperatorObjectMethod = PConverterType.GetMethod(
-        nameof(PConverter.SelectToValue), [WKTypes.Object, WKTypes.Object, typeof(OperatorTypes)])!;
+        nameof(PConverter.Compare), [WKTypes.Object, WKTypes.Object, typeof(OperatorTypes)])!;
 
     private static readonly MethodInfo ConverterTypeCheckMethod =
-        PConverterType.GetMethod(nameof(PConverter.FromObject), [WKTypes.Object])!;
+        PConverterType.GetMethod(nameof(PConverter.CreateValue), [WKTypes.Object])!;
 
     private static readonly MethodInfo ConverterTypeFlagMethod =
-        PConverterType.GetMethod(nameof(PConverter.IsTrue), [WKTypes.Object])!;
+        PConverterType.GetMethod(nameof(PConverter.CastTo), 1, [WKTypes.Object])!;
 
 
     private static readonly MethodInfo DynamicCallMethod =
-        ConstructScopeILType.GetMethod(nameof(ConstructScopeIL.SearchMethod))!;
+        ConstructScopeILType.GetMethod(nameof(ConstructScopeIL.GetDynamicObjectAccessValue))!;
 
     private static readonly MethodInfo ScopeInitArrayMethod =
-        ConstructScopeILType.GetMethod(nameof(ConstructScopeIL.StoreVariable), [WKTypes.ArrayObject])!;
+        ConstructScopeILType.GetMethod(nameof(ConstructScopeIL.CreatePTypeName), 1, [WKTypes.ArrayObject])!;
 
     private static readonly MethodInfo ScopeInitWithArrayMethod = ConstructScopeILType.GetMethod(
-        nameof(ConstructScopeIL.StoreVariable), [WKTypes.ArrayString, WKTypes.ArrayObject])!;
+        nameof(ConstructScopeIL.CreatePTypeName), 1, [WKTypes.ArrayString, WKTypes.ArrayObject])!;
 
     private static readonly MethodInfo ScopeInitNamedMethod =
-        ConstructScopeILType.GetMethod(nameof(ConstructScopeIL.StoreVariable), [WKTypes.String, WKTypes.ArrayObject])!;
+        ConstructScopeILType.GetMethod(nameof(ConstructScopeIL.CreatePTypeName), [WKTypes.String, WKTypes.ArrayObject])!;
 
     private static readonly MethodInfo ScopeInitNamedArrayMethod = ConstructScopeILType.GetMethod(
-        nameof(ConstructScopeIL.StoreVariable), [WKTypes.String, WKTypes.ArrayString, WKTypes.ArrayObject])!;
+        nameof(ConstructScopeIL.CreatePTypeName), [WKTypes.String, WKTypes.ArrayString, WKTypes.ArrayObject])!;
 
     private static readonly MethodInfo ScopeInvokeObjectMethod = ConstructScopeILType.GetMethod(
-        nameof(ConstructScopeIL.StoreVariable), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+        nameof(ConstructScopeIL.InvokeSimple), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
         [WKTypes.Object, WKTypes.String, WKTypes.ArrayObject], null)!;
 
     private static readonly MethodInfo ScopeInvokeStringMethod = ConstructScopeILType.GetMethod(
-        nameof(ConstructScopeIL.StoreVariable), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+        nameof(ConstructScopeIL.InvokeSimple), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
         [WKTypes.String, WKTypes.ArrayObject], null)!;
 
     private static readonly MethodInfo QualetroOperatorMethod = QualetroCallSiteType.GetMethod(
         nameof(QualetroCallSite.SelectToValue), [typeof(OperatorTypes), WKTypes.Object, WKTypes.Object])!;
 
     private static readonly MethodInfo QualetroEmptyInvokeMethod = QualetroCallSiteType
-        .GetMethod(nameof(QualetroCallSite.Length), [])!;
+        .GetMethod(nameof(QualetroCallSite.GetStaticObject), [])!;
 
     private static readonly MethodInfo StringCompareMethod =
-        WKTypes.文字列.GetMethod(nameof(文字列.Plus), [WKTypes.String, WKTypes.String])!;
+        WKTypes.String.GetMethod(nameof(string.Equals), [WKTypes.String, WKTypes.String])!;
 
     private static readonly MethodInfo StringCompareOtherMethod =
-        WKTypes.文字列.GetMethod(nameof(文字列.Remove), [WKTypes.String, WKTypes.String])!;
+        WKTypes.String.GetMethod("op_Inequality", [WKTypes.String, WKTypes.String])!;
 
-    private static readonly MethodInfo StringOperatorMethod = WKTypes.String.GetMethod(nameof(string.Concat), [
+    private static readonly MethodInfo StringOperatorMethod = WKTypes.String.GetMethod(nameof(string.Compare), [
         WKTypes.String, WKTypes.String
     ])!;
 

@@ -139,7 +139,7 @@ namespace Torbetix.Compiler
         {
             // Wrapper phrases are removed first so the type checks below see the real target
             // phrase.
-            this.Unwrap(ref obj);
+            this.FixPhrase(ref obj);
             // 文法式から変数メタを取得
             if (obj is Ast.IVariableToken loadInfo)
             {
