@@ -28,7 +28,7 @@ namespace Torbetix.Ast
         /// </summary>
         private readonly IPhrase[] _文句;
 
-        internal NoArgsPrototypePhrase(動詞字句 verb, PType scope)
+        public NoArgsPrototypePhrase(動詞字句 verb, PType scope)
         {
             this._動詞字句 = verb;
             this._Arguments = new ComplementContainer(new IPhrase[0], verb.PVerb);

@@ -461,8 +461,8 @@ public sealed partial class ScriptFullCompiler
 			MethodInfo ainfo;
 			// A plugin property that has a corresponding property is read through that property's
 			// getter, but the result is converted from the plugin property's own type.
-			if (pplg.CorrespondProp != null)
-				ainfo = pplg.CorrespondProp.PropertyInfo.GetGetMethod()!;
+			if (GetCorrespondProperty(pplg) != null)
+				ainfo = GetCorrespondProperty(pplg)!.GetGetMethod()!;
 			else
 				ainfo = pplg.PropertyInfo.GetGetMethod()!;
 			// Static getters take no receiver, so the receiver phrase is not compiled for them.

@@ -216,5 +216,24 @@ namespace Torbetix.Compiler
 			il.Emit(OpCodes.Newobj, typeof(ProduireEventHandler).GetConstructor([WKTypes.Object, typeof(IntPtr)])!);
 			il.Emit(OpCodes.Callvirt, QualetroCallSiteType.GetMethod(nameof(QualetroCallSite.SetEvent))!);
 		}
+
+		/// <summary>
+		/// 設定項目を、受け手の名前でホストから読み込む必要があるかを調べます。直接呼べない（動的な）設定項目と、
+		/// 型の分からない受け手のときです。
+		/// </summary>
+		private static bool IsSingleHostInfo(IPhrase receiver, IPPropertyInfo info)
+		{
+			return info.IsDynamic || PType.IsVariant(receiver.GetPType());
+		}
+
+		/// <summary>
+		/// プラグインの種類に対応する.NETの型があるとき、その型の同じ名前の設定項目を返します。ないときはnull。
+		/// </summary>
+		private static PropertyInfo GetCorrespondProperty(PPropertyInfoPlugin info)
+		{
+			Type correspond = (info.DeclaringType as ICorrespondType)?.CorrespondType;
+			if (correspond == null || correspond == info.PropertyInfo.DeclaringType) return null;
+			return correspond.GetProperty(info.PropertyInfo.Name);
+		}
 	}
 }
