@@ -681,6 +681,22 @@ namespace Torbetix
 
 
 
+		/// <summary>
+		/// 実行時まで型の決まらない二つの値に演算子を適用します。比較の演算子は真偽を、それ以外は左の値の種類の演算子手順の結果を返します。
+		/// </summary>
+		public object SelectToValue(OperatorTypes op, object left, object right)
+		{
+			IProduireValue lv = PConverter.CreateValue(left);
+			IProduireValue rv = PConverter.CreateValue(right);
+			if (op >= OperatorTypes.Equal && op <= OperatorTypes.SmallEqual)
+				return PConverter.Compare(lv, rv, op);
+			手順定義 di;
+			if (lv.ProduireType.TryGetOperator(op, rv.ProduireType, out di))
+				return lv.ProduireType.InvokeMethod(null, di, this, new IProduireValue[] { lv, rv });
+			// 演算子の手順がなければ無を返します。
+			return null;
+		}
+
 		public static bool Compare(object a, object b)
 		{
 			bool ret;

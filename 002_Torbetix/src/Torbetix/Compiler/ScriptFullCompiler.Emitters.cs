@@ -38,38 +38,6 @@ namespace Torbetix.Compiler
 		}
 
 		/// <summary>
-		/// 数値の定数を、指定のプリミティブ型で積みます。対応しない型のときは何も出力せずfalseを返します。
-		/// </summary>
-		private static bool EmitPrimitiveConstant(ILGenerator il, Type type, double value)
-		{
-			if (type == WKTypes.Int || type == WKTypes.Short || type == WKTypes.Boolean || type == WKTypes.Char || type == typeof(byte) || type == typeof(sbyte) || type == typeof(ushort) || type == typeof(uint))
-			{
-				il.EmitFastInt((int)value);
-			}
-			else if (type == WKTypes.Long || type == typeof(ulong))
-			{
-				il.Emit(OpCodes.Ldc_I8, (long)value);
-			}
-			else if (type == WKTypes.Float)
-			{
-				il.Emit(OpCodes.Ldc_R4, (float)value);
-			}
-			else if (type == WKTypes.Double)
-			{
-				il.Emit(OpCodes.Ldc_R8, value);
-			}
-			else if (type == WKTypes.Decimal)
-			{
-				EmitDecimalConstant(il, (decimal)value);
-			}
-			else
-			{
-				return false;
-			}
-			return true;
-		}
-
-		/// <summary>
 		/// デバッグ情報を出力するとき、句の位置にシーケンスポイントを置きます。
 		/// </summary>
 		/// <param name="onlyStatement">trueのときは、文として置かれた句にだけ置きます。</param>
