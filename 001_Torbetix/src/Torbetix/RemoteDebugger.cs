@@ -83,7 +83,7 @@ public class RemoteDebugger : IProduireDebuggerEx
 	public void UpdateStatus()
 	{
 		if (observer == null)
-			Send(nameof(UpdateStatus));
+			Send(nameof(UpdateStatus), Array.Empty<object?>());
 		else
 			observer.UpdateStatus();
 	}
@@ -95,7 +95,7 @@ public class RemoteDebugger : IProduireDebuggerEx
 	public void Finish()
 	{
 		if (observer == null)
-			Send(nameof(Finish));
+			Send(nameof(Finish), Array.Empty<object?>());
 		else
 			observer.Finish();
 
@@ -138,7 +138,7 @@ public class RemoteDebugger : IProduireDebuggerEx
 		{
 			// One instance, message mode, asynchronous I/O; a second client cannot connect while
 			// one is attached.
-			stream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+			stream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 		}
 		catch (Exception)
 		{
@@ -171,6 +171,8 @@ public class RemoteDebugger : IProduireDebuggerEx
 					{
 						observer.SetScope((InspectorScope)cmd.Arguments[0]!);
 					}
+					else if (ev == nameof(Break))
+						Send("Result", observer.Break((BreakRange)cmd.Arguments[0]!));
 					else if (ev == nameof(Error))
 					{
 						// Error is the only command answered, with a Result message read back by

@@ -409,7 +409,7 @@ namespace Torbetix
             {
                 runner.ExecuteNext();
             }
-            while (runner.HasNext);
+            while (runner.HasNext && this.engineState != EngineState.Stop);
 
             // Highest is the state EndProgram sets. In that state the stop notification is left to
             // Stop, which sends it only when it sees Highest; so each ending path notifies exactly
