@@ -76,7 +76,7 @@ namespace Torbetix
 			if (stream != null)
 				stream.Close();
 			if (thread != null)
-				thread.Abort();
+				thread.Join(1000);
             // When an observer is set, Finish is called on it here a second time.
             if (observer != null)
 			    observer.Finish();
@@ -131,7 +131,7 @@ namespace Torbetix
             // Once it is set, Write, Error and the other calls go to it and not to the pipe.
             PipeRemoteDebugger.observer = observer;
             NamedPipeServerStream server =
-                new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, 
+                new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, 
                                           PipeOptions.Asynchronous);
             server.WaitForConnection();
             sr = new StreamReader(server);
