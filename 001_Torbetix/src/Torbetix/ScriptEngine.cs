@@ -1376,7 +1376,7 @@ namespace Torbetix
             エラー情報 previousError = scope.errorInfo;
             IPObject ipObject = scope.CreateInstanceOfType<エラー情報>(Array.Empty<IPhrase>()) as IPObject;
             scope.errorInfo = ipObject.ManagedObject as エラー情報;
-            runner.Start(scope, tryCatchStatement.TryStatements);
+            scope.ExecuteStatements(tryCatchStatement.TryStatements);   // runs the try block now, so its error state can be read below
             // Critical after the try block means an error was reported inside it.
             if (scope.ExecutionState() == TokenPriority.Higher)
             {
