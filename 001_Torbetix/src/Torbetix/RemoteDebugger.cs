@@ -136,7 +136,7 @@ public class RemoteDebugger : IProduireDebuggerEx
 		// If the pipe cannot be created the method returns quietly and no read thread starts.
 		try
 		{
-			// One instance, message mode, asynchronous I/O; a second client cannot connect while
+			// One instance, byte mode (each message carries its length), asynchronous I/O; a second client cannot connect while
 			// one is attached.
 			stream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 		}
