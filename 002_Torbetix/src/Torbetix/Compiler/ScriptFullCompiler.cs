@@ -612,4 +612,300 @@ public sealed partial class ScriptFullCompiler
 			}
 		}
 	}
+
+	/// <summary>
+	/// 種類を出力する型を宣言し、その TypeContext を登録します。メンバは、全ての種類の型が宣言された後に
+	/// DefineConstructMembers が定義します。
+	/// </summary>
+	/// <param name="construct">宣言する種類</param>
+	/// <param name="module">型を置くモジュール</param>
+	/// <param name="pc">型の外側の文脈</param>
+	/// <param name="mainClassName">型の名前空間になる出力名</param>
+	private void DefineConstructType(Torbetix.Ast.Construct construct, ModuleBuilder module, ModuleContext pc, string mainClassName)
+	{
+		// Every construct type is public, implements IProduireClass and carries 種類, as the global
+		// class does, so the program's plugin loader registers it by its own name at run time.
+		TypeAttributes typeAttributes = TypeAttributes.Public;
+		System.Type parent = null;
+		if (construct.IsInterface)
+		{
+			typeAttributes |= TypeAttributes.Interface | TypeAttributes.Abstract;
+		}
+		else if (construct.IsStruct)
+		{
+			typeAttributes |= TypeAttributes.Sealed | TypeAttributes.SequentialLayout;
+			parent = typeof(System.ValueType);
+		}
+		else if (construct.IsAbstract)
+		{
+			typeAttributes |= TypeAttributes.Abstract;
+		}
+		TypeBuilder typeBuilder = module.DefineType(mainClassName + "." + construct.Name, typeAttributes, parent);
+		typeBuilder.AddInterfaceImplementation(typeof(IProduireClass));
+		typeBuilder.SetCustomAttribute(new CustomAttributeBuilder(typeof(種類Attribute).GetConstructor(System.Type.EmptyTypes), new object[0]));
+		TypeContext typeContext = new TypeContext(construct, pc, typeBuilder);
+		// A class keeps its scope object in its own field, which the constructor fills before the
+		// user statements run; structs and interfaces have none.
+		if (!construct.IsInterface && !construct.IsStruct)
+		{
+			typeContext.SetClosureField(typeBuilder.DefineField("＃＃＿発火", ConstructScopeILType, FieldAttributes.Private));
+		}
+		constructBuilders.Add(construct, typeContext);
+		pendingConstructs.Add(typeContext);
+	}
+
+	/// <summary>
+	/// 種類の継承元と実装する型、フィールド、手順、設定項目を定義します。
+	/// </summary>
+	/// <param name="construct">対象の種類</param>
+	/// <returns>新しいエラーなく定義できたかどうか</returns>
+	private bool DefineConstructMembers(Torbetix.Ast.Construct construct)
+	{
+		// Constructs without a TypeContext are not built by this compiler, so nothing fails.
+		if (!constructBuilders.TryGetValue(construct, out TypeContext typeContext))
+		{
+			return true;
+		}
+		int errors = errorCount;
+		TypeBuilder typeBuilder = typeContext.Builder;
+		// Every type is declared by now, so a base or interface from another file resolves to its
+		// TypeBuilder. A base that maps to an interface is left to the interface list.
+		if (construct.InheritType is not null && !construct.IsInterface && !construct.IsStruct)
+		{
+			System.Type parent = GetSystemType(construct.InheritType);
+			if (!parent.IsInterface)
+			{
+				typeBuilder.SetParent(parent);
+			}
+		}
+		if (construct.Implements is not null)
+		{
+			foreach (Torbetix.TypeModel.PType item in construct.Implements)
+			{
+				System.Type interfaceType = GetSystemType(item);
+				if (interfaceType.IsInterface)
+				{
+					typeBuilder.AddInterfaceImplementation(interfaceType);
+				}
+			}
+		}
+		if (!construct.IsInterface)
+		{
+			foreach (Torbetix.Ast.フィールド変数定義 field in construct.FieldVariables)
+			{
+				DefineConstructField(typeContext, field, field.IsStatic);
+			}
+			foreach (Torbetix.Ast.フィールド変数定義 field in construct.StaticVariables)
+			{
+				DefineConstructField(typeContext, field, true);
+			}
+		}
+		DefineProcedureTypes(construct.GetProcedures(), typeContext);
+		DefineProperties(construct.PropertyProcedures, typeContext);
+		return errorCount == errors;
+	}
+
+	/// <summary>
+	/// 種類のフィールドを定義し、その種類の文脈から引けるよう登録します。
+	/// </summary>
+	private void DefineConstructField(TypeContext definedType, Torbetix.Ast.フィールド変数定義 field, bool isStatic)
+	{
+		FieldAttributes fieldAttributes = FieldAttributes.Public;
+		switch (field.Modifier)
+		{
+		case Torbetix.Ast.AccessModifiers.Private:
+			fieldAttributes = FieldAttributes.Private;
+			break;
+		case Torbetix.Ast.AccessModifiers.Internal:
+			fieldAttributes = FieldAttributes.Assembly;
+			break;
+		case Torbetix.Ast.AccessModifiers.Protected:
+			fieldAttributes = FieldAttributes.Family;
+			break;
+		}
+		if (isStatic)
+		{
+			fieldAttributes |= FieldAttributes.Static;
+		}
+		FieldBuilder fieldBuilder = definedType.Builder.DefineField(field.Name, GetSystemType(field.ValueType), fieldAttributes);
+		if (isStatic)
+		{
+			definedType.StaticFields.Add(field, fieldBuilder);
+		}
+		else
+		{
+			definedType.InstanceFields.Add(field, fieldBuilder);
+		}
+	}
+
+	/// <summary>
+	/// 手順ごとに、種類の型へメソッドを定義し、本体を後で出力できるよう手順の文脈を登録します。
+	/// </summary>
+	/// <param name="procedures">定義する手順の一覧</param>
+	/// <param name="definedType">手順を持つ種類の文脈</param>
+	private void DefineProcedureTypes(Torbetix.Ast.Procedure[] procedures, TypeContext definedType)
+	{
+		Torbetix.Ast.Construct construct = definedType.ConstructNode;
+		TypeBuilder t = definedType.Builder;
+		List<ProcedureContext> procList = definedType.GetProcedures();
+		foreach (Torbetix.Ast.Procedure procedure in procedures)
+		{
+			// はじめ becomes a constructor in DefineConstruct (for the global class, the file's entry
+			// code), and 終わり becomes the finalizer in EmitFinallyMethod.
+			if (procedure.Kind == Torbetix.Ast.Procedure.ProcedureKinds.はじめ || procedure.Kind == Torbetix.Ast.Procedure.ProcedureKinds.終わり)
+			{
+				continue;
+			}
+			// Script access modifiers map to CLR visibility as for properties; any other modifier
+			// stays Public.
+			MethodAttributes attributes = MethodAttributes.Public;
+			switch (procedure.Modifier)
+			{
+			case Torbetix.Ast.AccessModifiers.Private:
+				attributes = MethodAttributes.Private;
+				break;
+			case Torbetix.Ast.AccessModifiers.Internal:
+				attributes = MethodAttributes.Assembly;
+				break;
+			case Torbetix.Ast.AccessModifiers.Protected:
+				attributes = MethodAttributes.Family;
+				break;
+			}
+			attributes |= MethodAttributes.HideBySig;
+			// Non-private procedures outside the global class are virtual, abstract in an interface.
+			// A procedure overrides one of the same unique name in a script base type and otherwise
+			// starts a new slot.
+			if (procedure.Modifier != Torbetix.Ast.AccessModifiers.Private && !construct.IsGlobalClass)
+			{
+				if (construct.IsInterface)
+				{
+					attributes |= MethodAttributes.Abstract;
+				}
+				attributes |= MethodAttributes.Virtual;
+				bool overrides = false;
+				if (construct.InheritType is Torbetix.Ast.Construct baseConstruct)
+				{
+					foreach (Torbetix.TypeModel.手順定義 baseProcedure in baseConstruct.Methods)
+					{
+						if (baseProcedure.UniqueName == procedure.UniqueName)
+						{
+							overrides = true;
+							break;
+						}
+					}
+				}
+				if (!overrides)
+				{
+					attributes |= MethodAttributes.NewSlot;
+				}
+			}
+			// Getters always give a value, as EmitProcedureBodies expects; no declared type is object.
+			System.Type returnType = typeof(void);
+			if (procedure.Kind == Torbetix.Ast.Procedure.ProcedureKinds.Getter || procedure.HasReturnValue)
+			{
+				returnType = GetSystemType(procedure.ReturnValueType);
+			}
+			ProcedureContext procedureContext = new ProcedureContext(procedure, definedType);
+			List<System.Type> parameterTypes = new List<System.Type>();
+			List<Torbetix.Ast.IVariableParameter> parameters = new List<Torbetix.Ast.IVariableParameter>();
+			Torbetix.TypeModel.IComplement[] complements = procedure.Complements ?? new Torbetix.TypeModel.IComplement[0];
+			if (procedure.Kind == Torbetix.Ast.Procedure.ProcedureKinds.EventHandle)
+			{
+				// An event handler takes the (sender, e) pair of the event delegate; 発生元 and イベント
+				// read those arguments, since index 0 is the instance.
+				parameterTypes.Add(WKTypes.Object);
+				parameterTypes.Add(typeof(System.EventArgs));
+				Torbetix.Ast.PArgVariable sender = procedure.GetSpecialVariable("発生元", false);
+				if (sender is not null)
+				{
+					procedureContext.ArgumentIndices.Add(sender, 1);
+				}
+				Torbetix.Ast.PArgVariable eventArgs = procedure.GetSpecialVariable("イベント", false);
+				if (eventArgs is not null)
+				{
+					procedureContext.ArgumentIndices.Add(eventArgs, 2);
+				}
+			}
+			else
+			{
+				// Every complement that holds a variable is one CLR parameter, in complement order,
+				// which is the order calls push their arguments. Receiver and formal complements
+				// take none.
+				foreach (Torbetix.TypeModel.IComplement complement in complements)
+				{
+					if (complement is Torbetix.Ast.IVariableParameter variableParameter)
+					{
+						Torbetix.Ast.PArgVariable variable = variableParameter.Variable;
+						System.Type parameterType = GetSystemType(variable.ValueType);
+						if (variable.IsByRef)
+						{
+							parameterType = parameterType.MakeByRefType();
+						}
+						parameterTypes.Add(parameterType);
+						parameters.Add(variableParameter);
+						procedureContext.ArgumentIndices.Add(variable, (short)parameterTypes.Count);
+					}
+				}
+			}
+			MethodBuilder methodBuilder = t.DefineMethod(procedure.UniqueName, attributes, returnType, parameterTypes.ToArray());
+			methodBuilder.InitLocals = true;
+			// Particles go on the parameters and the receiver on the method, so the compiled type
+			// is read back at run time with the same complements.
+			for (int i = 0; i < parameters.Count; i++)
+			{
+				ParameterBuilder parameterBuilder = methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, parameters[i].Variable.Name);
+				if (parameters[i] is 実補語定義型 real && real.Particle is not null)
+				{
+					// A particle with its own attribute type uses it; any other particle is named
+					// through 助詞.
+					if (attributeTypes.TryGetValue(real.Particle.Text, out System.Type attributeType))
+					{
+						parameterBuilder.SetCustomAttribute(new CustomAttributeBuilder(attributeType.GetConstructor(System.Type.EmptyTypes), new object[0]));
+					}
+					else
+					{
+						parameterBuilder.SetCustomAttribute(new CustomAttributeBuilder(ParticleAttributeConstructor, new object[] { real.Particle.Text }));
+					}
+				}
+			}
+			if (procedure.レシーバ補語 is 実補語定義型 receiver && receiver.Particle is not null)
+			{
+				methodBuilder.SetCustomAttribute(new CustomAttributeBuilder(SelfAttributeConstructor, new object[] { receiver.Particle.Text }));
+			}
+			// Formal complements are listed before the verb in 手順名, the order the plugin loader
+			// reads them back; event handlers are named with their 時 suffix.
+			string verb = procedure.Verb;
+			if (procedure.Kind == Torbetix.Ast.Procedure.ProcedureKinds.EventHandle)
+			{
+				verb += Torbetix.Ast.Procedure.EventProcedureSuffix;
+			}
+			List<string> names = new List<string>();
+			foreach (Torbetix.TypeModel.IComplement complement in complements)
+			{
+				if (complement is Torbetix.TypeModel.形式補語定義 formal)
+				{
+					names.Add(formal.NamePart);
+				}
+			}
+			if (names.Count > 0)
+			{
+				names.Add(verb);
+				methodBuilder.SetCustomAttribute(new CustomAttributeBuilder(ProcedureNameAttributeConstructor, new object[] { names.ToArray() }));
+			}
+			else if (procedure.IsNounForm)
+			{
+				methodBuilder.SetCustomAttribute(new CustomAttributeBuilder(NounProcedureAttributeConstructor, new object[] { verb }));
+			}
+			else
+			{
+				methodBuilder.SetCustomAttribute(new CustomAttributeBuilder(VerbAttributeConstructor, new object[] { verb }));
+			}
+			procedureMethods.Add(procedure, methodBuilder);
+			// Interface methods have no body to emit.
+			if (!construct.IsInterface)
+			{
+				procList.Add(procedureContext);
+			}
+		}
+	}
 }
