@@ -20,6 +20,11 @@ class Program {
         if (errors > 0 || file == null)
             return 1;
         ScriptEngine engine = new ScriptEngine();
+        // 「表示」「出力」「報告」などの書き出し先: 標準出力
+        MessagePrinter printer = new MessagePrinter();
+        printer.Output += (sender, e) => Console.Write(e.Output);
+        printer.LineOutput += (sender, e) => Console.WriteLine(e.Output);
+        engine.AddService(printer);
         engine.RuntimeError += (message, breakPoint, scope) => {
             Console.Error.WriteLine(message + " " + breakPoint);
             errors++;

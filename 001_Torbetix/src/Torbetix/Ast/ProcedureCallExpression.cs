@@ -363,7 +363,7 @@ namespace Torbetix.Ast
             {
                 lFound = proto.TryGetPhrase(PParticle.が, out largePhrase);
                 // For 等しい, a missing と does not set sFound, so the Former fallback below applies.
-                proto.TryGetPhrase(PParticle.と, out smallPhrase);
+                sFound = proto.TryGetPhrase(PParticle.と, out smallPhrase);
             }
             else
             {
