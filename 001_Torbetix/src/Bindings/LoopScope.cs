@@ -28,6 +28,11 @@ namespace Bindings
         internal long StartIndex, EndIndex, CurrentIndex;
 
         private IEnumerator<IProduireValue> enumCashHost;
+
+        /// <summary>
+        /// 最初の回を始めたあとは true。以後の Step は前の回が終わってから呼ばれます。
+        /// </summary>
+        private bool started;
         #endregion
 
         #region Private properties
@@ -90,6 +95,38 @@ namespace Bindings
             {
                 case 繰り返し文.ForTypes.Count:
                 case 繰り返し文.ForTypes.ToNumber:
+                    // 二回目からは、前の回が終わってから状態を調べ、変数を増減します。
+                    if (this.started)
+                    {
+                        if (this.GetCurrentValue()) return false;
+
+                        // 変数指定時だけ変数の増減数を調べる
+                        if (loop.IsCounterFixed && LoopTarget != null)
+                        {
+                            IProduireValue val;
+                            bool found;
+                            if (LoopVariable != null)
+                                found = this.TryGetVariableValue(LoopVariable, out val);
+                            else
+                                found = this.TryEvaluateOrdinal(LoopTarget, out val);
+
+                            if (!found)
+                                break;
+
+                            if (val is 数値)
+                            {
+                                // 取得した値に処理用数値を加算した値を再格納する
+                                数値 v = (数値)val;
+                                v = v.Add(this.StepSize);
+                                this.AssignValue(LoopTarget, v);
+                                CurrentIndex = v.ToLong();
+                            }
+                        }
+                        // 単純に繰り返す回数を加減する場合は、こっち。
+                        else
+                            CurrentIndex += StepSize;
+                    }
+                    this.started = true;
                     if (loop.ForLoopType == 繰り返し文.ForTypes.ToNumber)
                     {
                         // ToNumber includes the end value: start 1, end 3, step 1 runs 1, 2, 3.
@@ -111,50 +148,38 @@ namespace Bindings
 
                     // 実行
                     exec.Start(this, loop.Statements);
-
-                    if (this.GetCurrentValue()) return false;
-
-                    // 変数指定時だけ変数の増減数を調べる
-                    if (loop.IsCounterFixed && LoopTarget != null)
-                    {
-                        IProduireValue val;
-                        bool found;
-                        if (LoopVariable != null)
-                            found = this.TryGetVariableValue(LoopVariable, out val);
-                        else
-                            found = this.TryEvaluateOrdinal(LoopTarget, out val);
-
-                        if (!found)
-                            break;
-
-                        if (val is 数値)
-                        {
-                            // 取得した値に処理用数値を加算した値を再格納する
-                            数値 v = (数値)val;
-                            v = v.Add(this.StepSize);
-                            this.AssignValue(LoopTarget, v);
-                            CurrentIndex = v.ToLong();
-                        }
-                    }
-                    // 単純に繰り返す回数を加減する場合は、こっち。
-                    else
-                        CurrentIndex += StepSize;
                     break;
                 case 繰り返し文.ForTypes.Each:
-                    // A new enumerator is made on each step and Current is read without MoveNext.
-                    this.enumCashHost = Items.GetEnumerator();
+                    // 列挙子は最初の回に作り、回ごとに次の要素へ進めます。
+                    if (this.enumCashHost == null) this.enumCashHost = Items.GetEnumerator();
+                    else if (GetCurrentValue()) return false;
+                    if (!this.enumCashHost.MoveNext()) return false;
                     value = enumCashHost.Current;
 
                     // コピー：キャッシュの値が変数に入る
                     this.AssignTypedVariable(LoopVariable, value);
 
                     exec.Start(this, loop.Statements);
-                    if (GetCurrentValue()) return false;
                     break;
                 case 繰り返し文.ForTypes.While:
                 case 繰り返し文.ForTypes.Until:
                     until = loop.ForLoopType == 繰り返し文.ForTypes.Until;
 
+                    // The counter is stepped after each pass, before the exit check, so it
+                    // advances even on a pass that ends with break or return.
+                    if (this.started)
+                    {
+                        if (loop.IsCounterFixed && this.TryGetVariableValue(LoopVariable, out value))
+                        {
+                            // 変数の値を増分だけ増やす
+                            var innerValue = (数値)value;
+                            innerValue = innerValue.Add(this.StepSize);
+                            this.AssignTypedVariable(LoopVariable, innerValue);
+                        }
+
+                        if (GetCurrentValue()) return false;
+                    }
+                    this.started = true;
                     // While runs while the condition is true, Until while it is false; a condition
                     // that can't be read as a bool leaves the loop running without running the
                     // body.
@@ -163,32 +188,25 @@ namespace Bindings
                         if (condition != until)
                         {
                             exec.Start(this, loop.Statements);
-                            // The counter is stepped before the exit check, so it advances even on
-                            // a pass that ends with break or return.
-                            if (loop.IsCounterFixed && this.TryGetVariableValue(LoopVariable, out value))
-                            {
-                                // 変数の値を増分だけ増やす
-                                var innerValue = (数値)value;
-                                innerValue = innerValue.Add(this.StepSize);
-                                this.AssignTypedVariable(LoopVariable, innerValue);
-                            }
-
-                            if (GetCurrentValue()) return false;
                         }
                         else
                             return false;
                     }
                     break;
                 case 繰り返し文.ForTypes.Infinity:
-                    exec.Start(this, loop.Statements);
-                    if (loop.IsCounterFixed && this.TryGetVariableValue(LoopVariable, out value))
+                    if (this.started)
                     {
-                        // 変数の値を増分だけ増やす
-                        var innerValue = (数値)value;
-                        innerValue = innerValue.Add(this.StepSize);
-                        this.AssignTypedVariable(LoopVariable, innerValue);
+                        if (loop.IsCounterFixed && this.TryGetVariableValue(LoopVariable, out value))
+                        {
+                            // 変数の値を増分だけ増やす
+                            var innerValue = (数値)value;
+                            innerValue = innerValue.Add(this.StepSize);
+                            this.AssignTypedVariable(LoopVariable, innerValue);
+                        }
+                        if (GetCurrentValue()) return false;
                     }
-                    if (GetCurrentValue()) return false;
+                    this.started = true;
+                    exec.Start(this, loop.Statements);
                     break;
                 default:
                     break;

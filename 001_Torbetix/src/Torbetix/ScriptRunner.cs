@@ -48,18 +48,36 @@ namespace Torbetix
             // is notified.
             while (this.currentPointer == null || this.currentPointer.IsEnd)
             {
-                if (this.currentPointer is not null && this.currentPointer.Frame is IScopeRunner)
-                {
-                    (this.currentPointer.Frame as IScopeRunner).Step();
-                }
                 if (this.pointerStack.Count == 0)
                 {
                     this.Terminate();
                     return false;
                 }
                 this.currentPointer = this.pointerStack.Pop();
+                // 内側から抜ける・続ける・返すが伝わった並びは、残りを飛ばして終えます。
+                if (this.currentPointer.Frame.ExecutionState() != default) this.currentPointer.End();
+                if (this.currentPointer.IsEnd) this.EndPointer();
             }
             return true;
+        }
+
+        /// <summary>
+        /// 終わった並びの有効範囲を進めます。繰り返しは次の回を始めて終わった並びと入れ替え、
+        /// それ以外は閉じて状態を外側へ伝えます。
+        /// </summary>
+        private void EndPointer()
+        {
+            StatementPointer ended = this.currentPointer;
+            if (ended.Frame is IScopeRunner runner)
+            {
+                runner.Step();
+                if (this.currentPointer != ended)
+                {
+                    this.pointerStack.Pop();
+                    return;
+                }
+                runner.Close();
+            }
         }
 
         public bool HasNext => this.currentPointer is not null && !this.currentPointer.IsEnd || this.pointerStack.Count > 0;
@@ -126,14 +144,16 @@ namespace Torbetix
 
             if (flag)
             {
+                if (this.engine.EngineStatus == EngineState.Running && this.currentPointer.Frame == scope)
+                {
+                    this.currentPointer.End();
+                    this.EndPointer();
+                }
                 return false;
             }
             if (this.currentPointer.IsEnd)
             {
-                if (scope is IScopeRunner)
-                {
-                    (scope as IScopeRunner).Step();
-                }
+                this.EndPointer();
                 // On reaching the end of the list, the scope's previous statement is restored so
                 // an enclosing frame sees its own position again.
                 scope.currentStatement = this.savedStatement;
@@ -167,6 +187,11 @@ namespace Torbetix
         public Ast.IStatement Statement => this.Statements[this.position];
 
         public bool IsEnd => this.position == this.Statements.Count;
+
+        internal void End()
+        {
+            this.position = this.Statements.Count;
+        }
 
         internal bool MoveNext()
         {

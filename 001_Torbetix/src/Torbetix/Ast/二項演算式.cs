@@ -62,11 +62,12 @@ namespace Torbetix.Ast
         }
 
         /// <summary>
-        /// 式の型の基本型。型が決まらなければ「物」。
+        /// 式の型の基本型。型が決まらなければ(型を問わない引数など)「数値」。
         /// </summary>
         public PPrimitiveType GetPrimitiveType()
         {
-            return GetPType()?.PrimitiveType ?? PPrimitiveType.物;
+            PType type = GetPType();
+            return PType.IsVariant(type) ? PPrimitiveType.数値 : type.PrimitiveType;
         }
     }
 }
