@@ -27,6 +27,7 @@ namespace Torbetix.CoreLibrary
         [動詞("作る")]
         [部品生成]
         [特殊手順(SpecialMethods.Create)]
+        [除外] // 基本文法.作る2 と同じ手順
         public IProduireValue 作る2([として] PVariableName 名前, [を] PTypeName 種類名)
         {
             return 作る(名前, 種類名);
@@ -37,6 +38,7 @@ namespace Torbetix.CoreLibrary
         /// type.
         /// </summary>
         [手順名("クローンを", "作る")]
+        [除外] // 基本文法.クローンを作る と同じ手順
         public object クローンを作る([から] ICloneable 対象)
         {
             return 対象.Clone();

@@ -36,7 +36,8 @@ namespace Torbetix.TypeModel
             // runs. The procedure must declare it, since this lookup is cast without a check.
             ins.AssignTypedVariable((PVariable)this.setProcedure.GetSpecialVariable("設定値", true), value);
             ScriptRunner runner = new ScriptRunner(ins.Engine);
-            ins.RunProcedure(runner, System.Array.Empty<IProduireValue>());
+            // 「～を設定する手順」は設定値を引数としても受け取ります。
+            ins.RunProcedure(runner, new IProduireValue[] { value });
         }
         public System.Type GetEnumType()
         {
