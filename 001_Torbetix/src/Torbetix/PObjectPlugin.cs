@@ -13,18 +13,20 @@ namespace Torbetix
 		protected IProduireClass baseObject;
 
 		/// <summary>
-		/// 種類と基底オブジェクトを派生クラスが設定します。
+		/// 種類を派生クラスが設定します。派生クラス(辞書、表配列など)は自身が基底オブジェクトです。
 		/// </summary>
 		protected PObjectPlugin()
 		{
+			this.baseObject = this;
 		}
 
 		/// <summary>
-		/// 基底オブジェクトを派生クラスが設定します。
+		/// 派生クラスは自身が基底オブジェクトです。
 		/// </summary>
 		protected PObjectPlugin( PTypePlugin produireType )
 		{
 			this.produireType = produireType;
+			this.baseObject = this;
 		}
 
 		public PObjectPlugin( PTypePlugin produireType, IProduireClass baseObject )
