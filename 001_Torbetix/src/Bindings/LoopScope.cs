@@ -81,6 +81,29 @@ namespace Bindings
         }
 
         /// <summary>
+        /// 二回目からは、前の回が終わってから固定された変数を増分だけ増やし、状態を調べます。
+        /// </summary>
+        /// <returns>繰り返しを終えるとき trueを返す。</returns>
+        private bool StepFixedCounter()
+        {
+            IProduireValue value;
+            if (this.started)
+            {
+                if (loop.IsCounterFixed && this.TryGetVariableValue(LoopVariable, out value))
+                {
+                    // 変数の値を増分だけ増やす
+                    var innerValue = (数値)value;
+                    innerValue = innerValue.Add(this.StepSize);
+                    this.AssignTypedVariable(LoopVariable, innerValue);
+                }
+
+                if (GetCurrentValue()) return true;
+            }
+            this.started = true;
+            return false;
+        }
+
+        /// <summary>
         /// 繰り返し文の手順内容を実行します。
         /// </summary>
         /// <returns>繰り返しを継続するとき trueを返す。</returns>
@@ -167,19 +190,7 @@ namespace Bindings
 
                     // The counter is stepped after each pass, before the exit check, so it
                     // advances even on a pass that ends with break or return.
-                    if (this.started)
-                    {
-                        if (loop.IsCounterFixed && this.TryGetVariableValue(LoopVariable, out value))
-                        {
-                            // 変数の値を増分だけ増やす
-                            var innerValue = (数値)value;
-                            innerValue = innerValue.Add(this.StepSize);
-                            this.AssignTypedVariable(LoopVariable, innerValue);
-                        }
-
-                        if (GetCurrentValue()) return false;
-                    }
-                    this.started = true;
+                    if (this.StepFixedCounter()) return false;
                     // While runs while the condition is true, Until while it is false; a condition
                     // that can't be read as a bool leaves the loop running without running the
                     // body.
@@ -194,18 +205,7 @@ namespace Bindings
                     }
                     break;
                 case 繰り返し文.ForTypes.Infinity:
-                    if (this.started)
-                    {
-                        if (loop.IsCounterFixed && this.TryGetVariableValue(LoopVariable, out value))
-                        {
-                            // 変数の値を増分だけ増やす
-                            var innerValue = (数値)value;
-                            innerValue = innerValue.Add(this.StepSize);
-                            this.AssignTypedVariable(LoopVariable, innerValue);
-                        }
-                        if (GetCurrentValue()) return false;
-                    }
-                    this.started = true;
+                    if (this.StepFixedCounter()) return false;
                     exec.Start(this, loop.Statements);
                     break;
                 default:

@@ -62,12 +62,7 @@ namespace Torbetix.Compiler
 				Label nextLabel = il.DefineLabel();
 				this.EmitPhraseWithType(il, caseIf.Condition, WKTypes.Boolean, context);
 				il.Emit(caseIf.NotCondition ? OpCodes.Brtrue : OpCodes.Brfalse, nextLabel);
-				var inner = new InlineBlockContext(context);
-				this.EmitStatements(il, caseIf.Statements, inner);
-				if (!inner.IsTerminated)
-				{
-					il.Emit(OpCodes.Br, endLabel);
-				}
+				this.EmitCaseStatements(il, caseIf.Statements, context, endLabel);
 				il.MarkLabel(nextLabel);
 			}
 			if (ifStatement.ElseCase != null)
@@ -76,6 +71,19 @@ namespace Torbetix.Compiler
 				this.EmitStatements(il, ifStatement.ElseCase.Statements, inner);
 			}
 			il.MarkLabel(endLabel);
+		}
+
+		/// <summary>
+		/// 成り立った場合の文を内側のブロックとして出力し、そこで終わらなければ終わりのラベルへ飛びます。
+		/// </summary>
+		private void EmitCaseStatements(ILGenerator il, StatementCollection statements, BlockContext context, Label endLabel)
+		{
+			var inner = new InlineBlockContext(context);
+			this.EmitStatements(il, statements, inner);
+			if (!inner.IsTerminated)
+			{
+				il.Emit(OpCodes.Br, endLabel);
+			}
 		}
 
 		/// <summary>
@@ -279,12 +287,7 @@ namespace Torbetix.Compiler
 				}
 				il.Emit(OpCodes.Br, nextLabel);
 				il.MarkLabel(bodyLabel);
-				var inner = new InlineBlockContext(context);
-				this.EmitStatements(il, switchCase.Statements, inner);
-				if (!inner.IsTerminated)
-				{
-					il.Emit(OpCodes.Br, endLabel);
-				}
+				this.EmitCaseStatements(il, switchCase.Statements, context, endLabel);
 				il.MarkLabel(nextLabel);
 			}
 			if (switchStatement.ElseCase != null)
