@@ -580,7 +580,7 @@ namespace Torbetix
                         this.ParseNamespaceBlock(scope.CurrentFile(), blocks, scope, code);
                         blocks.MoveNext();
                     }
-                    else if (blocks.TryToken<助詞字句>())
+                    else if (blocks.HasToken<助詞字句>())
                     {
                         code.Add(new 実補語句(phrase, blocks.GetToken() as 助詞字句));
                         blocks.MoveNext();

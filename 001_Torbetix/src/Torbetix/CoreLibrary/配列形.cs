@@ -11,7 +11,7 @@ namespace Torbetix.CoreLibrary
 	/// 配列、固定長配列、多次元配列の基になる種類です。
 	/// </summary>
 	[種類("配列形")]
-	public abstract class 配列形 : IProduireClass, IProduireValue, IPConvertable, IInspectable, ICloneable, IEnumerable<IProduireValue>, IEnumerable
+	public abstract class 配列形 : IProduireClass, IProduireValue, IPConvertable, IPStringConvertable, IInspectable, ICloneable, IEnumerable<IProduireValue>, IEnumerable
 	{
 		protected PType produireType;
 
@@ -28,7 +28,7 @@ namespace Torbetix.CoreLibrary
 		/// </summary>
 		internal static PType ArrayPType
 		{
-			get { return PluginManager.ConvertType(WKTypes.配列形); }
+			get { return PluginManager.ConvertType(WKTypes.配列); }
 		}
 
 		public PType ProduireType
