@@ -144,6 +144,36 @@ public class ScriptEngineTests
     }
 
     [Fact]
+    public void UserType_NameDirectlyBeforeとは()
+    {
+        // 「とは」の「と」が助詞として読まれないこと: 「ネコとは」も種類の宣言になる
+        var r = Run(Lines(
+            "ネコをタマとして作る",
+            "タマを鳴く",
+            "ネコとは",
+            "  自分を鳴く手順",
+            "    「ニャー」を報告する",
+            "  終わり",
+            "終わり"));
+
+        AssertRuns(r, "ニャー");
+    }
+
+    [Fact]
+    public void Array_ReachesStringAndObjectParameters()
+    {
+        // 配列は文字列の引数(内容)にも、object の引数にも渡せる
+        var r = Run(Lines(
+            "X={1,2,3}",
+            "Xを報告する",
+            "コンソールへXを表示して改行する"));
+
+        Assert.Empty(r.ParseErrors);
+        Assert.Empty(r.RuntimeErrors);
+        Assert.StartsWith("1,2,3\n", r.Output);
+    }
+
+    [Fact]
     public void ConditionsAndLoops()
     {
         var r = Run(Lines(
