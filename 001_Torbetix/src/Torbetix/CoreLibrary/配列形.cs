@@ -20,7 +20,8 @@ namespace Torbetix.CoreLibrary
 		/// </summary>
 		protected 配列形()
 		{
-			produireType = GetType().IsGenericType ? PTypeArray.GetPArrayType(GetType()) : PluginManager.GetProduireType(GetType());
+			// 配列と固定長配列は要素の型を問わない配列で、配列句や変数の型(PTypeArray)と同じ型情報を持ちます。
+			produireType = GetType().IsGenericType || GetType() == WKTypes.配列 || GetType() == WKTypes.固定長配列 ? PTypeArray.GetPArrayType(GetType()) : PluginManager.GetProduireType(GetType());
 		}
 
 		/// <summary>
