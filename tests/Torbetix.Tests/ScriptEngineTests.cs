@@ -174,6 +174,18 @@ public class ScriptEngineTests
     }
 
     [Fact]
+    public void ArrayLiteral_ReachesMethodsOfItsGenericArrayType()
+    {
+        // 配列句の型(配列`1)で決めた手順が、実行時の値(配列)でも呼べること
+        var r = Run(Lines(
+            "X={3,1,2}",
+            "Xを小さい順に並べ替える",
+            "Xを報告する"));
+
+        AssertRuns(r, "1,2,3");
+    }
+
+    [Fact]
     public void ConditionsAndLoops()
     {
         var r = Run(Lines(
