@@ -47,7 +47,7 @@ namespace Bindings
         #region Overrides
 
         /// <summary>
-        /// As in ProcedureScope, only VeryHigh, or the Lowest that clears it, reaches the outer
+        /// As in ProcedureScope, only Higher, or the Lowest that clears it, reaches the outer
         /// scope.
         /// </summary>
         internal override void SetExecutionState(TokenPriority value)

@@ -171,7 +171,7 @@ namespace Bindings
             }
         }
         /// <summary>
-        /// Only VeryHigh goes to the caller, along with the Lowest that clears a VeryHigh the
+        /// Only Higher goes to the caller, along with the Lowest that clears a Higher the
         /// caller already holds; break, continue and return stay inside this call.
         /// </summary>
         internal override void SetExecutionState(TokenPriority cont)

@@ -9,7 +9,7 @@ using Parsing;
 namespace Fragments
 {
     /// <summary>
-    /// Scope for a block with no loop; break, continue and VeryHigh pass to the parent when it
+    /// Scope for a block with no loop; break, continue and Higher pass to the parent when it
     /// closes.
     /// </summary>
     internal sealed class ChildScope : ForwardingScope, IScopeRunner

@@ -1377,7 +1377,7 @@ namespace Torbetix
             IPObject ipObject = scope.CreateInstanceOfType<エラー情報>(Array.Empty<IPhrase>()) as IPObject;
             scope.errorInfo = ipObject.ManagedObject as エラー情報;
             scope.ExecuteStatements(tryCatchStatement.TryStatements);   // runs the try block now, so its error state can be read below
-            // Critical after the try block means an error was reported inside it.
+            // Higher after the try block means an error was reported inside it.
             if (scope.ExecutionState() == TokenPriority.Higher)
             {
                 PVariable errVariable = tryCatchStatement.ErrorVariable;
@@ -1506,7 +1506,7 @@ namespace Torbetix
             {
                 return;
             }
-            // A return whose expression raised an error leaves the state at Critical and does not
+            // A return whose expression raised an error leaves the state at Higher and does not
             // overwrite it with a return.
             if (scope.ExecutionState() == TokenPriority.Higher)
             {
@@ -5425,7 +5425,7 @@ namespace Torbetix
                 }
             }
 
-            // Stop marks the scope Critical, which try blocks detect, and then requests a stop.
+            // Stop marks the scope Higher, which try blocks detect, and then requests a stop.
             if (breakResult == BreakResult.Stop)
             {
                 if (rc != null)

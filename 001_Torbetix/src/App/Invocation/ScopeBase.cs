@@ -67,7 +67,7 @@ namespace App.Invocation
 				{
 					case EngineState.Running:
 						// Any executionState other than Lowest ends the block early while the
-						// engine keeps running. RaiseError sets VeryHigh when errorInfo is set, so
+						// engine keeps running. RaiseError sets Higher when errorInfo is set, so
 						// a captured error also ends the block here.
 						if ( executionState != TokenPriority.Lowest )
 							earlyRet = true;
@@ -2220,7 +2220,7 @@ namespace App.Invocation
 		}
 		/// <summary>
 		/// When errorInfo is set, the error is captured into it instead of going to the host, and
-		/// executionState is set to VeryHigh so ExecuteStatements ends the current block.
+		/// executionState is set to Higher so ExecuteStatements ends the current block.
 		/// </summary>
 		private void RaiseError( Torbetix.Ast.IStatement statement, int iLevel, string errorMessage )
 		{
