@@ -496,21 +496,7 @@ public sealed partial class ScriptFullCompiler
 		List<ProcedureContext> propList = definedType.GetProcedures();
 		foreach (Torbetix.Ast.PropertyProcedure item in properties)
 		{
-			// Script access modifiers map to CLR visibility; any other modifier stays Public.
-			MethodAttributes methodAttributes = MethodAttributes.Public;
-			switch (item.Modifier)
-			{
-			case Torbetix.Ast.AccessModifiers.Private:
-				methodAttributes = MethodAttributes.Private;
-				break;
-			case Torbetix.Ast.AccessModifiers.Internal:
-				methodAttributes = MethodAttributes.Assembly;
-				break;
-			case Torbetix.Ast.AccessModifiers.Protected:
-				methodAttributes = MethodAttributes.Family;
-				break;
-			}
-			MethodAttributes attributes = methodAttributes;
+			MethodAttributes attributes = ToMethodAttributes(item.Modifier);
 			// Non-private members outside the global class are virtual so derived script classes
 			// can override them; interface members are also abstract.
 			if (item.Modifier != Torbetix.Ast.AccessModifiers.Private && !((Torbetix.TypeModel.PType)item.Construct).IsGlobalClass)
@@ -706,6 +692,23 @@ public sealed partial class ScriptFullCompiler
 	}
 
 	/// <summary>
+	/// スクリプトのアクセス修飾子を、手順のCLRの可視性に変えます。ほかの修飾子は Public のままです。
+	/// </summary>
+	private static MethodAttributes ToMethodAttributes(Torbetix.Ast.AccessModifiers modifier)
+	{
+		switch (modifier)
+		{
+		case Torbetix.Ast.AccessModifiers.Private:
+			return MethodAttributes.Private;
+		case Torbetix.Ast.AccessModifiers.Internal:
+			return MethodAttributes.Assembly;
+		case Torbetix.Ast.AccessModifiers.Protected:
+			return MethodAttributes.Family;
+		}
+		return MethodAttributes.Public;
+	}
+
+	/// <summary>
 	/// 種類のフィールドを定義し、その種類の文脈から引けるよう登録します。
 	/// </summary>
 	private void DefineConstructField(TypeContext definedType, Torbetix.Ast.フィールド変数定義 field, bool isStatic)
@@ -756,21 +759,8 @@ public sealed partial class ScriptFullCompiler
 			{
 				continue;
 			}
-			// Script access modifiers map to CLR visibility as for properties; any other modifier
-			// stays Public.
-			MethodAttributes attributes = MethodAttributes.Public;
-			switch (procedure.Modifier)
-			{
-			case Torbetix.Ast.AccessModifiers.Private:
-				attributes = MethodAttributes.Private;
-				break;
-			case Torbetix.Ast.AccessModifiers.Internal:
-				attributes = MethodAttributes.Assembly;
-				break;
-			case Torbetix.Ast.AccessModifiers.Protected:
-				attributes = MethodAttributes.Family;
-				break;
-			}
+			// Script access modifiers map to CLR visibility as for properties.
+			MethodAttributes attributes = ToMethodAttributes(procedure.Modifier);
 			attributes |= MethodAttributes.HideBySig;
 			// Non-private procedures outside the global class are virtual, abstract in an interface.
 			// A procedure overrides one of the same unique name in a script base type and otherwise
