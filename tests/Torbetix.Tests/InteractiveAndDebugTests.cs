@@ -41,12 +41,21 @@ public class InteractiveAndDebugTests
 	public void InteractiveLinesKeepTheirVariables()
 	{
 		var engine = new ScriptEngine();
+		var errors = new List<string>();
+		engine.RuntimeError += (message, breakPoint, scope) => { errors.Add(message); return true; };   // true: go on
 		PInteractive interactive = engine.StartInteractive();
 		interactive.Execute("A=10");
+		interactive.Execute("X={4,5,6}");
+		interactive.Execute("もしAが");
+		Assert.Single(errors);
+		// The error let pass lasts for its own line: the next line's error is reported too.
+		interactive.Execute("C=A/0");
+		Assert.Equal(2, errors.Count);
 		interactive.Execute("B=A+5");
 		interactive.Execute("C=B*2");
 		Assert.Equal("15", interactive.Evaluate("B"));
 		Assert.Equal("30", interactive.Evaluate("C"));
+		Assert.Equal("3", interactive.Evaluate("Xの個数"));
 	}
 
 	[Fact]

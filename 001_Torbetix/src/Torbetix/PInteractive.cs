@@ -57,6 +57,9 @@ namespace Torbetix
                     runner.ExecuteNext();
                 }
             }
+            // 見逃したエラーはその行限りです。実行器が文を終えるときと同じく元に戻します。
+            if (engine.EngineStatus == EngineState.ErrorOneSkip)
+                engine.engineState = EngineState.Running;
             return scope.CurrentValue();
         }
 
