@@ -10,7 +10,7 @@ namespace Torbetix.Compiler
 	public sealed partial class ScriptFullCompiler
 	{
 		/// <summary>
-		/// 文として使われた句の値を一時ローカルに預かり、後の句が「それ」として読み込めるようにします。
+		/// 句の値や引数配列を一時ローカルに預かり、後の句が読み込めるようにします。
 		/// </summary>
 		private sealed class LocalHolder
 		{

@@ -314,7 +314,7 @@ namespace Torbetix.Compiler
 
 		private void EmitStoredCompoundPhrase(ILGenerator il, IPhrase phrase, BlockContext scope)
 		{
-			var ore = new LocalLoaderThird();
+			var ore = new LocalHolder();
 			var pre = (phrase as 複文句)!;
 			EmitPhraseOrThrow(il, pre.Expression, scope);
 			var type = this.GetPhraseType(pre.Expression, scope);
@@ -322,7 +322,7 @@ namespace Torbetix.Compiler
 			// reload it through the scope owner instead of evaluating it again.
 			ore.Local = scope.DefineTempLocal(il, type);
 			il.Emit(OpCodes.Stloc, ore.Local);
-			scope.SetOwner(ore.EmitLoadThirdLocal);
+			scope.SetOwner(ore.EmitLoadFourthLocal);
 		}
 
 		private bool EmitDefaultPhrase(ILGenerator il, IPhrase phrase, BlockContext scope)

@@ -390,11 +390,11 @@ namespace Torbetix.Compiler
             // exposed as the block's implicit "it" value.
             if (phrase.Args == null)
             {
-                var argState = new ArgumentState();
+                var argState = new LocalHolder();
                 state.Generator.Emit(OpCodes.Ldarg_2);
                 argState.Local = ((BlockContext)nstrand).DefineTempLocal(state.Generator, argsType);
                 state.Generator.Emit(OpCodes.Stloc, argState.Local);
-                nstrand.SetOwner(new EmitCallback(argState.EmitLoadLocal));
+                nstrand.SetOwner(new EmitCallback(argState.EmitLoadFourthLocal));
             }
             else
             {
