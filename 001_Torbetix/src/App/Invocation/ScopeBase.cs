@@ -992,7 +992,7 @@ namespace App.Invocation
 			if ( valuePhrase is Torbetix.Ast.カンマ列挙句 カンマ列挙句 )
 			{
 				Torbetix.CoreLibrary.配列形 配列 = array as Torbetix.CoreLibrary.配列形;
-				if ( 配列 == null )
+				if ( array == null )
 				{
 					配列 = new Torbetix.CoreLibrary.配列();
 					array = 配列;
@@ -1038,6 +1038,11 @@ namespace App.Invocation
 						num++;
 					if( array == null )
 					{
+						if ( firstVariable == null )
+						{
+							this.ReportErrorNumberAt( firstVariablePhrase, 119, firstVariablePhrase.ActualText );
+							return false;
+						}
 						// An empty variable with a numeric index gets an array of its declared
 						// type.
 						array = Torbetix.CoreLibrary.配列形.Create( firstVariable.ValueType ,null );
@@ -2014,9 +2019,14 @@ namespace App.Invocation
 			this.SetChanged( true );
 
 			T result;
-			this.TryEvaluateAs<T>( value, out result );
-
-			this.SetChanged( wasPreserved );
+			try
+			{
+				this.TryEvaluateAs<T>( value, out result );
+			}
+			finally
+			{
+				this.SetChanged( wasPreserved );
+			}
 
 			return result;
 		}
