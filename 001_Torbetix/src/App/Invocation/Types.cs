@@ -118,19 +118,18 @@ namespace App.Invocation {
 			i += 2;
 			while (i < s.Length) {
 				var c = s[i];
-				// Past 28 digits nothing is checked or added, so every later character, digit or
-				// not, is consumed into the literal text until the end of the input.
-				if (n < 28) {
-					int m;
-					if (c < 256) {
-						if ('0' <= c && c <= '9') m = c - 0x30;
-						else if ('A' <= c && c <= 'F') m = c - 'A' + 10;
-						else if ('a' <= c && c <= 'f') m = c - 'a' + 10;
-						else break;
-					} else if (65296 <= c && c <= 65305) m = c - 65296;
-					else if (65313 <= c && c <= 65318) m = c - 65313 + 10;
-					else if (65345 <= c && c <= 65350) m = c - 65345 + 10;
+				// Past 28 digits the digits are still checked but nothing more is added.
+				int m;
+				if (c < 256) {
+					if ('0' <= c && c <= '9') m = c - 0x30;
+					else if ('A' <= c && c <= 'F') m = c - 'A' + 10;
+					else if ('a' <= c && c <= 'f') m = c - 'a' + 10;
 					else break;
+				} else if (65296 <= c && c <= 65305) m = c - 65296;
+				else if (65313 <= c && c <= 65318) m = c - 65313 + 10;
+				else if (65345 <= c && c <= 65350) m = c - 65345 + 10;
+				else break;
+				if (n < 28) {
 					value *= new decimal(16);
 					value += m;
 				}
@@ -153,13 +152,14 @@ namespace App.Invocation {
 			return Matches(cursor);
 		}
 		/// <summary>
-		/// Unlike Matches, this accepts no lowercase letters, and the count includes the two prefix
-		/// characters only when they themselves match the digit set.
+		/// Unlike Matches, this accepts no lowercase letters; the count includes the two prefix
+		/// characters.
 		/// </summary>
 		public int FindIndex(string text, int start, Type type) {
 			int i = start;
 			if (!IsHexPrefix(text, i)) return 0;
 			int n0 = i;
+			i += 2;
 			while (i < text.Length) {
 				var c = text[i];
 				if ((65296 <= c && c <= 65305) || ('0' <= c && c <= '9') || (65313 <= c && c <= 65318) || ('A' <= c && c <= 'F')) {
@@ -195,7 +195,7 @@ namespace App.Invocation {
 	}
 	/// <summary>
 	/// Reads a binary literal after a 0b prefix with ASCII or full-width 0 and 1; past 28 digits
-	/// every later character is consumed as in the hex rule.
+	/// nothing more is added to the value, as in the hex rule.
 	/// </summary>
 	internal sealed class BinaryLiteralRule : ITokenMatcher {
 		private decimal value;
@@ -209,15 +209,15 @@ namespace App.Invocation {
 			i += 2;
 			while (i < s.Length) {
 				var c = s[i];
+				int m;
+				if (c < 256) {
+					if (c < '0' || '1' < c) break;
+					m = c - 0x30;
+				} else {
+					if (65296 > c || c > 65297) break;
+					m = c - 65296;
+				}
 				if (n < 28) {
-					int m;
-					if (c < 256) {
-						if (c < '0' || '1' < c) break;
-						m = c - 0x30;
-					} else {
-						if (65296 > c || c > 65297) break;
-						m = c - 65296;
-					}
 					value *= new decimal(2);
 					value += m;
 				}
@@ -243,6 +243,7 @@ namespace App.Invocation {
 			int i = start;
 			if (!IsBinaryPrefix(text, i)) return 0;
 			int n0 = i;
+			i += 2;
 			while (i < text.Length) {
 				var c = text[i];
 				if (65296 <= c && c <= 65297) {
