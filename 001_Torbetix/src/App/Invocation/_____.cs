@@ -132,10 +132,9 @@ namespace App.Invocation
 				type = OperatorTypes.NotEqual;
 				break;
 			
-			// Indices 13 and 14 lie past the end of the symbol string, so this branch is never
-			// reached. The exclamation marks at 9 and 10 go to the default branch.
-			case 13:
-			case 14:
+			// Indices 9 and 10 are the exclamation marks, read as negation.
+			case 9:
+			case 10:
 				type = OperatorTypes.Not;
 				break;
 			default:
