@@ -37,8 +37,8 @@ namespace Bindings
 
         internal IProduireValue RunBlock(ScriptRunner exec)
         {
-            // The statements run in OuterScope, not in this scope.
-            exec.Start(OuterScope, block.Statements);
+            // The statements run in this scope, not in OuterScope.
+            exec.Start(this, block.Statements);
             return ReturnValue;
         }
 
