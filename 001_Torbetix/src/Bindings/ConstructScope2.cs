@@ -298,19 +298,22 @@ namespace Bindings
 
             if (r != MatchState.PerfectMatch)
             {
+                MatchState pr;
                 if (parentScope != null)
-                    r = parentScope.MatchProcedure(p, out o);
+                    pr = parentScope.MatchProcedure(p, out o);
                 else
                 {
-                    r = MatchState.Mismatch;
+                    pr = MatchState.Mismatch;
                     o = null;
                 }
                 // A parent result with the same signature as a local overload is dropped, so the
                 // override is not counted twice.
-                if (MatchResult.IsSuccessState(r) && !Procedures.HasEqualSignature(o))
+                if (MatchResult.IsSuccessState(pr) && !Procedures.HasEqualSignature(o))
                 {
                     Procedures.Add(o);
                 }
+                if (!MatchResult.IsSuccessState(r))
+                    r = pr;
             }
 
             // More than one candidate is ambiguous and reported as a mismatch, unless c shows this
