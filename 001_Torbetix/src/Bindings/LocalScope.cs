@@ -157,7 +157,7 @@ namespace Bindings
                 return true;
             }
 
-            return parent.TryGetVariable3(name, out variable);
+            return parent != null && parent.TryGetVariable3(name, out variable);
         }
 
         /// <inheritdoc/>
