@@ -534,10 +534,26 @@ namespace Bindings
             if (this.arguments == null)
                 return;
             IComplement[] comps = this.procedure.Complements;
+            // args holds no entry for self complements, so its position is tracked separately.
+            int argIndex = 0;
             for (int i = 0; i < comps.Length; i++)
             {
                 IComplement ic = comps[i];
-                if (ic is 実補語定義)
+                if (ic is SelfOrdinalComplement)
+                {
+                    object arg = this.arguments[i];
+                    string targetWord = arg is POrdinalReceiver ? (arg as POrdinalReceiver).MeasureWord : null;
+                    if ((ic as SelfOrdinalComplement).FindParticleIndex(targetWord, this.particles) != -1)
+                        argIndex++;
+                }
+                else if (ic is ISelfComplement)
+                {
+                }
+                else if (ic is ISimpleComplement || ic is PScopeParameter || ic is RevisionParameter || ic is IreHostParameter)
+                {
+                    argIndex++;
+                }
+                else if (ic is 実補語定義)
                 {
                     実補語定義 rc = ic as 実補語定義;
 
@@ -549,10 +565,11 @@ namespace Bindings
                             PVariableName name = this.arguments[index] as PVariableName;
                             if (name != null)
                             {
-                                name.SetValue(args[i]);
+                                name.SetValue(args[argIndex]);
                             }
                         }
                     }
+                    argIndex++;
                 }
             }
         }
