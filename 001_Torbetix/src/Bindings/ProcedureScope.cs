@@ -199,7 +199,7 @@ namespace Bindings
             if (pv.IsByRef)
             {
                 var wk = argumentValues[pv.allocationIndex] as ScriptVariable;
-                value = wk.GetValue<IProduireValue>();
+                value = (wk != null) ? wk.GetValue<IProduireValue>() : argumentValues[pv.allocationIndex];
             }
             else
                 value = argumentValues[pv.allocationIndex];
@@ -239,6 +239,7 @@ namespace Bindings
                 {
                     var arg = argumentValues[pv.allocationIndex] as ScriptVariable;
                     if (arg != null) arg.SetValue(p);
+                    else argumentValues[pv.allocationIndex] = p;
                 }
                 else
                     argumentValues[pv.allocationIndex] = p;
