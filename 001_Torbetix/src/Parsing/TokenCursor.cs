@@ -730,11 +730,10 @@ internal class TokenCursor
         Type? tokentype = null;
         foreach (var rule in rules)
         {
-            if (rule is PhraseLexicon)
+            if (rule is PhraseLexicon lexicon)
             {
-                // For lexicon rules the type is tested on lastRule, not on the rule being looped
-                // over.
-                if ((lastRule as PhraseLexicon)!.MatchAnyType(this, types, out tokentype))
+                // For lexicon rules the type is tested on the rule being looped over.
+                if (lexicon.MatchAnyType(this, types, out tokentype))
                 {
                     int l = rule.FindIndex(sourceText, position, tokentype);
                     // The longest match wins; on equal length the earlier rule is kept.
