@@ -304,7 +304,7 @@ namespace Parsing
 
       discardAlignment = 0;
       mostMatchToken = null;
-      if (t.GetPosition() > str.Length)
+      if (t.GetPosition() >= str.Length)
       {
         // This null goes only to the local copy; the caller's list is left as it was.
         tokens = null;
@@ -429,7 +429,7 @@ namespace Parsing
       }
 
       // When nothing matched, tokens[0] is the UnknownWordMatcher added above; a cursor at the
-      // very end leaves the list empty, and this read throws.
+      // very end has already returned false.
       if (mostMatchToken == null)
       {
         mostMatchToken = tokens[0];
