@@ -90,9 +90,17 @@ namespace Renvanor
                 }
                 else
                 {
-                    // ColorTranslator.FromHtml throws on text it cannot parse, so this path never
-                    // returns false.
-                    color = ColorTranslator.FromHtml(value);
+                    // ColorTranslator.FromHtml throws on text it cannot parse; that case returns
+                    // Black and false.
+                    try
+                    {
+                        color = ColorTranslator.FromHtml(value);
+                    }
+                    catch (Exception)
+                    {
+                        color = Color.Black;
+                        return false;
+                    }
                     // Parsed names are cached for later lookups. Strings that start with
                     // COLOR_ALPHA are not cached.
                     if(!value.StartsWith(RW.COLOR_ALPHA))
