@@ -249,8 +249,8 @@ namespace Renvanor
         {
             get
             {
-                // This returns SystemColors.Control, the same value as オブジェクト.
-                return SystemColors.Control;
+                // This returns SystemColors.ControlText, the text color for オブジェクト.
+                return SystemColors.ControlText;
             }
         }
         public static Color 肌
