@@ -40,10 +40,14 @@ namespace Torbetix.Ast
 				}
 			}
 			ICodeElement ret = null;
-			// Only containers are searched further; a plain element found here still gives null.
+			// Only containers are searched further; a plain element counts only if the position hits it.
 			if (foundElement is ICodeElementContainer)
 			{
 				ret = (foundElement as ICodeElementContainer).GetElementFromPosition(position);
+			}
+			else if (foundElement != null && position.HitTest(foundElement))
+			{
+				ret = foundElement;
 			}
 			return ret;
 		}
