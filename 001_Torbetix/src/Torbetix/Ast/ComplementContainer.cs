@@ -487,7 +487,7 @@ namespace Torbetix.Ast
                 {
                     list.Add(phrase.Text);
                 }
-                else if (phrase is 実補語定義 rc)
+                else if (phrase is 実補語句 rc)
                 {
                     list.Add(phrase.Text);
                 }
