@@ -192,9 +192,8 @@ namespace Torbetix.Ast
         public bool TryGetAnnotationStatement(string name, out アノテーション文 result)
         {
             result = null;
-            // This only proceeds when a parameterless entry procedure exists; without one it
-            // reports not found even if the code list holds annotations.
-            if(EntryCode == null)
+            // Without a code list there is nothing to search, so it reports not found.
+            if(codeList == null)
             {
                 return false;
             }
