@@ -17,13 +17,14 @@ namespace Torbetix.Ast
 			this.overloads	= overloads;
 			IPrototypeExpression expr0	= this.Expression;
 			var vn	= expr.PVerb;
-			if( vn.Overloads.Count == 1 )
+			OverloadCollection candidates	= overloads.Count > 0 ? overloads : vn.Overloads;
+			if( candidates.Count == 1 )
 			{
-				this.methodInfo	= vn.Overloads.FirstItem;
+				this.methodInfo	= candidates.FirstItem;
 			}
 			else
 			{
-				OverloadCollection all	= vn.Overloads.FilterApplicable( expr0 );
+				OverloadCollection all	= candidates.FilterApplicable( expr0 );
 				// Several or no applicable overloads leave methodInfo null, so resolution is
 				// deferred to SetResolvedMethod or run time.
 				this.methodInfo			= (all.Count == 1) ? all[ 0 ] : null;
