@@ -612,8 +612,8 @@ namespace Torbetix.Ast
 			}
 
 			if (pushIndent && ab != null) ab.IncreaseLevel();
-			// Any exception stops writing the rest of this block, with no error raised. Indent
-			// level and indent string are still restored, and the block end is still written.
+			// Any exception stops writing the rest of this block and is passed on to the caller
+			// after the indent level and indent string are restored.
 			try
 			{
 				foreach (IStatement ss in ssc)
@@ -630,7 +630,13 @@ namespace Torbetix.Ast
 			}
 			catch
 			{
-				//リソースの解放処理がありませんし、例外は握りつぶします。
+				//インデントを戻してから、例外を呼び出し元へ送ります。
+				if (pushIndent && ab != null) ab.DecreaseLevel();
+				if (indent != null)
+				{
+					indent.Indent = prev;
+				}
+				throw;
 			}
 			if (pushIndent && ab != null) ab.DecreaseLevel();
 
