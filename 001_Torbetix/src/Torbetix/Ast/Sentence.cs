@@ -533,7 +533,7 @@ namespace Torbetix.Ast
                 {
                     list.Add(phrase.Text);
                 }
-                else if (phrase is 実補語定義 rc)
+                else if (phrase is 実補語句)
                 {
                     list.Add(phrase.Text);
                 }
@@ -1045,7 +1045,7 @@ namespace Torbetix.Ast
 
                 // With rev 0 or less this never holds, so the scan runs until a stop condition or
                 // an empty stack.
-                if (pars == rev)
+                if (rev > 0 && pars == rev)
                     break;
             }
 
