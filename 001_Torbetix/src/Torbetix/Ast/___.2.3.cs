@@ -306,8 +306,8 @@ namespace Torbetix.Ast
         {
             get
             {
-                // When there is no end phrase, a default end keyword is produced. Range would
-                // still need endPhrase to be set.
+                // When there is no end phrase, a default end keyword is produced. Range then
+                // reports an empty range.
                 if(endPhrase == null)
                 {
                     return "終わり";
@@ -327,7 +327,7 @@ namespace Torbetix.Ast
 
         public CodeRange Range
         {
-            get { return endPhrase.Range; }
+            get { return endPhrase == null ? CodeRange.Empty : endPhrase.Range; }
         }
 
         public PhraseTypes PhraseType
