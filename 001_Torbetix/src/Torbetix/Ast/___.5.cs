@@ -4,8 +4,7 @@ using Torbetix.TypeModel;
 namespace Torbetix.Ast
 {
     /// <summary>
-    /// Assignment node. Left is required and Right may be null, so ToString would fail on a null
-    /// Right.
+    /// Assignment node. Left is required and Right may be null.
     /// </summary>
     public class 代入文 : PhraseContainer, IStatement, IHintProvider
     {
@@ -55,7 +54,7 @@ namespace Torbetix.Ast
         public override string ToString()
         {
             // The value is shown before the target, following the arrow order right to left.
-            return string.Format("{0}→{1} ({2}):{3}", Right.Text, Left.Text, GetType().Name, Range.Start.LineNo);
+            return string.Format("{0}→{1} ({2}):{3}", Right?.Text, Left.Text, GetType().Name, Range.Start.LineNo);
         }
     }
     /// <summary>
