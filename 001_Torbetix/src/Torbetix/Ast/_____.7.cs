@@ -201,14 +201,14 @@ namespace Torbetix.Ast
         internal bool TryFindPhrase(IPParticle key, out IPhrase phrase)
         {
             // The header is searched first. For a compound sentence the former part's call
-            // expression is searched next, and that cast assumes the former expression is a
+            // expression is searched next, but only when the former expression is a
             // ProcedureCallExpression.
             if (((IComplementOwner)Sentence).TryGetPhrase(key, out phrase))
                 return true;
             if (Sentence is Sentence)
             {
                 var sen = Sentence as Sentence;
-                if(sen.Former != null)
+                if(sen.Former != null && sen.Former.Expression is ProcedureCallExpression)
                     return ((IComplementOwner)(sen.Former.Expression as ProcedureCallExpression).Expression).TryGetPhrase(key, out phrase);
             }
             return false;
