@@ -19,7 +19,7 @@ public class 囲い助詞字句 : 助詞字句
     /// <param name="text">テキスト</param>
     /// <param name="range">ソースコードの位置</param>
     internal 囲い助詞字句(string actual, string text, CodeRange range)
-        : base(text)
+        : base(text, range)
     {
         // ToParticle and other users of ActualText see this value, not the displayed Text.
         _actualText = actual;
