@@ -46,7 +46,13 @@ namespace Torbetix
             // Converts through int first, so only values that map to 0 or 1 succeed.
             if (PConverter.TryConvertTo(pValue, out i))
             {
-                return CreatePValue(i).ToManagedValue(outputType, out result);
+                IProduireValue v = CreatePValue(i);
+                if (v != null)
+                {
+                    return v.ToManagedValue(outputType, out result);
+                }
+                result = null;
+                return false;
             }
             else
             {
