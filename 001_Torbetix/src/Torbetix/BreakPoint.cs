@@ -84,7 +84,7 @@ public class BreakPoint : BreakRange
 		if (Procedure != null)
 			l = Procedure.GetLineNo(LocalLineNo);
 		else
-			l = LocalLineNo;
+			l = LineNo;
 
 		return lineNo == l;
 	}
