@@ -26,7 +26,7 @@ public class BreakRange
 	public BreakRange(string fullPath, int lineNo, int row, int statementLength)
 	{
 		if (!string.IsNullOrEmpty(fullPath))
-			FileName = Path.GetDirectoryName(fullPath);
+			FileName = Path.GetFileName(fullPath);
 
 		FullPath = fullPath;
 		this.lineNo = lineNo;
@@ -38,7 +38,7 @@ public class BreakRange
 	public BreakRange(string fullPath, Torbetix.Ast.CodeRange range)
 	{
 		if (!string.IsNullOrEmpty(fullPath))
-			FileName = Path.GetDirectoryName(fullPath);
+			FileName = Path.GetFileName(fullPath);
 
 		FullPath = fullPath;
 		this.lineNo = range.Start.LineNo;
