@@ -166,9 +166,13 @@ namespace Torbetix
             if (nvptype.TryGetPropertyInfo(memberName, out IPPropertyInfo propInfo))
             {
                 PPropertyInfoPlugin prop = propInfo as PPropertyInfoPlugin;
-                if (caller is IPObject)
+                if (nounValue is IPObject)
                 {
-                    return PType.GetPropertyValueManaged(caller as IPObject, prop, this);
+                    return PType.GetPropertyValueManaged(nounValue as IPObject, propInfo, this);
+                }
+                else if (prop == null)
+                {
+                    return PType.GetPropertyValueManaged(PObjectPlugin.CreateFrom(callSite, nounValue as IProduireClass), propInfo, this);
                 }
                 else
                 {
@@ -275,7 +279,7 @@ namespace Torbetix
                         ptype = (arg as POrdinal).Indexer.ProduireType;
                         if (ptype is ICorrespondType)
                         {
-                            t = (ptype as PTypePlugin).CorrespondType;
+                            t = (ptype as ICorrespondType).CorrespondType;
                         }
                         else
                             t = null;
