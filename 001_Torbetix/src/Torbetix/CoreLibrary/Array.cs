@@ -287,7 +287,7 @@ namespace Torbetix.CoreLibrary
         [動詞("挿入")]
         public 配列<T> へ挿入したもの([へ()]int 番号, [を()]T 値)
         {
-            配列<T> result = new 配列<T>(this.rawList);
+            配列<T> result = new 配列<T>(new List<T>(this.rawList));
 
             this.InsertChecked(result, 値, 番号);
             return result;
@@ -299,7 +299,7 @@ namespace Torbetix.CoreLibrary
         [動詞("挿入")]
         public 配列<T> 番目へ挿入したもの([自分序数詞("番", "へ")]int 番号, [を()]T 値)
         {
-            配列<T> result = new 配列<T>(this.rawList);
+            配列<T> result = new 配列<T>(new List<T>(this.rawList));
 
             this.InsertChecked(result, 値, 番号);
             return result;
@@ -932,8 +932,8 @@ namespace Torbetix.CoreLibrary
         {
             int count = array.Length;
 
-            this.rawList.Capacity = count;
             this.rawList.Clear();
+            this.rawList.Capacity = count;
 
             for (int i = 0; i < count; i++)
             {
