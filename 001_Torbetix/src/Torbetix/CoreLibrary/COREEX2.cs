@@ -7,19 +7,19 @@ namespace Torbetix.CoreLibrary
 	public class ファイル書込器 : IProduireClass
 	{
 		private System.IO.StreamWriter writer;
+		private readonly System.Text.StringBuilder 書込内容 = new System.Text.StringBuilder();
 
 		/// <summary>
-		/// OpenOrCreate opens an existing file without truncating it, so writing starts at offset
-		/// zero over the old content.
+		/// Create truncates an existing file, so writing starts from an empty file.
 		/// </summary>
 		public ファイル書込器(string ファイル名)
 		{
-			writer = new System.IO.StreamWriter(new System.IO.FileStream(ファイル名, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write));
+			writer = new System.IO.StreamWriter(new System.IO.FileStream(ファイル名, System.IO.FileMode.Create, System.IO.FileAccess.Write));
 		}
 
 		public ファイル書込器(string ファイル名, System.Text.Encoding 文字コード)
 		{
-			writer = new System.IO.StreamWriter(new System.IO.FileStream(ファイル名, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write), 文字コード);
+			writer = new System.IO.StreamWriter(new System.IO.FileStream(ファイル名, System.IO.FileMode.Create, System.IO.FileAccess.Write), 文字コード);
 		}
 
 		[自分へ]
@@ -27,15 +27,17 @@ namespace Torbetix.CoreLibrary
 		{
 			// Writes go through the StreamWriter buffer and reach the file only when it flushes.
 			writer.Write(内容);
+			書込内容.Append(内容);
 		}
 
 		[自分へ, 動詞("加えて改行する")]
 		public void 加えて改行する([を] string 内容)
 		{
 			writer.WriteLine(内容);
+			書込内容.Append(内容).Append(writer.NewLine);
 		}
 
-		public string 内容 => writer.ToString();
+		public string 内容 => 書込内容.ToString();
 
 		public System.Text.Encoding 文字コード => writer.Encoding;
 
