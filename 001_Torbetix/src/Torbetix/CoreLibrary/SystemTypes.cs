@@ -415,9 +415,8 @@ public struct 日時形式 :
     {
         get
         {
-            // "hh" is the 12-hour clock with no AM/PM marker, so 13:05 and 01:05 both read
-            // "01:05".
-            return _value.ToString("hh:mm");
+            // "HH" is the 24-hour clock, so 13:05 reads "13:05" and 01:05 reads "01:05".
+            return _value.ToString("HH:mm");
         }
     }
 
@@ -730,7 +729,7 @@ public struct 日時形式 :
         {
             // For other objects this defers to DateTime.CompareTo, which accepts a DateTime or
             // null (null sorts first) and throws ArgumentException for anything else. Equals
-            // therefore throws rather than returning false for unrelated types.
+            // returns false for unrelated types before calling this.
             return _value.CompareTo(obj);
         }
     }
@@ -751,6 +750,7 @@ public struct 日時形式 :
     {
         // Equality is defined through ordering, so a wrapper and a raw DateTime with the same
         // ticks compare as equal.
+        if (!(obj is 日時形式) && !(obj is System.DateTime)) return false;
         return (this.CompareTo(obj) == 0);
     }
 
@@ -1253,7 +1253,7 @@ public struct 日時期間形式 :
     /// </summary>
     public override bool Equals(object obj)
     {
-        return (this.CompareTo(obj) == 0);
+        return (obj is 日時期間形式 || obj is System.TimeSpan) && CompareTo(obj) == 0;
     }
 
     /// <summary>
