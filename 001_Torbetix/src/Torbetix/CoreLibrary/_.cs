@@ -429,9 +429,9 @@ namespace Torbetix.CoreLibrary
 				開始位置 = _text.Length;
 				文字数 = 0;
 			}
-			// The clamp applies only when the count exceeds the whole length; a count that fits
-			// the length but runs past the end from a later start is left for Substring to reject.
-			if (文字数 > _text.Length)
+			// The clamp applies when the count runs past the end from the start position, so the
+			// deletion stops at the last character.
+			if (文字数 > _text.Length - 開始位置 + 1)
 				文字数 = _text.Length - 開始位置 + 1;
 			// Indices are 1-based: keeps the 開始位置-1 characters before the start and resumes at
 			// 開始位置+文字数-1. For "abcdef", 開始位置 3 and 文字数 2 give "ab" + "ef" = "abef".
