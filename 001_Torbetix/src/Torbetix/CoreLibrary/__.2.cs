@@ -208,6 +208,11 @@ public struct 整数 : 数値, IProduireValue, IPConvertable, IPPrimitive, IPVal
     {
         // Equality goes through CompareTo, so 整数 3 equals 倍浮動小数 3.7, because the other value is
         // truncated to 3. GetHashCode does not follow this cross-type equality.
+        if (obj is not 数値 && obj is not int)
+        {
+            return false;
+        }
+
         return CompareTo(obj) == 0;
     }
 
