@@ -286,6 +286,7 @@ namespace Torbetix.CoreLibrary
                     FileName = ファイル名,
                     Verb = 動詞,
                     WindowStyle = モード,
+                    UseShellExecute = true,
                 }));
             } catch (FileNotFoundException)
             {
