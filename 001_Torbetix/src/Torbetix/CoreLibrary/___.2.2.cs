@@ -73,8 +73,8 @@ namespace Torbetix.CoreLibrary
             // Unboxing to int throws InvalidCastException when the underlying enum type is not
             // int.
             get => (int)_value;
-            // The setter stores a plain int, so after it _value is no longer a typed enum value.
-            set => _value = value;
+            // The setter keeps _value a typed enum value when a managed enum type is known.
+            set => _value = _enumType != null ? Enum.ToObject(_enumType, value) : value;
         }
 
         public bool ToManagedValue(Type managedType, out object result)
