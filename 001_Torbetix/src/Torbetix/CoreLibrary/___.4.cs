@@ -58,7 +58,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 			if (row == null) break;
 			// Rows too short for either column are skipped, and the loop ends at the first null
 			// row.
-			if (row.個数 < column1 || row.個数 < column2) continue;
+			if (row.個数 <= column1 || row.個数 <= column2) continue;
 			IProduireValue value1 = row[column1 + 1];
 			row[column1 + 1] = row[column2 + 1];
 			row[column2 + 1] = value1;
@@ -120,9 +120,9 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 			for (int i = 1; i < length; i++)
 			{
 				配列 row = this.Rows[i];
-				// 列 - 1 is passed to the row indexer, whose other callers here use one-based
-				// numbers.
-				IProduireValue columnValue = row[列 - 1];
+				// 列 is passed to the row indexer as a one-based number, like its other callers
+				// here.
+				IProduireValue columnValue = row[列];
 				if (this.Matches(columnValue, キーワード, b, strComparison)) list.Add(i);
 				if(res != null) res.Process(i, length, default);
 			}
@@ -135,7 +135,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 			int length = row.個数;
 			for (int i = 0; i < length; i++)
 			{
-				IProduireValue columnValue = row[i];
+				IProduireValue columnValue = row[i + 1];
 				if (this.Matches(columnValue, キーワード, b, strComparison))
 				{
 					// The row search stops at its first match, so at most one position is
@@ -178,7 +178,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 			int count = this.Rows[i].個数;
 			for (int j = 0; j < count; j++)
 			{
-				IProduireValue columnValue = this.Rows[i][j];
+				IProduireValue columnValue = this.Rows[i][j + 1];
 				if (this.Matches(columnValue, キーワード, isThisComplete, stringComparison))
 					list.Add(i);
 			}
@@ -196,7 +196,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 			for (int y = 1; y < Rows!.Count; y++)
 			{
 				配列 r = Rows[y];
-				IProduireValue out1 = r[col - 1];
+				IProduireValue out1 = r[col];
 				raw.Add(out1);
 			}
 			return new 配列(raw);
@@ -260,6 +260,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 		for (int i = 0; i < Rows!.Count; i++)
 		{
 			配列 array = Rows[i];
+			if (array == null) continue;
 			string[] array2 = new string[array.個数];
 			for (int j = 1; j <= array.個数; j++)
 			{
@@ -292,6 +293,7 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 			bool flag = true;
 			foreach (配列 item in Rows!)
 			{
+				if (item == null) continue;
 				if (flag) flag = false;
 				else builder.Append(Environment.NewLine);
 
