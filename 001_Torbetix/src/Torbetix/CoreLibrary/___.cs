@@ -201,7 +201,7 @@ public struct 長整数 : 数値, IProduireValue, IPConvertable, IPPrimitive, IP
     {
         // Cross-type equality goes through ToLong, so fractional values truncate before comparing.
         // Hash codes stay per type.
-        return CompareTo(obj) == 0;
+        return (obj is 数値 || obj is long) && CompareTo(obj) == 0;
     }
 
     public override string ToString()
