@@ -115,10 +115,10 @@ namespace Torbetix.CoreLibrary
 
         public override int GetHashCode() => _value.GetHashCode();
         /// <summary>
-        /// Equality is defined as CompareTo returning zero, so a 固定小数 can equal another numeric
-        /// type holding the same value.
+        /// Equality is defined as CompareTo returning zero for numeric operands, so a 固定小数 can
+        /// equal another numeric type holding the same value.
         /// </summary>
-        public override bool Equals(object obj) => CompareTo(obj) == 0;
+        public override bool Equals(object obj) => (obj is 数値 || obj is decimal) && CompareTo(obj) == 0;
         /// <summary>
         /// Debug text such as "1.5(固定小数)"; 内容 alone gives the bare number.
         /// </summary>
