@@ -53,7 +53,9 @@ public class 辞書<T> : PObjectPlugin, IPStringConvertable, IInspectable
 			if (ast.GetKeyString(i) is string str) prkey = new 文字列(str);
 			else if (!ievaluator.TryEvaluateOrdinal(ast.Keys[i], out prkey)) return;
 
-			T value = PConverter.CastTo<T>(ast.Values[i]);
+			IProduireValue pritem;
+			if (!ievaluator.TryEvaluateOrdinal(ast.Values[i], out pritem)) return;
+			T value = PConverter.CastTo<T>(pritem);
 			// Dictionary.Add throws on a duplicate key in a literal; the indexer setters replace
 			// instead.
 			this.Entries.Add(prkey, value);
