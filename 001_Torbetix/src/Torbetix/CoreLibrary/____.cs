@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Parsing;
 using Torbetix.CoreLibrary;
 using Torbetix.TypeModel;
@@ -117,14 +118,21 @@ public struct 浮動小数 : 数値, IProduireValue, IPConvertable, IPPrimitive,
     {
         // Going through decimal turns the float's shortest decimal form into the double, so 0.1f
         // becomes 0.1 instead of 0.100000001490116.
-        return Convert.ToDouble(Convert.ToDecimal(floatValue));
+        try
+        {
+            return Convert.ToDouble(Convert.ToDecimal(floatValue));
+        }
+        catch (OverflowException)
+        {
+            return floatValue;
+        }
     }
 
     public decimal ToDecimal()
     {
         // Parsing the "R" text keeps the shortest digits. NaN or infinity text throws
         // FormatException.
-        return Convert.ToDecimal(floatValue.ToString("R"));
+        return decimal.Parse(floatValue.ToString("R"), NumberStyles.Float);
     }
 
     /// <summary>
@@ -200,7 +208,7 @@ public struct 浮動小数 : 数値, IProduireValue, IPConvertable, IPPrimitive,
 
     public override bool Equals(object? obj)
     {
-        return CompareTo(obj) == 0;
+        return (obj is 数値 || obj is float) && CompareTo(obj) == 0;
     }
 
     public override string ToString()
