@@ -55,11 +55,12 @@ public class 多次元配列<T> : 配列形
 			// formats the already lowered values with the "+1" display, showing the caller's
 			// original numbers.
 			bool hasInvalidIndex = false;
+			indices = (int[])indices.Clone();
 			for (int i = 0; i < indices.Length; i++)
 			{
 				if (indices[i] < 1 || indices[i] > this.RawArray.GetLength(i)) hasInvalidIndex = true;
-				// This decrements the caller's own array in place; reusing the same index array
-				// for a second access shifts every index down by one more.
+				// This decrements a copy, so the caller's index array can be reused for a second
+				// access.
 				indices[i]--;
 			}
 			return hasInvalidIndex ? throw new ProduireException(123, FormatIndices(indices, false), FormatLengths()) : (T)RawArray.GetValue(indices);
@@ -67,10 +68,11 @@ public class 多次元配列<T> : 配列形
 		set
 		{
 			bool hasInvalidIndex = false;
+			indices = (int[])indices.Clone();
 			for (int i = 0; i < indices.Length; i++)
 			{
-				// Same in-place decrement as the getter; the caller's index array is changed even
-				// when the exception is thrown.
+				// Same decrement of a copy as the getter; the caller's index array is left as it
+				// was.
 				if (indices[i] < 1 || indices[i] > this.RawArray.GetLength(i)) hasInvalidIndex = true;
 				indices[i]--;
 			}
@@ -85,6 +87,7 @@ public class 多次元配列<T> : 配列形
 		get
 		{
 			bool hasInvalidIndex = false;
+			indices = (long[])indices.Clone();
 			for (int i = 0; i < indices.Length; i++)
 			{
 				// The long indices are checked against int lengths, so values above int.MaxValue
@@ -99,6 +102,7 @@ public class 多次元配列<T> : 配列形
 		set
 		{
 			bool hasInvalidIndex = false;
+			indices = (long[])indices.Clone();
 			for (int i = 0; i < indices.Length; i++)
 			{
 				if (indices[i] < 1L || indices[i] > RawArray.GetLength(i)) hasInvalidIndex = true;
@@ -289,15 +293,23 @@ public class 多次元配列<T> : 配列形
 			for (int j = numdimensions - 1; j > -1; j--)
 			{
 				index[j]++;
-				if (index[j] < RawArray.GetLength(j)) break;
+				if (index[j] < RawArray.GetLength(j))
+				{
+					// Every dimension inside the one that advanced has rolled over and starts a new
+					// sub-list under its fresh parent.
+					for (int k = j + 1; k < numdimensions; k++)
+					{
+						levels[k] = new 配列();
+						levels[k - 1].追加(levels[k]);
+					}
+					current = levels[numdimensions - 1];
+					break;
+				}
 				// A new sub-list is started only while elements remain, so no empty trailing list
 				// is added after the last element.
 				if (num + 1 < count)
 				{
 					index[j] = 0;
-					current = new 配列();
-					levels[j] = current;
-					if (j - 1 > -1) levels[j - 1].追加(current);
 				}
 			}
 			num++;
