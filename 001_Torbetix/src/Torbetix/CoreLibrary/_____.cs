@@ -129,7 +129,7 @@ public struct 倍浮動小数 : 数値, IProduireValue, IPConvertable, IPPrimiti
     {
         // Goes through "R" text so 0.1 becomes exactly 0.1m. NaN and infinity throw, as does
         // anything beyond the decimal range.
-        return Convert.ToDecimal(doubleValue.ToString("R"));
+        return decimal.Parse(doubleValue.ToString("R"), System.Globalization.NumberStyles.Float);
     }
 
     /// <summary>
@@ -205,7 +205,7 @@ public struct 倍浮動小数 : 数値, IProduireValue, IPConvertable, IPPrimiti
 
     public override bool Equals(object? obj)
     {
-        return CompareTo(obj) == 0;
+        return (obj is 数値 || obj is double) && CompareTo(obj) == 0;
     }
 
     public override string ToString()
