@@ -55,11 +55,11 @@ namespace Torbetix.CoreLibrary
 
             // The reader and writer share _stream and its one position, so a read starts wherever
             // the last write or seek left off.
-            _reader = new BinaryReader(_stream, _encoding);
+            _reader = new BinaryReader(_stream, _encoding, true);
         }
         private void Refresh_W()
         {
-            _writer = new BinaryWriter(_stream, _encoding);
+            _writer = new BinaryWriter(_stream, _encoding, true);
         }
 
         /// <summary>
@@ -323,11 +323,13 @@ namespace Torbetix.CoreLibrary
         [動詞("開く")]
         public void 開く([を]string ファイル名)
         {
-            // The old stream is disposed before the replacement is loaded. The existing reader and
-            // writer stay bound to the disposed stream, and File.ReadAllBytes throws when the file
+            // The old stream is disposed before the replacement is loaded. The reader and writer
+            // are recreated on next use, and File.ReadAllBytes throws when the file
             // does not exist.
             閉じる();
             _stream = new MemoryStream(File.ReadAllBytes(ファイル名));
+            _reader = null;
+            _writer = null;
         }
 
         /// <summary>
@@ -337,9 +339,8 @@ namespace Torbetix.CoreLibrary
         [動詞("保存")]
         public void 保存([へ]string ファイル名)
         {
-            // OpenWrite does not truncate the file, so saving over a longer file leaves its old
-            // trailing bytes in place.
-            using (var writer = new BinaryWriter(File.OpenWrite(ファイル名)))
+            // File.Create truncates any existing file before the data is written.
+            using (var writer = new BinaryWriter(File.Create(ファイル名)))
             {
                 // WriteTo copies the entire buffer regardless of the current position.
                 _stream.WriteTo(writer.BaseStream);
@@ -425,8 +426,8 @@ namespace Torbetix.CoreLibrary
                 _encoding = value;
                 if (_reader != null)
                 {
-                    // Disposing BinaryReader or BinaryWriter also disposes the stream underneath,
-                    // so _stream is closed here before Refresh_R and Refresh_W reattach to it.
+                    // Refresh_R and Refresh_W open them with leaveOpen, so disposing them leaves
+                    // _stream open before Refresh_R and Refresh_W reattach to it.
                     _reader.Dispose();
                     Refresh_R();
                 }
