@@ -51,11 +51,11 @@ namespace Torbetix.CoreLibrary
         [動詞("整える", "書式")]
         public static string 整える([を] string 内容, [助詞("桁に")] int 桁数)
         {
-            if (StringNumber.IsNumeric(内容))
+            if (StringNumber.IsNumeric(内容) && int.TryParse(内容, out int 値))
             {
-                // Numeric text is zero-padded; e.g. "42" with 5 gives "00042". Other text is
-                // space-padded on the left. int.Parse throws on numeric text outside int range.
-                return string.Format("{0:d" + 桁数.ToString() + "}", int.Parse(内容));
+                // Integer text is zero-padded; e.g. "42" with 5 gives "00042". Other text is
+                // space-padded on the left, including numeric text that does not fit an int.
+                return string.Format("{0:d" + 桁数.ToString() + "}", 値);
             }
             else
             {
