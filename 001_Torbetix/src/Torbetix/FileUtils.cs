@@ -345,7 +345,7 @@ public class FileUtils
 		DirectoryInfo directoryInfo = new DirectoryInfo(path);
 		FileInfo[] files2;
 		// A single pattern is passed to GetFiles; several are matched one by one with
-		// MatchWildcard against the full name.
+		// MatchWildcard against the file name.
 		if (patterns.Length == 1) {
 			files2 = directoryInfo.GetFiles(patterns[0]);
 		}
@@ -357,7 +357,7 @@ public class FileUtils
 			bool flag2 = false;
 			if (patterns.Length > 1) {
 				for (int j = 0; j < patterns.Length; j++) {
-					if (MatchWildcard(fileInfo.FullName, patterns[j])) {
+					if (MatchWildcard(fileInfo.Name, patterns[j])) {
 						flag2 = true;
 						break;
 					}
@@ -418,7 +418,7 @@ public class FileUtils
 				result = true;
 				continue;
 			}
-			for (int i = num2; i < length; i++) {
+			for (int i = num2; i <= length; i++) {
 				int j = i;
 				int k = num3 + 1;
 				// A trailing '*' is at the end of the pattern, so it takes the rest of the input.
@@ -475,8 +475,8 @@ public class FileUtils
 	/// </summary>
 	private static void InternalGetFileListAll(List<string> files, string path, string[] patterns, FileFolderListResult style, string baseName)
 	{
-		InternalGetFileList(files, path, patterns, style, baseName);
 		try {
+			InternalGetFileList(files, path, patterns, style, baseName);
 			string[] directoryList = GetDirectoryList(path, style);
 			if (FileFolderListResult.NameOnly == style) {
 				string[] array = directoryList;
@@ -548,7 +548,7 @@ public class FileUtils
 				bool flag2 = false;
 				if (patterns.Length > 1) {
 					for (int j = 0; j < patterns.Length; j++) {
-						if (MatchWildcard(directoryInfo.FullName, patterns[j])) {
+						if (MatchWildcard(directoryInfo.Name, patterns[j])) {
 							flag2 = true;
 							break;
 						}
@@ -595,8 +595,8 @@ public class FileUtils
 	}
 
 	/// <summary>
-	/// Recurses through every level; the pattern is passed down but each level lists its subfolders
-	/// through GetDirectoryList with the path alone.
+	/// Recurses through every level; the pattern is passed down, each level lists the subfolders
+	/// matching it and recurses through all subfolders listed by GetDirectoryList with the path alone.
 	/// </summary>
 	private static void GetDriectoryListAlsoChild(List<string> folders, string path, string pattern, FileFolderListResult style, string baseName = null)
 	{
@@ -604,8 +604,10 @@ public class FileUtils
 			baseName = string.Empty;
 		}
 		string[] directoryList = GetDirectoryList(path, style);
-		folders.Capacity += directoryList.Length;
-		string[] array = directoryList;
+		List<string> matched = new List<string>();
+		InternalGetDirectoryList(matched, path, pattern.Split(';'), style, null);
+		folders.Capacity += matched.Count;
+		string[] array = matched.ToArray();
 		foreach (string item in array) {
 			folders.Add($"{baseName}{item}");
 		}
