@@ -455,7 +455,7 @@ namespace Torbetix
             }
             else if (type.IsValueType && !type.IsEnum)
             {
-                return System.Convert.ChangeType(0, type);
+                return Activator.CreateInstance(type);
             }
             else if (PluginManager.TryGetConverter(type, out var converter))
             {
@@ -816,7 +816,7 @@ namespace Torbetix
             // Boolean系
             else if (outputType == WKTypes.Boolean)
             {
-                result = KanaHelper.IsBooleanWord(value);
+                result = KanaHelper.IsBooleanWord(value) && 真偽値.GetInstance(value) is 真偽値 b && b.boolValue;
             }
             // DateTime系
             else if (outputType == typeof(DateTime))
@@ -1112,7 +1112,7 @@ namespace Torbetix
             // 数値があれば変換対象にする、Nullも対象
             if ((leftIsNum || leftNull || StringNumber.IsNumeric(lvalueStr)))
             {
-                if (rightIsNum || rightNull || StringNumber.IsNumeric(rvalueStr))
+                if ((rightIsNum || rightNull || StringNumber.IsNumeric(rvalueStr)) && (_IndexOf(ltype) > 0 || _IndexOf(rtype) > 0))
                 {
                     var iltype = _IndexOf(ltype);
                     var irtype = _IndexOf(rtype);
