@@ -36,11 +36,12 @@ namespace Torbetix
 		}
 
 		/// <summary>
-		/// Every comparison succeeds, so any two static-type values count as the same reference.
+		/// Two static-type values count as the same reference when they represent the same type.
 		/// </summary>
 		public bool EqualReference( IPObject pobject )
 		{
-			return true;
+			PManagedStaticType other = pobject as PManagedStaticType;
+			return other != null && other.produireType == this.produireType;
 		}
 
 		public IPObject GetChild( IPhrase phrase, bool recursive, IScope scope )
@@ -58,12 +59,17 @@ namespace Torbetix
 			return null;
 		}
 		/// <summary>
-		/// Answers every type search with itself, whatever type is asked for.
+		/// Answers a type search with itself when the type asked for is the type it represents.
 		/// </summary>
 		public bool SelectPObject( PType searchType, out IPObject result )
 		{
-			result = this;
-			return true;
+			if ( searchType == this.produireType )
+			{
+				result = this;
+				return true;
+			}
+			result = null;
+			return false;
 		}
 
 		/// <summary>
