@@ -232,6 +232,10 @@ namespace Torbetix
 			if( inheritanceObject != null )
 			{
 				this.inheritance = inheritanceObject;
+				if( main != null )
+				{
+					this.main.SetInheritedScope( scope.Engine, this.inheritance );
+				}
 			}
 			else if( this.baseConstruct.InheritType != null )
 			{
