@@ -102,7 +102,7 @@ namespace Torbetix
 				{
 					// The first implemented type that matches or inherits the searched type wins,
 					// so the order of Implements decides the result.
-					if (implements[i] == searchType || implements[i].IsInherit(searchType))
+					if ((implements[i] == searchType || implements[i].IsInherit(searchType)) && coheredPlugins[i] != null)
 					{
 						result = coheredPlugins[i];
 						return true;
@@ -132,7 +132,7 @@ namespace Torbetix
 		{
 			// Hands conversion to the first child whose managed object has exactly the requested
 			// runtime type; derived types do not match.
-			foreach (var plg in coheredPlugins)
+			foreach (var plg in coheredPlugins ?? new PObjectPlugin[0])
 			{
 				if (plg != null && plg.ManagedObject.GetType() == managedType)
 				{
