@@ -178,8 +178,8 @@ namespace Torbetix
                 {
                 }
             });
-            thread.Start();
             stream = server;
+            thread.Start();
         }
 
         /// <summary>
@@ -227,8 +227,14 @@ namespace Torbetix
             // shrinks the size.
             int i3 = i1 * 0x100 + i2;
             byte[] bytes = new byte[i3];
-            stream.Read(bytes, 0, i3);
-            return encoding.GetString(bytes);
+            int read = 0;
+            while (read < i3)
+            {
+                int n = stream.Read(bytes, read, i3 - read);
+                if (n <= 0) break;
+                read += n;
+            }
+            return encoding.GetString(bytes, 0, read);
         }
 
         private int WriteMessage(string msg)
