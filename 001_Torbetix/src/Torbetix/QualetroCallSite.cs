@@ -135,15 +135,13 @@ namespace Torbetix
 					return PType.GetPropertyValueManaged(ipObj, property, this);
 				}
 
-				if (p != null && p.DeclaringType.IsWarpperType)
+				if (p == null || p.DeclaringType.IsWarpperType)
 				{
 					IPObject po = PObjectPlugin.CreateFrom(this, target as IProduireClass);
 					return PType.GetPropertyValueManaged(po, property, this);
 				}
 				else
 				{
-					// Reached when the property is not a PPropertyInfoPlugin as well, in which
-					// case p is null.
 					return p.GetPropertyValue(target as IProduireClass);
 				}
 			}
@@ -272,7 +270,7 @@ namespace Torbetix
 				PType.SetPropertyValueManaged(ipObj, property, value, this);
 				return;
 			}
-			else if (p != null && p.DeclaringType.IsWarpperType)
+			else if (p == null || p.DeclaringType.IsWarpperType)
 			{
 				IPObject po = PObjectPlugin.CreateFrom(this, target as IProduireClass);
 				PType.SetPropertyValueManaged(po, property, value, this);
