@@ -175,7 +175,7 @@ public class RemoteDebugger : IProduireDebuggerEx
 						Send("Result", observer.Break((BreakRange)cmd.Arguments[0]!));
 					else if (ev == nameof(Error))
 					{
-						// Error is the only command answered, with a Result message read back by
+						// Error and Break are answered, with a Result message read back by
 						// the client's Receive.
 						var result = observer.Error((string)cmd.Arguments[0]!, (int)cmd.Arguments[1]!);
 						Send("Result", result);
