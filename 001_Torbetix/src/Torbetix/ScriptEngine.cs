@@ -467,7 +467,6 @@ namespace Torbetix
                     return;
                 }
             }
-            else
             {
                 // Every other exception is reported as error 901 with its full text, stack trace
                 // included.
@@ -815,6 +814,10 @@ namespace Torbetix
             bool flag;
             Sentence baseSentece = expressionPhrase.BaseSentence;
             ProcedureCallResolver resolver = ProcedureCallResolver.Create(expressionPhrase, scope);
+            if (resolver == null)
+            {
+                return;
+            }
             // Same leading-clause handling as ExecuteSentence.
             if ((baseSentece != null) && (baseSentece.Former != null))
             {
@@ -1313,6 +1316,10 @@ namespace Torbetix
                                     break;
                                 }
                             }
+                        }
+                        if (flag)
+                        {
+                            break;
                         }
                     }
                     else
@@ -3189,6 +3196,14 @@ namespace Torbetix
             }
             else
             {
+                if (item == null)
+                {
+                    engine.ReportErrorNumberAt(phrase2.ReceiverPhrase, 119, new object[]{
+                        phrase2.ReceiverPhrase.ActualText
+                    });
+                    target = null;
+                    return false;
+                }
                 bool flag = item.ProduireType.EvaluatePhrase(item, phrase2.MemberPhrase, out target, engine);
                 if (engineState != EngineState.Running)
                 {
@@ -3855,9 +3870,15 @@ namespace Torbetix
             engine.currentStatement = particalCallExression;
 
             ProcedureCallResolver runner = ProcedureCallResolver.Create(particalCallExression.Expression, engine);
+            // Create has already reported error 119 when it returns null.
+            if (runner == null)
+            {
+                engine.currentStatement = statement;
+                target = null;
+                return false;
+            }
 
             bool flag;
-            // Create's result is used without a null check, unlike in ExecuteParticalCall.
             if (runner.TryExecute())
             {
                 try
