@@ -262,8 +262,9 @@ partial class ScriptParser
         // Only one else branch is allowed. The second one gives PS-13.
         var d = false; // 「でなければ」が既に現れたか
         var d1 = false; // 終わりの語で閉じられたか
-        // standalone is cleared as soon as a branch reaches an else-if or the block end without
-        // returning a value. While it stays true, the whole if statement counts as returning.
+        // standalone is cleared as soon as a branch reaches an else, an else-if or the block end
+        // without returning a value. While it stays true and an else branch exists, the whole if
+        // statement counts as returning.
         var standalone = true; // すべての分岐で値が返されているか
         LocalScope lh = new((IVariableTable)h, s);
         while (!q.IsEnd())
@@ -391,6 +392,10 @@ partial class ScriptParser
                 s.ElseCase = ks;
 
                 d = true;
+                if (standalone && !lh.IsReturned())
+                {
+                    standalone = false;
+                }
                 // Each branch gets its own LocalScope, so variables declared in one branch are
                 // unbound before the next branch starts.
                 lh.UnbindAllVariables();
@@ -453,7 +458,7 @@ partial class ScriptParser
             }
         }
 
-        if (standalone)
+        if (standalone && d)
         {
             h.EndScope(ScopeEnds.ReturnedValue);
         }
