@@ -90,17 +90,18 @@ namespace Torbetix
 					MatchWordFollowed(a原文木, "物") ||
 					MatchWordFollowed(a原文木, "結果"))
 				{
-					// The caller's cursor is advanced as soon as a candidate matches, even if the
-					// method then returns false because とする or にする follows.
-					q.CopyFrom(a原文木);
+					// The caller's cursor is advanced only when the method returns true.
+					var b原文木 = a原文木.Clone();
 					if (!a原文木.MoveNext())
 					{
+						q.CopyFrom(b原文木);
 						return true;
 					}
 					// Followed by とする or にする, the phrase is an assignment target rather than a
 					// member reference, so the result is false.
 					if (!a原文木.IsKeyword(Keywords.とする) && !a原文木.IsKeyword(Keywords.にする))
 					{
+						q.CopyFrom(b原文木);
 						return true;
 					}
 				}
