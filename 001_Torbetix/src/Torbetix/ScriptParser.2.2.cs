@@ -160,7 +160,7 @@ namespace Torbetix
                             }
                             else
                             {
-                                if (ea is 等価比較演算子字句 || HasComplementStart(q) || q.HasToken<GaParticleToken>())
+                                if (ea is 等価比較演算子字句 || (ea is IKeywordToken && (ea as IKeywordToken).Keyword == Keywords.は助詞) || ea.PhraseType == PhraseTypes.が助詞)
                                 {
                                     // A dictionary value is the phrase right after the key
                                     // separator; j is advanced past it so the value is not reread
@@ -364,7 +364,7 @@ namespace Torbetix
                         }
                         else
                         {
-                            if (ae is 等価比較演算子字句 || HasComplementStart(q) || q.HasToken<GaParticleToken>())
+                            if (ae is 等価比較演算子字句 || (ae is IKeywordToken && (ae as IKeywordToken).Keyword == Keywords.は助詞) || ae.PhraseType == PhraseTypes.が助詞)
                             {
                                 if (w.Count > j + 1)
                                 {
@@ -677,6 +677,7 @@ namespace Torbetix
                 TryCollectTrivia(q, phrases);
                 // The type is taken as given with no validation; a non-type token makes cb null.
                 cb = q.GetToken() as 種類字句;
+                if (cb == null) { return false; }
                 cc.SetStaticType(cb.ProduireType);
                 phrases.Add(cb);
                 q.MoveNext();
@@ -696,8 +697,8 @@ namespace Torbetix
 
         /// <summary>
         /// s allows a bare identifier as a type name. Returns true with q restored and t null when
-        /// nothing type-like is found at the start; false when a later part of a compound type
-        /// fails.
+        /// a type-like start cannot be read; false with q restored when no type results, or when a
+        /// later part of a compound type fails.
         /// </summary>
         private bool ParseTypeReference(TokenCursor q, IVariableTable r, bool s, out IPTypeToken t)
         {
@@ -715,6 +716,11 @@ namespace Torbetix
                 }
                 return true;
             }
+            if (t == null)
+            {
+                q.CopyFrom(basePoint);
+                return false;
+            }
             // basePoint now marks the end of the first type, so failures in suffixes rewind only
             // that far.
             basePoint.CopyFrom(q);
@@ -727,7 +733,7 @@ namespace Torbetix
             {
                 phrases.Add(q.GetToken() as IPhrase);
                 q.MoveNext();
-                if (!this.ParseSingleTypeToken(q, r, s, out t))
+                if (!this.ParseSingleTypeToken(q, r, s, out t) || t == null)
                 {
                     q.CopyFrom(basePoint);
                     return false;
@@ -953,7 +959,7 @@ namespace Torbetix
                         // A trailing period followed by whitespace or end stops the dotted name,
                         // keeping the period in the text.
                         if (!q.MoveNext() || q.IsWhiteSpaceToken()) { break; }
-                        ParseIdentifierName(q, out IdentName sss, ScopeKind.Local);
+                        if (!ParseIdentifierName(q, out IdentName sss, ScopeKind.Local)) { break; }
                         sb.Append(sss.Text);
                     }
                     if (sb != null)
