@@ -144,6 +144,7 @@ public sealed partial class ScriptParser
             // エラー
             {
                 codeList.Add(CreateParseError("PE-12", ParseErrorPhrase.DefinitionFollowError, scope, new IPhrase[] { cursor.GetToken() }));
+                cursor.MoveNext();
                 continue;
             }
         }
