@@ -258,7 +258,7 @@ namespace Torbetix
 			var statement = new ReferStatement(q);
 			var path = System.IO.Path.GetFullPath(
 				System.IO.Path.Combine(
-					System.IO.Path.GetDirectoryName(r.CurrentFile().FullPath),
+					(r.CurrentFile().FullPath.Length == 0) ? "" : System.IO.Path.GetDirectoryName(r.CurrentFile().FullPath),
 					statement.FileName
 				)
 			);
@@ -1003,7 +1003,7 @@ namespace Torbetix
 				IPhrase dphrase;
 				if (r.TryGetPhrase("という", out dphrase))
 				{
-					np = dphrase;
+					np = phrase;
 				}
 				else
 				{
