@@ -737,6 +737,10 @@ namespace Torbetix
 									break;
 								}
 							}
+							else
+							{
+								break;
+							}
 						}
 					}
 
@@ -930,7 +934,12 @@ namespace Torbetix
 					{
 						this.CollectPhrasesUntilSeparator(temp, phrases);
 						var secure = temp.Clone();
-						if (this.ParseBracketedArgument(scope, temp, parameters.Count, out var parsedParameter))
+						var bracketed = this.ParseBracketedArgument(scope, temp, parameters.Count, out var parsedParameter);
+						if (!bracketed)
+						{
+							temp.CopyFrom(secure);
+						}
+						if (bracketed)
 						{
 							parameters.Add(parsedParameter);
 							phrases.Add(parsedParameter);
