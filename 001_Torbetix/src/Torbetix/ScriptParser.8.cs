@@ -406,6 +406,10 @@ namespace Torbetix
             if (cursor.GetLookahead().HasToken<TildeToken>())
             {
                 IPhrase left = result;
+                if (cursor.IsWhiteSpaceToken())
+                {
+                    SkipTrivia(cursor);
+                }
                 TildeToken tilde = (cursor.GetToken() as TildeToken)!;
                 result = null!;
                 // The right side of '～' is parsed with a fresh stack and clauses off, so
