@@ -293,6 +293,7 @@ namespace Torbetix
                 }
 
                 fn.IndexName = indexname;
+                unit.Add(fn, null!);
             }
 
             ScriptParser parser = new ScriptParser(true);
