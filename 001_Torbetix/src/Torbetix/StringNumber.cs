@@ -69,10 +69,10 @@ namespace Torbetix {
 					result *= 10;
 					result += c - 0x30;
 				} else {
-					// A minus sign still ends the loop and fails, so this method returns false for
-					// every negative input.
+					// A leading minus sign is recorded and parsing continues with the digits.
 					if (i == 0 && minusSigns.IndexOf(c) > -1) {
 						zui = true;
+						continue;
 					} else if (i > 0 && i + 1 != length && decimals.IndexOf(text[i]) > -1) {
 						break;
 					}
@@ -118,9 +118,11 @@ namespace Torbetix {
 			for (int i = n0; i < length; ++i) {
 				char c = text[i];
 				if (65296 <= c && c <= 65305) {
+					if (result > int.MaxValue / 10) { success = false; break; }
 					result *= 10;
 					result += c - 65296;
 				} else if ('0' <= c && c <= '9') {
+					if (result > int.MaxValue / 10) { success = false; break; }
 					result *= 10;
 					result += c - 0x30;
 				} else {
