@@ -521,17 +521,17 @@ public class StringUtils
                         {
                             c = "ｦｧｨｩｪｫｬｭｮｯｰｱｲｳｴｵｶｷｸｹｺｻｼｽｾｿﾀﾁﾂﾃﾄﾅﾆﾇﾈﾉﾊﾋﾌﾍﾎﾏﾐﾑﾒﾓﾔﾕﾖﾗﾘﾙﾚﾛﾜﾝﾞﾟ"[num2];
                         }
-                        else if ((num2 = "カキクケコサシスセソタチツテトハヒフヘホ".IndexOf((char)(c - 1))) != -1)
+                        else if ((num2 = "カキクケコサシスセソタチツテトハヒフヘホ".IndexOf((char)(c2 - 1))) != -1)
                         {
                             stringBuilder.Append("ｶｷｸｹｺｻｼｽｾｿﾀﾁﾂﾃﾄﾊﾋﾌﾍﾎ"[num2]);
                             c = 'ﾞ';
                         }
-                        else if ((num2 = "ハヒフヘホ".IndexOf((char)(c - 2))) != -1)
+                        else if ((num2 = "ハヒフヘホ".IndexOf((char)(c2 - 2))) != -1)
                         {
                             stringBuilder.Append("ﾊﾋﾌﾍﾎ"[num2]);
                             c = 'ﾟ';
                         }
-                        else if ((num2 = "ヴヷヺ".IndexOf(c)) != -1)
+                        else if ((num2 = "ヴヷヺ".IndexOf(c2)) != -1)
                         {
                             stringBuilder.Append("ｳﾜｦ"[num2]);
                             c = 'ﾞ';
