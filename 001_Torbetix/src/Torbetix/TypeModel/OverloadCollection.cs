@@ -262,10 +262,11 @@ namespace Torbetix.TypeModel
             if (matchIndices.Count > 1)
             {
                 // Among tied candidates, keeps the one with the smallest inheritance level between
-                // the declaring type and the owner. Candidates with no declaring type, or with
-                // level -1 while no level has been seen yet, are always kept. For example, levels
+                // the declaring type and the owner. Candidates with no declaring type are always
+                // kept; level -1 candidates survive only when no candidate has a real level. For example, levels
                 // 2, 0 and 0 leave the two with level 0.
                 int inheritLevel = -1;
+                List<int> ranked = [];
                 int[] matchIndicesArray = matchIndices.ToArray();
                 matchIndices.Clear();
 
@@ -281,20 +282,21 @@ namespace Torbetix.TypeModel
                     int lv = declaringTypes[indice]!.GetInheritLevel(methodInfos[indice]!.DeclaringType);
                     if (inheritLevel == -1 && lv == -1)
                     {
-                        matchIndices.Add(indice);
+                        ranked.Add(indice);
                         continue; 
                     }
 
                     if ((inheritLevel != -1 && lv != -1 && lv < inheritLevel) || inheritLevel == -1)
                     {
                         inheritLevel = lv;
-                        matchIndices.Clear();
+                        ranked.Clear();
                     }
                     if (lv == inheritLevel)
                     {
-                        matchIndices.Add(indice);
+                        ranked.Add(indice);
                     }
                 }
+                matchIndices.AddRange(ranked);
             }
 
             // One survivor wins with the best state. With several survivors the call is ambiguous
@@ -714,7 +716,7 @@ namespace Torbetix.TypeModel
 
                 int inheritLevel2 = result.GetInheritLevel(method.DeclaringType);
 
-                if (inheritLevel2 < interiorValue || interiorValue == -1)
+                if (inheritLevel2 != -1 && (inheritLevel2 < interiorValue || interiorValue == -1))
                 {
                     interiorValue = inheritLevel2;
                     methodSubjects.Clear();
