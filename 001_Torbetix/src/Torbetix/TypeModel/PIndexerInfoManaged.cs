@@ -96,10 +96,10 @@ namespace Torbetix.TypeModel
             }
             il.Emit(System.Reflection.Emit.OpCodes.Ldarg_1);
             il.Emit(System.Reflection.Emit.OpCodes.Ldarg_2);
-            // parss[0] is taken as the value's type. This agrees with the value slot only when the
-            // setter has a single index parameter ahead of it.
+            // The last parameter is taken as the value's type; the index parameters come
+            // ahead of it.
             ParameterInfo[] parss = method.GetParameters();
-            var t = parss[0].ParameterType;
+            var t = parss[parss.Length - 1].ParameterType;
             if (t.IsValueType)
             {
                 il.Emit(System.Reflection.Emit.OpCodes.Unbox, t);
