@@ -56,9 +56,9 @@ namespace Torbetix.TypeModel
                 if (method.IsValueType)
                     il.Emit(System.Reflection.Emit.OpCodes.Unbox, method);
             }
-            // A plain Call is used even for virtual getters, so overrides in derived types are not
+            // Virtual getters on reference types use Callvirt, so overrides in derived types are
             // dispatched.
-            il.Emit(System.Reflection.Emit.OpCodes.Call, getter);
+            il.Emit(getter.IsVirtual && !method.IsValueType ? System.Reflection.Emit.OpCodes.Callvirt : System.Reflection.Emit.OpCodes.Call, getter);
             System.Type t = getter.ReturnType;
             if (t.IsValueType)
                 il.Emit(System.Reflection.Emit.OpCodes.Box, t);
@@ -97,7 +97,7 @@ namespace Torbetix.TypeModel
                 il.Emit(System.Reflection.Emit.OpCodes.Unbox, pt);
                 il.Emit(System.Reflection.Emit.OpCodes.Ldobj, pt);
             }
-            il.Emit(System.Reflection.Emit.OpCodes.Call, setter);
+            il.Emit(setter.IsVirtual && !method.IsValueType ? System.Reflection.Emit.OpCodes.Callvirt : System.Reflection.Emit.OpCodes.Call, setter);
             il.Emit(System.Reflection.Emit.OpCodes.Ret);
             s_set = (ObjectAction)dm.CreateDelegate(typeof(ObjectAction));
         }
