@@ -101,6 +101,10 @@ namespace Torbetix
         /// データ除算
         /// </summary>
         Division,
+        /// <summary>
+        /// 等号
+        /// </summary>
+        Equality,
     }
 
     /// <summary>

@@ -604,7 +604,7 @@ namespace Torbetix.TypeModel
 			switch (operatorType)
 			{
 				case OperatorTypes.Equal:
-					specialType = SpecialMethods.Inequality;
+					specialType = SpecialMethods.Equality;
 					break;
 				case OperatorTypes.NotEqual:
 					specialType = SpecialMethods.Inequality;
@@ -616,10 +616,10 @@ namespace Torbetix.TypeModel
 					specialType = SpecialMethods.Subtraction;
 					break;
 				case OperatorTypes.Multiply:
-					specialType = SpecialMethods.Addition;
+					specialType = SpecialMethods.Multiply;
 					break;
 				case OperatorTypes.Divide:
-					specialType = SpecialMethods.Addition;
+					specialType = SpecialMethods.Division;
 					break;
 				default:
 					specialType = SpecialMethods.None;
@@ -842,12 +842,15 @@ namespace Torbetix.TypeModel
 		}
 
 		/// <summary>
-		/// Mirrors GetPropertyValueOn for writes. Unlike reads, no security demand is made here.
+		/// Mirrors GetPropertyValueOn for writes, including the security demand when a scope is given.
 		/// </summary>
 		internal void SetPropertyValueOn(IProduireValue d, IPPropertyInfo e, IProduireValue f, IScope g)
 		{
 			if (!e.CanWrite)
 				throw new ProduireException(304, e.Name);
+
+			if (g != null && e.RequireAction != RequireActions.None)
+				((IIreServiceContainer)g).GetSerivce<IPSecurityService>().Demand(e.RequireAction);
 
 			if (this != e.DeclaringType)
 				e = ResolvePropertyInfo(e);
