@@ -40,10 +40,9 @@ namespace Torbetix.TypeModel
         }
         public void SetOrdinalValue(IProduireValue receiver, int index,string measureWord, IProduireValue value)
         {
-            // The setter passes the number and the counter word as two separate index values, not
-            // as one combined object, so the setter's index parameters must accept (int, string)
-            // in that order.
-            object[] index23 = new object[] { index,measureWord };
+            // The setter passes the same single index object as the getter, built by MeasureWords
+            // from the counter word and the number.
+            object[] index23 = new object[] { MeasureWords.Create(measureWord, index) };
             // The script value is converted to the property type before it goes in as an object.
             // Value types then unbox correctly in the emitted code.
             object rv = PConverter.ConvertTo(value, this.PropertyInfo.PropertyType);
