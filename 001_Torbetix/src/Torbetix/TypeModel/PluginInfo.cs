@@ -114,10 +114,9 @@ public class PluginInfo
             pi.Copyright = attr.Copyright;
         }
 
-        // The whole path string is compared, ignoring case under the current culture, so only a
-        // path given exactly as the bare file name marks the core library as a base plugin; a
-        // directory prefix defeats the match.
-        if ("Produire.Core.dll".Equals(fullPath, StringComparison.CurrentCultureIgnoreCase))
+        // The file name part of the path is compared, ignoring case under the current culture, so
+        // the core library is marked as a base plugin whatever directory it is loaded from.
+        if ("Produire.Core.dll".Equals(Path.GetFileName(fullPath), StringComparison.CurrentCultureIgnoreCase))
         {
             pi.BasePlugin = true;
         }
