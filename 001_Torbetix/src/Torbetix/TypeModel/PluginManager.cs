@@ -150,10 +150,9 @@ namespace Torbetix.TypeModel
             }
 
             PNamespacePlugin p;
-            if (loadAssembly != assembly)
+            if (loadAssembly != null && loadAssembly != assembly)
             {
-                // When the reload failed loadAssembly is null and differs from assembly, so Load
-                // receives null here.
+                // A successful reload that yields a different instance is used here.
                 p = this.Load(loadAssembly, filename, false);
             }
             else
@@ -697,7 +696,7 @@ namespace Torbetix.TypeModel
             // return false unless already recorded.
             if (an.Name != an.FullName)
                 assembly = Assembly.Load(an);
-            if (assembly != null)
+            if (assembly != null && !this.usedAssemblyList.ContainsKey(assembly.FullName))
                 this.AddAssembly(assembly);
             return assembly != null;
         }
