@@ -332,9 +332,9 @@ namespace Torbetix.TypeModel
                 if (WKTypes.IProduireClass.IsAssignableFrom(typeListOfGtis[i]))
                 {
                     PType pt = this.GetProduireType(typeListOfGtis[i]);
-                    // Array types are skipped; GetProduireType may return null here, which this
-                    // line does not guard against.
-                    if (!pt.IsArray && !this.ReferringTypeList.Contains(pt))
+                    // Array types are skipped; GetProduireType may return null here, in which
+                    // case the argument is skipped as well.
+                    if (pt != null && !pt.IsArray && !this.ReferringTypeList.Contains(pt))
                         CollectReferences(pt);
                 }
             }
