@@ -356,10 +356,10 @@ namespace Torbetix.TypeModel
                 if( this.verbString.EndsWith("できる") )    return null;
                 if( this.verbString.EndsWith("る") )    return this.CutTail(1) + "させる";
 
-                if( this.verbString.EndsWith("す") )    return this.CutTail(1) + "したもの";
+                if( this.verbString.EndsWith("す") )    return this.CutTail(1) + "させる";
 
-                // Adjectives build on ImperativeForm2, which gives the "く" form for them.
-                if( this.IsAdjective(this.verbString) )    return this.ImperativeForm2 + "させる";
+                // Adjectives build on their "く" form.
+                if( this.IsAdjective(this.verbString) )    return this.CutTail(1) + "くさせる";
 
                 if( this.pw == 1 ) {
                     if( this.verbString.EndsWith("く") )    return this.CutTail(1) + "こさせる";
