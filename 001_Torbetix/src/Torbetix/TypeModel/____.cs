@@ -48,6 +48,7 @@ namespace Torbetix.TypeModel
 		}
 			
 		private string ou;
+		private string ouForInterface;
 
 		public abstract IPName Verbs
 		{
@@ -66,8 +67,9 @@ namespace Torbetix.TypeModel
 		/// </summary>
 		public string GetSignature(bool forInterface)
 		{
-			// Built once and kept in ou, so later calls return the stored text.
-			if (ou == null)
+			// Built once per flag and kept in ou or ouForInterface, so later calls return the stored text.
+			string cached = forInterface ? ouForInterface : ou;
+			if (cached == null)
 			{
 				System.Text.StringBuilder builder = new System.Text.StringBuilder();
 				IComplement[] cs = Complements;
@@ -123,9 +125,17 @@ namespace Torbetix.TypeModel
 				{
 					builder.Append(":");
 				}
-				ou = builder.ToString();
+				cached = builder.ToString();
+				if (forInterface)
+				{
+					ouForInterface = cached;
+				}
+				else
+				{
+					ou = cached;
+				}
 			}
-			return ou;
+			return cached;
 		}
 
 		/// <summary>
