@@ -644,7 +644,7 @@ public class SelfAttributiveIndicatorComplement : 外部実補語定義, ISelfCo
             return false;
         }
 
-        return type.IsAssignable(ParamType);
+        return ParamType.IsAssignable(type);
     }
 
     public override string ToString()
