@@ -261,7 +261,7 @@ public class 外部手順定義 : 手順定義
                             // one missing throws error 106.
                             if (!isQuery)
                             {
-                                throw new ProduireException(106, string.Format("{0}({1}:{2})", prototype.動詞字句.ActualText, methodInfo.DeclaringType.Name, this.Verb), complement.Particle.Text);
+                                throw new ProduireException(106, string.Format("{0}({1}:{2})", prototype.動詞字句?.ActualText, methodInfo.DeclaringType.Name, this.Verb), complement.Particle.Text);
                             }
                             matched = false;
                         }
