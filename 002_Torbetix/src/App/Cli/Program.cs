@@ -304,7 +304,9 @@ namespace App.Cli {
                     // スクリプトの解析
                     ProduireFile source = parser.ParseFrom(inpath);
                     list.Add(source);
+                    options.Kind = compileKind;
                     ExitOptionSettings(options, source, outpath);
+                    compileKind = options.Kind;
                 }
                 catch (Exception ex) {
                     ErrorMessage(Res.R10);
@@ -372,7 +374,7 @@ namespace App.Cli {
                         }
                         break;
                     }
-                    ret = Compile(options, outpath, list);
+                    ret = Compile(options, pname, list);
                     if (ret) {
                         // コンパイルできたら実行可能アセンブリファイルを目的の名前にリネーム
                         try {
@@ -505,9 +507,12 @@ namespace App.Cli {
             }
 
             // スクリプトのアイコンはデフォルトで同じ絶対パスディレクトリと同じファイル名を参照 (ない場合は出力先を参照)
-            string iconfile = Path.ChangeExtension(source.FullPath, Res.IconFileExtension);
-            if (!File.Exists(iconfile)) {
-                iconfile = Path.ChangeExtension(outname, Res.IconFileExtension);
+            string iconfile = options.IconFile;
+            if (String.IsNullOrEmpty(iconfile)) {
+                iconfile = Path.ChangeExtension(source.FullPath, Res.IconFileExtension);
+                if (!File.Exists(iconfile)) {
+                    iconfile = Path.ChangeExtension(outname, Res.IconFileExtension);
+                }
             }
             options.IconFile = iconfile;
         }
