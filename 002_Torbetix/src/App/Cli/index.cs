@@ -94,9 +94,12 @@ namespace App.Cli {
 						string[] parts = versionAttribute.Value.Split('.');
 						project.Version = new int[4];
 						int.TryParse(parts[0], out project.Version[0]);
-						int.TryParse(parts[1], out project.Version[1]);
-						int.TryParse(parts[2], out project.Version[2]);
-						int.TryParse(parts[3], out project.Version[3]);
+						if (parts.Length > 1)
+							int.TryParse(parts[1], out project.Version[1]);
+						if (parts.Length > 2)
+							int.TryParse(parts[2], out project.Version[2]);
+						if (parts.Length > 3)
+							int.TryParse(parts[3], out project.Version[3]);
 					}
 					System.Xml.XmlNodeList propertyNodes = versionElement.ChildNodes;
 					foreach (System.Xml.XmlNode propertyNode in propertyNodes) {
@@ -564,7 +567,7 @@ namespace Torbetix.Compiler {
 
 		/// <summary>
 		/// Emits the runtime start-up for plugins. The assembly table field is passed through a
-		/// PluginManager static method and stored back, the resolve handler is removed from the
+		/// PluginManager static method and stored back, the resolve handler is added to the
 		/// current domain, and a new PluginManager is left in the returned local.
 		/// </summary>
 		internal System.Reflection.Emit.LocalBuilder EmitPluginLoad(System.Reflection.Emit.ILGenerator il) {
@@ -578,7 +581,7 @@ namespace Torbetix.Compiler {
 				typeof(object),
 				typeof(System.IntPtr)
 			}));
-			il.Emit(System.Reflection.Emit.OpCodes.Callvirt, typeof(System.AppDomain).GetEvent(a.BuildStrings.zi()).GetRemoveMethod());
+			il.Emit(System.Reflection.Emit.OpCodes.Callvirt, typeof(System.AppDomain).GetEvent(a.BuildStrings.zi()).GetAddMethod());
 			// manager = new PluginManager();
 			System.Reflection.Emit.LocalBuilder manager = il.DeclareLocal(typeof(Torbetix.TypeModel.PluginManager));
 			il.Emit(System.Reflection.Emit.OpCodes.Newobj, typeof(Torbetix.TypeModel.PluginManager).GetConstructor(System.Type.EmptyTypes));
