@@ -279,12 +279,12 @@ public sealed partial class ScriptFullCompiler
 		var localType = GetSystemType(typeInfo);
 		if (localType.IsValueType)
 		{
-			if (namePhrase is IVariableToken vtoken)
+			if (namePhrase is IVariableToken vtoken && typeArgs == null)
 			{
 				var vinfo = vtoken.Variable;
 				EmitVariableAddress(ilGen, vinfo, context);
-				// A value-type variable is zeroed in place with initobj; no constructor runs, and
-				// false is returned.
+				// A value-type variable created without arguments is zeroed in place with initobj;
+				// no constructor runs, and false is returned.
 				ilGen.Emit(OpCodes.Initobj, localType);
 				return false;
 			}
@@ -460,7 +460,7 @@ public sealed partial class ScriptFullCompiler
 		{
 			MethodInfo ainfo;
 			// A plugin property that has a corresponding property is read through that property's
-			// getter, but the result is converted from the plugin property's own type.
+			// getter, and the result is converted from the called getter's return type.
 			if (GetCorrespondProperty(pplg) != null)
 				ainfo = GetCorrespondProperty(pplg)!.GetGetMethod()!;
 			else
@@ -470,7 +470,7 @@ public sealed partial class ScriptFullCompiler
 				EmitValueAs(ilGen, siv.ReceiverPhrase, pplg.DeclaringType, context);
 			ILUtils.EmitCall(ilGen, ainfo);
 			var resultType = GetSystemType(phrMinfo.ValueType);
-			EmitConvertType(ilGen, resultType, pplg.PropertyInfo.PropertyType);
+			EmitConvertType(ilGen, resultType, ainfo.ReturnType);
 		}
 		else if (phrMinfo is PPropertyInfoProcedure propproc)
 		{
