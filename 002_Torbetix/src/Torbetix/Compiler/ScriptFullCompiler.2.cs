@@ -309,10 +309,10 @@ namespace Torbetix.Compiler
 					flag = targetType == WKTypes.ArrayObject || targetType == WKTypes.Object;
 					Type type = PTypeArray.GetElementType(targetType);
 					// An empty array literal leaves the element array unbuilt unless the target is
-					// an object or object array, because the parameterless constructor is chosen
+					// an object, an object array or a managed array, because the parameterless constructor is chosen
 					// further down.
 					Boolean filled = array.ActualPhrases.Length == 0;
-					if (!filled || flag) this.EmitTypedArgumentArray(il, context, array.ActualPhrases, type);
+					if (!filled || flag || targetType.IsArray) this.EmitTypedArgumentArray(il, context, array.ActualPhrases, type);
 
 					if (targetType.IsArray)
 					{
