@@ -442,7 +442,8 @@ public sealed partial class ScriptFullCompiler
 		if (field is フィールド変数定義)
 		{
 			TypeContext typeContext = this.constructBuilders[field.DeclaringType as Construct];
-			// The receiver is pushed even for a static field, and Ldsfld does not consume it.
+			// The receiver is pushed even for a static field; Ldsfld does not consume it, so it is
+			// popped before the load.
 			if (field.DeclaringType.IsAssignable(context.GetProcedure().Construct))
 			{
 				il.Emit(OpCodes.Ldarg_0);
@@ -455,6 +456,7 @@ public sealed partial class ScriptFullCompiler
 			if (fieldVariable!.IsStatic)
 			{
 				FieldBuilder fieldBuilder = typeContext.FindField(fieldVariable);
+				il.Emit(OpCodes.Pop);
 				il.Emit(OpCodes.Ldsfld, fieldBuilder);
 			}
 			else
@@ -574,7 +576,7 @@ public sealed partial class ScriptFullCompiler
 		{
 			il.Emit(OpCodes.Call, method);
 		}
-		else if (receiverType != null && receiverType.IsAssignableFrom(method.DeclaringType))
+		else if (!method.IsVirtual && receiverType != null && receiverType.IsAssignableFrom(method.DeclaringType))
 		{
 			il.Emit(OpCodes.Call, method);
 		}
@@ -629,8 +631,9 @@ public sealed partial class ScriptFullCompiler
 		}
 		// A missing array type or missing element type both fall back to object elements.
 		Type type2 = ((arrayPType == null || arrayPType.ElementPType == null) ? WKTypes.Object : type);
-		// An empty literal emits no element array, so only the parameterless constructor is looked
-		// up and Newobj consumes nothing from the stack.
+		// An empty literal emits no element array here, so the managed array type's parameterless
+		// constructor is looked up and Newobj consumes nothing from the stack; the 配列 branch below
+		// pushes an empty object[] instead.
 		bool flag = arrayPhrase.ActualPhrases.Length == 0;
 		if (!flag)
 		{
@@ -642,6 +645,10 @@ public sealed partial class ScriptFullCompiler
 		// managed array type.
 		if (type2 == WKTypes.IProduireValue || type2 is TypeBuilder)
 		{
+			if (flag)
+			{
+				this.EmitTypedArgumentArray(il, context, arrayPhrase.ActualPhrases, WKTypes.Object);
+			}
 			constructorInfo = WKTypes.配列.GetConstructor([WKTypes.ArrayObject]);
 		}
 		else
@@ -695,8 +702,8 @@ public sealed partial class ScriptFullCompiler
 
 	/// <summary>
 	/// Emits an array element load or store, with the array, index and, when storing, the value
-	/// already on the stack. Only the five listed primitives get sized opcodes; every other type
-	/// uses the _Ref form.
+	/// already on the stack. Only the five listed primitives get sized opcodes; other value types
+	/// are stored with Stelem and the type token, and every other case uses the _Ref form.
 	/// </summary>
 	internal static void EmitElementAccess(ILGenerator il, Type type, bool store)
 	{
@@ -722,11 +729,13 @@ public sealed partial class ScriptFullCompiler
 			{
 				il.Emit(OpCodes.Stelem_R8);
 			}
+			else if (type.IsValueType)
+			{
+				il.Emit(OpCodes.Stelem, type);
+			}
 			else
 			{
-				// Any other element type, including value types other than the five primitives
-				// listed, falls to Stelem_Ref, so callers must pass element types that are
-				// references or one of those primitives.
+				// Reference element types are stored with Stelem_Ref.
 				il.Emit(OpCodes.Stelem_Ref);
 			}
 		}
