@@ -132,8 +132,8 @@ namespace Torbetix.Compiler
 							il.Emit(OpCodes.Callvirt, methodInfo);
 							// GenericParameterPosition is valid only when the getter's return type
 							// is a generic parameter of the template.
-							int genericInd = methodInfo.ReturnType.GenericParameterPosition;
-							if (process.GenericTypeArguments[genericInd] != elementType)
+							int genericInd = methodInfo.ReturnType.IsGenericParameter ? methodInfo.ReturnType.GenericParameterPosition : -1;
+							if ((genericInd < 0 ? methodInfo.ReturnType : process.GenericTypeArguments[genericInd]) != elementType)
 							{
 								EmitConvertType(il, elementType, methodInfo.ReturnType);
 							}
@@ -151,9 +151,8 @@ namespace Torbetix.Compiler
 					return true;
 				}
 				var indexType2 = index.GetPType();
-				if (type != null && type.TryGetIndexerInfo(new PType[] { indexType2 }, out var indexerInfo))
+				if (type != null && type.TryGetIndexerInfo(new PType[] { indexType2 }, out var indexerInfo) && ResolveIndexerProperty(indexerInfo) is PropertyInfo pro)
 				{
-					var pro = ResolveIndexerProperty(indexerInfo);
 					var method = pro!.GetGetMethod()!;
 
 					EmitValueAs(il, target, type, scope);
@@ -456,7 +455,7 @@ namespace Torbetix.Compiler
 			// sentence's former phrase, or a null phrase when there is none.
 			if (complement != null && complement.IsEssential && ore.Right == null)
 			{
-				ore.Right = pEpr is Sentence sentence ? sentence.Former! : NullPhrase.Instance;
+				ore.Right = pEpr is Sentence sentence && sentence.Former != null ? sentence.Former : NullPhrase.Instance;
 			}
 
 			var lType = ore.Left.GetPType();
