@@ -226,7 +226,7 @@ public sealed partial class ScriptFullCompiler
                 }
                 else
                 {
-                    g1.Emit(OpCodes.Call, ResolveConstructor(c.InheritType, []));
+                    g1.Emit(OpCodes.Call, ResolveConstructor(c.InheritType, []) ?? WKTypes.Object.GetConstructor(System.Type.EmptyTypes)!);
                 }
 
                 ProcedureContext ss0 = new(pe, context);
@@ -595,9 +595,9 @@ public sealed partial class ScriptFullCompiler
             return;
         }
 
-        // Argument IL is emitted only for non-Regular kinds. A comma list becomes the array of
-        // dimensions, and a single phrase becomes the int size.
-        if (rr.Kind != PTypeArray.ArrayKind.Regular)
+        // Argument IL is emitted only when the chosen constructor takes an argument. A comma list
+        // becomes the array of dimensions, and a single phrase becomes the int size.
+        if (types.Length > 0)
         {
             if (iphCtent is カンマ列挙句 ee)
             {
