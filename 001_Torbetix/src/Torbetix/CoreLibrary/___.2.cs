@@ -207,7 +207,7 @@ public struct 短整数 : 数値, IProduireValue, IPConvertable, IPPrimitive, IP
 
     public override bool Equals(object? obj)
     {
-        return CompareTo(obj) == 0;
+        return (obj is 数値 || obj is short) && CompareTo(obj) == 0;
     }
 
     public override string ToString()
