@@ -178,7 +178,7 @@ namespace Torbetix
         /// </summary>
         public string GetAbstrutePath(string fullPath)
         {
-            return FileUtils.GetAbsolutePath(Path.GetDirectoryName(FullPath), fullPath);
+            return FileUtils.GetAbsolutePath((FullPath.Length == 0) ? "" : Path.GetDirectoryName(FullPath), fullPath);
         }
 
         /// <summary>
