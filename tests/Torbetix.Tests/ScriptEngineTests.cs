@@ -235,6 +235,16 @@ public class ScriptEngineTests
         Assert.Contains("へ[整数]を積む」に適した手順を一つに決められません。", message);
         Assert.Contains("[エラー番号118]", message);
         Assert.Equal(2, point.LineNo);
+
+        // 無を返す式の要素への代入: Error119 (無か、オブジェクトではありません)
+        r = Run(Lines(
+            "[1を得る]#1=5",
+            "【x】を得る手順",
+            "  無を返す",
+            "終わり"));
+        (message, point) = Assert.Single(r.RuntimeErrors);
+        Assert.Contains("無か、オブジェクトではありません。", message);
+        Assert.Equal(1, point.LineNo);
     }
 
     [Fact]
@@ -270,5 +280,68 @@ public class ScriptEngineTests
         {
             File.Delete(file);
         }
+    }
+
+    [Fact]
+    public void SwitchStopsAtFirstMatchingCase_AndLoopHeaderMayCreateAnObject()
+    {
+        var r = Run(Lines(
+            "A=2",
+            "Aによって分岐する",
+            "  1,2の場合",
+            "    「一か二」を報告する",
+            "  2の場合",
+            "    「二」を報告する",
+            "  その他の場合",
+            "    「他」を報告する",
+            "分岐終わり",
+            "スタックをSTとして作って2回繰り返す",
+            "  「くり」を報告する",
+            "繰り返し終わり"));
+
+        AssertRuns(r, "一か二", "くり", "くり");
+    }
+
+    [Fact]
+    public void Parser_LongBinaryLiteralAndBadNamespaceLineEnd()
+    {
+        // 28 桁を超える 2 進数も、数字が終わったところで字句が終わる
+        var r = Run(Lines("A=0b" + new string('1', 30), "「後」を報告する"));
+        AssertRuns(r, "後");
+
+        // 名前空間の中の解釈できない行は PE-12 になり、解析は先へ進む
+        var parse = Task.Run(() => Run(Lines("テストという名前空間", "  Aを報告する", "終わり")));
+        Assert.True(parse.Wait(TimeSpan.FromSeconds(30)), "parser hangs");
+        Assert.NotEmpty(parse.Result.ParseErrors);
+    }
+
+    [Fact]
+    public void CoreLibrary_TextNumbersAndArrayOperations()
+    {
+        var r = Run(Lines(
+            "S=「abcdef」",
+            "Sの4文字目から5文字消す",
+            "それを報告する",
+            "日時形式(「2024/01/02 13:05:00」)をEとして作る",
+            "Eの時刻を報告する",
+            "G=「がぱ」",
+            "Gの半角を報告する",
+            "もし「99999999999」が1215752191と等しいなら",
+            "  「等しい」を報告する",
+            "他なら",
+            "  「違う」を報告する",
+            "もし終わり",
+            "C=「123」の1文字目",
+            "もしCが「1」と等しいなら",
+            "  「同じ」を報告する",
+            "もし終わり",
+            "「1.5」を5桁に整える",
+            "それを報告する",
+            "X={1,2,3}",
+            "Y=[Xの2番目へ9を挿入したもの]",
+            "Xを報告する",
+            "Yを報告する"));
+
+        AssertRuns(r, "abc", "13:05", "ｶﾞﾊﾟ", "違う", "同じ", "  1.5", "1,2,3", "1,9,2,3");
     }
 }
