@@ -4,7 +4,7 @@ using Xunit;
 namespace Torbetix.Tests;
 
 /// <summary>
-/// Jobs 1 to 4 of the compiler program, started as a process because Main ends with Environment.Exit.
+/// The compiler program: help, input errors, parse errors and compiling, started as a process because Main ends with Environment.Exit.
 /// </summary>
 public class CompilerCliTests
 {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Torbetix.Tests;
 
 /// <summary>
-/// Jobs 8 and 9: interactive evaluation, stepping with Pause/Resume, the debugger host, and the remote debugger pipe.
+/// Interactive evaluation, stepping with Pause/Resume, the debugger host, and the remote debugger pipe.
 /// </summary>
 [Collection("Console")]
 public class InteractiveAndDebugTests
