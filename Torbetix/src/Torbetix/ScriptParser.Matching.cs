@@ -52,9 +52,9 @@ namespace Torbetix
 			{
 				// Looks ahead on a clone so the caller's cursor is left where it was whether or
 				// not "間" follows.
-				var a原文木 = q.Clone();
-				a原文木.MoveNext();
-				if (a原文木.TryMatchText("間"))
+				var lookahead = q.Clone();
+				lookahead.MoveNext();
+				if (lookahead.TryMatchText("間"))
 				{
 					return true;
 				}
@@ -80,28 +80,28 @@ namespace Torbetix
 		/// </summary>
 		private bool IsMemberOrSettingPhrase(TokenCursor q)
 		{
-			var a原文木 = q.Clone();
+			var lookahead = q.Clone();
 			// A word followed by "時" is excluded first, so it is never read as a member, setting
 			// or "物"/"結果" phrase.
-			if (!MatchWordFollowed(a原文木, "時"))
+			if (!MatchWordFollowed(lookahead, "時"))
 			{
-				if (MatchAndConsumeInterface<メンバ名字句>(a原文木) ||
-					MatchAndConsumeInterface<設定項目名字句>(a原文木) ||
-					MatchWordFollowed(a原文木, "物") ||
-					MatchWordFollowed(a原文木, "結果"))
+				if (MatchAndConsumeInterface<メンバ名字句>(lookahead) ||
+					MatchAndConsumeInterface<設定項目名字句>(lookahead) ||
+					MatchWordFollowed(lookahead, "物") ||
+					MatchWordFollowed(lookahead, "結果"))
 				{
 					// The caller's cursor is advanced only when the method returns true.
-					var b原文木 = a原文木.Clone();
-					if (!a原文木.MoveNext())
+					var saved = lookahead.Clone();
+					if (!lookahead.MoveNext())
 					{
-						q.CopyFrom(b原文木);
+						q.CopyFrom(saved);
 						return true;
 					}
 					// Followed by とする or にする, the phrase is an assignment target rather than a
 					// member reference, so the result is false.
-					if (!a原文木.IsKeyword(Keywords.とする) && !a原文木.IsKeyword(Keywords.にする))
+					if (!lookahead.IsKeyword(Keywords.とする) && !lookahead.IsKeyword(Keywords.にする))
 					{
-						q.CopyFrom(b原文木);
+						q.CopyFrom(saved);
 						return true;
 					}
 				}
@@ -112,21 +112,21 @@ namespace Torbetix
 		/// <summary>
 		/// 指定したキーワードの後で文が終わっているかを判定します。
 		/// </summary>
-		private static bool MatchKeywordSequence(TokenCursor q, Keywords a種別)
+		private static bool MatchKeywordSequence(TokenCursor q, Keywords keyword)
 		{
-			var aあるか = q.IsKeyword(a種別);
-			if (!aあるか)
+			var matched = q.IsKeyword(keyword);
+			if (!matched)
 			{
 				return false;
 			}
-			TokenCursor a原文木 = q.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = q.Clone();
+			if (!lookahead.MoveNext())
 			{
 				// A keyword that is the last token counts as ending the statement.
-				return aあるか;
+				return matched;
 			}
-			aあるか = IsStatementEnd(a原文木.GetLookahead());
-			return aあるか;
+			matched = IsStatementEnd(lookahead.GetLookahead());
+			return matched;
 		}
 
 		/// <summary>
@@ -139,12 +139,12 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = q.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = q.Clone();
+			if (!lookahead.MoveNext())
 			{
 				return s;
 			}
-			s = IsStatementEnd(a原文木.GetLookahead());
+			s = IsStatementEnd(lookahead.GetLookahead());
 			return s;
 		}
 
@@ -171,22 +171,22 @@ namespace Torbetix
 		/// </summary>
 		private bool MatchTokenAndConsume<TToken>(TokenCursor q) where TToken : Token
 		{
-			var b原文木 = q.TakeToken<TToken>();
-			if (b原文木 == null)
+			var saved = q.TakeToken<TToken>();
+			if (saved == null)
 			{
 				return false;
 			}
-			TokenCursor a原文木 = b原文木.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = saved.Clone();
+			if (!lookahead.MoveNext())
 			{
 				return true;
 			}
-			var s = IsStatementEnd(a原文木.GetLookahead());
+			var s = IsStatementEnd(lookahead.GetLookahead());
 			if (s)
 			{
 				// The cursor only moves past the token when the statement ends after it; if the
 				// token is last, true is returned without moving.
-				q.CopyFrom(b原文木);
+				q.CopyFrom(saved);
 			}
 			return s;
 		}
@@ -200,12 +200,12 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = q.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = q.Clone();
+			if (!lookahead.MoveNext())
 			{
 				return true;
 			}
-			var s = IsStatementEnd(a原文木.GetLookahead());
+			var s = IsStatementEnd(lookahead.GetLookahead());
 			if (s)
 			{
 				q.CopyFrom(q);
@@ -222,14 +222,14 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = q.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = q.Clone();
+			if (!lookahead.MoveNext())
 			{
 				return true;
 			}
 			// Any of the three boundaries (argument, statement, condition) is accepted after the
 			// phrase.
-			return IsArgumentEnd(a原文木) || IsStatementEnd(a原文木) || IsConditionEnd(a原文木);
+			return IsArgumentEnd(lookahead) || IsStatementEnd(lookahead) || IsConditionEnd(lookahead);
 		}
 
 		/// <summary>
@@ -241,12 +241,12 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = q.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = q.Clone();
+			if (!lookahead.MoveNext())
 			{
 				return true;
 			}
-			return IsArgumentEnd(a原文木) || IsStatementEnd(a原文木) || IsConditionEnd(a原文木);
+			return IsArgumentEnd(lookahead) || IsStatementEnd(lookahead) || IsConditionEnd(lookahead);
 		}
 
 		/// <summary>
@@ -258,12 +258,12 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = q.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = q.Clone();
+			if (!lookahead.MoveNext())
 			{
 				return true;
 			}
-			return IsArgumentEnd(a原文木) || IsStatementEnd(a原文木) || IsConditionEnd(a原文木);
+			return IsArgumentEnd(lookahead) || IsStatementEnd(lookahead) || IsConditionEnd(lookahead);
 		}
 
 		/// <summary>
@@ -277,37 +277,37 @@ namespace Torbetix
 			}
 			// Starts by aliasing the caller's cursor and clones only after the first token
 			// matches, so the caller's cursor is never moved.
-			TokenCursor a原文木 = q;
-			bool sあるか = false;
+			TokenCursor lookahead = q;
+			bool matched = false;
 			for (int n = 0; n < s.Length;)
 			{
-				string aテキスト = a原文木.GetToken().Text;
+				string tokenText = lookahead.GetToken().Text;
 				// Each token must match the next slice of s in order; e.g. s = "ABC" can be
 				// matched by tokens "A" then "BC".
-				sあるか = String.Compare(s, n, aテキスト, 0, aテキスト.Length) == 0;
-				if (!sあるか)
+				matched = String.Compare(s, n, tokenText, 0, tokenText.Length) == 0;
+				if (!matched)
 				{
 					break;
 				}
-				n += aテキスト.Length;
+				n += tokenText.Length;
 				// Reference comparison detects whether the clone has been made yet.
-				if ((object)a原文木 == (object)q)
+				if ((object)lookahead == (object)q)
 				{
-					a原文木 = q.Clone();
+					lookahead = q.Clone();
 				}
-				if (!a原文木.MoveNext())
+				if (!lookahead.MoveNext())
 				{
 					break;
 				}
 			}
 			// A match that runs to the end of input is rejected, unlike the sibling Match methods
 			// which accept a trailing token.
-			if (!sあるか || a原文木.IsEnd())
+			if (!matched || lookahead.IsEnd())
 			{
 				return false;
 			}
-			sあるか = IsStatementEnd(a原文木.GetLookahead());
-			return sあるか;
+			matched = IsStatementEnd(lookahead.GetLookahead());
+			return matched;
 		}
 
 		/// <summary>
@@ -323,13 +323,13 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = q.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = q.Clone();
+			if (!lookahead.MoveNext())
 			{
 				return true;
 			}
 			// Condition boundaries are not accepted here, unlike MatchKeywordFollowed.
-			return IsArgumentEnd(a原文木) || IsStatementEnd(a原文木);
+			return IsArgumentEnd(lookahead) || IsStatementEnd(lookahead);
 		}
 
 		/// <summary>
@@ -342,19 +342,19 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = r.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = r.Clone();
+			if (!lookahead.MoveNext())
 			{
 				// A matching token that is last in the input is consumed and accepted.
 				q.CopyFrom(r);
 				return true;
 			}
-			var sあるか = IsArgumentEnd(a原文木) || IsStatementEnd(a原文木) || IsConditionEnd(a原文木);
-			if (sあるか)
+			var matched = IsArgumentEnd(lookahead) || IsStatementEnd(lookahead) || IsConditionEnd(lookahead);
+			if (matched)
 			{
 				q.CopyFrom(r);
 			}
-			return sあるか;
+			return matched;
 		}
 
 		/// <summary>
@@ -369,26 +369,26 @@ namespace Torbetix
 			{
 				return false;
 			}
-			TokenCursor a原文木 = s.Clone();
-			if (!a原文木.MoveNext())
+			TokenCursor lookahead = s.Clone();
+			if (!lookahead.MoveNext())
 			{
 				// The cursor is reset to the snapshot, so on success the keyword itself is not
 				// consumed.
 				q.CopyFrom(s);
 				return true;
 			}
-			var sあるか = IsArgumentEnd(a原文木) || IsStatementEnd(a原文木) || IsConditionEnd(a原文木);
-			if (sあるか)
+			var matched = IsArgumentEnd(lookahead) || IsStatementEnd(lookahead) || IsConditionEnd(lookahead);
+			if (matched)
 			{
 				q.CopyFrom(s);
 			}
-			return sあるか;
+			return matched;
 		}
 
 		/// <summary>
 		/// 文のエラー状態を表すプレースホルダを生成します。
 		/// </summary>
-		private IStatement ReadErrorStatement(TokenCursor q, string s, string sわくめし, IVariableTable scope)
+		private IStatement ReadErrorStatement(TokenCursor q, string s, string reason, IVariableTable scope)
 		{
 			bool sÆrr = false;
 			var sPhraseCollection = new PhraseCollection();
@@ -407,7 +407,7 @@ namespace Torbetix
 				sPhraseCollection.Add((IPhrase)q.GetToken());
 				q.MoveNext();
 			}
-			var sParseError = new ParseErrorPhrase(s, sわくめし, sPhraseCollection.ToArray());
+			var sParseError = new ParseErrorPhrase(s, reason, sPhraseCollection.ToArray());
 			// An error is reported only when none of the collected tokens is already a parse
 			// error, so one fault is not reported twice.
 			if (!sÆrr)
@@ -415,7 +415,7 @@ namespace Torbetix
 				// Fixed scopes suppress reporting; the placeholder is still returned.
 				if (!scope.IsFixed())
 				{
-					this.RaiseScriptError(s, sわくめし, sParseError.Range, scope);
+					this.RaiseScriptError(s, reason, sParseError.Range, scope);
 				}
 			}
 			return sParseError;
@@ -424,7 +424,7 @@ namespace Torbetix
 		/// <summary>
 		/// 引数のエラー状態を表すプレースホルダを生成します。
 		/// </summary>
-		private ParseErrorPhrase ReadErrorPhrase(TokenCursor q, TokenCursor r, IVariableTable scope, string sT, string sわくめし)
+		private ParseErrorPhrase ReadErrorPhrase(TokenCursor q, TokenCursor r, IVariableTable scope, string sT, string reason)
 		{
 			// Restarts from r, discarding whatever q consumed during the failed attempt.
 			q.CopyFrom(r);
@@ -438,7 +438,7 @@ namespace Torbetix
 				sPhraseCollection.Add((IPhrase)q.GetToken());
 				q.MoveNext();
 			}
-			return this.CreateParseError(sT, sわくめし, scope, sPhraseCollection.ToArray());
+			return this.CreateParseError(sT, reason, scope, sPhraseCollection.ToArray());
 		}
 
 		/// <summary>
