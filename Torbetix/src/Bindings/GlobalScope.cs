@@ -15,30 +15,30 @@ namespace Bindings
 		private readonly ScriptParser ParseDelegate;
 		internal readonly NamespacePart CurrentNamespace;
 		private readonly ParseSource ファイル;
-		private readonly PluginManager ぱみゅーん;
+		private readonly PluginManager プラグイン管理;
 
 		/// <summary>
 		/// グローバルスコープパーサを初期化します。
 		/// </summary>
-		internal GlobalScope(ScriptParser パーサ, ParseSource aファイル, PluginManager ぱみゅーん)
+		internal GlobalScope(ScriptParser パーサ, ParseSource ファイル, PluginManager プラグイン管理)
 		{
-			this.ファイル = aファイル;
-			this.ぱみゅーん = ぱみゅーん;
+			this.ファイル = ファイル;
+			this.プラグイン管理 = プラグイン管理;
 			this.ParseDelegate = パーサ;
 		}
 
 		/// <summary>
 		/// ネームスペースパーサを初期化します。
 		/// </summary>
-		internal GlobalScope(ScriptParser パーサ, NamespacePart aネームスペース, ParseSource aファイル, PluginManager ぱみゅーん)
+		internal GlobalScope(ScriptParser パーサ, NamespacePart ネームスペース, ParseSource ファイル, PluginManager プラグイン管理)
 		{
-			this.ファイル = aファイル;
-			CurrentNamespace = aネームスペース;
-			this.ぱみゅーん = ぱみゅーん;
+			this.ファイル = ファイル;
+			CurrentNamespace = ネームスペース;
+			this.プラグイン管理 = プラグイン管理;
 			this.ParseDelegate = パーサ;
 		}
 
-		public override PVariable AddVariable(string id, PType ぷ, bool 定数値として)
+		public override PVariable AddVariable(string id, PType 型, bool 定数値として)
 		{
 			// Variables cannot be declared directly at the global scope; callers must use a
 			// procedure or construct scope.
@@ -136,7 +136,7 @@ namespace Bindings
 
 		public override PluginManager Plugins()
 		{
-			return this.ぱみゅーん;
+			return this.プラグイン管理;
 		}
 	}
 }

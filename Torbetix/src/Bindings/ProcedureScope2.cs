@@ -25,7 +25,7 @@ namespace Bindings
 			this.CurrentProcedure2 = 手順;
 		}
 
-		public override PVariable AddVariable(string name, PType ぷ, bool 定数値として)
+		public override PVariable AddVariable(string name, PType 型, bool 定数値として)
 		{
 			PVariable rv;
 			// Non-constant variables, and constants in the entry code, become fields of the
@@ -34,7 +34,7 @@ namespace Bindings
 			{
 				if (!this.Construct().FieldVariables.Contains(name) && !this.Construct().StaticVariables.Contains(name))
 				{
-					rv = new フィールド変数定義(name, ぷ, AccessModifiers.None, FieldAccessTypes.ReadAndWrite, this.Construct());
+					rv = new フィールド変数定義(name, 型, AccessModifiers.None, FieldAccessTypes.ReadAndWrite, this.Construct());
 					// In the global construct such fields are static and stored with the static
 					// variables.
 					if (this.Construct() is GlobalConstruct)
@@ -62,7 +62,7 @@ namespace Bindings
 			}
 			else
 			{
-				rv = new PLocalVariable(name, ぷ, this.CurrentProcedure2);
+				rv = new PLocalVariable(name, 型, this.CurrentProcedure2);
 				this.CurrentProcedure2.LocalVariables.Add(rv);
 				this.AddVariableSymbol(rv);
 			}

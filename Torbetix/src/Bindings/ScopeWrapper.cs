@@ -20,7 +20,7 @@ namespace Bindings
 
 		#region IScope メンバ
 
-		public override PVariable AddVariable(string name, PType ぷ, bool 定数値として)
+		public override PVariable AddVariable(string name, PType 型, bool 定数値として)
 		{
 			// Declarations in a wrapped scope always become construct fields; only duplicate field
 			// names are refused with null.
@@ -29,7 +29,7 @@ namespace Bindings
 			{
 				return null;
 			}
-			var 変数 = new フィールド変数定義(name, ぷ, AccessModifiers.None, FieldAccessTypes.ReadAndWrite, this.Construct());
+			var 変数 = new フィールド変数定義(name, 型, AccessModifiers.None, FieldAccessTypes.ReadAndWrite, this.Construct());
 			表.Add(変数);
 			this.AddVariableSymbol(変数);
 			return 変数;

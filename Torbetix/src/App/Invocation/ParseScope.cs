@@ -13,7 +13,7 @@ namespace App.Invocation
 	{
 		private bool isFixed;
 
-		public abstract PVariable AddVariable(string name, PType ぷ, bool 定数値として);
+		public abstract PVariable AddVariable(string name, PType 型, bool 定数値として);
 
 		public abstract bool TryGetVariable3(string name, out PVariable rv);
 
