@@ -63,14 +63,14 @@ namespace Bindings
 			this.RemoveVariableSymbol(rv);
 		}
 
-		public override bool ContainsMember(IPMemberInfo o0)
+		public override bool ContainsMember(IPMemberInfo member)
 		{
 			// Members of types the global construct inherits from are visible.
-			if (this.CurrentFile().Global.IsInherit(o0.DeclaringType))
+			if (this.CurrentFile().Global.IsInherit(member.DeclaringType))
 			{
 				return true;
 			}
-			bool テンポラリあるか = false;
+			bool found = false;
 			foreach (var sNamespace in this.CurrentFile().References.Namespaces.Values)
 			{
 				// Otherwise a member counts only if it is declared by a global class in a
@@ -79,19 +79,19 @@ namespace Bindings
 				{
 					if (sType.IsGlobalClass)
 					{
-						if ((object)sType == (object)o0.DeclaringType)
+						if (sType == member.DeclaringType)
 						{
-							テンポラリあるか = true;
+							found = true;
 							break;
 						}
 					}
 				}
-				if (テンポラリあるか)
+				if (found)
 				{
 					break;
 				}
 			}
-			return テンポラリあるか;
+			return found;
 		}
 
 		public override bool TryResolveProcedure(string name, out Procedure rv)

@@ -291,7 +291,7 @@ namespace Torbetix
 				}
 				n += tokenText.Length;
 				// Reference comparison detects whether the clone has been made yet.
-				if ((object)lookahead == (object)q)
+				if (lookahead == q)
 				{
 					lookahead = q.Clone();
 				}
