@@ -427,8 +427,8 @@ public sealed class 表配列 : PObjectPlugin, IPStringConvertable, ICloneable
 	{
 		表配列 table = new 表配列();
 
-		// Each row is cloned, so the copy shares no row objects with the source.
-		foreach (配列 item in Rows!) table.Rows!.Add((配列)item.クローン);
+		// Each row is cloned, so the copy shares no row objects with the source; padded null rows stay null.
+		foreach (配列 item in Rows!) table.Rows!.Add((配列)item?.クローン);
 		return table;
 	}
 }
