@@ -816,7 +816,7 @@ namespace Torbetix
             // Boolean系
             else if (outputType == WKTypes.Boolean)
             {
-                result = KanaHelper.IsBooleanWord(value) && 真偽値.GetInstance(value) is 真偽値 b && b.boolValue;
+                result = KanaHelper.IsBooleanWord(value) && 真偽値.GetInstance(value).boolValue;
             }
             // DateTime系
             else if (outputType == typeof(DateTime))
