@@ -15,9 +15,10 @@ public class InteractiveAndDebugTests
 	{
 		public readonly ConcurrentQueue<string> Log = new();
 		public Func<BreakRange, bool> OnBreak = _ => false;
+		public Action OnWriteLine = () => { };
 		public InspectorScope LastScope;
 		public void Write(string message) => Log.Enqueue("Write:" + message);
-		public void WriteLine(string message) => Log.Enqueue("WriteLine:" + message);
+		public void WriteLine(string message) { Log.Enqueue("WriteLine:" + message); OnWriteLine(); }
 		public bool Break(BreakRange codeRange) { Log.Enqueue("Break:" + codeRange.LineNo); return OnBreak(codeRange); }
 		public void SetScope(InspectorScope scope) { LastScope = scope; Log.Enqueue("Scope"); }
 		public void Finish() => Log.Enqueue("Finish");
@@ -88,6 +89,23 @@ public class InteractiveAndDebugTests
 		Assert.Equal("15", valueOfB);
 		Assert.Equal("Finish", debugger.Log.Last());
 		Assert.True(engine.IsStoped);
+
+		// A pause requested by the last statement itself: the program still reaches its end.
+		engine = new ScriptEngine();
+		debugger = new RecordingDebugger();
+		engine.SetDebugHost(debugger);
+		debugger.OnWriteLine = engine.Pause;
+		file = Parse("A=1\n「終」を報告する\n");
+		run = Task.Run(() => engine.Start(file));
+		deadline = DateTime.UtcNow.AddSeconds(20);
+		while (!run.IsCompleted && DateTime.UtcNow < deadline)
+		{
+			if (engine.EngineStatus == EngineState.Pause) engine.Resume();
+			Thread.Sleep(5);
+		}
+		Assert.True(run.Wait(TimeSpan.FromSeconds(1)), "the paused program did not reach its end");
+		Assert.Contains("WriteLine:終", debugger.Log);
+		Assert.Equal("Finish", debugger.Log.Last());
 	}
 
 	[Fact]

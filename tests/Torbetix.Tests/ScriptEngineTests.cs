@@ -303,7 +303,7 @@ public class ScriptEngineTests
     }
 
     [Fact]
-    public void Parser_LongBinaryLiteralAndBadNamespaceLineEnd()
+    public void Parser_LongBinaryLiteralNamespaceBlocksAndUnreadableFile()
     {
         // 28 桁を超える 2 進数も、数字が終わったところで字句が終わる
         var r = Run(Lines("A=0b" + new string('1', 30), "「後」を報告する"));
@@ -313,6 +313,16 @@ public class ScriptEngineTests
         var parse = Task.Run(() => Run(Lines("テストという名前空間", "  Aを報告する", "終わり")));
         Assert.True(parse.Wait(TimeSpan.FromSeconds(30)), "parser hangs");
         Assert.NotEmpty(parse.Result.ParseErrors);
+
+        // 名前空間の終わりの後の手順も解析される
+        r = Run(Lines("1を倍にする", "それを報告する", "テストという名前空間", "終わり", "【x】を倍にする手順", "  x*2を返す", "終わり"));
+        AssertRuns(r, "2");
+
+        // 制御文字を含むファイルは読めず、ParseFrom は null を返す
+        string binary = Path.Combine(Path.GetTempPath(), "torbetix-tests-" + Guid.NewGuid().ToString("N") + ".rdr");
+        File.WriteAllBytes(binary, new byte[] { 0x41, 0x01, 0x42 });
+        try { Assert.Null(new ScriptParser().ParseFrom(binary)); }
+        finally { File.Delete(binary); }
     }
 
     [Fact]
@@ -340,8 +350,11 @@ public class ScriptEngineTests
             "X={1,2,3}",
             "Y=[Xの2番目へ9を挿入したもの]",
             "Xを報告する",
-            "Yを報告する"));
+            "Yを報告する",
+            "日時形式(「2024/01/15 00:00:00」)をKとして作る",
+            "Kの旧暦の年を報告する"));
 
-        AssertRuns(r, "abc", "13:05", "ｶﾞﾊﾟ", "違う", "同じ", "  1.5", "1,2,3", "1,9,2,3");
+        // 2024/01/15 は旧暦では 2023 年 12 月 5 日
+        AssertRuns(r, "abc", "13:05", "ｶﾞﾊﾟ", "違う", "同じ", "  1.5", "1,2,3", "1,9,2,3", "2023");
     }
 }

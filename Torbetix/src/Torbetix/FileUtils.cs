@@ -62,7 +62,7 @@ public class FileUtils
 			fileStream.Read(array, 0, array.Length);
 		}
 		textEncoding = DetectEncoding(array);
-		return GetEncodingString(textEncoding, array);
+		return textEncoding == null ? null : GetEncodingString(textEncoding, array);
 	}
 
 	public static string GetEncodingString(Encoding textEncoding, byte[] data)

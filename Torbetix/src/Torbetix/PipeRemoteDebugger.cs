@@ -48,13 +48,15 @@ namespace Torbetix
 
         public bool Break(BreakRange codeRange)
         {
-            return observer.Break(codeRange);
+            // The pipe carries no break, so a client without an observer does not stop.
+            return observer != null && observer.Break(codeRange);
         }
 
         public void SetScope(InspectorScope scope)
         {
             // パイプに流せるのは文字列とXMLシリアライザブルなクラス他のみなのでスルー。
-            observer.SetScope(scope);
+            if (observer != null)
+                observer.SetScope(scope);
         }
 		
 		public void UpdateStatus()

@@ -109,8 +109,8 @@ namespace Torbetix
                     aj = false;
                 else
                 { ReportParseError("PD-34", "変数名として解釈できませんでした。", q, r.GetToken()); return false; }
-                // A Prefix arrow sets IsByRef and a Partial arrow sets IsForOut.
-                // ParseSingleParameter maps Suffix, not Prefix, to IsByRef.
+                // A Prefix arrow sets IsByRef and a Partial arrow sets IsForOut, as in
+                // ParseSingleParameter.
                 var ak = new Torbetix.Ast.PArgVariable(ai.Name, x, null); if (v) ak.IsByRef = v; if (u) ak.IsForOut = u;
                 t.Add(new Torbetix.Ast.変数字句(ak, ai.Text, ai.Range));
                 if (r.IsPhrase(PhraseTypes.コロン字句))
@@ -256,7 +256,7 @@ namespace Torbetix
                 var ae = r.GetToken() as Fragments.ArrowToken;
                 if (ae.GetDirection() == LookupMode.Partial)
                     v = true;
-                else if (ae.GetDirection() == LookupMode.Suffix)
+                else if (ae.GetDirection() == LookupMode.Prefix)
                     w = true;
                 u.Add(r.GetToken()); r.MoveNext();
             }

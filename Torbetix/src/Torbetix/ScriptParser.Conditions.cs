@@ -184,6 +184,7 @@ namespace Torbetix {
                     tokens.MoveNext();
                     result = new 複文条件句(stm, _result, switchToken.CompareType, [.. rd]);
                     elements.Clear();
+                    coll = true;
                 }
                 else {
                     result = _result;

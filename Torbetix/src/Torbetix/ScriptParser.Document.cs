@@ -898,6 +898,7 @@ namespace Torbetix
                 {
                     ref0.Indent = indent;
                     ref0 = null;
+                    break;
                 }
             }
         }

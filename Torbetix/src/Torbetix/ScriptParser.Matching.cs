@@ -179,13 +179,13 @@ namespace Torbetix
 			TokenCursor lookahead = saved.Clone();
 			if (!lookahead.MoveNext())
 			{
+				q.CopyFrom(saved);
 				return true;
 			}
 			var s = IsStatementEnd(lookahead.GetLookahead());
 			if (s)
 			{
-				// The cursor only moves past the token when the statement ends after it; if the
-				// token is last, true is returned without moving.
+				// The cursor moves to the token when it is last or the statement ends after it.
 				q.CopyFrom(saved);
 			}
 			return s;

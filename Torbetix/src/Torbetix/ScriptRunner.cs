@@ -124,10 +124,10 @@ namespace Torbetix
                     }
                     break;
                 case EngineState.Pause:
-                    if (this.debugService is not null)
+                    if (this.debugService is not null && !this.currentPointer.IsEnd)
                     {
                         // Reports the statement the pointer now sits on, that is the next one to
-                        // run, to the debugger.
+                        // run, to the debugger; past the list's end there is none to report.
                         this.debugService.OnStatement(scope, this.currentPointer.Statement);
                     }
 

@@ -339,7 +339,7 @@ namespace Torbetix.Compiler
             // and an error is reported only when no emitter exists.
             if (procedureSteps.TryGetValue(generate.Statement.PhraseType, out proc))
             {
-                proc(il, statement, compileContext);
+                proc(il, generate.Statement, compileContext);
                 return;
             }
             this.ReportCompileError(BuildStrings.act(), BuildStrings.acq(), (EmitContext)compileContext, statement.Range);

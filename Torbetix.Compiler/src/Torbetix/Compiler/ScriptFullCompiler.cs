@@ -526,11 +526,11 @@ public sealed partial class ScriptFullCompiler
 				{
 					if (((Torbetix.TypeModel.PType)getter.Construct).InheritType.TryGetPropertyInfo(getter.VerbName, out IPPropertyInfo ipPropertyInfo))
 					{
-						if (ipPropertyInfo.ValueType is null)
+						if (((Torbetix.TypeModel.手順定義)getter).ReturnValueType is null)
 						{
 							returnType = GetSystemType(ipPropertyInfo.ValueType);
 						}
-						else if (((Torbetix.TypeModel.手順定義)getter).ReturnValueType is not null && !ipPropertyInfo.ValueType.IsAssignable(ipPropertyInfo.ValueType))
+						else if (ipPropertyInfo.ValueType is not null && !ipPropertyInfo.ValueType.IsAssignable(((Torbetix.TypeModel.手順定義)getter).ReturnValueType))
 						{
 							ReportCompileError(BuildStrings.abn(), BuildStrings.aba() + ((Torbetix.TypeModel.IPMemberInfo)ipPropertyInfo).Name + BuildStrings.abo(), definedType, getter.Range);
 							attributes |= MethodAttributes.NewSlot;

@@ -77,9 +77,7 @@ public class Win32ResourceManager
 
         //Write a dummy header for start position
         byte[] headerBytes = StructToBytes(header);
-        // The header is written twice, and the size at start is patched afterwards. The second
-        // copy stays as written.
-        dest.Write(headerBytes);
+        // The size at start is patched afterwards.
         dest.Write(headerBytes);
 
         //Write resource data
@@ -89,9 +87,9 @@ public class Win32ResourceManager
         Stream stream = dest.BaseStream;
         long currentPosition = stream.Position;
         stream.Position = start;
-        // This patches the first int at start with the bytes written after one header length. Two
-        // headers of 32 bytes each plus 100 bytes of data end 164 bytes after start, so 164 - 32 =
-        // 132 is written, which still counts the second header.
+        // This patches the first int at start with the bytes written after the header. A header
+        // of 32 bytes plus 100 bytes of data end 132 bytes after start, so 132 - 32 = 100 is
+        // written.
         dest.Write((int)(currentPosition - start - header.Version));
         stream.Position = currentPosition;
     }

@@ -138,12 +138,10 @@ namespace App.Invocation
 				type = OperatorTypes.Not;
 				break;
 			default:
-				type = OperatorTypes.None;
-				break;
+				// The first character is not a symbol: nothing is matched.
+				return false;
 			}
 
-			// When the first character is not a symbol, position has still moved by one, so a
-			// one-character token of kind None is produced and the method returns true.
 			token = CreateToken(source.Substring(start, position - start), type);
 			h.SetToken(token);
 			return true;

@@ -563,6 +563,7 @@ namespace App.Invocation {
                     }
                     else {
                         value = null;
+                        return false;
                     }
                 }
                 value = System.Enum.ToObject(mType, value);

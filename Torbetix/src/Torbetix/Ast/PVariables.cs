@@ -411,9 +411,7 @@ namespace Torbetix.Ast
             if (this.m_typeMode == TypingMode.Dynamic
             && this.valueType != null && this.valueType.IsArray == true)
             {
-                // This path is outside the try, so an OverflowException from array conversion
-                // propagates instead of returning false.
-                return PConverter._ConvertValue(this.valueType, ref value);
+                pType = this.valueType;
             }
 
             try

@@ -26,16 +26,8 @@ namespace Torbetix.Ast
 		public IStatement GetStatementFromPosition( IPositionComparer position ){ return this.code.FindStatementAt( position ); }
 		public bool Treat<T>( ICodeModelWalker<T> walker, T element ) where T : class
 		{
-			bool ret	= false;
-			for( int i = 0; i < this.code.Count; i++ )
-			{
-				var child = this.code[ i ];
-				// Every child is visited even after one returns true, so walkers see the whole
-				// block.
-				if( child is ITreatElement && (child as ITreatElement).Treat( walker, element ) )
-					ret	= true;
-			}
-			return ret;
+			// Every child is visited even after one returns true, so walkers see the whole block.
+			return this.code.WalkElements( walker, element );
 		}
 		public void AddLine()					{ this.code.AddLine(); }
 		public void AddLine( IStatement statement ){ this.code.AddLine( statement ); }

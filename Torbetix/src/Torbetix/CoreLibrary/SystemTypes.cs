@@ -634,10 +634,11 @@ public struct 日時形式 :
 
             if (leap > 0 && month - leap >= 0) month--;
 
-            // The lunar month and day are combined with the Gregorian year, not the lunar year.
-            // Around the new year the year can therefore be off by one. A lunar day 30 in a month
-            // without a 30th day, or a Feb 30, throws ArgumentOutOfRangeException.
-            return new DateTime(_value.Year, month, day);
+            // The lunar month and day are combined with the Gregorian year in which that lunar year
+            // began: a lunar month later than the Gregorian one is still in the previous year. A
+            // lunar day 30 in a month without a 30th day, or a Feb 30, throws
+            // ArgumentOutOfRangeException.
+            return new DateTime(month > _value.Month ? _value.Year - 1 : _value.Year, month, day);
         }
     }
 

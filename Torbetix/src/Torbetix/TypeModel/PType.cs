@@ -1038,7 +1038,7 @@ namespace Torbetix.TypeModel
 		public object GetFieldValueManaged(IProduireValue receiver, IPField field)
 		{
 			IProduireValue result = GetFieldValue(receiver, field);
-			return PConverter.ToManagedValue((IPConvertable)result, field.DeclaringType.ManagedType);
+			return PConverter.ToManagedValue((IPConvertable)result, field.ValueType?.ManagedType);
 		}
 
 		public void SetFieldValueManaged(IProduireValue receiver, IPField field, object value)
