@@ -356,5 +356,7 @@ public class ScriptEngineTests
 
         // 2024/01/15 は旧暦では 2023 年 12 月 5 日
         AssertRuns(r, "abc", "13:05", "ｶﾞﾊﾟ", "違う", "同じ", "  1.5", "1,2,3", "1,9,2,3", "2023");
+        // 短整数の比較は範囲外の整数を切り詰めない (70000 は 4464 ではない)
+        Assert.False(new Torbetix.CoreLibrary.短整数(4464).Compare(new Torbetix.CoreLibrary.整数(70000), OperatorTypes.Equal));
     }
 }

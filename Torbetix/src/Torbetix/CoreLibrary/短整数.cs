@@ -173,18 +173,18 @@ public struct 短整数 : 数値, IProduireValue, IPConvertable, IPPrimitive, IP
     /// </summary>
     public bool Compare(IPValueType value, OperatorTypes compareType)
     {
-        short dd;
+        int dd;
         if (value is 短整数)
         {
             dd = ((短整数)(object)value).shortValue;
         }
         else
         {
-            // Truncating to short wraps out-of-range values, so 70000 compares as 4464.
-            dd = (short)((数値)(object)value).ToInt();
+            // Compared in int, as CompareTo does, so 70000 stays out of the short range.
+            dd = ((数値)(object)value).ToInt();
         }
 
-        return PConverter._Compare(shortValue, dd, compareType);
+        return PConverter._Compare((int)shortValue, dd, compareType);
     }
 
     public PPrimitiveType PrimitiveType => PPrimitiveType.短整数;
